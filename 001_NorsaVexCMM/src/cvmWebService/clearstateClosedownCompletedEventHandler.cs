@@ -1,0 +1,7 @@
+namespace NorsaVex.CMM.cvmWebService {
+    
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
+    public delegate void clearstateClosedownCompletedEventHandler(object sender, clearstateClosedownCompletedEventArgs e);
+}

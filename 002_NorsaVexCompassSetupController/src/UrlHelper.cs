@@ -1,0 +1,3 @@
+namespace NorsaVex.Compass.Setup.Controller
+{
+}

@@ -1,0 +1,24 @@
+namespace NorsaVex.Compass.Setup.Controller.VimConnection
+{
+    using System.Xml.Serialization;
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.norsavex.com/vim/setup")]
+    public class Auxiliary {
+        
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public AuxiliaryDevice device;
+        
+        [System.Xml.Serialization.XmlElementAttribute("vibrationChannel", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public AuxiliaryVibrationChannel[] vibrationChannel;
+        
+        [System.Xml.Serialization.XmlElementAttribute("binaryChannel", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public AuxiliaryBinaryChannel[] binaryChannel;
+        
+        public Auxiliary() {
+        }
+    }
+}

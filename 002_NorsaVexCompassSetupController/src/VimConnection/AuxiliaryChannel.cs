@@ -1,0 +1,29 @@
+namespace NorsaVex.Compass.Setup.Controller.VimConnection
+{
+    using System.Xml.Serialization;
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.norsavex.com/vim/setup")]
+    [System.Xml.Serialization.XmlIncludeAttribute(typeof(AuxiliaryVibrationChannel))]
+    [System.Xml.Serialization.XmlIncludeAttribute(typeof(AuxiliaryBinaryChannel))]
+    public class AuxiliaryChannel {
+        
+        [System.Xml.Serialization.XmlArrayAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        [System.Xml.Serialization.XmlArrayItemAttribute("property", Form=System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable=false)]
+        public Property[] bag;
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string machineName;
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string channelName;
+        
+        public AuxiliaryChannel() {
+            this.machineName = "";
+            this.channelName = "";
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace NorsaVex.Compass.Setup.Controller.VimConnection
+{
+    using System.Xml.Serialization;
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.norsavex.com/vim/setup")]
+    public class AuxiliaryDevice {
+        
+        [System.Xml.Serialization.XmlArrayAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        [System.Xml.Serialization.XmlArrayItemAttribute("property", Form=System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable=false)]
+        public Property[] bag;
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string name;
+        
+        public AuxiliaryDevice() {
+            this.name = "";
+        }
+    }
+}

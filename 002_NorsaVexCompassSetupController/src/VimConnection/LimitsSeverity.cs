@@ -1,0 +1,27 @@
+namespace NorsaVex.Compass.Setup.Controller.VimConnection
+{
+    using System.Xml.Serialization;
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.norsavex.com/vim/setup")]
+    public class LimitsSeverity {
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public bool enable;
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double value;
+        
+        [System.Xml.Serialization.XmlAttributeAttribute(DataType="nonNegativeInteger")]
+        public string delay;
+        
+        public LimitsSeverity() {
+            this.enable = false;
+            this.value = 0d;
+            this.delay = "0";
+        }
+    }
+}

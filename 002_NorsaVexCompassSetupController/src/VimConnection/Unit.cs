@@ -1,0 +1,22 @@
+namespace NorsaVex.Compass.Setup.Controller.VimConnection
+{
+    using System.Xml.Serialization;
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.norsavex.com/vim/setup")]
+    public class Unit {
+        
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public Linear linear;
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string text;
+        
+        public Unit() {
+            this.text = "";
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace NorsaVex.Compass.Setup.DataModel
+{
+  /// <summary>
+  /// Removing is raised before an item goes and Removed after.
+  /// </summary>
+  public enum ECollectionChangeAction
+  {
+    Added,
+    Removing,
+    Removed, 
+    Refresh
+  }
+}

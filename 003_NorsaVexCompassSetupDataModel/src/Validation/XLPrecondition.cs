@@ -1,0 +1,10 @@
+namespace NorsaVex.Compass.Setup.DataModel.Validation
+{
+	/// <summary>
+	/// Formula that decides whether a validation applies at all.
+	/// </summary>
+	public class XLPrecondition 
+	{
+		public string Formula;
+	}
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using NorsaVex.Compass.CommonDataModel;
+using NorsaVex.Compass.DataCollector.DataCollector.Requests;
+using NorsaVex.Compass.WebServiceDef.UserService;
+using log4net;
+using NorsaVex.Compass.DataCollector.ModelObjects;
+using NorsaVex.Compass.ServerCommunication;
+using NorsaVex.Compass.WebRequest;
+using NorsaVex.CotCore.Common;
+
+namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
+{
+  public class MoDHandler
+  {
+    protected static ILog log = LogManager.GetLogger(typeof(MoDHandler));
+    string server;
+
+    public event GlobalDelegates.CacheObjectDelegate ServerUpdate;      
+
+    public MoDHandler(string server)
+    {
+        this.server = server;        
+    }
+
+    /// <summary>
+    /// Sent asynchronously; the result reaches listeners through the ServerUpdate event under the
+    /// key list the request holds.
+    /// </summary>
+    public void RequestMeasurementOnDemand(string id, List<string> keys)
+    {
+      var req = new RequestMod(keys.ToArray(), server, id);
+      req.FinishedEvent += this.RequestFinished;
+      req.RequestService = ConnectorPlugin.WebRequestService;
+      req.BeginAsync();
+    }
+
+    void RequestFinished(Request req)
+    {
+      var request = (RequestMod)req;
+      // Detached on completion, so each request reports to this handler once.
+      request.FinishedEvent -= this.RequestFinished;
+      // The result is fetched twice, once for logging and once for the update; both calls see the
+      // same finished request.
+      this.LogRequest(server, request.Requests.ToList(), request.GetResult());
+      OnServerUpdate(typeof(MoDResponse), request.Requests.ToList(), request.GetResult());
+    }
+
+    protected virtual void OnServerUpdate(Type type, object requests, object e)
+    {
+      var handler = ServerUpdate;
+      if (handler != null)
+        handler(type, requests, e);
+    }
+
+
+    void LogRequest(string server, List<string> keys, MoDResponse response)
+    {
+      // Returns early so the response and key strings are only built when debug logging is on.
+      if (!log.IsDebugEnabled)
+        return;
+
+      log.Debug("MoD Request Submitted to Server: " + server);
+      log.Debug("MoDResponse: " + response.ToString());
+      foreach (var key in keys)
+      {
+        log.Debug("Key: " + key);
+      }
+    }
+  }
+}

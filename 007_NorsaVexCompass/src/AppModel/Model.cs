@@ -1,0 +1,79 @@
+using System.Collections;
+
+namespace NorsaVex.Compass.AppModel
+{
+    public class Model
+    {
+        /// <summary>
+        /// Both keys depend only on the current server name, so every caller for the same server
+        /// shares one cache entry.
+        /// </summary>
+        public static NorsaVex.Compass.DataModel.CacheKey GetTreeRootCacheKey()
+        {
+            return DataModel.TreeElement.CreateCacheKey(GlobalSettings.ServerName);
+        }
+
+        public static NorsaVex.Compass.DataModel.CacheKey GetTreeAllServerDBCacheKey()
+        {
+            return new NorsaVex.Compass.DataModel.CacheKey(typeof(ArrayList), GlobalSettings.ServerName);
+        }
+
+        public Model()
+        {
+        }
+    }
+
+    public class SelectedDatabases
+    {
+        public readonly ArrayList Databases;
+
+        static public NorsaVex.Compass.DataModel.CacheKey CacheKeyObj
+        {
+            get
+            {
+                return new NorsaVex.Compass.DataModel.CacheKey(typeof(SelectedDatabases));
+            }
+        }
+
+        public SelectedDatabases(ArrayList databases)
+        {
+            Databases = databases;
+        }
+
+        /// <summary>
+        /// Checks if a database is MM
+        /// </summary>
+        /// <param name="db"></param>
+        /// <returns>
+        /// False when database could not be found or is not a MM database
+        /// </returns>
+        static public bool IsVC6000Database(string db)
+        {
+            // The list of all server databases is read from the cache first; on a miss the tree
+            // root is loaded synchronously, which is expected to fill that list, and the cache is
+            // read once more.
+            ArrayList databases = DataModel.DataCache.Get(Model.GetTreeAllServerDBCacheKey()) as ArrayList;
+            if(databases == null)
+            {
+                NorsaVex.Compass.DataModel.TreeElementProvider.SyncUpdate(Model.GetTreeRootCacheKey());
+                databases = DataModel.DataCache.Get(Model.GetTreeAllServerDBCacheKey()) as ArrayList;
+            }
+            if (databases != null)
+            {
+                foreach (NorsaVex.Compass.DataModel.TreeElement te in databases)
+                {
+                    if (db == te.Id.Database)
+                    {
+                        // Only the XPCMM and XPVIM node lines count; a database that matches by
+                        // name but has another node line falls through and the search goes on.
+                        if (te.NodeFromServer.nodeLine == LogViewServer.NodeLine.XPCMM || te.NodeFromServer.nodeLine == LogViewServer.NodeLine.XPVIM)
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace NorsaVex.Compass.DataController.DataSetMeasurementTableAdapters
+{
+    using System.Data.SqlClient;
+}

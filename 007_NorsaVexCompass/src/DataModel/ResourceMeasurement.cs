@@ -1,0 +1,25 @@
+using System;
+
+namespace NorsaVex.Compass.DataModel
+{
+    public enum ResourceMeasurement
+    {
+        Alert,
+        Danger,
+        OK,
+        /// <summary>
+        /// Used to decide that a traffic light should be red even when the tt conditions are in the
+        /// alert position.
+        /// </summary>
+        Latching, // This is not directly used by the formulas but in deciding that a trafficlight should be red, even if the tt conditions are in the alert position
+        TO,
+        TM,
+        /// <summary>
+        /// Values after TM name device information rather than alarm levels.
+        /// </summary>
+        SerialNumber,
+        ApplicationId,
+        SetupVersion,
+        MachineState
+    }
+}

@@ -1,0 +1,10 @@
+using NorsaVex.Compass.CommonDataModel;
+using NorsaVex.Compass.Wizards;
+
+namespace NorsaVex.Compass.GridDataConverters
+{
+    /// <summary>
+    /// Returns whether the plot was removed from the channel.
+    /// </summary>
+    public delegate bool RemovePlot(NodeKey channel, NodeKey plot);
+}

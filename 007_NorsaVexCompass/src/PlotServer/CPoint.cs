@@ -1,0 +1,56 @@
+namespace NorsaVex.Compass.PlotServer {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.SoapTypeAttribute(Namespace="http://norsavex.com/plot")]
+    public class CPoint {
+        
+        private double pTimeField;
+        
+        private float pMinField;
+        
+        private float pMaxField;
+        
+        private float pLastField;
+        
+        public double pTime {
+            get {
+                return this.pTimeField;
+            }
+            set {
+                this.pTimeField = value;
+            }
+        }
+        
+        public float pMin {
+            get {
+                return this.pMinField;
+            }
+            set {
+                this.pMinField = value;
+            }
+        }
+        
+        public float pMax {
+            get {
+                return this.pMaxField;
+            }
+            set {
+                this.pMaxField = value;
+            }
+        }
+        
+        public float pLast {
+            get {
+                return this.pLastField;
+            }
+            set {
+                this.pLastField = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using NorsaVex.Common.Formula.Types;
+
+namespace NorsaVex.Common.Formula.SyntaxTree.Nodes.Operators
+{
+    /// <summary>
+    /// True when left is less than or equal to right. "2 &lt;= 2" gives true.
+    /// </summary>
+    internal class LowerThanOrEqual : BinaryNumericComparison
+    {
+        public LowerThanOrEqual(FormulaParser parser, Position position, SyntaxTreeNode left, SyntaxTreeNode right)
+            : base(parser, position, left, right)
+        {
+
+        }
+
+        protected override FormulaBoolean Calculate(FormulaNumeric operandLeft, FormulaNumeric operandRight)
+        {
+            return operandLeft <= operandRight;
+        }
+
+        protected override string GetOperator()
+        {
+            return "<=";
+        }
+    }
+}

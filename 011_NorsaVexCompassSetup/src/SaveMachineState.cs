@@ -1,0 +1,66 @@
+using NorsaVex.Compass.ServerCommunication;
+using NorsaVex.Compass.CommonDataModel;
+using NorsaVex.Compass.Setup.CompassSimulator;
+
+namespace NorsaVex.Compass.Setup
+{
+    /// <summary>
+    /// Saves a machine state, then saves its generic parameters, always through the local service
+    /// URL.
+    /// </summary>
+    public class SaveMachineState : Request
+    {
+        private SetupServer request;
+
+        private string key;
+        private CompassSimulator.ServerHeader dummy;
+        private MachineStateSetup ms;
+        private ServerFeedBack error;
+
+        public SaveMachineState(string server, string nodeKey, MachineStateSetup ms)
+            : base(server)
+        {
+            key = nodeKey;
+            this.ms = ms;
+            dummy = new WServerHeader(nodeKey).W;
+            request = new CompassSimulator.SetupServer();
+            request.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
+            request.Url = LocalSettings.GetSetupServiceUrl(request.Url);
+        }
+
+        public SaveMachineState(string server, CompassSimulator.ServerHeader header, string nodeKey, MachineStateSetup ms)
+            : base(server)
+        {
+            key = nodeKey;
+            this.ms = ms;
+            dummy = header;
+            request = new CompassSimulator.SetupServer();
+            request.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
+            request.Url = LocalSettings.GetSetupServiceUrl(request.Url);
+        }
+
+        protected override void DoRequest()
+        {
+            ServerFeedBack[] res = request.SaveMachineState(dummy, key, ms);
+            if (res != null && res.Length != 0)
+                error = res[0];
+            // Generic parameters are saved only when the first feedback has ErrorCode 0. The check
+            // dereferences error, so it relies on the first call returning at least one feedback
+            // entry.
+            if (error.ErrorCode == 0 && ms.GenericParameters != null)
+            {
+                res = request.SaveGenericParameters(dummy, ms.GenericParameters);
+                if (res != null && res.Length != 0)
+                    error = res[0];
+            }
+        }
+
+        public ServerFeedBack GetResults()
+        {
+            return error;
+        }
+
+    }
+
+
+}
