@@ -1,0 +1,17 @@
+namespace NorsaVex.Compass.OpcXmlClientLib
+{
+    /// <summary>
+    /// State of a group subscription, reported by Subscribtion.StateChanged.
+    /// </summary>
+    public enum SubscriptionState
+    {
+        Init,
+        Running,
+        Stopped,
+        ConnectionBroken,
+        Unsubscribed,
+        initial,
+        updated,
+        failed
+    }
+}
