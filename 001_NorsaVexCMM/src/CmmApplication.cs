@@ -1158,7 +1158,15 @@ namespace NorsaVex.CMM
             OSVERSIONINFOEX osVersionInfo = new OSVERSIONINFOEX();
 
             osVersionInfo.dwOSVersionInfoSize = Marshal.SizeOf(typeof(OSVERSIONINFOEX));
-            GetVersionEx(ref osVersionInfo);
+            try
+            {
+                GetVersionEx(ref osVersionInfo);
+            }
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+            {
+                // No kernel32 (Mono on Linux): no product type, so not a Windows server.
+                Logger.DebugFormat("GetVersionEx not available: {0}", e.Message);
+            }
 
             // Determine the Windows Server version
             byte productType = osVersionInfo.wProductType;

@@ -94,9 +94,9 @@ namespace NorsaVex.CMM.ControlPanel
           return "";
         }
 
-        if (applicationDataFileName[applicationDataFileName.Length-1] != '\\') 
+        if (applicationDataFileName[applicationDataFileName.Length-1] != Path.DirectorySeparatorChar) 
         {
-          applicationDataFileName += "\\";  // Ensure appending file name 
+          applicationDataFileName += Path.DirectorySeparatorChar;  // Ensure appending file name 
         }
 
         return Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), applicationDataFileName), PW_FILE);

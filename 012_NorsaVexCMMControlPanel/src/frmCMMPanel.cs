@@ -621,7 +621,7 @@ namespace NorsaVex.CMM.ControlPanel
     {
       try
       {
-        foreach(var filename in Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\B&K Vibro\CMM").Where(s => s.ToLower().EndsWith(".stats") || s.ToLower().EndsWith(".mstats")))
+        foreach(var filename in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "B&K Vibro", "CMM")).Where(s => s.ToLower().EndsWith(".stats") || s.ToLower().EndsWith(".mstats")))
         {
           try
           {
@@ -684,6 +684,8 @@ namespace NorsaVex.CMM.ControlPanel
 
       using(var ApplicationMutex = new System.Threading.Mutex(true, CMM_UNIQUE_IDENT, out first))
       {
+        // Mono's named mutexes are per process; a lock file decides there.
+        first = first && InstanceLock.TryAcquire(CMM_UNIQUE_IDENT);
 
         // The form is built in both branches; the second instance uses it only for the password
         // dialog and never runs it.
@@ -791,8 +793,8 @@ namespace NorsaVex.CMM.ControlPanel
           errMessage = KResManager.GetResFormatString("REG_VALUE_NOT_EXIST", REG_APPDATA_PATH);
           return string.Empty;
         }
-        if(relativePath[relativePath.Length - 1] != '\\')
-          relativePath += @"\";
+        if(relativePath[relativePath.Length - 1] != Path.DirectorySeparatorChar)
+          relativePath += Path.DirectorySeparatorChar;
 
         return Path.Combine(
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
@@ -1289,7 +1291,24 @@ namespace NorsaVex.CMM.ControlPanel
 
     private void SvcTimerTick(object sender, EventArgs e)
     {
+      PollMeasuringState();
       RefreshCmmServiceState();
+    }
+
+    /// <summary>
+    /// Asks the open control channel for the measuring state and hands it on like a broadcast, so
+    /// the panel follows the CMM also where the service's callbacks do not arrive (Mono).
+    /// </summary>
+    private void PollMeasuringState()
+    {
+      var client = svcCtrlServer;
+      if(client == null || !isControlServiceClientOpened)
+        return;
+      Task.Factory.StartNew(() => client.GetMeasuringState()).ContinueWith(task =>
+      {
+        if(task.Status == TaskStatus.RanToCompletion && task.Result != null)
+          HandleBroadcast(new EventStateData { MeasuringState = task.Result }, EventArgs.Empty);
+      });
     }
 
     private void miLoadConfig_Click(object sender, EventArgs e)
@@ -1398,7 +1417,7 @@ namespace NorsaVex.CMM.ControlPanel
     {
       // A faulted channel is aborted in InnerDuplexChannel_Faulted and so ends Closed, which this
       // check also catches.
-      if(((ICommunicationObject)this.svcCtrlServer).State == CommunicationState.Closed)
+      if(this.svcCtrlServer == null || ((ICommunicationObject)this.svcCtrlServer).State == CommunicationState.Closed)
       {
         svcCtrlServer = CreateControlServiceClient();
       }
@@ -1482,9 +1501,21 @@ namespace NorsaVex.CMM.ControlPanel
       var handler = new ControlCallbackHandler();
       handler.SetHandler(HandleBroadcast);
       var svcClient = new ControlServiceClient(new InstanceContext(handler), "Tcp");
-      svcClient.InnerDuplexChannel.Faulted += this.InnerDuplexChannel_Faulted;
-      svcClient.InnerDuplexChannel.Closed += this.InnerDuplexChannelOnClosed;
-      svcClient.InnerDuplexChannel.Opened += this.ControlServiceClientOpened;
+      try
+      {
+        svcClient.InnerDuplexChannel.Faulted += this.InnerDuplexChannel_Faulted;
+        svcClient.InnerDuplexChannel.Closed += this.InnerDuplexChannelOnClosed;
+        svcClient.InnerDuplexChannel.Opened += this.ControlServiceClientOpened;
+        // Mono opens a duplex channel while creating it, before Opened can be hooked.
+        if(svcClient.State == CommunicationState.Opened)
+          ControlServiceClientOpened(svcClient, EventArgs.Empty);
+      }
+      catch(Exception ex) when(ex is CommunicationException || ex is System.Net.Sockets.SocketException)
+      {
+        // Mono only: no CMM to connect to yet; ConnectToCmm creates the client anew.
+        Log.Debug("Control service not reachable: " + ex.Message);
+        return null;
+      }
       return svcClient;
     }
 

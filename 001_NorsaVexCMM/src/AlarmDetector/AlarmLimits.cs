@@ -86,6 +86,19 @@ namespace NorsaVex.CMM.AlarmDetector
             return retVal;
         }
 
+        /// <summary>
+        /// Adds the levels value exceeds to alarm (levels already in alarm stay) and tells
+        /// whether value exceeds any limit.
+        /// </summary>
+        public bool LimitCheck(double value, ref KAlarmValue alarm)
+        {
+            if (alarm == null)
+                return false;
+            EAlarmLevel level = CheckScalarLimits(value);
+            alarm.AlarmLevel = alarm.AlarmLevel.Insert(level);
+            return level != EAlarmLevel.None;
+        }
+
         public EAlarmLevel CheckArrayLimits(double[][] matrix)
         {
             EAlarmLevel retVal = EAlarmLevel.None;

@@ -2,7 +2,6 @@ using System.Xml.Serialization;
 
 using NorsaVex.CMM.Common;
 using NorsaVex.CMM.Values;
-using NorsaVex.CMM.Threading;
 
 namespace NorsaVex.CMM.AlarmDetector
 {

@@ -5,14 +5,12 @@ using System.Xml.Serialization;
 using NorsaVex.CMM.Common;
 using NorsaVex.CMM.Values;
 using NorsaVex.CMM.Monitoring;
-using NorsaVex.CMM.Threading;
 
 namespace NorsaVex.CMM.AlarmDetector
 {
   [XmlInclude(typeof(KArrayAlarmDetector))]
   public class KArrayAlarmDetector : KAlarmDetectorBlock
   {
-    [XmlArrayItem("AlarmLimit")]
     public KAlarmLimits AlarmLimits;
 
     public KArrayAlarmDetector()

@@ -5,14 +5,12 @@ using System.Xml.Serialization;
 using NorsaVex.CMM.Common;
 using NorsaVex.CMM.Values;
 using NorsaVex.CMM.Monitoring;
-using NorsaVex.CMM.Threading;
 
 namespace NorsaVex.CMM.AlarmDetector
 {
   [XmlInclude(typeof(KProfileAlarmDetector))]
   public class KProfileAlarmDetector : KAlarmDetectorBlock
   { 
-    [XmlArrayItem("AlarmLimit")]
     public KAlarmLimits AlarmLimits;
 
     [XmlAttribute("LowerRange")]

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using NorsaVex.CMM.Common;
 using NorsaVex.CMM.Values;
 using NorsaVex.CMM.Monitoring;
-using NorsaVex.CMM.Threading;
 
 namespace NorsaVex.CMM.AlarmDetector
 {

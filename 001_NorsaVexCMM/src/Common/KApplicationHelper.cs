@@ -661,7 +661,7 @@ namespace NorsaVex.CMM.Common
     /// Base class for all functional parts of the measurement process.
     /// </summary>
     [XmlRoot("CmmBaseBlock", Namespace = "", IsNullable = false)]
-    public class CmmBaseBlock : IControllable
+    public class CmmBaseBlock : IControllable, ILoggable
     {
         /// <summary>
         /// Gets or sets the <see cref="KMachineMonitor"/> for this CmmBaseBlock.

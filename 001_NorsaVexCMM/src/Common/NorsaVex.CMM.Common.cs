@@ -260,6 +260,23 @@ namespace NorsaVex.CMM.Common {
         [System.Xml.Serialization.XmlEnumAttribute("cm")]
         [BackendEnum(NorsaVex.CMM.cvmWebService.MeasKindEnum.CMKCM)]
         cm,
+        
+        /// <summary>
+        /// The kinds of test signal a GeneratorBlock replays; they have no backend kind.
+        /// </summary>
+        ScalarValue,
+        
+        TrigValue,
+        
+        AutoTrigValue,
+        
+        ArrayValue,
+        
+        VibrationValue,
+        
+        VibrationMultiValue,
+        
+        ProcessValue,
     }
     
     /// <summary>
@@ -434,6 +451,8 @@ namespace NorsaVex.CMM.Common {
         Speed,
         Amplitude,
         MoD,
+        Cmm,
+        MachineState,
     }
 
 }

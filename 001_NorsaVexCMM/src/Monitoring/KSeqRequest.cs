@@ -2,10 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using System.Xml.Serialization;
-using NorsaVex.CMM.Annotations;
 using NorsaVex.CMM.Common;
 using NorsaVex.CMM.Input.CmmInputBlock;
-using NorsaVex.CMM.Machine;
 using NorsaVex.CMM.Values;
 using Timer = System.Timers.Timer;
 

@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.Xml.Serialization;
-using NorsaVex.CMM.Annotations;
 using NorsaVex.CMM.Common;
 using NorsaVex.CMM.Input.CmmInputBlock;
-using NorsaVex.CMM.Machine;
 
 namespace NorsaVex.CMM.Monitoring
 {

@@ -18,6 +18,9 @@ namespace NorsaVex.CMM.Monitoring
     {
         public KMachineApplication MachineApplication;
 
+        [XmlIgnore]
+        public KMachineStateApplication MachineStateApplication;
+
         [XmlArrayItem("Request")]
         public KSeqRequestList Requests;
 

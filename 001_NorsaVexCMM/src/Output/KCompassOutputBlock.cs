@@ -12,6 +12,7 @@ using NorsaVex.CMM.Values;
 using log4net;
 using System.Timers;
 using NorsaVex.CMM.cvmWebService;
+using Vs = NorsaVex.CMM.cvmWebService.SetupVariable;
 using System.Globalization;
 using System.Diagnostics;
 using CmmPerfmon;
@@ -445,7 +446,7 @@ namespace NorsaVex.CMM.Output
 
                             if (CmmApplication.Instance.MoDNodeKeyTable.Configured)
                             {
-                                foreach (CmmInputBlock.NodeKeyItem nkItem in CmmApplication.Instance.MoDNodeKeyTable.NodeKeyItem)
+                                foreach (Input.CmmInputBlock.NodeKeyItem nkItem in CmmApplication.Instance.MoDNodeKeyTable.NodeKeyItem)
                                 {
                                     int iblkid = nkItem.ItemID;
                                     // Only input block IDs above zero are triggered.
@@ -857,7 +858,7 @@ namespace NorsaVex.CMM.Output
             {
                 foreach (ValueItem value in (ArrayList)list)
                 {
-                    CmmInputBlock.BaseInputBlock bib = CmmApplication.Instance.SystemInputs.InputBlockByID(value.Value.SystemInputBlockID);
+                    Input.CmmInputBlock.BaseInputBlock bib = CmmApplication.Instance.SystemInputs.InputBlockByID(value.Value.SystemInputBlockID);
                     if (bib != null)
                     {
                         KMeasurementValue wMeasurement = value.Value;
@@ -1781,8 +1782,8 @@ namespace NorsaVex.CMM.Output
                         break;
                     case errEnum.CECALLOK:
                         break;
-                    case errEnum.CECNOLICENSE:
-                    case errEnum.CECPRODUCTLICENSE:
+                    case errEnum.CECLiCENSEMISSING:
+                    case errEnum.CECLiCENSEINSUFFICIENT:
                         Logger.FatalFormat("The CMM can't start. No 3160 License available.", "SetupInfo");
                         break;
                     default:
@@ -1803,7 +1804,7 @@ namespace NorsaVex.CMM.Output
             }
 
             // No setup entries, or an empty first node, means the setup version can't be judged.
-            if (vs == null || vs.Length == 0 || vs[0].snt == SetupNodeType.SNTEmpty)
+            if (vs == null || vs.Length == 0 || vs[0].snt == SetupNodeType.SNTIllegal)
             {
                 Logger.Debug("The cmm web-service gave an unexpected result when querying the setup version. Setup version cannot be evaluated.");
 

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using NorsaVex.CMM;
 using System.Security.AccessControl;
 using NorsaVex.CMM.Values;
-using NorsaVex.CMM.DataTypes;
 using NorsaVex.CMM.Common;
 
 namespace NorsaVex.CMM.Output

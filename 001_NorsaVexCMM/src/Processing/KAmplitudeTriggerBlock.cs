@@ -150,16 +150,15 @@ namespace NorsaVex.CMM.Processing
 
                 if (CalcEvent(NewVal))
                 {
-                    // Only blocks whose ID is listed are started, and only ArrayInputBlock
+                    // Only blocks whose ID is listed are started, and only SampleInputBlock
                     // instances can be requested.
                     for (int i = 0; i < CmmApplication.Instance.SystemInputs.Count; i++)
                     {
                         if (bids.Contains(CmmApplication.Instance.SystemInputs[i].ID))
                         {
-                            if (CmmApplication.Instance.SystemInputs[i] is Input.CmmInputBlock.ArrayInputBlock)
+                            if (CmmApplication.Instance.SystemInputs[i] is Input.CmmInputBlock.SampleInputBlock)
                             {
-                                ((Input.CmmInputBlock.ArrayInputBlock)CmmApplication.Instance.SystemInputs[i]).StreamRunning = true;
-                                ((Input.CmmInputBlock.ArrayInputBlock)CmmApplication.Instance.SystemInputs[i]).StartRequest();
+                                ((Input.CmmInputBlock.SampleInputBlock)CmmApplication.Instance.SystemInputs[i]).StartRequest(TriggerSource.Amplitude);
                                 Logger.InfoFormat("Request Block {0}, time: {1}:{2}", CmmApplication.Instance.SystemInputs[i].ID, DateTime.Now, DateTime.Now.Millisecond);
                             }
                             else
@@ -248,10 +247,9 @@ namespace NorsaVex.CMM.Processing
                 {
                     if (bids.Contains(CmmApplication.Instance.SystemInputs[i].ID))
                     {
-                        if (CmmApplication.Instance.SystemInputs[i] is Input.CmmInputBlock.ArrayInputBlock)
+                        if (CmmApplication.Instance.SystemInputs[i] is Input.CmmInputBlock.SampleInputBlock)
                         {
-                            ((Input.CmmInputBlock.ArrayInputBlock)CmmApplication.Instance.SystemInputs[i]).StreamRunning = true;
-                            ((Input.CmmInputBlock.ArrayInputBlock)CmmApplication.Instance.SystemInputs[i]).StartRequest();
+                            ((Input.CmmInputBlock.SampleInputBlock)CmmApplication.Instance.SystemInputs[i]).StartRequest(TriggerSource.Amplitude);
                             Logger.InfoFormat("Request Block {0}, time: {1}:{2}", CmmApplication.Instance.SystemInputs[i].ID, DateTime.Now, DateTime.Now.Millisecond);
                         }
                         else

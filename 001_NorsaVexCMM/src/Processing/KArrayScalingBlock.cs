@@ -4,6 +4,7 @@ using NorsaVex.CMM.AlarmDetector;
 using NorsaVex.CMM.Common;
 using NorsaVex.CMM.Monitoring;
 using NorsaVex.CMM.Values;
+using NorsaVex.CMM.SamDataTypes.Types;
 
 namespace NorsaVex.CMM.Processing
 {
@@ -23,7 +24,6 @@ namespace NorsaVex.CMM.Processing
         [XmlElement]
         public EDimensions Dimension;
 
-        [XmlArrayItem("AlarmLimit")]
         public KAlarmLimits AlarmLimits;
 
         public KArrayScalingBlock()

@@ -150,6 +150,11 @@ namespace NorsaVex.CMM.Values
         [BackendEnum(SystemAlarmEnum.CSASampleProcessorSMMTransmitError)]
         SampleProcessorSMMTransmitError = 57,
         /// <summary>
+        /// Boundary, not a code: codes at or above it are interface (system) alarms of the CMM
+        /// itself.
+        /// </summary>
+        ECInterface = 0x0800,
+        /// <summary>
         /// Module-level codes start at 0x1000 (4096), leaving the gap after 57 free for further
         /// source codes without renumbering these.
         /// </summary>

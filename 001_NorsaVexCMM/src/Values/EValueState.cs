@@ -10,6 +10,10 @@ namespace NorsaVex.CMM.Values
 		/// Undefined.
 		/// </summary>
 		Undefined = 0,
+		/// <summary>
+		/// A value register that was never filled holds an undefined value.
+		/// </summary>
+		Void = Undefined,
 		Deactivated = 1,
 		Valid = 2,
 		Invalid = 3

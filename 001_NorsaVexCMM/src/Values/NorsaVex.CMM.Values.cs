@@ -49,6 +49,10 @@ namespace NorsaVex.CMM.Values {
         Set = 1,
         [BackendEnum(cvmWebService.AlarmSetEnum.CASCLEAR)]
         [EnumText("-")]
-        Clear = 2
+        Clear = 2,
+        /// <summary>
+        /// Not sent: marks a limit found inactive (see KAlarmLimit.Active).
+        /// </summary>
+        Cleared = 3
     };
 }

@@ -858,6 +858,18 @@ namespace NorsaVex.CMM.cvmWebService {
                 this.valueField = value;
             }
         }
+        
+        /// <summary>Name the CMM code uses for Value; not on the wire.</summary>
+        [System.Xml.Serialization.SoapIgnoreAttribute()]
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public float val {
+            get {
+                return this.Value;
+            }
+            set {
+                this.Value = value;
+            }
+        }
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.6.1064.2")]
@@ -943,6 +955,18 @@ namespace NorsaVex.CMM.cvmWebService {
             }
         }
         
+        /// <summary>Name the CMM code uses for Index; not on the wire.</summary>
+        [System.Xml.Serialization.SoapIgnoreAttribute()]
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public int inx {
+            get {
+                return this.Index;
+            }
+            set {
+                this.Index = value;
+            }
+        }
+        
         [System.Xml.Serialization.SoapElementAttribute("err")]
         public errEnum Error {
             get {
@@ -950,6 +974,18 @@ namespace NorsaVex.CMM.cvmWebService {
             }
             set {
                 this.errorField = value;
+            }
+        }
+        
+        /// <summary>Name the CMM code uses for Error; not on the wire.</summary>
+        [System.Xml.Serialization.SoapIgnoreAttribute()]
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public errEnum err {
+            get {
+                return this.Error;
+            }
+            set {
+                this.Error = value;
             }
         }
     }
@@ -974,6 +1010,18 @@ namespace NorsaVex.CMM.cvmWebService {
             }
             set {
                 this.nodeTypeField = value;
+            }
+        }
+        
+        /// <summary>Name the CMM code uses for NodeType; not on the wire.</summary>
+        [System.Xml.Serialization.SoapIgnoreAttribute()]
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public SetupNodeType snt {
+            get {
+                return this.NodeType;
+            }
+            set {
+                this.NodeType = value;
             }
         }
         

@@ -3,11 +3,9 @@ using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 using System.ComponentModel.Design.Serialization;
 
-using Msg = NorsaVex.Compass.ClassicViewServer.MessageFormat;
 
-using NorsaVex.Compass.CommonDataModel;
 
-namespace NorsaVex.Compass.ClassicViewServer {
+namespace NorsaVex.Compass.WebServiceDef.ClassicViewServer {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.34209")]
     public delegate void GetViewCompletedEventHandler(object sender, GetViewCompletedEventArgs e);
 

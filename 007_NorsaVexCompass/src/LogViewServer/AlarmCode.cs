@@ -1,4 +1,4 @@
-namespace NorsaVex.Compass.LogViewServer {
+namespace NorsaVex.Compass.WebServiceDef.LogViewService {
     using System.Xml.Serialization;
     
     
@@ -1057,5 +1057,11 @@ namespace NorsaVex.Compass.LogViewServer {
         XPNOOFALARMCODES,
 
         AllAlarmCode,
+        
+        /// <remarks/>
+        NUMBER_OF_LOGVIEW_ALARMS,
+        
+        /// <remarks/>
+        all,
     }
 }

@@ -1,4 +1,4 @@
-namespace NorsaVex.Compass.LogViewServer {
+namespace NorsaVex.Compass.WebServiceDef.LogViewService {
     using System.Xml.Serialization;
 
 

@@ -1,4 +1,4 @@
-namespace NorsaVex.Compass.LogViewServer {
+namespace NorsaVex.Compass.WebServiceDef.LogViewService {
     using System.Diagnostics;
     using System.Xml.Serialization;
     using System;

@@ -7,7 +7,7 @@
 // </auto-generated>
 #pragma warning disable 1591
 
-namespace NorsaVex.Compass.LogViewServer {
+namespace NorsaVex.Compass.WebServiceDef.LogViewService {
     using System;
     using System.Web.Services;
     using System.Web.Services.Protocols;
@@ -26,6 +26,15 @@ namespace NorsaVex.Compass.LogViewServer {
         XPACACKN,
         
         AllAcknowledge,
+        
+        /// <remarks/>
+        ACKNOWLEDGE_ALL,
+        
+        /// <remarks/>
+        Blank,
+        
+        /// <remarks/>
+        all,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.34209")]
@@ -41,6 +50,15 @@ namespace NorsaVex.Compass.LogViewServer {
         InactiveAlarm,
         
         AllActiveAlarm,
+        
+        /// <remarks/>
+        ACTIVE_ALARM_ALL,
+        
+        /// <remarks/>
+        Blank,
+        
+        /// <remarks/>
+        all,
     }
 }
 

@@ -1,4 +1,4 @@
-namespace NorsaVex.Compass.LogViewServer {
+namespace NorsaVex.Compass.WebServiceDef.LogViewService {
     using System.Web.Services;
     using System;
     using System.Xml.Serialization;
@@ -68,6 +68,33 @@ namespace NorsaVex.Compass.LogViewServer {
         Measurement,
         
         DoNotExist,
+        
+        /// <remarks/>
+        Application,
+        
+        /// <remarks/>
+        MEASUREMENT_TYPE,
+        
+        /// <remarks/>
+        NodeKeyContainer,
+        
+        /// <remarks/>
+        PLANT_TREE,
+        
+        /// <remarks/>
+        RESOURCE_CHANNEL_TYPE,
+        
+        /// <remarks/>
+        RESOURCE_TYPE,
+        
+        /// <remarks/>
+        SERVER_TYPE,
+        
+        /// <remarks/>
+        Singelnode,
+        
+        /// <remarks/>
+        instrument,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -87,6 +114,30 @@ namespace NorsaVex.Compass.LogViewServer {
         [System.Xml.Serialization.SoapEnumAttribute("XP-NO-OF-MON-EXTS")]
         XPNOOFMONEXTS,
         AllMonExt,
+        
+        /// <remarks/>
+        Calculated,
+        
+        /// <remarks/>
+        M,
+        
+        /// <remarks/>
+        Natural,
+        
+        /// <remarks/>
+        Order,
+        
+        /// <remarks/>
+        ShowMonitoring,
+        
+        /// <remarks/>
+        Unknown,
+        
+        /// <remarks/>
+        meFormX1100,
+        
+        /// <remarks/>
+        mux,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -112,6 +163,90 @@ namespace NorsaVex.Compass.LogViewServer {
         [System.Xml.Serialization.SoapEnumAttribute("XP-VIM")]
         XPVIM,
         AllNodeLine,
+        
+        /// <remarks/>
+        BKINTELLIetc,
+        
+        /// <remarks/>
+        BK_MKII,
+        
+        /// <remarks/>
+        COMPUTED,
+        
+        /// <remarks/>
+        DIGITAL_BKINTELLI,
+        
+        /// <remarks/>
+        DMS,
+        
+        /// <remarks/>
+        DemodPoint,
+        
+        /// <remarks/>
+        M0,
+        
+        /// <remarks/>
+        MD6000,
+        
+        /// <remarks/>
+        MEASUREDDATA,
+        
+        /// <remarks/>
+        MEASUREDROUTING,
+        
+        /// <remarks/>
+        NONE,
+        
+        /// <remarks/>
+        None,
+        
+        /// <remarks/>
+        OFFLINE,
+        
+        /// <remarks/>
+        ONLINE,
+        
+        /// <remarks/>
+        P_WAVE,
+        
+        /// <remarks/>
+        Root,
+        
+        /// <remarks/>
+        SPE,
+        
+        /// <remarks/>
+        ScalarMeasPoint,
+        
+        /// <remarks/>
+        Special,
+        
+        /// <remarks/>
+        SpectrumMeasPoint,
+        
+        /// <remarks/>
+        SportMeasPoint,
+        
+        /// <remarks/>
+        TraceAnalysis,
+        
+        /// <remarks/>
+        Unknown,
+        
+        /// <remarks/>
+        VC6000,
+        
+        /// <remarks/>
+        line4,
+        
+        /// <remarks/>
+        line6000,
+        
+        /// <remarks/>
+        lineNGS,
+        
+        /// <remarks/>
+        nlMM,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -188,6 +323,9 @@ namespace NorsaVex.Compass.LogViewServer {
         [System.Xml.Serialization.SoapEnumAttribute("XP-NO-OF-MACHINE-STATES")]
         XPNOOFMACHINESTATES,
         AllMachineState,
+        
+        /// <remarks/>
+        Unknown,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -284,6 +422,48 @@ namespace NorsaVex.Compass.LogViewServer {
         
         [System.Xml.Serialization.SoapEnumAttribute("NO-TRANSDUCER-DEFINED")]
         NOTRANSDUCERDEFINED,
+        
+        /// <remarks/>
+        AE_PHISICAL,
+        
+        /// <remarks/>
+        ALERTRELAY,
+        
+        /// <remarks/>
+        CUSTOM,
+        
+        /// <remarks/>
+        DANGERRELAY,
+        
+        /// <remarks/>
+        DE_QP,
+        
+        /// <remarks/>
+        ENTITYRELAY,
+        
+        /// <remarks/>
+        INTERNALEC,
+        
+        /// <remarks/>
+        INTERNALEXT1,
+        
+        /// <remarks/>
+        INTERNALEXT2,
+        
+        /// <remarks/>
+        KEYPHASOR_V,
+        
+        /// <remarks/>
+        MACHINERYDRIVESTARTTIME,
+        
+        /// <remarks/>
+        PROCESS1,
+        
+        /// <remarks/>
+        RATIO,
+        
+        /// <remarks/>
+        RELAY,
     }
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -300,6 +480,18 @@ namespace NorsaVex.Compass.LogViewServer {
         [System.Xml.Serialization.SoapEnumAttribute("XP-Blink")]
         XPBlink,
         AllNodeAlarmState,
+        
+        /// <remarks/>
+        alarm,
+        
+        /// <remarks/>
+        none,
+        
+        /// <remarks/>
+        off,
+        
+        /// <remarks/>
+        on,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -313,6 +505,21 @@ namespace NorsaVex.Compass.LogViewServer {
         
         BlueAlarm,
         AllAlarmKind,
+        
+        /// <remarks/>
+        ALARM_KIND_ALL,
+        
+        /// <remarks/>
+        Measurement,
+        
+        /// <remarks/>
+        System,
+        
+        /// <remarks/>
+        WholeAlarm,
+        
+        /// <remarks/>
+        all,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -527,6 +734,309 @@ namespace NorsaVex.Compass.LogViewServer {
         
         [System.Xml.Serialization.SoapEnumAttribute("XP-NO-OF-MEAS-ENUM")]
         XPNOOFMEASENUM,
+        
+        /// <remarks/>
+        ALARMSTATUS,
+        
+        /// <remarks/>
+        ALERTDELTAPHASE,
+        
+        /// <remarks/>
+        ALERTMINUS,
+        
+        /// <remarks/>
+        ALERTPLUS,
+        
+        /// <remarks/>
+        ALERTSTART,
+        
+        /// <remarks/>
+        ALERTTIMERMAX,
+        
+        /// <remarks/>
+        AMPLALERTMODE,
+        
+        /// <remarks/>
+        Amplitude,
+        
+        /// <remarks/>
+        Angle1XMAIN,
+        
+        /// <remarks/>
+        BAND,
+        
+        /// <remarks/>
+        BASEPHASE,
+        
+        /// <remarks/>
+        BINARY,
+        
+        /// <remarks/>
+        BINENABLED,
+        
+        /// <remarks/>
+        BINSTATUS,
+        
+        /// <remarks/>
+        Cd,
+        
+        /// <remarks/>
+        CompareAngleOfSpeed1XMAIN,
+        
+        /// <remarks/>
+        DANGERMINUS,
+        
+        /// <remarks/>
+        DANGERPLUS,
+        
+        /// <remarks/>
+        DANGERSTART,
+        
+        /// <remarks/>
+        DANGERTIMERMAX,
+        
+        /// <remarks/>
+        DUT,
+        
+        /// <remarks/>
+        DemodulatedPhase,
+        
+        /// <remarks/>
+        DeviationFilterOrder1,
+        
+        /// <remarks/>
+        DeviationFilterOrder2,
+        
+        /// <remarks/>
+        DvPhaseFilterOrder1,
+        
+        /// <remarks/>
+        DvPhaseFilterOrder2,
+        
+        /// <remarks/>
+        Envelope,
+        
+        /// <remarks/>
+        FALSE,
+        
+        /// <remarks/>
+        Fas,
+        
+        /// <remarks/>
+        FilteredOrbit,
+        
+        /// <remarks/>
+        FirstOrderAmplitude,
+        
+        /// <remarks/>
+        FirstOrderPhase,
+        
+        /// <remarks/>
+        GENERIC,
+        
+        /// <remarks/>
+        KOMPLEXC,
+        
+        /// <remarks/>
+        LOGGING,
+        
+        /// <remarks/>
+        LastProcessInfo,
+        
+        /// <remarks/>
+        OVERALLPHASEALERT,
+        
+        /// <remarks/>
+        OneCTCurrent,
+        
+        /// <remarks/>
+        OrbitX1MA,
+        
+        /// <remarks/>
+        OverallValues,
+        
+        /// <remarks/>
+        P,
+        
+        /// <remarks/>
+        PEAKTOPEAK,
+        
+        /// <remarks/>
+        PHASEACCYSIDEA,
+        
+        /// <remarks/>
+        PHASEACCYSIDEB,
+        
+        /// <remarks/>
+        PHASEAXIALIE,
+        
+        /// <remarks/>
+        PHASEAXIALSIDEA,
+        
+        /// <remarks/>
+        PHASEAXIALSIDEB,
+        
+        /// <remarks/>
+        PHASERADIALSIDEA,
+        
+        /// <remarks/>
+        PHASERADIALSIDEB,
+        
+        /// <remarks/>
+        PHASEVELYSIDEA,
+        
+        /// <remarks/>
+        PHASEVELYSIDEB,
+        
+        /// <remarks/>
+        POSITION,
+        
+        /// <remarks/>
+        POTENTIALNI,
+        
+        /// <remarks/>
+        RATIONORMALIZED,
+        
+        /// <remarks/>
+        RELAYPOSITION,
+        
+        /// <remarks/>
+        RMS,
+        
+        /// <remarks/>
+        ROTATIONALSPEED,
+        
+        /// <remarks/>
+        ROUGH_FREQUENCY_DOMAIN_SPECTRUM,
+        
+        /// <remarks/>
+        Ra,
+        
+        /// <remarks/>
+        Ru,
+        
+        /// <remarks/>
+        SGL4,
+        
+        /// <remarks/>
+        SGL8,
+        
+        /// <remarks/>
+        SIMSQSTATUS,
+        
+        /// <remarks/>
+        SIMSSTATUS,
+        
+        /// <remarks/>
+        STATISTIC,
+        
+        /// <remarks/>
+        SecondOrderAmplitude,
+        
+        /// <remarks/>
+        SecondOrderPhase,
+        
+        /// <remarks/>
+        SortOrbitML,
+        
+        /// <remarks/>
+        Spectrum,
+        
+        /// <remarks/>
+        SpeedDER_SELECT1XMAIN,
+        
+        /// <remarks/>
+        TACHO_RAW_DAQ,
+        
+        /// <remarks/>
+        TESTDANGER,
+        
+        /// <remarks/>
+        TESTRELAY,
+        
+        /// <remarks/>
+        TESTWARNING,
+        
+        /// <remarks/>
+        Temp,
+        
+        /// <remarks/>
+        WVF,
+        
+        /// <remarks/>
+        X,
+        
+        /// <remarks/>
+        XDisplacement1XMAIN,
+        
+        /// <remarks/>
+        Xc,
+        
+        /// <remarks/>
+        Y,
+        
+        /// <remarks/>
+        Yc,
+        
+        /// <remarks/>
+        awek,
+        
+        /// <remarks/>
+        from6000,
+        
+        /// <remarks/>
+        measHydroEccentricity,
+        
+        /// <remarks/>
+        measHydroRotor,
+        
+        /// <remarks/>
+        measPeak2Peak,
+        
+        /// <remarks/>
+        measTorsional,
+        
+        /// <remarks/>
+        measTransAE,
+        
+        /// <remarks/>
+        measTransCrest,
+        
+        /// <remarks/>
+        measTransValues,
+        
+        /// <remarks/>
+        measTransVelocity,
+        
+        /// <remarks/>
+        measTrend,
+        
+        /// <remarks/>
+        measUnknown,
+        
+        /// <remarks/>
+        measXYCompare,
+        
+        /// <remarks/>
+        mnPeakValues,
+        
+        /// <remarks/>
+        mnResource,
+        
+        /// <remarks/>
+        mnUnbalValues,
+        
+        /// <remarks/>
+        mug,
+        
+        /// <remarks/>
+        skf12,
+        
+        /// <remarks/>
+        skf6,
+        
+        /// <remarks/>
+        ContinuousFFT,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -581,6 +1091,69 @@ namespace NorsaVex.Compass.LogViewServer {
         
         [System.Xml.Serialization.SoapEnumAttribute("NO-DETECTOR-DEFINED")]
         NODETECTORDEFINED,
+        
+        /// <remarks/>
+        AC,
+        
+        /// <remarks/>
+        Absolute,
+        
+        /// <remarks/>
+        CREST,
+        
+        /// <remarks/>
+        CW,
+        
+        /// <remarks/>
+        DC,
+        
+        /// <remarks/>
+        KOMPLEX,
+        
+        /// <remarks/>
+        MAXXY,
+        
+        /// <remarks/>
+        MAXXY1,
+        
+        /// <remarks/>
+        MAXXYPP,
+        
+        /// <remarks/>
+        MAX_X_Y_PP,
+        
+        /// <remarks/>
+        MAX_X_Y_Pk,
+        
+        /// <remarks/>
+        MAX_X_Y_RMS,
+        
+        /// <remarks/>
+        None,
+        
+        /// <remarks/>
+        PEAK,
+        
+        /// <remarks/>
+        Peak,
+        
+        /// <remarks/>
+        PeakPeak,
+        
+        /// <remarks/>
+        RMS,
+        
+        /// <remarks/>
+        SQUARE,
+        
+        /// <remarks/>
+        SQUAREDSECONDORDER,
+        
+        /// <remarks/>
+        Smax_1040,
+        
+        /// <remarks/>
+        True,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -602,6 +1175,18 @@ namespace NorsaVex.Compass.LogViewServer {
         
         [System.Xml.Serialization.SoapEnumAttribute("NO-INTEGRATION-DEFINED")]
         NOINTEGRATIONDEFINED,
+        
+        /// <remarks/>
+        DOUBLE_INTEGRATION,
+        
+        /// <remarks/>
+        INTEGRATION_DEFAULT,
+        
+        /// <remarks/>
+        SINGLE_INTEGRATION,
+        
+        /// <remarks/>
+        TRIPPLE_INTEGRATION,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -620,6 +1205,9 @@ namespace NorsaVex.Compass.LogViewServer {
         
         [System.Xml.Serialization.SoapEnumAttribute("NO-AMPLITUDESCALE-DEFINED")]
         NOAMPLITUDESCALEDEFINED,
+        
+        /// <remarks/>
+        LOGARITHMIC,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -638,5 +1226,8 @@ namespace NorsaVex.Compass.LogViewServer {
         
         [System.Xml.Serialization.SoapEnumAttribute("NO-WEIGHTING-DEFINED")]
         NOWEIGHTINGDEFINED,
+        
+        /// <remarks/>
+        CWeighting,
     }
 }

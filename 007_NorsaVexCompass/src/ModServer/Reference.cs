@@ -1,4 +1,4 @@
-namespace NorsaVex.Compass.ModServer {
+namespace NorsaVex.Compass.WebServiceDef.UserService {
 
     /// <remarks/>
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]

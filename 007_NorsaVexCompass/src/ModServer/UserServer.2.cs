@@ -1,4 +1,4 @@
-namespace NorsaVex.Compass.ModServer {
+namespace NorsaVex.Compass.WebServiceDef.UserService {
     using System.Web.Services;
     using System;
     using System.Xml.Serialization;
@@ -77,6 +77,9 @@ namespace NorsaVex.Compass.ModServer {
         Unicode,
         
         Char,
+        
+        /// <remarks/>
+        missing,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -95,5 +98,17 @@ namespace NorsaVex.Compass.ModServer {
         MoDUnknownProblem,
         
         MoDDatabaseError,
+        
+        Ok,
+        
+        SqlError,
+        
+        CmmError,
+        
+        IllegalArguments,
+        
+        InternalError,
+        
+        StatusNotAvailable,
     }
 }

@@ -1,4 +1,4 @@
-namespace NorsaVex.Compass.ModServer {
+namespace NorsaVex.Compass.WebServiceDef.UserService {
     using System.Diagnostics;
     using System.Web.Services;
     using System.ComponentModel;

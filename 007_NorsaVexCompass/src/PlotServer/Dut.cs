@@ -1,4 +1,4 @@
-namespace NorsaVex.Compass.PlotServer {
+namespace NorsaVex.Compass.WebServiceDef.PlotServer {
     using System.Xml.Serialization;
     
     

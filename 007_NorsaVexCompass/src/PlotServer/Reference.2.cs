@@ -1,4 +1,4 @@
-namespace NorsaVex.Compass.PlotServer {
+namespace NorsaVex.Compass.WebServiceDef.PlotServer {
     
     /// <remarks/>
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -13,6 +13,9 @@ namespace NorsaVex.Compass.PlotServer {
         /// <remarks/>
         [global::System.Xml.Serialization.SoapEnumAttribute("soap-fromEnd")]
         soapfromEnd,
+        
+        /// <remarks/>
+        neg,
     }
     
     /// <remarks/>
@@ -40,6 +43,15 @@ namespace NorsaVex.Compass.PlotServer {
         /// <remarks/>
         [global::System.Xml.Serialization.SoapEnumAttribute("NO-OF-DIG-STATES")]
         NOOFDIGSTATES,
+        
+        /// <remarks/>
+        Active,
+        
+        /// <remarks/>
+        Delayed,
+        
+        /// <remarks/>
+        Passive,
     }
     
     /// <remarks/>
@@ -188,6 +200,9 @@ namespace NorsaVex.Compass.PlotServer {
         
         /// <remarks/>
         AllResolutions,
+        
+        /// <remarks/>
+        average,
     }
     
     /// <remarks/>
@@ -227,6 +242,12 @@ namespace NorsaVex.Compass.PlotServer {
         /// <remarks/>
         [global::System.Xml.Serialization.SoapEnumAttribute("XP-NO-OF-ANALYZER-TRIGGERS")]
         XPNOOFANALYZERTRIGGERS,
+        
+        /// <remarks/>
+        Free,
+        
+        /// <remarks/>
+        TachoPulse,
     }
     
     /// <remarks/>
@@ -282,5 +303,35 @@ namespace NorsaVex.Compass.PlotServer {
         /// <remarks/>
         [global::System.Xml.Serialization.SoapEnumAttribute("SOAP-NO-OF-EVENT-KINDS")]
         SOAPNOOFEVENTKINDS,
+        
+        /// <remarks/>
+        Profile,
+        
+        /// <remarks/>
+        alarm_events,
+        
+        /// <remarks/>
+        data,
+        
+        /// <remarks/>
+        digital,
+        
+        /// <remarks/>
+        dut,
+        
+        /// <remarks/>
+        machine_state,
+        
+        /// <remarks/>
+        machine_state_events,
+        
+        /// <remarks/>
+        segment,
+        
+        /// <remarks/>
+        spectrum,
+        
+        /// <remarks/>
+        spektrum,
     }
 }

@@ -1,4 +1,4 @@
-namespace NorsaVex.Compass.PlotServer {
+namespace NorsaVex.Compass.WebServiceDef.PlotServer {
     using System.Web.Services;
     using System.Diagnostics;
     using System.Web.Services.Protocols;
@@ -261,7 +261,7 @@ namespace NorsaVex.Compass.PlotServer {
         
         [System.Web.Services.Protocols.SoapRpcMethodAttribute("http://norsavex.com/plot/IPlotServer/GetPlotData", RequestNamespace="http://norsavex.com/plot", ResponseNamespace="http://norsavex.com/plot")]
         [return: System.Xml.Serialization.SoapElementAttribute("points")]
-        public Point[] GetPlotData(string key, double startTicks, double endTicks, Resolution resolution, int max, BufferAdjust adjustDirection, out CPoint[] cPoints, out Profile[] profList, out Dut[] dutList, out Di[] Dpoints, out Mst[] Mpoints, out SpectrumInfo specInfo, out RuCdInfo RuCdInfo) {
+        public Point[] GetPlotData(string key, double startTicks, double endTicks, Resolution resolution, int max, BufferAdjust adjustDirection, out CPoint[] cPoints, out Profile[] profList, out Dut[] dutList, out Di[] Dpoints, out Mst[] Mpoints, out SpectrumInfo specInfo, out RuCdInfo RuCdInfo, out SegData[] SegValues) {
             object[] results = this.Invoke("GetPlotData", new object[] {
                         key,
                         startTicks,
@@ -276,6 +276,7 @@ namespace NorsaVex.Compass.PlotServer {
             Mpoints = ((Mst[])(results[5]));
             specInfo = ((SpectrumInfo)(results[6]));
             RuCdInfo = ((RuCdInfo)(results[7]));
+            SegValues = ((SegData[])(results[8]));
             return ((Point[])(results[0]));
         }
         
@@ -289,7 +290,7 @@ namespace NorsaVex.Compass.PlotServer {
                         adjustDirection}, callback, asyncState);
         }
         
-        public Point[] EndGetPlotData(System.IAsyncResult asyncResult, out CPoint[] cPoints, out Profile[] profList, out Dut[] dutList, out Di[] Dpoints, out Mst[] Mpoints, out SpectrumInfo specInfo, out RuCdInfo RuCdInfo) {
+        public Point[] EndGetPlotData(System.IAsyncResult asyncResult, out CPoint[] cPoints, out Profile[] profList, out Dut[] dutList, out Di[] Dpoints, out Mst[] Mpoints, out SpectrumInfo specInfo, out RuCdInfo RuCdInfo, out SegData[] SegValues) {
             object[] results = this.EndInvoke(asyncResult);
             cPoints = ((CPoint[])(results[1]));
             profList = ((Profile[])(results[2]));
@@ -298,6 +299,7 @@ namespace NorsaVex.Compass.PlotServer {
             Mpoints = ((Mst[])(results[5]));
             specInfo = ((SpectrumInfo)(results[6]));
             RuCdInfo = ((RuCdInfo)(results[7]));
+            SegValues = ((SegData[])(results[8]));
             return ((Point[])(results[0]));
         }
         
@@ -327,7 +329,7 @@ namespace NorsaVex.Compass.PlotServer {
         
         [System.Web.Services.Protocols.SoapRpcMethodAttribute("http://norsavex.com/plot/IPlotServer/GetEvents", RequestNamespace="http://norsavex.com/plot", ResponseNamespace="http://norsavex.com/plot")]
         [return: System.Xml.Serialization.SoapElementAttribute("points")]
-        public Point[] GetEvents(string key, double startTicks, double endTicks, int numberOfPlotSteps, int max, out CPoint[] cPoints, out Profile[] profList, out Dut[] dutList, out Di[] Dpoints, out Mst[] Mpoints, out SpectrumInfo specInfo, out RuCdInfo RuCdInfo) {
+        public Point[] GetEvents(string key, double startTicks, double endTicks, int numberOfPlotSteps, int max, out CPoint[] cPoints, out Profile[] profList, out Dut[] dutList, out Di[] Dpoints, out Mst[] Mpoints, out SpectrumInfo specInfo, out RuCdInfo RuCdInfo, out SegData[] SegValues) {
             object[] results = this.Invoke("GetEvents", new object[] {
                         key,
                         startTicks,
@@ -341,6 +343,7 @@ namespace NorsaVex.Compass.PlotServer {
             Mpoints = ((Mst[])(results[5]));
             specInfo = ((SpectrumInfo)(results[6]));
             RuCdInfo = ((RuCdInfo)(results[7]));
+            SegValues = ((SegData[])(results[8]));
             return ((Point[])(results[0]));
         }
         
@@ -353,7 +356,7 @@ namespace NorsaVex.Compass.PlotServer {
                         max}, callback, asyncState);
         }
         
-        public Point[] EndGetEvents(System.IAsyncResult asyncResult, out CPoint[] cPoints, out Profile[] profList, out Dut[] dutList, out Di[] Dpoints, out Mst[] Mpoints, out SpectrumInfo specInfo, out RuCdInfo RuCdInfo) {
+        public Point[] EndGetEvents(System.IAsyncResult asyncResult, out CPoint[] cPoints, out Profile[] profList, out Dut[] dutList, out Di[] Dpoints, out Mst[] Mpoints, out SpectrumInfo specInfo, out RuCdInfo RuCdInfo, out SegData[] SegValues) {
             object[] results = this.EndInvoke(asyncResult);
             cPoints = ((CPoint[])(results[1]));
             profList = ((Profile[])(results[2]));
@@ -362,6 +365,7 @@ namespace NorsaVex.Compass.PlotServer {
             Mpoints = ((Mst[])(results[5]));
             specInfo = ((SpectrumInfo)(results[6]));
             RuCdInfo = ((RuCdInfo)(results[7]));
+            SegValues = ((SegData[])(results[8]));
             return ((Point[])(results[0]));
         }
         

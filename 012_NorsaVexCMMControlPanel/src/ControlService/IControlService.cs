@@ -70,6 +70,9 @@ namespace NorsaVex.CMM.ControlPanel.ControlService {
         ServiceRestarting = 10,
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
+        JustRestarting = 11,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
         Pending = 100,
     }
     

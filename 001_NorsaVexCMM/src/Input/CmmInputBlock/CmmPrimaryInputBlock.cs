@@ -1,8 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using NorsaVex.CMM.Common;
-using NorsaVex.CMM.Contracts;
-using NorsaVex.CMM.Input.Channels;
 using NorsaVex.CMM.SamDataTypes;
 using NorsaVex.CMM.SamWrapper;
 using NorsaVex.CMM.Values;

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using NorsaVex.CMM.Input;
-using NorsaVex.CMM.Input.FastPrimaries;
 using NorsaVex.CMM.Values;
 
 namespace NorsaVex.CMM.Input.CmmInputBlock

@@ -9,7 +9,6 @@ using NorsaVex.CMM.Input.CmmInputBlock;
 using NorsaVex.CMM.Values;
 using NorsaVex.CMM.SamDataTypes;
 using NorsaVex.CMM.SamWrapper;
-using NorsaVex.CMM.Input.Channels;
 using NorsaVex.CMM.Input.Devices;
 using NorsaVex.CMM.Input.Samples;
 

@@ -1,9 +1,6 @@
 using System;
 using NorsaVex.CMM.Common;
-using NorsaVex.CMM.Repository;
-using NorsaVex.CMM.Components;
 using NorsaVex.CMM.SamDataTypes;
-using NorsaVex.CMM.Paths;
 
 using NorsaVex.CMM.Values;
 

@@ -7,22 +7,12 @@ using System.Xml;
 using System.Xml.Serialization;
 using NorsaVex.CMM.Common;
 using NorsaVex.CMM.Input.CmmInputBlock;
-using NorsaVex.CMM.Logging;
-using NorsaVex.CMM.Objects;
-using NorsaVex.CMM.Repository;
-using NorsaVex.CMM.Scheduling;
-using NorsaVex.CMM.SharedMemory;
-using NorsaVex.CMM.StorageManager;
 using NorsaVex.CMM.Values;
 using NorsaVex.Compass.OpcXmlClientLib;
 using NorsaVex.Compass.OpcXmlClientLib.XMLService;
 using NorsaVex.CMM.SamDataTypes;
-using NorsaVex.CMM.ValueStorage.SqlObjects;
 using Timer = System.Timers.Timer;
 using System.Runtime.InteropServices;
-using NorsaVex.CMM.Compression;
-using NorsaVex.CMM.SamManager;
-using NorsaVex.CMM.StatusMonitoring;
 
 namespace NorsaVex.CMM.Input.Devices
 {

@@ -3,12 +3,8 @@ using System.Xml;
 using System.Xml.Serialization;
 using NorsaVex.CMM.Common;
 using NorsaVex.CMM.Input.CmmInputBlock;
-using NorsaVex.CMM.Logging;
-using NorsaVex.CMM.Objects;
 using NorsaVex.CMM.Values;
-using NorsaVex.CMM.StorageManager;
 using NorsaVex.CMM.SamDataTypes;
-using NorsaVex.CMM.ValueStorage.SqlObjects;
 
 namespace NorsaVex.CMM.Input.Devices
 {

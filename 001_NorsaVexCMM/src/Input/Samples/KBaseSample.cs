@@ -1,8 +1,6 @@
 using System;
 using System.Xml.Serialization;
 
-using NorsaVex.CMM.SamDataTypes.Classes;
-using NorsaVex.CMM.SamDataTypes.Whiteboard.Events;
 using NorsaVex.CMM.Monitoring;
 using NorsaVex.CMM.Values;
 using NorsaVex.CMM.Processing;

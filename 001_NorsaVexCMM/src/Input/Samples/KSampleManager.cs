@@ -630,20 +630,20 @@ namespace NorsaVex.CMM.Input.Samples
             }
         }
 
-        private Types.EDimensions GetDimension(int dim)
+        private SamDataTypes.Types.EDimensions GetDimension(int dim)
         {
             switch (dim)
             {
                 // Input 0 maps to g rms rather than to unknown. Only values outside 0 to 2 give
                 // Dim_unknown.
                 case 0: //  Dim_unknown,
-                    return Types.EDimensions.Dim_g_rms;
+                    return SamDataTypes.Types.EDimensions.Dim_g_rms;
                 case 2: // Dim_torsional,
-                    return Types.EDimensions.Dim_Nm;
+                    return SamDataTypes.Types.EDimensions.Dim_Nm;
                 case 1: // Dim_axial,
-                    return Types.EDimensions.Dim_mm;
+                    return SamDataTypes.Types.EDimensions.Dim_mm;
                 default:
-                    return Types.EDimensions.Dim_unknown;
+                    return SamDataTypes.Types.EDimensions.Dim_unknown;
             }
         }
 
@@ -1294,7 +1294,7 @@ namespace NorsaVex.CMM.Input.Samples
                         // and every channel gets that same dimension value.
                         int[] tmpDim = new int[1];
                         Marshal.Copy(tmpDimPtr, tmpDim, 0, 1);
-                        returnValue.ChannelDimensions.Add((Types.EDimensions)tmpDim[0]);
+                        returnValue.ChannelDimensions.Add((SamDataTypes.Types.EDimensions)tmpDim[0]);
                     }
                     // NumericValue mirrors channel 0, so at least one channel is required. With
                     // Channels 0 this index throws, the handler above rethrows, the outer handler

@@ -19,5 +19,13 @@ namespace NorsaVex.CMM.Input.Samples
         {
             get { return _ValueCode; }
         }
+
+        /// <summary>
+        /// Name of the error code, the same in EValueCode and EErrorCode.
+        /// </summary>
+        public string ErrorCodeIdentifier
+        {
+            get { return _ValueCode.ToString(); }
+        }
     }
 }

@@ -1,0 +1,28 @@
+namespace NorsaVex.CMM.cvmWebService {
+    using System;
+    using System.Web.Services;
+    using System.Diagnostics;
+    
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public partial class SegImportCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+        
+        private object[] results;
+        
+        internal SegImportCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+            this.results = results;
+        }
+        
+        /// <remarks/>
+        public ErrReturn[] Result {
+            get {
+                this.RaiseExceptionIfNecessary();
+                return ((ErrReturn[])(this.results[0]));
+            }
+        }
+    }
+}

@@ -1,0 +1,44 @@
+namespace NorsaVex.CompassCore.DataCollectorFacade.DataModel
+{
+    /// <summary>State of a server connection.</summary>
+    public enum ConnectionState
+    {
+        CONNECTED, Connected, Connecting, DISCONNECTED, Disconnected, Disconnecting, FAILEDHELLO, GoingOffline, GoneOffline, INSUFFICIENT_LICENSE, Initialized, Invalid, NoLicense, NotSupported, OFFLINE, OPC_CONNECTED, Offline, OldVersion, Online, Open, Opened, Reconnecting, Synchronizing, VERSION_TOO_OLD
+    }
+
+    /// <summary>Kind of a connection held by the connection service.</summary>
+    public enum ConnectorType
+    {
+        CVM, Compass, Device, GlobalSync, LocalHost, Plant, Plot, Preference, Remote, ServerConnection, Setup, SetupService, Standard, System, SystemConnector
+    }
+
+    /// <summary>What a cache handler or a subscription asks a connection for.</summary>
+    public enum ConnectionRequestType
+    {
+        AlarmStatus, AmplitudePhaseConnector, Ancestor, Ancestors, ChannelState, CheckForUpdates, Compass, ConnectedToNode, DirectMeasurement, LastDayHistory, LastHourHistory, LastMeasTime, LastMeasurements, LastSpectrum, Limits, LiveTraffic, MeasPhysics, Messaging, MoDInformation, MveTags, NodeLabel, OnlineDetails, OnlineLimits, Ping, PingLogView, PingServer, PlantTreeElement, RecordMeasurementSpectrum, RequestAndUpdateContinuous, RequestAndUpdateNonContinuous, ScalarLimit, ScalarLimits, Scallarlimit, SetSetupState, SpectrumLimit, SpectrumLimits, SpectrumMeasurement, SpectrumMetadata, Spectrumlimit, Subscribe_Messages, TrafficLight, Tree, TreeNode
+    }
+
+    /// <summary>What a query sent through the connection service asks for.</summary>
+    public enum ConnectionQueryType
+    {
+        ChannelDetails, ChildTreeElements, Children, ConfigServer, DataConverterParentTreeElement, DataConverterTreeElementNodeType, DecodedSetupChannel, Details, FREE_QUERY, FullTree, GetNodeType, GetOnline, GetParent, MEASUREMENTS, Measurements, NodeDetailSource, NodeKeyParentList, NodeSetupSource, NodeSource, NodeType, NodeTypeId, ONLINE, OnlineMeasurement, OnlineNodekey, Parent, ParentList, ParentSource, ParentTreeElementDetails, Plot, Query_Node_Type, RegisterMeasurementFromChannel, SetupBaseDetails, SetupMeasurementDetails, SetupNode, SetupResourceKey, Tacho, TachoUsedByMeasurement, Verify, WithParents
+    }
+
+    /// <summary>How a connection answers a query.</summary>
+    public enum ServerQueryAction
+    {
+        BASICS_FROM_KEY, DoNoWai, Find, GET_CHANNEL_SETUP_ORDERS, GET_SETUP_DATA_ALL, Get, LinkedNodeKeyQuery, MeasurementLink, NONE, NodeKeyContainerQuery, None, ONLINE_BASICS_FROM_KEY, Refresh, Remove, Set, Special, TryGet, UpdateIfRemote, Verify, VerifyContainer, none
+    }
+
+    /// <summary>What a command sent through the connection service does.</summary>
+    public enum ServerCommandType
+    {
+        AddRegistration, CmdSendServerMessage, DeletePreference, GetAlarms, GetNotes, GetPreference, Initialize, Ping, PingNode, Prefetch, Pull, Push, PushAll, PushCurrent, Reload, SavePreference, SendToConnection, SendToServer, SimpleRequest, SimpleRequestWithResponse, Stop, Sync, System, These, UpdateSync, ValueRead, Void
+    }
+
+    /// <summary>Which plot data a PlotDataCommand asks for.</summary>
+    public enum PlotRequestType
+    {
+        DcPlot, DiPlot, Digital, Dut, MST, MachineState, OnlineSpectrum, Orbit, Profile, RuCdInfo, RusSpectrum, ScalarData, SegData, SegmentedMeasurement, Spectrum, SpectrumPlot, SpectrumTime, Trend
+    }
+}
