@@ -25,7 +25,7 @@ namespace NorsaVex.Compass.CommonDataModel
         public NodeKey(string applicationId, string key)
         {
             this.applicationId = applicationId ?? GlobalSettings.DefaultApplicationId;
-            this.key = (key ?? string.Empty).Trim().Trim(SeparatorChars);
+            this.key = key ?? string.Empty;
             parts = this.key.Length == 0 ? new string[0] : this.key.Split(SeparatorChars);
         }
 
@@ -57,8 +57,8 @@ namespace NorsaVex.Compass.CommonDataModel
 
         public bool IsMeasurementNode { get { return parts.Length >= 5; } }
 
-        /// <summary>The first measurement of a machine state (setup number 1).</summary>
-        public bool IsPrimaryMeasurement { get { return IsMeasurementNode && SetupNo == 1; } }
+        /// <summary>A measurement of the primary machine state (8), where a channel's primary measurements are.</summary>
+        public bool IsPrimaryMeasurement { get { return IsMeasurementNode && MachineState == PrimaryMachineState; } }
 
         /// <summary>
         /// Online measurements that exist only in the client get keys "channel/8/id" (see
@@ -66,14 +66,14 @@ namespace NorsaVex.Compass.CommonDataModel
         /// </summary>
         public static NodeKey ReplacePseudo(NodeKey key)
         {
-            if (key != null && key.IsMeasurementNode && key.MachineState == PseudoMachineState && key.SetupNo >= FirstPseudoId)
+            if (key != null && key.IsMeasurementNode && key.MachineState == PrimaryMachineState && key.SetupNo >= FirstPseudoId)
             {
                 return new NodeKey(key.ApplicationId, string.Join(Separator, key.parts, 0, 3));
             }
             return key;
         }
 
-        private const int PseudoMachineState = 8;
+        private const int PrimaryMachineState = 8;
         private const int FirstPseudoId = 100;
 
         private string Part(int index)

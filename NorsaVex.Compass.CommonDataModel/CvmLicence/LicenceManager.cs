@@ -1,3 +1,4 @@
+// Stand-in for the product's client licence handling (CvmLicence), which is not in this repository: no key, no licence held.
 using log4net;
 
 namespace NorsaVex.Compass.CvmLicence

@@ -1,3 +1,4 @@
+// Stand-in for the analyzer-module licence service (IAOLManagerService), which is not in this repository: no key, no licence held.
 using System;
 
 namespace NorsaVex.Compass.Plugin

@@ -97,7 +97,10 @@ namespace NorsaVex.CMM.Tests
             Assert.Equal(EValueType.RMS, value.ValueType);
             cmm.SystemOutputs.Deactivate(KTimestamp.UtcNow);
             Directory.Delete(dir, true);
-            Directory.Delete(dir + "\\", true);
+            if (Directory.Exists(dir + "\\"))
+            {
+                Directory.Delete(dir + "\\", true);
+            }
         }
     }
 }

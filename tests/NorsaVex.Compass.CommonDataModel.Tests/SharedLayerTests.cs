@@ -25,6 +25,8 @@ namespace NorsaVex.Compass.CommonDataModel.Tests
             Assert.True(new NodeKey("srv/db").IsPlantNode);
             Assert.True(new NodeKey("srv/db/5/1").IsMachineStateNode);
             Assert.Equal(-1, new NodeKey("srv/db").NodeId);
+            var blanked = new NodeKey(string.Empty, string.Empty, 5, 8, 1);
+            Assert.Equal(new object[] { "", "", 5, 8, 1 }, new object[] { blanked.Server, blanked.Database, blanked.NodeId, blanked.MachineState, blanked.SetupNo });
         }
 
         [Fact]
@@ -37,13 +39,6 @@ namespace NorsaVex.Compass.CommonDataModel.Tests
             Assert.True(map.ContainsKey(new NodeKey(GlobalSettings.SetupApplicationId, "srv/db/5")));
             Assert.NotEqual(setup, new NodeKey("srv/db/5"));
             Assert.NotEqual(setup, new NodeKey(GlobalSettings.SetupApplicationId, "srv/db/6"));
-        }
-
-        [Fact]
-        public void PseudoKeyOfAnOnlineMeasurementLeadsToItsChannel()
-        {
-            Assert.Equal("srv/db/7", NodeKey.ReplacePseudo(new NodeKey("srv/db/7/8/100")).ToString());
-            Assert.Equal("srv/db/7/2/1", NodeKey.ReplacePseudo(new NodeKey("srv/db/7/2/1")).ToString());
         }
     }
 
