@@ -1,6 +1,8 @@
 // Stand-in for the product's backend server (not in this repository), on 127.0.0.1 only: plain HTTP
-// pages (the CMM setup files under /Xplorer/config/cmm/) and the SOAP services, each reached by the
-// last segment of the POSTed path (e.g. http://127.0.0.1:8090/cgi-bin/compass_ie/3.6/cmmServer).
+// pages (the CMM setup files under /Xplorer/config/cmm/, /Xplorer/config/mstates, /Xplorer/version.php)
+// and the SOAP services, each reached by the last segment of the POSTed path without ".asmx"
+// (e.g. http://127.0.0.1:8090/cgi-bin/compass_ie/3.6/cmmServer): cmmServer, aboutServer, plotServer,
+// logViewServer, userServer, classicServer, startStopServer and Setup (also /Compass-6000-Setup/Setup.asmx).
 // Tests can run it in-process: new CompassServerHost(0, dataDir).Start() picks a free port.
 using System;
 using System.Collections.Generic;
@@ -37,10 +39,25 @@ namespace CompassServer
             Received = new ReceivedStore(DataDir);
             Cmm = new CmmService(Setups, Received);
             About = new AboutService();
+            Saved = new SavedSetups(DataDir);
+            Backend = new Backend(new Plant(Setups, Saved), Received, new LogBook(DataDir, Received), Saved, Cmm);
+            RemoteAdmin = new RemoteAdminService();
             AddService(Cmm);
             AddService(About);
+            AddService(new PlotService(Backend));
+            AddService(new LogViewService(Backend));
+            AddService(new UserService(Backend, new UserStore(DataDir)));
+            AddService(new ClassicService(Backend));
+            AddService(RemoteAdmin);
+            // The setup service: ".../cgi-bin/compass_ie/<subdir>/Setup" remote, "/Compass-6000-Setup/Setup.asmx" local.
+            AddService(new SetupService("Setup", Backend, Setups));
             AddPage(SetupPath, SetupFile);
+            AddPage(Pages.MachineStatesPath, (context, rest) => Pages.MachineStates(context, Backend));
+            AddPage(Pages.VersionPath, (context, rest) => Pages.Version(context, About, Backend));
             listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
+            // Also answers URLs naming "localhost" (the proxies' defaults, the local setup service); Mono
+            // still binds 127.0.0.1 only.
+            listener.Prefixes.Add($"http://localhost:{Port}/");
         }
 
         public int Port { get; }
@@ -58,6 +75,17 @@ namespace CompassServer
 
         public AboutService About { get; }
 
+        /// <summary>What the setup service saved.</summary>
+        public SavedSetups Saved { get; }
+
+        /// <summary>The data the client-facing services answer from.</summary>
+        public Backend Backend { get; }
+
+        public RemoteAdminService RemoteAdmin { get; }
+
+        /// <summary>ServerName of the host started last: answers that name no server of the caller's use it.</summary>
+        public static string CurrentServerName { get; private set; } = "127.0.0.1:" + Program.DefaultPort;
+
         public void AddService(SoapService service) => services[service.Name] = service;
 
         /// <summary>Serves GET/HEAD/PUT requests whose path starts with the prefix; the handler gets the rest of the path.</summary>
@@ -69,6 +97,7 @@ namespace CompassServer
         public void Start()
         {
             listener.Start();
+            CurrentServerName = ServerName;
             acceptThread = new Thread(Accept) { IsBackground = true, Name = "CompassServer" };
             acceptThread.Start();
             Log($"Compass server stand-in on http://{ServerName}/ (data {DataDir})");
@@ -110,7 +139,8 @@ namespace CompassServer
                 string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
                 if (context.Request.HttpMethod == "POST" && !pages.Any(p => path.StartsWith(p.Key, StringComparison.Ordinal)))
                 {
-                    Soap(context, path.Substring(path.LastIndexOf('/') + 1));
+                    string service = path.Substring(path.LastIndexOf('/') + 1);
+                    Soap(context, service.EndsWith(".asmx", StringComparison.OrdinalIgnoreCase) ? service.Substring(0, service.Length - 5) : service);
                     return;
                 }
                 foreach (var page in pages)
@@ -148,9 +178,9 @@ namespace CompassServer
                 service.Invoke(soap).Write(body);
                 context.Response.StatusCode = 200;
             }
-            catch (SoapException ex)
+            catch (Exception ex)
             {
-                Log($"SOAP fault for {serviceName}: {ex.Message}");
+                Log($"SOAP fault for {serviceName}: {(ex is SoapException ? ex.Message : ex.ToString())}");
                 body.SetLength(0);
                 SoapResponse.WriteFault(soap12, ex.Message, body);
                 context.Response.StatusCode = 500;

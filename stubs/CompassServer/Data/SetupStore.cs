@@ -54,6 +54,17 @@ namespace CompassServer.Data
             return version;
         }
 
+        /// <summary>Deletes a database's setup files; false when there is no such database.</summary>
+        public bool RemoveDatabase(string db)
+        {
+            if (!HasDatabase(db))
+                return false;
+            Directory.Delete(Path.Combine(Root, db), true);
+            lock (cache)
+                cache.Clear();
+            return true;
+        }
+
         /// <summary>The setup of the CMM whose Compass output sends this RequesterID, or null.</summary>
         public CmmSetup FindCmm(string db, int requesterId)
         {

@@ -1,6 +1,7 @@
 // Stand-in for the backend server's SOAP service "aboutServer" (RPC/encoded): "info" tells the build,
 // licence, server time, database version and the interface versions the callers compare; the CMM
-// checks the CMM interface version (KCompassOutputBlock.SystemVersion). It holds no licence.
+// checks the CMM interface version (KCompassOutputBlock.SystemVersion), the client's setup the setup
+// interface version (33) and the database version (57 or later). It holds no licence.
 using System;
 using CompassServer.Soap;
 using static CompassServer.Soap.SoapResponse;
@@ -19,10 +20,10 @@ namespace CompassServer.Services
 
         public string Version { get; set; } = "3.6";
         public string BuildId { get; set; } = "CompassServer stand-in 3.6";
-        public string DatabaseVersion { get; set; } = "36 (stand-in)";
+        public string DatabaseVersion { get; set; } = "57 (stand-in)";
         public int InterfaceVersion { get; set; } = 1;
         public int BaseInterfaceVersion { get; set; } = 1;
-        public int SetupInterfaceVersion { get; set; } = 1;
+        public int SetupInterfaceVersion { get; set; } = 33;
         public int MiddlewareInterfaceVersion { get; set; } = 1;
 
         private SoapResponse Info(SoapRequest request)

@@ -106,6 +106,24 @@ namespace CompassServer.Soap
             return s == null ? 0f : XmlConvert.ToSingle(s.Trim());
         }
 
+        public double Double(XElement parent, string name)
+        {
+            string s = Text(parent, name);
+            return s == null ? 0d : XmlConvert.ToDouble(s.Trim());
+        }
+
+        public bool Bool(XElement parent, string name)
+        {
+            string s = Text(parent, name);
+            return s != null && XmlConvert.ToBoolean(s.Trim());
+        }
+
+        /// <summary>A string[] part as its members (nil members are null).</summary>
+        public string[] Strings(XElement array)
+        {
+            return Items(array).Select(e => IsNil(e) ? null : e.Value).ToArray();
+        }
+
         /// <summary>The members of an encoded array (or the children of a literal list), resolved.</summary>
         public IList<XElement> Items(XElement array)
         {

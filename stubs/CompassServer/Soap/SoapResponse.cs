@@ -59,8 +59,27 @@ namespace CompassServer.Soap
 
         public static XElement Struct(string name, XName type, params XElement[] fields) => new XElement(name, TypeAttr(type), fields);
 
+        public static XElement Bool(string name, bool value) => new XElement(name, TypeAttr(Xsd + "boolean"), value ? "true" : "false");
+
+        /// <summary>A nil struct or array member.</summary>
+        public static XElement Nil(string name) => new XElement(name, new XAttribute(Xsi + "nil", "true"));
+
         /// <summary>A SOAP-ENC array of the given item type; the items are renamed "Item".</summary>
-        public static XElement Array(string name, XName itemType, IEnumerable<XElement> items)
+        public static XElement Array(string name, XName itemType, IEnumerable<XElement> items) => ArrayOf(name, itemType.ToString(), items);
+
+        /// <summary>An array of arrays, e.g. float[][]: the items are arrays of itemType.</summary>
+        public static XElement JaggedArray(string name, XName itemType, IEnumerable<XElement> items) => ArrayOf(name, itemType + "[]", items);
+
+        public static XElement Floats(string name, IEnumerable<float> values) =>
+            Array(name, Xsd + "float", values.Select(v => Float("Item", v)));
+
+        public static XElement Doubles(string name, IEnumerable<double> values) =>
+            Array(name, Xsd + "double", values.Select(v => Double("Item", v)));
+
+        public static XElement Strings(string name, IEnumerable<string> values) =>
+            Array(name, Xsd + "string", values.Select(v => String("Item", v)));
+
+        private static XElement ArrayOf(string name, string itemType, IEnumerable<XElement> items)
         {
             List<XElement> list = items.ToList();
             foreach (XElement item in list)
@@ -72,6 +91,9 @@ namespace CompassServer.Soap
         }
 
         private static XAttribute TypeAttr(XName type) => new XAttribute(Xsi + "type", type.ToString());
+
+        /// <summary>The literal answer's element, to be filled by the caller.</summary>
+        public XElement Content => content;
 
         public void Write(Stream output)
         {
@@ -85,8 +107,8 @@ namespace CompassServer.Soap
             {
                 envelope.Add(new XAttribute(XNamespace.Xmlns + "soapenc", SoapEnc.NamespaceName));
                 body.Add(new XAttribute(env + "encodingStyle", SoapEnc.NamespaceName));
-                QualifyTypeNames(envelope);
             }
+            QualifyTypeNames(envelope);
             Save(envelope, output);
         }
 
