@@ -83,6 +83,8 @@ namespace NorsaVex.Compass
             ((Control)this).Show();            
             this.Visible = true;
             ((DockContent)this).DockTo(base.DockPanel,dockStyle);            
+            // Control.Show leaves the docking state hidden; the window is shown in its new place.
+            IsHidden = false;
         }
 
         [DllImport("user32.dll", CharSet=CharSet.Auto)]
@@ -93,9 +95,14 @@ namespace NorsaVex.Compass
             // imageIndex must be a valid index into the image list passed to the constructor.
             Bitmap bm = (Bitmap)imageList1.Images[imageIndex];
             Icon icon = System.Drawing.Icon.FromHandle(bm.GetHicon());
-            Icon = icon;
+            // A copy owns its own handle, so the one made by GetHicon can be destroyed.
+            Icon = (Icon)icon.Clone();
 
-            DestroyIcon(icon.Handle);            
+            // user32 is there on Windows only.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                DestroyIcon(icon.Handle);
+            }
         }
         
         public void UpdateSize(Size newSize)

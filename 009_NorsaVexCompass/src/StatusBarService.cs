@@ -102,7 +102,8 @@ namespace NorsaVex.Compass
 
             if (_StatusBar.InvokeRequired)
             {
-                _StatusBar.Invoke(new ShowTextDelegate(ShowText), new object[] { text });
+                // Sets the text only: ShowText would switch the timer off again.
+                _StatusBar.Invoke(new ShowTextDelegate(delegate(string t) { _StatusBar.Items[0].Text = t; }), new object[] { text });
             }
             else
             {
