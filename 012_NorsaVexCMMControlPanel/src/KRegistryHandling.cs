@@ -15,7 +15,7 @@ namespace NorsaVex.CMM.ControlPanel
     // *******************************************************************
     // Constant
     // *******************************************************************
-    private static readonly string REG_CMM        = @"Software\B&K Vibro\3160";
+    private static readonly string REG_CMM        = @"Software\ExampleVendor\3160";
     private static readonly string REG_APPDATA    = "AppData";
 
     protected internal const string REG_LANGUAGE  = "3160Language";

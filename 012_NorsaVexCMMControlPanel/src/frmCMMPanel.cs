@@ -77,7 +77,7 @@ namespace NorsaVex.CMM.ControlPanel
     /// <summary>
     /// Registry for CMM settings
     /// </summary>
-    public const string REG_CMM = @"Software\B&K Vibro\3160";
+    public const string REG_CMM = @"Software\ExampleVendor\3160";
     /// <summary>
     /// Registry value for CMM settings
     /// </summary>
@@ -613,7 +613,7 @@ namespace NorsaVex.CMM.ControlPanel
     }
 
     /// <summary>
-    /// Deletes every .stats and .mstats file under B&amp;K Vibro\CMM in the common application data
+    /// Deletes every .stats and .mstats file under the CMM's statistics folder (Example Vendor\CMM) in the common application data
     /// folder. The extension test ignores case. A file that cannot be deleted is reported and the
     /// rest are still tried; a missing folder ends silently.
     /// </summary>
@@ -621,7 +621,7 @@ namespace NorsaVex.CMM.ControlPanel
     {
       try
       {
-        foreach(var filename in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "B&K Vibro", "CMM")).Where(s => s.ToLower().EndsWith(".stats") || s.ToLower().EndsWith(".mstats")))
+        foreach(var filename in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Example Vendor", "CMM")).Where(s => s.ToLower().EndsWith(".stats") || s.ToLower().EndsWith(".mstats")))
         {
           try
           {
@@ -775,7 +775,7 @@ namespace NorsaVex.CMM.ControlPanel
       try
       {
 
-        // Reads value AppData under HKLM\Software\B&K Vibro\3160; e.g. "X\Y" gives
+        // Reads value AppData under HKLM\REG_CMM; e.g. "X\Y" gives
         // <CommonApplicationData>\X\Y\CMMPanel.exe.config. An absolute value makes Path.Combine
         // drop the CommonApplicationData part. Every failure returns an empty string with
         // errMessage set.

@@ -190,9 +190,19 @@ namespace CompassServer
             body.WriteTo(context.Response.OutputStream);
         }
 
-        /// <summary>GET/HEAD serve {db}/{cmm}.cmm (404 when missing); PUT publishes a new setup.</summary>
+        /// <summary>GET/HEAD serve {db}/{cmm}.cmm (404 when missing), GET of the folders their index; PUT publishes a new setup.</summary>
         private void SetupFile(HttpListenerContext context, string rest)
         {
+            string listing = context.Request.HttpMethod == "GET" ? Setups.Listing(rest) : null;
+            if (listing != null)
+            {
+                // The web server's folder index, from which the control panel picks plant and CMM.
+                byte[] page = Encoding.UTF8.GetBytes(listing);
+                context.Response.ContentType = "text/html; charset=utf-8";
+                context.Response.ContentLength64 = page.Length;
+                context.Response.OutputStream.Write(page, 0, page.Length);
+                return;
+            }
             string[] parts = rest.Split('/');
             if (parts.Length != 2 || !parts[1].EndsWith(".cmm", StringComparison.Ordinal))
             {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
-using Microsoft.Win32;
 using NorsaVex.CMM.Common;
 using NorsaVex.CMM.Processing;
 using NorsaVex.CMM.Values;
@@ -62,15 +61,8 @@ namespace NorsaVex.CMM.Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), "cmmtest" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            // Mono's file-backed registry: the AppData folder the CMM looks its config up in.
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(dir, "registry"));
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(KApplicationHelper.REG_CMM))
-            {
-                key.SetValue(KApplicationHelper.REG_APPDATA_PATH, dir);
-            }
-            // The CMM appends a backslash to the AppData folder; without MONO_IOMAP it is part of the name.
-            Directory.CreateDirectory(dir + "\\");
-            File.WriteAllText(Path.Combine(dir + "\\", "CMMApp.config"),
+            CmmEnvironment.UseAppData(dir);
+            File.WriteAllText(Path.Combine(dir, "CMMApp.config"),
                 "<configuration><appSettings><add key='StatisticsCollection' value='false'/></appSettings></configuration>");
             KResManager.AddResourceAssembly(typeof(CmmApplication).Assembly, "NorsaVex.CMM.Resources");
             string error;
@@ -97,10 +89,6 @@ namespace NorsaVex.CMM.Tests
             Assert.Equal(EValueType.RMS, value.ValueType);
             cmm.SystemOutputs.Deactivate(KTimestamp.UtcNow);
             Directory.Delete(dir, true);
-            if (Directory.Exists(dir + "\\"))
-            {
-                Directory.Delete(dir + "\\", true);
-            }
         }
     }
 }

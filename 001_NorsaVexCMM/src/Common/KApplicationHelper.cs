@@ -217,7 +217,7 @@ namespace NorsaVex.CMM.Common
                 }
                 // Make sure the relative folder ends in a separator before the file name is
                 // appended.
-                if (alternatePath[alternatePath.Length - 1] != '\\') alternatePath += "\\";
+                if (alternatePath[alternatePath.Length - 1] != Path.DirectorySeparatorChar) alternatePath += Path.DirectorySeparatorChar;
 
                 // The registry value is a folder relative to the common application data folder;
                 // if it is rooted, Path.Combine uses it as it stands.

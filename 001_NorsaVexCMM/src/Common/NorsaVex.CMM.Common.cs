@@ -451,8 +451,9 @@ namespace NorsaVex.CMM.Common {
         Speed,
         Amplitude,
         MoD,
-        Cmm,
-        MachineState,
+        // The sequencer's names for its periodic and on-demand requests.
+        Cmm = Interval,
+        MachineState = MoD,
     }
 
 }

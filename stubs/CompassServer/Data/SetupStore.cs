@@ -25,6 +25,25 @@ namespace CompassServer.Data
 
         public bool HasDatabase(string db) => IsPlainName(db) && Directory.Exists(Path.Combine(Root, db));
 
+        /// <summary>
+        /// The index page the web server gives for the setup folder ("" lists the databases) or a
+        /// database folder ("{db}" or "{db}/" lists its .cmm files), one link a line; null otherwise.
+        /// </summary>
+        public string Listing(string folder)
+        {
+            string db = folder.TrimEnd('/');
+            IEnumerable<string> links;
+            if (db.Length == 0)
+                links = Directory.GetDirectories(Root).Select(d => Uri.EscapeDataString(Path.GetFileName(d)) + "/");
+            else if (HasDatabase(db))
+                links = Directory.GetFiles(Path.Combine(Root, db), "*.cmm").Select(f => Uri.EscapeDataString(Path.GetFileName(f)));
+            else
+                return null;
+            return "<html><body>\n<A HREF=\"../\">Parent Directory</A>\n"
+                   + string.Concat(links.OrderBy(l => l, StringComparer.Ordinal).Select(l => $"<A HREF=\"{l}\">{Uri.UnescapeDataString(l)}</A>\n"))
+                   + "</body></html>";
+        }
+
         /// <summary>The setup file's content, or null when there is none.</summary>
         public byte[] Read(string db, string cmm)
         {
