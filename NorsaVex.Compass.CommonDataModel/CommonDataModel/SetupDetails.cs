@@ -113,7 +113,7 @@ namespace NorsaVex.Compass.CommonDataModel
     {
         public bool Enable { get; set; }
 
-        public double Value { get; set; }
+        public float Value { get; set; }
 
         /// <summary>The OPC tag the limit is read from online.</summary>
         public string Tag { get; set; }

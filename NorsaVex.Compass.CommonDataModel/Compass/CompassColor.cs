@@ -3,31 +3,31 @@ using System.Drawing;
 namespace NorsaVex.Compass
 {
     /// <summary>The colours of the Compass client: alarm states and the series colours C1..C10 of plots.</summary>
-    public static class CompassColor
+    public class CompassColor
     {
-        public static readonly Color Alert = Color.Yellow;
-        public static readonly Color Brown = Color.Brown;
-        public static readonly Color C1 = Color.Blue;
-        public static readonly Color C10 = Color.Gray;
-        public static readonly Color C2 = Color.Red;
-        public static readonly Color C3 = Color.Green;
-        public static readonly Color C4 = Color.DarkOrange;
-        public static readonly Color C5 = Color.Magenta;
-        public static readonly Color C6 = Color.Cyan;
-        public static readonly Color C7 = Color.Brown;
-        public static readonly Color C8 = Color.Olive;
-        public static readonly Color C9 = Color.Purple;
-        public static readonly Color Danger = Color.Red;
-        public static readonly Color DarkBlue = Color.DarkBlue;
-        public static readonly Color DarkGreen = Color.DarkGreen;
-        public static readonly Color DarkGreyBlue = Color.FromArgb(64, 72, 96);
-        public static readonly Color DarkRed = Color.DarkRed;
-        public static readonly Color DarkSlateBlue = Color.DarkSlateBlue;
-        public static readonly Color Green = Color.Green;
-        public static readonly Color LightBrown = Color.FromArgb(205, 170, 125);
-        public static readonly Color LightGreen = Color.LightGreen;
-        public static readonly Color Nok = Color.LightCoral;
-        public static readonly Color Ok = Color.LimeGreen;
-        public static readonly Color SlateBlue = Color.SlateBlue;
+        public static Color Alert { get; } = Color.Yellow;
+        public static Color Brown { get; } = Color.Brown;
+        public static Color C1 { get; } = Color.Blue;
+        public static Color C10 { get; } = Color.Gray;
+        public static Color C2 { get; } = Color.Red;
+        public static Color C3 { get; } = Color.Green;
+        public static Color C4 { get; } = Color.DarkOrange;
+        public static Color C5 { get; } = Color.Magenta;
+        public static Color C6 { get; } = Color.Cyan;
+        public static Color C7 { get; } = Color.Brown;
+        public static Color C8 { get; } = Color.Olive;
+        public static Color C9 { get; } = Color.Purple;
+        public static Color Danger { get; } = Color.Red;
+        public static Color DarkBlue { get; } = Color.DarkBlue;
+        public static Color DarkGreen { get; } = Color.DarkGreen;
+        public static Color DarkGreyBlue { get; } = Color.FromArgb(64, 72, 96);
+        public static Color DarkRed { get; } = Color.DarkRed;
+        public static Color DarkSlateBlue { get; } = Color.DarkSlateBlue;
+        public static Color Green { get; } = Color.Green;
+        public static Color LightBrown { get; } = Color.FromArgb(205, 170, 125);
+        public static Color LightGreen { get; } = Color.LightGreen;
+        public static Color Nok { get; } = Color.LightCoral;
+        public static Color Ok { get; } = Color.LimeGreen;
+        public static Color SlateBlue { get; } = Color.SlateBlue;
     }
 }

@@ -105,10 +105,15 @@ namespace NorsaVex.Compass
             get { return ErrorHandler.GetInstance(); }
         }
 
-        /// <summary>Folder of the setup rule, lookup and validation sets shared by all users.</summary>
+        /// <summary>Folder of the setup rule, lookup and validation sets shared by all users; the Setup folder
+        /// beside the program where that folder does not exist.</summary>
         public static string GetSetupPath
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "NorsaVex", "Compass", "Setup"); }
+            get
+            {
+                string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "NorsaVex", "Compass", "Setup");
+                return Directory.Exists(path) ? path : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Setup");
+            }
         }
 
         /// <summary>The user service of the local web services host ("/LocalWebservices").</summary>

@@ -154,6 +154,13 @@ namespace NorsaVex.CompassCore.DataCollectorFacade.DataModel
         public List<DbEntry> DatabaseList { get; set; }
     }
 
+    /// <summary>A backend server in a log view filter, and whether the filter includes it.</summary>
+    [Serializable]
+    public class CvmServerSelect : CvmServer
+    {
+        public bool Selected { get; set; }
+    }
+
     /// <summary>The user-defined names of the machine states of a server.</summary>
     public interface IMachinestateNames
     {

@@ -39,6 +39,8 @@ namespace NorsaVex.CompassCore.DataCollectorFacade.DataModel
     /// <summary>Which plot data a PlotDataCommand asks for.</summary>
     public enum PlotRequestType
     {
-        DcPlot, DiPlot, Digital, Dut, MST, MachineState, OnlineSpectrum, Orbit, Profile, RuCdInfo, RusSpectrum, ScalarData, SegData, SegmentedMeasurement, Spectrum, SpectrumPlot, SpectrumTime, Trend
+        DcPlot, DiPlot, MST, OnlineSpectrum, Orbit, RuCdInfo, RusSpectrum, SegData, Spectrum, SpectrumPlot, SpectrumTime, Trend,
+        // The names the data model's plot providers ask under (007) for what the data collector answers (006).
+        Digital = DiPlot, Dut = DcPlot, MachineState = MST, Profile = Orbit, ScalarData = Trend, SegmentedMeasurement = SegData
     }
 }

@@ -60,6 +60,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                 switch (connector)
                 {
                     case ConnectorType.Standard:
+                    case ConnectorType.System:
                         var standardConnector = new CompassConnector(serverUrl);
 
                         // State and setup events are wired only for the standard type; preference
@@ -104,6 +105,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                         return standardConnector;
 
                     case ConnectorType.Preference:
+                    case ConnectorType.GlobalSync:
 
                         var preferenceConnector = new PreferenceConnector(serverUrl);
 
@@ -119,6 +121,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                         return preferenceConnector;
 
                     case ConnectorType.Setup:
+                    case ConnectorType.SetupService:
 
                         // The setup connector is built around the plugin's shared Setup object, so
                         // every setup connection uses that same instance.

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Interop;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.Components;
 using NorsaVex.Compass.DataCollector.DataCollector.Dialog;
 using NorsaVex.Compass.DataCollector.DataCollector.Dialog.ViewModels;
 using NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers;
-using NorsaVex.Compass.DataProvider;
-using NorsaVex.Compass.Interfaces;
 using NorsaVex.Compass.Plugin;
 using NorsaVex.Compass.Subsystem;
 using NorsaVex.Compass.UserPreference;
@@ -493,7 +490,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                 var checker = new ServerCheck(serverName);
                 // Only an online server is added; any other state shows an error and leaves the
                 // list unchanged.
-                if (checker.State == ConnectionState.Online)
+                if (checker.State == ConnectionState.Connected)
                 {
                     var cvmServer = new CvmServer();
                     cvmServer.Name = serverName;
@@ -504,7 +501,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                     ReConnect(prefConnectionData);
                     return;
                 }
-                if (checker.State == ConnectionState.Offline)
+                if (checker.State == ConnectionState.NotSupported)
                 {
                     MessageBox.Show(checker.ErrorText, TextRepository.Instance.GetText("NewConnectionDialog.Error.Title"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;

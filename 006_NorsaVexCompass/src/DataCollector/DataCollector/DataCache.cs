@@ -313,7 +313,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             // Both the item key and its type key are notified, so per-item and per-type
             // subscribers each get the same CacheKey.
             NotifyHandlers(cacheKey, cacheKey.KeyAsString, EventHandlers);
-            NotifyHandlers(cacheKey, cacheKey.ItemType, EventHandlers);
+            NotifyHandlers(cacheKey, cacheKey.ItemType.ToString(), EventHandlers);
         }
 
         private static void NotifyHandlers(CacheKey cacheKey, string key, Hashtable handlerTable)

@@ -71,24 +71,24 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
         {
             userDefinedNames = new Hashtable();
             userShortNames = new Hashtable();
-            userDefinedNames[LogViewMachineState.stopped] = TextRepository.Instance.GetText("MachineState.XPSTOPPED.Text");
-            userDefinedNames[LogViewMachineState.turning] = TextRepository.Instance.GetText("MachineState.XPTURNING.Text");
-            userDefinedNames[LogViewMachineState.runUp] = TextRepository.Instance.GetText("MachineState.XPRUNUP.Text");
-            userDefinedNames[LogViewMachineState.running] = TextRepository.Instance.GetText("MachineState.XPRUNNING.Text");
-            userDefinedNames[LogViewMachineState.coastDown] = TextRepository.Instance.GetText("MachineState.XPCOASTDOWN.Text");
-            userDefinedNames[LogViewMachineState.other] = TextRepository.Instance.GetText("MachineState.XPOTHERW.Text");
+            userDefinedNames[LogViewMachineState.XPSTOPPED] = TextRepository.Instance.GetText("MachineState.XPSTOPPED.Text");
+            userDefinedNames[LogViewMachineState.XPTURNING] = TextRepository.Instance.GetText("MachineState.XPTURNING.Text");
+            userDefinedNames[LogViewMachineState.XPRUNUP] = TextRepository.Instance.GetText("MachineState.XPRUNUP.Text");
+            userDefinedNames[LogViewMachineState.XPRUNNING] = TextRepository.Instance.GetText("MachineState.XPRUNNING.Text");
+            userDefinedNames[LogViewMachineState.XPCOASTDOWN] = TextRepository.Instance.GetText("MachineState.XPCOASTDOWN.Text");
+            userDefinedNames[LogViewMachineState.XPOTHERW] = TextRepository.Instance.GetText("MachineState.XPOTHERW.Text");
             // unknown and none are not in the configuration and always keep these fixed texts.
-            userDefinedNames[LogViewMachineState.unknown] = "-";
+            userDefinedNames[LogViewMachineState.Unknown] = "-";
             // the following different, but backward compatible (config_files)-definitions must be done locally:
-            userDefinedNames[LogViewMachineState.none] = "";
-            userShortNames[LogViewMachineState.stopped] = TextRepository.Instance.GetText("MachineState.XPSTOPPED.Short.Text");
-            userShortNames[LogViewMachineState.turning] = TextRepository.Instance.GetText("MachineState.XPTURNING.Short.Text");
-            userShortNames[LogViewMachineState.runUp] = TextRepository.Instance.GetText("MachineState.XPRUNUP.Short.Text");
-            userShortNames[LogViewMachineState.running] = TextRepository.Instance.GetText("MachineState.XPRUNNING.Short.Text");
-            userShortNames[LogViewMachineState.coastDown] = TextRepository.Instance.GetText("MachineState.XPCOASTDOWN.Short.Text");
-            userShortNames[LogViewMachineState.other] = TextRepository.Instance.GetText("MachineState.XPOTHERW.Short.Text");
-            userShortNames[LogViewMachineState.unknown] = "-";
-            userShortNames[LogViewMachineState.none] = "";
+            userDefinedNames[LogViewMachineState.XPINVALIDSTATE] = "";
+            userShortNames[LogViewMachineState.XPSTOPPED] = TextRepository.Instance.GetText("MachineState.XPSTOPPED.Short.Text");
+            userShortNames[LogViewMachineState.XPTURNING] = TextRepository.Instance.GetText("MachineState.XPTURNING.Short.Text");
+            userShortNames[LogViewMachineState.XPRUNUP] = TextRepository.Instance.GetText("MachineState.XPRUNUP.Short.Text");
+            userShortNames[LogViewMachineState.XPRUNNING] = TextRepository.Instance.GetText("MachineState.XPRUNNING.Short.Text");
+            userShortNames[LogViewMachineState.XPCOASTDOWN] = TextRepository.Instance.GetText("MachineState.XPCOASTDOWN.Short.Text");
+            userShortNames[LogViewMachineState.XPOTHERW] = TextRepository.Instance.GetText("MachineState.XPOTHERW.Short.Text");
+            userShortNames[LogViewMachineState.Unknown] = "-";
+            userShortNames[LogViewMachineState.XPINVALIDSTATE] = "";
         }
         private bool illegal(int index)
         {
@@ -97,7 +97,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
         }
         public LogViewMachineState AsEnum(int index)
         {
-            LogViewMachineState m = LogViewMachineState.none;
+            LogViewMachineState m = LogViewMachineState.XPINVALIDSTATE;
             if (!illegal(index))
             {
                 try
@@ -153,7 +153,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
         {
             // Located in file e.g. http://localhost/Xplorer/config/mstates
 
-            if (connection.GetState() != ConnectionState.Open)
+            if (connection.GetState() != ConnectionState.Online)
             {
                 return;
             }
@@ -223,14 +223,14 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
         {
             switch (c)
             {
-                case '0': return LogViewMachineState.stopped;
-                case '1': return LogViewMachineState.turning;
-                case '2': return LogViewMachineState.runUp;
-                case '3': return LogViewMachineState.running;
-                case '4': return LogViewMachineState.coastDown;
-                case '5': return LogViewMachineState.other;
+                case '0': return LogViewMachineState.XPSTOPPED;
+                case '1': return LogViewMachineState.XPTURNING;
+                case '2': return LogViewMachineState.XPRUNUP;
+                case '3': return LogViewMachineState.XPRUNNING;
+                case '4': return LogViewMachineState.XPCOASTDOWN;
+                case '5': return LogViewMachineState.XPOTHERW;
                 // Any other digit, including 6, is treated as running.
-                default: return LogViewMachineState.running;
+                default: return LogViewMachineState.XPRUNNING;
             }
         }
     }

@@ -12,6 +12,8 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
     using NorsaVex.CompassCore.DataCollectorFacade.Commands;
     using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
     using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
+    using NodeState = NorsaVex.Compass.CommonDataModel.NodeState;
+    using NodeType = NorsaVex.Compass.CommonDataModel.NodeType;
 
     /// <summary>
     /// Implementation of an online connector interface.
@@ -489,6 +491,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
 
                     return default(TReturn);
 
+                case ConnectionQueryType.GetOnline:
                 case ConnectionQueryType.NodeDetailSource:
                     switch (query.QueryAction)
                     {
@@ -513,6 +516,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
 
                     return default(TReturn);
 
+                case ConnectionQueryType.GetParent:
                 case ConnectionQueryType.ParentSource:
                     switch (query.QueryAction)
                     {
@@ -533,6 +537,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
 
 
                     return default(TReturn);
+                case ConnectionQueryType.GetNodeType:
                 case ConnectionQueryType.NodeType:
                     if (query.QueryAction == ServerQueryAction.Get)
                     {

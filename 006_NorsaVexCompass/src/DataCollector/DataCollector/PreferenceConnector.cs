@@ -7,7 +7,6 @@ using System.Linq;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataCollector.DataCollector.Extensions;
 using NorsaVex.Compass.DataCollector.DataCollector.Requests;
-using NorsaVex.Compass.DataCollector.DataCollector.ServiceRequests;
 using NorsaVex.Compass.DataCollector.DataCollector.Servers;
 using NorsaVex.Compass.ServerCommunication;
 using NorsaVex.Compass.Util;

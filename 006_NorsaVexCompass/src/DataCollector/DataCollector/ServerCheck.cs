@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataCollector.DataCollector.Requests;
-using NorsaVex.Compass.DataCollector.DataCollector.ServiceRequests;
 using NorsaVex.Compass.ServerCommunication;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using Microsoft.Win32;

@@ -6,9 +6,7 @@ using NorsaVex.Compass.WebServiceDef.LogViewService;
 using NorsaVex.Compass.WebServiceDef.UserService;
 using log4net;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.DataCollector.ModelObjects;
 using NorsaVex.Compass.ServerCommunication;
-using NorsaVex.CotCore.Common;
 
 namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
 {

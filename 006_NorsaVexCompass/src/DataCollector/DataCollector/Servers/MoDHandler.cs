@@ -5,10 +5,7 @@ using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataCollector.DataCollector.Requests;
 using NorsaVex.Compass.WebServiceDef.UserService;
 using log4net;
-using NorsaVex.Compass.DataCollector.ModelObjects;
 using NorsaVex.Compass.ServerCommunication;
-using NorsaVex.Compass.WebRequest;
-using NorsaVex.CotCore.Common;
 
 namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
 {

@@ -1,7 +1,5 @@
 using System.Collections;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.CommonDataModel.TreeItemHelpers;
-using NorsaVex.Compass.CommonPlotDataTypes;
 using NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers;
 using NorsaVex.CompassCore.DataCollectorFacade;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;

@@ -6,10 +6,8 @@ using NorsaVex.Compass.DataCollector.DataCollector.Requests;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
 using log4net;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.DataCollector.ModelObjects;
 using NorsaVex.Compass.ServerCommunication;
 using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
-using NorsaVex.CotCore.Common;
 
 namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
 {
@@ -39,6 +37,9 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
     /// Keys already requested but not yet answered, so a second push does not ask for them again.
     /// </summary>
     readonly ArrayList pendingKeys = new ArrayList();
+
+    /// <summary>The databases of the connection (set by CompassConnector); keys of other databases are not queried.</summary>
+    public System.Collections.Generic.List<DbEntry> DatabaseList { get; set; }
 
     public PhysicalsPusher(string server)
       : base(server)

@@ -201,9 +201,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
             x.FinishedEvent -= RecieveData;
             if (x.FinishedResult == Request.FinishedResults.success)
             {
-                // The dates field is never assigned in the shown code, so this line relies on it
-                // being set elsewhere.
-                dates.Ticks = x.GetResults();
+                dates = new ArrayTicks { Ticks = x.GetResults() };
             }
             // The entry is removed only after the update has been sent.
             OnServerUpdate(typeof(ArrayTicks), requestDictionary[req], dates);

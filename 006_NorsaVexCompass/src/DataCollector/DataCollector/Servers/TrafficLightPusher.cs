@@ -37,6 +37,9 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
             }
         }
 
+        /// <summary>The databases of the connection (set by CompassConnector); keys of other databases are not queried.</summary>
+        public System.Collections.Generic.List<DbEntry> DatabaseList { get; set; }
+
         public TrafficLightPusher(string server)
             : base(server)
         {

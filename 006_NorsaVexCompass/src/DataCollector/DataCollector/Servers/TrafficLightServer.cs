@@ -178,7 +178,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
                         dbStatus = singleDelta.newDeltaStatus;
                     }
                 }
-                dbTreeEntry.kind = s.NodeType.plant;
+                dbTreeEntry.kind = s.NodeType.Plant;
                 dbTreeEntry.nodeName = "";
                 dbTreeEntry.plantNode = new s.PlantNode();
                 // A selected database missing from the answer is marked disabled and never

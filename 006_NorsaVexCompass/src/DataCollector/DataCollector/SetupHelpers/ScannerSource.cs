@@ -2,9 +2,8 @@ using System;
 using System.Collections;
 using System.Linq;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.CommonDataModel.Interfaces;
-using NorsaVex.Compass.DataCollector.DataCollector.Utils;
 using NorsaVex.Compass.WebServiceDef;
+using LogViewService = NorsaVex.Compass.WebServiceDef.LogViewService;
 
 namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
 {

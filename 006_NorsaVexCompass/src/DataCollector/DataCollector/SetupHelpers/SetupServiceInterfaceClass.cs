@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using NorsaVex.CompassCore.ClientWcfServices;
 
 namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
 {

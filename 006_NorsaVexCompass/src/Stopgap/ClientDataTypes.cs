@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using NorsaVex.Compass.CommonDataModel;
+
+namespace NorsaVex.Compass
+{
+    /// <summary>The ancestor keys of a node, from the server's GetAncestors (root first).</summary>
+    public class Ancestor
+    {
+        public string[] Keys;
+    }
+
+    /// <summary>Type under which the results of a node search (FindNodes) are handed to the cache.</summary>
+    public class SearchNodes
+    {
+    }
+
+    /// <summary>The last measurement times of a node, as the plot server returns them.</summary>
+    public class TimeStamps
+    {
+        public double[] Ticks;
+    }
+
+    /// <summary>A current value read from an OPC server: unix time and value (-1e37 when the quality is bad).</summary>
+    public class OpcPoint
+    {
+        public double pTime;
+        public float pVal;
+    }
+
+    /// <summary>
+    /// Status items of a module and the address suffixes under "/8" that their setup nodes get.
+    /// (Same members as 007's DataModel copy, which the older generation uses.)
+    /// </summary>
+    public class ResourceItem
+    {
+        public static readonly string OKExtension = "/8/1";
+        public static readonly string LatchingExtension = "/8/2";
+        public static readonly string TMExtension = "/8/3";
+        public static readonly string TOExtension = "/8/4";
+        public static readonly string ApplicationIdExtension = "/8/5";
+        public static readonly string SerialnumberExtension = "/8/6";
+        public static readonly string DangerExtension = "/8/7";
+        public static readonly string AlertExtension = "/8/8";
+        public static readonly string VersionExtension = "/8/9";
+        public static readonly string MachineStateTag = "/8/10";
+    }
+}
+
+namespace NorsaVex.CompassCore.DataCollectorFacade.DataModel
+{
+    /// <summary>Type under which the last hour's values of a node are handed to the cache.</summary>
+    public class HourPoint
+    {
+    }
+
+    /// <summary>Type under which the last day's values of a node are handed to the cache.</summary>
+    public class DayPoint
+    {
+    }
+
+    /// <summary>Type under which mixed (scalar and event) plot data are handed to the cache.</summary>
+    public class MixedPoint
+    {
+    }
+}
+
+namespace NorsaVex.CompassCore.DataCollectorFacade.Interfaces
+{
+    /// <summary>The node details cache handler: which of the subscribed keys still need their details.</summary>
+    public interface INodeDetailsCacheHandler
+    {
+        List<string> GetQueryKeys(List<NodeKey> keyList);
+    }
+}
