@@ -159,7 +159,7 @@ namespace NorsaVex.Compass.Setup
         private void addCreatedDeletedToChangeList(MeasurementSetup meas, ArrayList changesList, SetupStatus setupStatus)
         {
             // The second argument is true only for new measurements.
-            string[] strings = ReflectChangesTools.ExtractPropValues(meas, (setupStatus == SetupStatus.New));
+            string[] strings = (string[])ReflectChangesTools.ExtractPropValues(meas, (setupStatus == SetupStatus.New)).ToArray(typeof(string));
             foreach (string s in strings)
                 changesList.Add("  --> " + s);
         }

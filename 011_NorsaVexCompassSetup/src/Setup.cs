@@ -9,10 +9,7 @@ namespace NorsaVex.Compass.Setup
 
     using System.Collections;
     using NorsaVex.Compass.CommonDataModel;
-    using NorsaVex.Compass.WebServiceClient;
     using NorsaVex.Compass.Setup.CompassSimulator;
-    using NorsaVex.Compass.Util;
-    using NorsaVex.Compass.WebServiceDef.Setup;
     using NorsaVex.Compass.Setup.DataModel;
     using System.Xml;
     using System.Xml.Serialization;
@@ -266,7 +263,7 @@ namespace NorsaVex.Compass.Setup
                 if (cp != null && cp.Length > 0)
                 {
                     if (cp.EndsWith(Path.DirectorySeparatorChar.ToString()))
-                        cp = cp.Trim(Path.DirectorySeparatorChar);
+                        cp = cp.TrimEnd(Path.DirectorySeparatorChar);
                     cp = Path.GetDirectoryName(cp);
                 }
                 else
@@ -280,6 +277,7 @@ namespace NorsaVex.Compass.Setup
                 if (!Path.IsPathRooted(local)) local = Path.Combine(cp, local);
 
                 setupasp = new InternalAspServer(service, NorsaVex.Compass.GlobalSettings.SetupServicePortString, VirtualSetupService);
+                SetupModel.Instance.FileHandler.StorageDirectory = setupasp.DataDirectory;
 
                 try
                 {

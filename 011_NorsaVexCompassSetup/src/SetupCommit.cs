@@ -4,7 +4,6 @@ namespace NorsaVex.Compass.Setup
     using NorsaVex.Compass.ServerCommunication;
     using NorsaVex.Compass.Setup.CompassSimulator;
     using NorsaVex.Compass.Setup.DataModel;
-    using NorsaVex.Compass.WebServiceDef.Common;
     using log4net;
     using System;
     using System.Collections;
@@ -515,8 +514,8 @@ namespace NorsaVex.Compass.Setup
         }
         protected override void DoRequest()
         {
-            version = request.info(ref build, ref licence, ref time, ref database, ref backend,
-                ref baseiversion, ref setupiversion, ref backendmw, ref cmmiversion);
+            version = request.info(out build, out licence, out time, out database, out backend,
+                out baseiversion, out setupiversion, out backendmw, out cmmiversion);
         }
 
         /// <summary>

@@ -1119,7 +1119,7 @@ namespace NorsaVex.Compass.Setup.CompassSimulator
         public static int MsPrimary = 8;
     }
 
-    class GenericParameterChanges
+    public class GenericParameterChanges
     {
         private ArrayList newParameters = new ArrayList();
         private ArrayList orgParameters = new ArrayList();

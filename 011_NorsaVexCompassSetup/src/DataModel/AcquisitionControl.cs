@@ -1,7 +1,6 @@
 using System;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.ServerAdministration;
-using NorsaVex.Compass.SetupInterface;
+using NorsaVex.Compass.DataCollector.DataCollector.Requests;
 using NorsaVex.Compass.Setup.CompassSimulator;
 using log4net;
 using System.Windows.Forms;

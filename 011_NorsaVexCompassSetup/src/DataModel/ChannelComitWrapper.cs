@@ -1,6 +1,7 @@
 using System;
 
 using NorsaVex.Compass.CommonDataModel;
+using NorsaVex.Compass.Setup.CompassSimulator;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 

@@ -1,12 +1,9 @@
 using System;
 using System.Web.Services.Protocols;
-using NorsaVex.Compass.DataCollector.Events;
-using DataCollector.Events;
 using System.Runtime.Caching;
 
 using log4net;
 using log4net.Config;
-using NorsaVex.Compass.CompassProtocol;
 using NorsaVex.Compass.ServerCommunication;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.Setup.CompassSimulator;

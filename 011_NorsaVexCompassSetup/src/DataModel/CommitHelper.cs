@@ -2,7 +2,6 @@ using System;
 using NorsaVex.Compass.CommonDataModel;
 using Cache = System.Runtime.Caching;
 
-using NorsaVex.Compass.SetupInterface;
 using NorsaVex.Compass.Setup.CompassSimulator;
 
 namespace NorsaVex.Compass.Setup.DataModel

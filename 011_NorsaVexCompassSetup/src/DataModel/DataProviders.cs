@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Reflection;
 
-using CompassCore.Cache;
 using log4net;
 using NorsaVex.Compass.ServerCommunication;
 using NorsaVex.Compass.CommonDataModel;
@@ -578,8 +577,8 @@ namespace NorsaVex.Compass.Setup.DataModel
 
         public object Value
         {
-            get { return field != null ? field.GetValue(obj) : null; }
-            set { if (field != null) field.SetValue(obj, value); if (Change != null) Change(); }
+            get { return this.field != null ? this.field.GetValue(obj) : null; }
+            set { if (this.field != null) this.field.SetValue(obj, value); if (Change != null) Change(); }
         }
     }
 

@@ -10,16 +10,7 @@ using log4net;
 using NorsaVex.Compass.Setup.CompassSimulator;
 using NorsaVex.Compass.ServerCommunication;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.Setup.CompassSimulator.DisplayObjectMapper;
-using NorsaVex.Compass.CommonDataModel.MachineSetup;
-using NorsaVex.Compass.CommonDataModel.Alarm;
 
-using NorsaVex.Compass.Setup.Logging;
-using NorsaVex.Compass.Setup.CompassSimulator.SetupServer;
-using NorsaVex.Compass.Setup.CompassSimulator.CMM;
-using NorsaVex.Compass.DataCollectionService;
-using NorsaVex.Compass.Setup.CompassSimulator.IMEX;
-using NorsaVex.Compass.DataStructures;
 
 namespace NorsaVex.Compass.Setup.DataModel
 {

@@ -1,7 +1,6 @@
 using System.Web.Services.Protocols;
 
 using NorsaVex.Compass.ServerCommunication;
-using NorsaVex.Compass.Setup.NodeModel;
 
 using NorsaVex.Compass.Setup.CompassSimulator;
 

@@ -3,7 +3,6 @@ using NorsaVex.Compass.ServerCommunication;
 using NorsaVex.Compass.Setup.CompassSimulator;
 using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass;
-using NorsaVex.Compass.Setup.DataModel.NodeProvider;
 using NorsaVex.Compass.CommonDataModel;
 
 namespace NorsaVex.Compass.Setup.DataModel

@@ -1,5 +1,4 @@
 using NorsaVex.Compass.ServerCommunication;
-using NorsaVex.Compass.Setup.NodeModel;
 using System.Web.Services.Protocols;
 using NorsaVex.Compass.Setup.CompassSimulator;
 

@@ -2,7 +2,6 @@ using System.Web.Services.Protocols;
 
 using NorsaVex.Compass.ServerCommunication;
 using NorsaVex.Compass.Setup.CompassSimulator;
-using NorsaVex.Compass.Setup.NodeModel;
 
 namespace NorsaVex.Compass.Setup.DataModel
 {

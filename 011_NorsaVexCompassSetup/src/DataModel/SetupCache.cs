@@ -41,7 +41,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
 		static bool busy = false;
 		static object lockobject = new object();
-		static ErrorHandler errorHandler = new ErrorHandler();
+		static ErrorHandler errorHandler = ErrorHandler.GetInstance();
 		private static readonly ILog log = LogManager.GetLogger(typeof(SetupCache));
 
 		/// <summary>

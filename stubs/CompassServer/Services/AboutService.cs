@@ -19,7 +19,7 @@ namespace CompassServer.Services
         }
 
         public string Version { get; set; } = "3.6";
-        public string BuildId { get; set; } = "CompassServer stand-in 3.6";
+        public string BuildId { get; set; } = "CompassServer stand-in 3.6.0";
         public string DatabaseVersion { get; set; } = "57 (stand-in)";
         public int InterfaceVersion { get; set; } = 1;
         public int BaseInterfaceVersion { get; set; } = 1;
