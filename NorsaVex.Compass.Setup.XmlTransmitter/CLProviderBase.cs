@@ -11,6 +11,11 @@ namespace NorsaVex.Compass.Setup.XmlTransmitter
 		protected static log4net.ILog log = log4net.LogManager.GetLogger("ProviderBase");
 
 		/// <summary>
+		/// The empty list the providers give when they hold nothing.
+		/// </summary>
+		protected static readonly string[] DefaultStringArray = new string[0];
+
+		/// <summary>
 		/// The existing directory, or the newly created one; null if it cannot be created.
 		/// </summary>
 		protected static DirectoryInfo CreateDirectory(string path)

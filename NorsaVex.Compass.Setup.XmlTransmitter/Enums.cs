@@ -747,6 +747,8 @@ namespace NorsaVex.Compass.Setup.XmlTransmitter
 		ChannelTask = (16 << 8) | PHYSICAL,
 		ConnectionPoint = (17 << 8) | PHYSICAL,
 		ChannelTaskOutput = (18 << 8) | PHYSICAL,
+		// Module reference kind used by the setup controller (002).
+		HeaderBandpass = (19 << 8) | PHYSICAL,
 	}
 
 	public enum ESignalLimitType

@@ -521,7 +521,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 			if (source.Owner == null) {
 				//compare unit
 				CLLookupParameter ut = this.ParameterList [EMeasurementParameterNames.Unit] as CLLookupParameter;
-				CLLookupParameter us = source.ParameterList [EMeasurementParameterNames.Unit] as CLLookupParameter;
+				CLLookupParameter us = o.ParameterList [EMeasurementParameterNames.Unit] as CLLookupParameter;
 
 				if (ut != null && us != null) {
 					bool target_unit_editable = ut.IsEnabled && (ut.ViewLayout == null || ut.ViewLayout.ValueEnabled);
@@ -529,13 +529,13 @@ namespace NorsaVex.Compass.Setup.DataModel
 						reason = "Paste Settings disabled: Source measurement units are incompatible.";
 						CLDebugger.ShowDebugInfo(this,
 							"{0}: Can't copy from \"{1}\": different Unit.LookupList",
-							FullName, source.FullName);
+							FullName, o.FullName);
 						return false;
 					} else if (!target_unit_editable && ut.LookupId != us.LookupId) {
 						reason = "Paste Settings disabled: Source measurement has a different unit.";
 						CLDebugger.ShowDebugInfo(this,
 							"{0}: Can't copy from \"{1}\": different read-only Unit",
-							FullName, source.FullName);
+							FullName, o.FullName);
 						return false;
 					}
 				}
@@ -914,7 +914,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 			CLChannel channel = rp.Reference as CLChannel;
 			// A channel number below 0 means the channel has no sample source, so it cannot serve
 			// as a Y channel.
-			int nr = (channel != null) ? channel.ChannelNumber : (int) -1;
+			int nr = (channel != null) ? (int)channel.ChannelNumber : (int) -1;
 
 			if (nr < 0) {
 				return AddMessage (messages, new XLMessage (XTMessageType.Error, 

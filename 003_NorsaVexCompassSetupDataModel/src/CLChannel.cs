@@ -107,7 +107,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                 if (_MachineName != value)
                 {
                     _MachineName = value;
-                    CLParameterName.SetParameterOf(this, "MachineName");
+                    CLParameterNameAttribute.SetParameterOf(this, "MachineName");
                 }
             }
         }
@@ -742,7 +742,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                 {
                     _Visible = value;
                     _ModifiedFlag = true;
-                    CLParameterName.SetParameterOf(this, "Visible");
+                    CLParameterNameAttribute.SetParameterOf(this, "Visible");
                     this.OnChanged();
                 }
             }

@@ -78,7 +78,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                 // Deactivating an unassigned TM1 is a no-op that returns true.
                 if (monitor != null)
                 {
-                    string itemName = CLSingleMonitorHandler.GetMoving_TM1_Parameter(RealMeas).Reference;
+                    string itemName = CLSingleMonitorHandler.GetMoving_TM1_Parameter(RealMeas).Val;
                     // remove monitor parameter
                     CLRemoveTM1MonitorCommand remNEC = new CLRemoveTM1MonitorCommand(RealMeas);
                     remNEC.Execute();
@@ -124,7 +124,7 @@ namespace NorsaVex.Compass.Setup.DataModel
             {
                 if (monitor != null)
                 {
-                    string itemName = CLSingleMonitorHandler.GetMoving_TM2_Parameter(RealMeas).Reference;
+                    string itemName = CLSingleMonitorHandler.GetMoving_TM2_Parameter(RealMeas).Val;
                     // remove monitor parameter
                     CLRemoveTM2MonitorCommand remNEC = new CLRemoveTM2MonitorCommand(RealMeas);
                     remNEC.Execute();

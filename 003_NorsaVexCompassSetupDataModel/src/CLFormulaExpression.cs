@@ -313,7 +313,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 					stack.Push(curr);
 				}
 
-				while ((stack.Peek() as CLFormulaToken).TokenType != EFormulaToken.EXIT)
+				while ((stack.Peek() as CLFormulaToken).TokenType != EFormulaToken.NONE)
 				{
 					token = stack.Pop() as CLFormulaToken;
 					result.Add(token);

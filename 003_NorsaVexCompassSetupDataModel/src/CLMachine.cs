@@ -72,7 +72,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         {
             // The CMM link is stored as a reference parameter in the parameter list. The cast
             // gives null if that slot holds another parameter type.
-            get { return ParameterList[(int)EOtherParameterNames.CMMName] as CLReferenceParameter; }
+            get { return ParameterList[EOtherParameterNames.CMMName] as CLReferenceParameter; }
         }
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
         CLReferenceParameter ControllingSmParameter
         {
-            get { return ParameterList[(int)EOtherParameterNames.ControllingSM] as CLReferenceParameter; }
+            get { return ParameterList[EOtherParameterNames.ControllingSM] as CLReferenceParameter; }
         }
 
         public void UpdateVirtualAdaptedMeasurements()

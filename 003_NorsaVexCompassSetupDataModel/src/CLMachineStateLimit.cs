@@ -62,7 +62,7 @@ namespace NorsaVex.Compass.Setup.DataModel
             if (measurement == null)
                 return null;
 
-            return measurement.ParameterList[(int) EMeasurementParameterNames.Unit];
+            return measurement.ParameterList[EMeasurementParameterNames.Unit];
         }
 
         private void ControllingUnitChanged(object sender, EventArgs e)
@@ -72,11 +72,11 @@ namespace NorsaVex.Compass.Setup.DataModel
             if (param != null)
             {
                 unit = param.Val;
-                var paramLower = ParameterList[(int) EMachineStateSetupNames.LowerLimit] as CLPhysicalParameter;
+                var paramLower = ParameterList[EMachineStateSetupNames.LowerLimit] as CLPhysicalParameter;
                 if (paramLower != null)
                     paramLower.Unit = unit;
 
-                paramLower = ParameterList[(int)EMachineStateSetupNames.UpperLimit] as CLPhysicalParameter;
+                paramLower = ParameterList[EMachineStateSetupNames.UpperLimit] as CLPhysicalParameter;
                 if (paramLower != null)
                     paramLower.Unit = unit;
             }
@@ -124,15 +124,15 @@ namespace NorsaVex.Compass.Setup.DataModel
 
                 if (cm.MeasurementType == EMeasurementLimitType.Telemetry)
                 {
-                    var lowerLimitParam = ParameterList[(int) EMachineStateSetupNames.LowerLimit];
-                    var upperLimitParam = ParameterList[(int) EMachineStateSetupNames.UpperLimit];
+                    var lowerLimitParam = ParameterList[EMachineStateSetupNames.LowerLimit];
+                    var upperLimitParam = ParameterList[EMachineStateSetupNames.UpperLimit];
 
                     if (lowerLimitParam.Val == "" && upperLimitParam.Val == "")
                         return false;
                 }
                 else if(cm.MeasurementType == EMeasurementLimitType.ChannelLogic)
                 {
-                    var logicParam = ParameterList[(int) EMachineStateSetupNames.LogicState] as CLLookupParameter;
+                    var logicParam = ParameterList[EMachineStateSetupNames.LogicState] as CLLookupParameter;
 
                     if (logicParam.LookupId == "Empty")
                         return false;
@@ -164,10 +164,10 @@ namespace NorsaVex.Compass.Setup.DataModel
         {
             if (ParameterList.Count > 0)
             {
-                CLParameterBase pB = ParameterList[(int)EMachineStateSetupNames.LowerLimit];
+                CLParameterBase pB = ParameterList[EMachineStateSetupNames.LowerLimit];
                 if (!pB.IsEmpty)
                     return pB.F;
-                CLParameterBase pT = ParameterList[(int)EMachineStateSetupNames.UpperLimit];
+                CLParameterBase pT = ParameterList[EMachineStateSetupNames.UpperLimit];
                 if (!pT.IsEmpty)
                     return pT.F;
             }
@@ -192,8 +192,8 @@ namespace NorsaVex.Compass.Setup.DataModel
             // Validate upper limit over lower limit
             if (cm.MeasurementType == EMeasurementLimitType.Telemetry)
             {
-                var lowerLimitParam = ParameterList[(int) EMachineStateSetupNames.LowerLimit];
-                var upperLimitParam = ParameterList[(int) EMachineStateSetupNames.UpperLimit];
+                var lowerLimitParam = ParameterList[EMachineStateSetupNames.LowerLimit];
+                var upperLimitParam = ParameterList[EMachineStateSetupNames.UpperLimit];
 
                 if (!upperLimitParam.IsEmpty && !lowerLimitParam.IsEmpty && upperLimitParam.F <= lowerLimitParam.F)
                 {

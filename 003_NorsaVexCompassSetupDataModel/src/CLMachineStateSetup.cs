@@ -360,8 +360,8 @@ namespace NorsaVex.Compass.Setup.DataModel
                if (owner.MeasurementType == EMeasurementLimitType.Numeric)
                {
                   LimitType = EMeasurementLimitType.Numeric;
-                  CLParameterBase lowerLimitParam = limit.ParameterList[(int)EMachineStateSetupNames.LowerLimit];
-                  CLParameterBase upperLimitParam = limit.ParameterList[(int)EMachineStateSetupNames.UpperLimit];
+                  CLParameterBase lowerLimitParam = limit.ParameterList[EMachineStateSetupNames.LowerLimit];
+                  CLParameterBase upperLimitParam = limit.ParameterList[EMachineStateSetupNames.UpperLimit];
                   // An empty bound counts as open: -1e37 and 1e37 stand for no lower or upper
                   // limit.
                   if (!string.IsNullOrEmpty(lowerLimitParam.Val))
@@ -384,7 +384,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                else if (owner.MeasurementType == EMeasurementLimitType.Lookup)
                {
                   LimitType = EMeasurementLimitType.Lookup;
-                  var logicStateParam = limit.ParameterList[(int)EMachineStateSetupNames.LogicState] as CLLookupParameter;
+                  var logicStateParam = limit.ParameterList[EMachineStateSetupNames.LogicState] as CLLookupParameter;
                   // Any lookup value other than Inactive or Active leaves the logic state
                   // undefined, which counts as overlapping any other lookup limit.
                   if (logicStateParam.LookupId == "Inactive")

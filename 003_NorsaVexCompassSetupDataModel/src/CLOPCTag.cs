@@ -374,7 +374,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 				RackbenchRange.SaveToXml(rbRangeElement);
 			}
 			// A PacketID is written only when it has a type or a position of 0 or more.
-			if (this.PacketID.PacketType != EPacketType.none || this.PacketID.PacketPosition >= 0) {
+			if (this.PacketID.PacketType != EPacketType.None || this.PacketID.PacketPosition >= 0) {
 				CLXmlElement packetElement = tagElement.AppendChild("PacketID");
 				PacketID.SaveToXml(packetElement);	
 			}

@@ -1,6 +1,5 @@
 using System;
 using NorsaVex.Compass.Setup.XmlTransmitter;
-using XT.Serialize;
 
 namespace NorsaVex.Compass.Setup.DataModel
 {

@@ -1,6 +1,4 @@
 using System;
-using XT.Core;
-using XT.Serialize;
 using NorsaVex.Compass.Setup.XmlTransmitter;
 
 

@@ -1,4 +1,3 @@
-using XT.Serialize;
 using NorsaVex.Compass.Setup.DataModel.SetupRules;
 using NorsaVex.Compass.Setup.XmlTransmitter;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using NorsaVex.Compass.Setup.CommonUtils;
 using NorsaVex.Compass.Setup.DataModel.Validation;
 using NorsaVex.Compass.Setup.XmlTransmitter;
 

@@ -50,7 +50,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         // never survives assignment.
         string ip = value;
         // Check for an EXISTING plant, because it is also used to FILL it with NEW items!! (Load run on this module/the ip address)
-        if (this.Plant != null && this.Plant.CheckIPAddress(this, value) < EValidationResult.Valid)
+        if (this.Plant != null && (int)this.Plant.CheckIPAddress(this, value) < (int)EValidationResult.Valid)
           ip = String.Empty;
         // The parameter is marked as set even when the value is unchanged, but only a real change
         // sets the modified flag and raises OnChanged.
@@ -133,7 +133,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
       // The same plant check as the setter, so an address that was accepted earlier but now
       // clashes is still reported.
-      if (this.Plant != null && this.Plant.CheckIPAddress(this, this.IPAddress) < EValidationResult.Valid)
+      if (this.Plant != null && (int)this.Plant.CheckIPAddress(this, this.IPAddress) < (int)EValidationResult.Valid)
         messages.Add(new XLMessage(XTMessageType.Error ,CLTextRepository.Instance.GetTextFormatString("Validate.VC6000.DuplicateAddress"))); 
         
       // check of validity of netmask done here instead of ConditionSet in CLValidationProvider.

@@ -8,6 +8,7 @@ namespace NorsaVex.Compass.Setup.DataModel
     Added,
     Removing,
     Removed, 
-    Refresh
+    Refresh,
+    Adding
   }
 }

@@ -92,7 +92,15 @@ namespace NorsaVex.Compass.Setup.DataModel
     MS5_Failsafe_High, 
     MS6_Failsafe_High, 
     MS7_Failsafe_High, 
-    MS8_Failsafe_High
+    MS8_Failsafe_High,
+    // Parameter names used by the setup controller (002).
+    AlarmModeIdx,
+    UpperAmberDetectifyAlarmSource,
+    UpperAmberLimitValue,
+    UpperGainCommand,
+    UpperRedAlarmEnable,
+    UpperRedDetectifyAlarmSource,
+    UpperRedLimitValue,
 	}
   #endregion
 }

@@ -14,7 +14,11 @@ namespace NorsaVex.Compass.Setup.DataModel
   public enum EOPCServerParameterNames
 	{
     OPCServerUrl,
-    OPCServerProtocol
+    OPCServerProtocol,
+    // Parameter names used by the setup controller (002).
+    IPAddress,
+    OpcServerURL,
+    Server,
 	}
   #endregion
 }

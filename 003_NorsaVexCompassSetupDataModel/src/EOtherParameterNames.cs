@@ -23,7 +23,11 @@ namespace NorsaVex.Compass.Setup.DataModel
     MachineStateSetup,
     AdjustZero,
     ControllingSM,
-    FollowingMachine
+    FollowingMachine,
+    // Parameter names used by the setup controller (002).
+    DataSelect,
+    SM,
+    SMMId,
 	}
   #endregion
 }

@@ -49,7 +49,25 @@ namespace NorsaVex.Compass.Setup.DataModel
     Rackbench008_00_xx,
     Rackbench009_01_xx,
     Rackbench010_00_xx,
-    Rackbench010_01_xx
+    Rackbench010_01_xx,
+    // Parameter names used by the setup controller (002).
+    ChSelectStartupMonitorValue,
+    ChSelectStartupMonitorValue2,
+    DefaultAssocTrigger,
+    DeviceName,
+    DeviceType,
+    Enable,
+    FastPrimarySamplesPerIRC,
+    FirmwareVersion,
+    GroupRDBBandWidth,
+    GroupRDBTimeOut,
+    HardwareModuleId,
+    LinRackSlot,
+    Measurement,
+    MinVersion,
+    SMMSetupVersion,
+    SMSlot,
+    SWITCHMATRIX_SELECTION,
 	}
   #endregion
 }

@@ -54,5 +54,27 @@ namespace NorsaVex.Compass.Setup.DataModel
         /// unchanged.
         /// </summary>
         NTP_State,
+    // Parameter names used by the setup controller (002).
+    AutoDetectEnable,
+    Device_IPAddress,
+    EquipmentID,
+    FirmwareVersion,
+    HttpsPort,
+    IpAdress,
+    LongFirmwareVersion,
+    LongHardwareVersion,
+    LongSoftwareVersion,
+    MACAddress,
+    Measurement,
+    NTPStatus,
+    NetworkTimeProtocolEnable,
+    NetworkTimeProtocolServerAddress1,
+    NetworkTimeProtocolServerAddress2,
+    NetworkTimeProtocolServerAddress3,
+    SecureShellEnable,
+    SecureShellPort,
+    SubnetMask,
+    Version,
+    WebPort,
     }
 }

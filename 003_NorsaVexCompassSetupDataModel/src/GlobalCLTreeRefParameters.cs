@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using NorsaVex.Compass.Setup.XmlTransmitter;
 using NorsaVex.Compass.Setup.DataModel.Validation;
 using NorsaVex.Compass.Setup.DataModel.LookupLists;
-using NorsaVex.Compass.Setup.Shared;
 
 namespace NorsaVex.Compass.Setup.DataModel
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
-using NorsaVex.Compass.Setup.RepositoryInterface;
 namespace NorsaVex.Compass.Setup.DataModel
 {
     /// <summary>

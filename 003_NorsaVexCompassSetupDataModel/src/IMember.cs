@@ -26,6 +26,11 @@ namespace NorsaVex.Compass.Setup.DataModel
         void SaveToXml(CLXmlElement element);
 
         /// <summary>
+        /// Follows a navigation path from this member; null when the path leads nowhere.
+        /// </summary>
+        IMember Navigate(CLNavigationPath path);
+
+        /// <summary>
         /// This member defines or returns the index of the member.
         /// </summary>
         int Index { get; set; }

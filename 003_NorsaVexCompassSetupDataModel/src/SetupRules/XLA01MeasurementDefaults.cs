@@ -3,10 +3,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Linq;
 
-using CompassCore;
-using CompassCore.DataModel;
-using CompassCore.BusinessRules;
-using CompassCore.Plant;
 
 namespace NorsaVex.Compass.Setup.DataModel.SetupRules
 {

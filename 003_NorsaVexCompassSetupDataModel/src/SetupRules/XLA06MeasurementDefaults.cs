@@ -2,10 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using CompassCore;
-using CompassCore.DataModel;
-using CompassCore.BusinessRules;
-using CompassCore.Plant;
 
 namespace NorsaVex.Compass.Setup.DataModel.SetupRules
 {

@@ -3,10 +3,6 @@ using System.Collections;
 using System.Diagnostics;
 
 using NorsaVex.Compass.Setup.XmlTransmitter;
-using NorsaVex.Compass.Setup.DataModel.Assembly.MCore;
-using NorsaVex.Compass.Setup.DataModel.Assembly.MCore.Parameter;
-using NorsaVex.Compass.Setup.DataModel.Assembly.XLCore;
-using NorsaVex.Compass.Setup.DataModel.Assembly.XLCore.Parameter;
 
 
 namespace NorsaVex.Compass.Setup.DataModel.SetupRules

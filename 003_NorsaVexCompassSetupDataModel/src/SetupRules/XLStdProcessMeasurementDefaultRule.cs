@@ -1,5 +1,4 @@
 using System;
-using NorsaVex.Compass.Setup.SetupCore;
 
 namespace NorsaVex.Compass.Setup.DataModel.SetupRules
 {
