@@ -751,7 +751,7 @@ namespace NorsaVex.Compass.Setup.Controller
             // setter never runs, so the row gets no indicator image.
             switch (message.MessageType)
             {
-                case XTMessageType.Information:
+                case XTMessageType.Info:
                     gRow.MessageType = MessageType.Information;
                     break;
                 case XTMessageType.Warning:

@@ -4,13 +4,10 @@ using System.Windows.Forms;
 using NorsaVex.Compass.Setup.XmlTransmitter;
 using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass.Setup.DataModel.PacketFiles;
-using NorsaVex.Compass.Setup.ModbusEditorControl;
 using NorsaVex.Compass.Setup;
 using NorsaVex.Compass.Setup.Controller.CMMConnection;
 
-using NorsaVex.Compass.Setup.Controller.Service;
 
-using NorsaVex.Diagnostics;
 
 namespace NorsaVex.Compass.Setup.Controller
 {

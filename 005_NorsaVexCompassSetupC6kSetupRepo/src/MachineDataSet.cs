@@ -444,9 +444,9 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
                 foreach (DataModel.CLMachineStateLimit state in measurement.ElementList)
                 {
                     parameter =
-                        RptHelper.CreateParameter(state.ParameterList[DataModel.EMachineStateSetupNames.MaximumLimit], this, offset, index++);
-                    parameter.Max = state.ParameterList.Contents(DataModel.EMachineStateSetupNames.MaximumLimit, null);
-                    parameter.Min = state.ParameterList.Contents(DataModel.EMachineStateSetupNames.MinimumLimit, null);
+                        RptHelper.CreateParameter(state.ParameterList[DataModel.EMachineStateSetupNames.UpperLimit], this, offset, index++);
+                    parameter.Max = state.ParameterList.Contents(DataModel.EMachineStateSetupNames.UpperLimit, null);
+                    parameter.Min = state.ParameterList.Contents(DataModel.EMachineStateSetupNames.LowerLimit, null);
                     // Shown as "min..max"; for example a minimum of 10 and a maximum of 50 give
                     // "10..50".
                     parameter.Value = parameter.Min + ".." + parameter.Max;
@@ -478,7 +478,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
                 foreach (DataModel.CLMachineStateLimit state in measurement.ElementList)
                 {
                     parameter =
-                        RptHelper.CreateParameter(state.ParameterList[DataModel.EMachineStateSetupNames.BinaryValue], this, offset, index++);
+                        RptHelper.CreateParameter(state.ParameterList[DataModel.EMachineStateSetupNames.LogicState], this, offset, index++);
                     parameters.Add(parameter);
 
                     // just in case (machine state could be 6)

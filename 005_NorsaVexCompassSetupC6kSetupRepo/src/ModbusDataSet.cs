@@ -161,8 +161,8 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
         DataModel.CLVC6000 vc6000 = ((DataModel.CLMemberBase)module).Owner as DataModel.CLVC6000;
         DataModel.CLSMM.CLModbusData modbus = module.ModbusData;
 
-        // The gateway 1 value picks the VC6000 slot, for example 3 gives "Slot3".
-        string slot = string.Format("Slot{0}", module.ParameterList[DataModel.ESMMParameterNames.ModbusGateway1].I);
+        // The module's slot picks the VC6000 slot, for example 3 gives "Slot3".
+        string slot = string.Format("Slot{0}", module.ParameterList[DataModel.ESMMParameterNames.Slot].I);
 
         foreach (DataModel.CLParameterBase vc6000Parameter in vc6000.ParameterList)
         {

@@ -53,7 +53,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
         if (rptElement.DataElement is DataModel.CLPrimaryMeasurement)
         {
             // for the POST17 parameters
-            DataModel.CLParameterBase parameter = rptElement.DataElement.ParameterList[DataModel.EPrimaryMeasurementParameterNames.Post17];
+            DataModel.CLParameterBase parameter = rptElement.DataElement.ParameterList["Post17"];
             if (parameter != null)
             {
                 Point offset = new Point(0, 100);      // vertical axis offset for all parameters

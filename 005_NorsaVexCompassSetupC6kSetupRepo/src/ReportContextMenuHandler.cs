@@ -4,7 +4,6 @@ using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.Plugin;
 using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass.Setup.Controller;
-using NorsaVex.Compass.Setup.Repository;
 using NorsaVex.Compass;
 using PerpetuumSoft.Reporting.DOM;
 using PerpetuumSoft.Reporting.Export.Excel;
@@ -208,7 +207,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
             };
             newform.ReportManager.DataSources.Clear();
             newform.ReportManager.DataSources.Add("SetupDataSet", testData.CreateDataSet("Test Report"));
-            newform.FileSetupReport.FilePath = System.IO.Path.Combine(reportDir, "Setup_ParameterDetails.rst");
+            newform.FileTestReport.FilePath = System.IO.Path.Combine(reportDir, "Setup_ParameterDetails.rst");
             newform.ShowDialog();
         }
     }

@@ -8,7 +8,6 @@ using PerpetuumSoft.Reporting.Export.Excel;
 using PerpetuumSoft.Reporting.Export.Pdf;
 using PerpetuumSoft.Reporting.Components;
 using NorsaVex.Compass.Setup.Controller;
-using NorsaVex.Compass.Setup.Repository;
 using NorsaVex.Compass;
 using PerpetuumSoft.Reporting.Rendering;
 

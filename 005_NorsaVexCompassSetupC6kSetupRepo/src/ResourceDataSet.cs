@@ -346,7 +346,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport {
 				case EMeasurementLimitType.Synchronous:
 					// Add MS column name
 					param = RptHelper.CreateParameter(
-						measurement.ParameterList[EMachineStateSetupNames.ControllingMeasurementName],
+						measurement.ParameterList[EMachineStateSetupNames.ControllingMeasurement],
 						this,
 						location,
 						rowOffset++,
@@ -360,7 +360,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport {
 					foreach(CLMachineStateLimit limit in measurement.ElementList) {
 						// High
 						param = RptHelper.CreateParameter(
-							limit.ParameterList[EMachineStateSetupNames.MachineStateLimitValue],
+							limit.ParameterList[EMachineStateSetupNames.UpperLimit],
 							this,
 							location,
 							rowOffset++,
@@ -373,8 +373,8 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport {
 						if ((cvmCompatible == true) && (rowOffset > 6))
 							break;
 
-						param.Max = limit.ParameterList.Contents(EMachineStateSetupNames.MachineStateLimitValue, null);
-						param.Min = limit.ParameterList.Contents(EMachineStateSetupNames.MachineStateLimitIntraBandValue, null);
+						param.Max = limit.ParameterList.Contents(EMachineStateSetupNames.UpperLimit, null);
+						param.Min = limit.ParameterList.Contents(EMachineStateSetupNames.LowerLimit, null);
 						// Shows the limit as "intra-band..limit value", for example "2.5..7.0".
 						param.Value = param.Min + ".." + param.Max;
 						parameters.Add(param);
@@ -385,7 +385,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport {
 				case EMeasurementLimitType.Asynchronous:
 					// Add MS column name
 					param = RptHelper.CreateParameter(
-						measurement.ParameterList[EMachineStateSetupNames.ControllingMeasurementName],
+						measurement.ParameterList[EMachineStateSetupNames.ControllingMeasurement],
 						this,
 						location,
 						rowOffset++,
@@ -398,7 +398,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport {
 
 					foreach(CLMachineStateLimit limit in measurement.ElementList) {
 						param = RptHelper.CreateParameter(
-							limit.ParameterList[EMachineStateSetupNames.MachineStateLimitName],
+							limit.ParameterList[EMachineStateSetupNames.LogicState],
 							this,
 							location,
 							rowOffset++,

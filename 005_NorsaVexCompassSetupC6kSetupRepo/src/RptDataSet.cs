@@ -26,8 +26,8 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport {
 		public virtual object CreateDataSet(string report) {
 			RptElement rptElement = RptHelper.CreateElement(StartElement, this, false);
 			RptHelper.CreateChildTree(rptElement, this);
-			List<RptElement> rptElements = RptHelper.CreateAncestors(rptElement, this);
-			List<RptElementCollection> rptTree = RptHelper.BuildElementList(rptElements, this);
+			RptElement rptElements = RptHelper.CreateAncestors(rptElement, this);
+			RptElementList rptTree = RptHelper.BuildElementList(rptElements, this);
 			return rptTree;
 		}
 
@@ -336,13 +336,13 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport {
 			RptParameterFormat result = RptParameterFormat.None;
 
 			if (layout != null) {
-				// The mapping is inverted in name. A Hidden caption alignment yields Caption and
-				// None yields Value. Any other alignment shows both caption and value.
+				// A Caption alignment shows the caption only and a Value alignment the value only.
+				// Any other alignment shows both caption and value.
 				switch (layout.CaptionVisible) {
-					case ECaptionAlignment.Hidden:
+					case ECaptionAlignment.Caption:
 						result = RptParameterFormat.Caption;
 						break;
-					case ECaptionAlignment.None:
+					case ECaptionAlignment.Value:
 						result = RptParameterFormat.Value;
 						break;
 					default:
@@ -540,8 +540,8 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport {
 				System.Collections.ArrayList items = new System.Collections.ArrayList();
 				toolsMenu = new NorsaVex.Compass.ToolStripMenuItemEx(
 					CLTextRepository.Instance.GetText("Menu.Tools.Text"), "toolsMainMenu", 30);
-				reportToolsMenu = new NorsaVex.Compass.ToolStripMenuItemEx("Report Tools...", 11);
-				aboutMenu = new NorsaVex.Compass.ToolStripMenuItemEx("About Report Tools...", 99);
+				reportToolsMenu = new NorsaVex.Compass.ToolStripMenuItemEx("Report Tools...", "reportToolsMenu", 11);
+				aboutMenu = new NorsaVex.Compass.ToolStripMenuItemEx("About Report Tools...", "aboutMenu", 99);
 				reportToolsMenu.DropDownItems.Add(aboutMenu);
 				toolsMenu.DropDownItems.Add(reportToolsMenu);
 				items.Add(toolsMenu);

@@ -57,7 +57,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
         {
             var children = new List<RptElement>();
 
-            foreach (var element in rptElement.DataElement.ElementList)
+            foreach (CLElementBase element in rptElement.DataElement.ElementList)
             {
                 if (element == null)
                     continue;
@@ -78,7 +78,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
             children.Sort(report.GetElementSorter(rptElement));
 
             if (rptElement.DataElement is CLChannel)
-                foreach (var ms in ((CLChannel)rptElement.DataElement).MachineStateList)
+                foreach (CLElementBase ms in ((CLChannel)rptElement.DataElement).MachineStateList)
                 {
                     if (ms == null)
                         continue;
@@ -110,7 +110,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
         {
             var list = new List<RptElement> { startElement };
 
-            foreach (var child in startElement.Children)
+            foreach (RptElement child in startElement.Children)
                 list.AddRange(BuildChildList(child, report));
 
             return list;
@@ -159,14 +159,14 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
             {
                 var text = new System.Text.StringBuilder();
                 var xCaption = string.Format("X [{0}]",
-                    ((dataParameter.Owner.Owner as CLElementBase).ParameterList.Contents(EChannelParameterNames.XAxisName)));
+                    ((dataParameter.Owner.Owner as CLElementBase).ParameterList.Contents("XAxisName")));
 
                 var yCaption = string.Format("Y [{0}]",
                     ((dataParameter.Owner as CLElementBase).ParameterList.Contents(EMeasurementParameterNames.Unit)));
                 // Each column is right-aligned to 12 characters, so the header and the point rows
                 // line up in the caption block.
                 text.AppendFormat("{0,12}   {1,12}\n", xCaption, yCaption);
-                foreach (var item in (dataParameter as CLValuePairParameter).Points)
+                foreach (CLValuePairParameter.CLValuePair item in (dataParameter as CLValuePairParameter).Points)
                 {
                     text.AppendFormat("{0,12:G}   {1,12:G}\n", item.X, item.Y);
                 }
@@ -178,7 +178,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
             {
                 // For values with the RpmInOmega conversion, the value shown is D scaled by 100.
                 // For example, D = 2.5 prints as the local string for 250, followed by the unit.
-                if ((dataParameter as CLPhysicalParameter).Conversion.Contains(EConversionType.RpmInOmega))
+                if ((dataParameter as CLPhysicalParameter).Conversion.ToString().Contains("RpmInOmega"))
                     p_Value = CLNumberFormatter.ToLocalString(dataParameter.D * 100);
 
                 // When Val is null, the result is just " " followed by the unit, because
@@ -344,11 +344,11 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
                                        Name = smm.FullName,
                                        VC6000Name = vc6000.FullName,
                                        RS232Baudrate = vc6000.ParameterList.Contents(EVC6000ParameterNames.RS232Baudrate),
-                                       RS232DataFormat = vc6000.ParameterList.Contents(EVC6000ParameterNames.RS232DataFormat),
-                                       RS232NumberFormat = vc6000.ParameterList.Contents(EVC6000ParameterNames.RS232NumberFormat),
+                                       RS232DataFormat = vc6000.ParameterList.Contents(EVC6000ParameterNames.RS232Format),
+                                       RS232NumberFormat = vc6000.ParameterList.Contents("RS232NumberFormat"),
                                        RS485Baudrate = vc6000.ParameterList.Contents(EVC6000ParameterNames.RS485Baudrate),
-                                       RS485DataFormat = vc6000.ParameterList.Contents(EVC6000ParameterNames.RS485DataFormat),
-                                       RS485NumberFormat = vc6000.ParameterList.Contents(EVC6000ParameterNames.RS485NumberFormat),
+                                       RS485DataFormat = vc6000.ParameterList.Contents(EVC6000ParameterNames.RS485Format),
+                                       RS485NumberFormat = vc6000.ParameterList.Contents("RS485NumberFormat"),
                                        RS485Address = smm.ModbusData.RS485SlaveAddress.Val,
                                        RS232Address = smm.ModbusData.RS232SlaveAddress.Val,
                                        StartRegister = smm.ModbusData.StartRegister.ToString(),
@@ -404,18 +404,18 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
             {
                 rptModbusRegister.Unit = meas.ParameterList.Contents(EMeasurementParameterNames.Unit);
                 rptModbusRegister.Detector = meas.ParameterList.Contents(EMeasurementParameterNames.Detector);
-                rptModbusRegister.RangeLow = CLNumberFormatter.NeutralToLocal(meas.ParameterList.Contents(EMeasurementParameterNames.RangeLow));
-                rptModbusRegister.RangeHigh = CLNumberFormatter.NeutralToLocal(meas.ParameterList.Contents(EMeasurementParameterNames.RangeHigh));
+                rptModbusRegister.RangeLow = CLNumberFormatter.NeutralToLocal(meas.ParameterList.Contents(EMeasurementParameterNames.LowerScale));
+                rptModbusRegister.RangeHigh = CLNumberFormatter.NeutralToLocal(meas.ParameterList.Contents(EMeasurementParameterNames.UpperScale));
                 // Each limit is shown only when its enable flag is exactly "Yes". Otherwise the
                 // field stays unset.
-                if (meas.ParameterList.Contents(EMeasurementParameterNames.LimitDangerLowIsEnabled) == "Yes")
-                    rptModbusRegister.LimitDangerLow = CLNumberFormatter.NeutralToLocal(meas.ParameterList.Contents(EMeasurementParameterNames.LimitDangerLow));
-                if (meas.ParameterList.Contents(EMeasurementParameterNames.LimitAlertLowIsEnabled) == "Yes")
-                    rptModbusRegister.LimitAlertLow = CLNumberFormatter.NeutralToLocal(meas.ParameterList.Contents(EMeasurementParameterNames.LimitAlertLow));
-                if (meas.ParameterList.Contents(EMeasurementParameterNames.LimitAlertHighIsEnabled) == "Yes")
-                    rptModbusRegister.LimitAlertHigh = CLNumberFormatter.NeutralToLocal(meas.ParameterList.Contents(EMeasurementParameterNames.LimitAlertHigh));
-                if (meas.ParameterList.Contents(EMeasurementParameterNames.LimitDangerHighIsEnabled) == "Yes")
-                    rptModbusRegister.LimitDangerHigh = CLNumberFormatter.NeutralToLocal(meas.ParameterList.Contents(EMeasurementParameterNames.LimitDangerHigh));
+                if (meas.ParameterList.Contents(EMeasurementParameterNames.DL_Enable) == "Yes")
+                    rptModbusRegister.LimitDangerLow = CLNumberFormatter.NeutralToLocal(meas.ParameterList.Contents(EMeasurementParameterNames.DL_LimitValue));
+                if (meas.ParameterList.Contents(EMeasurementParameterNames.AL_Enable) == "Yes")
+                    rptModbusRegister.LimitAlertLow = CLNumberFormatter.NeutralToLocal(meas.ParameterList.Contents(EMeasurementParameterNames.AL_LimitValue));
+                if (meas.ParameterList.Contents(EMeasurementParameterNames.AH_Enable) == "Yes")
+                    rptModbusRegister.LimitAlertHigh = CLNumberFormatter.NeutralToLocal(meas.ParameterList.Contents(EMeasurementParameterNames.AH_LimitValue));
+                if (meas.ParameterList.Contents(EMeasurementParameterNames.DH_Enable) == "Yes")
+                    rptModbusRegister.LimitDangerHigh = CLNumberFormatter.NeutralToLocal(meas.ParameterList.Contents(EMeasurementParameterNames.DH_LimitValue));
             }
 
             return rptModbusRegister;

@@ -26,6 +26,12 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
         State8Captions,
         State8Ranges,
         State8Binaries,
-        OpcMapping
+        OpcMapping,
+        MachineStateTitle,
+        MachineStateTitleCVM,
+        MachineStateSync,
+        MachineStateSyncCVM,
+        MachineStateAsync,
+        MachineStateAsyncCVM
     }
 }

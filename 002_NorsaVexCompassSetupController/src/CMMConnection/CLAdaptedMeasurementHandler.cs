@@ -1036,7 +1036,7 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
           stream.StartTag("Inputs");
           foreach (CLFormulaToken token in par.Expression.TokenList)
           {
-            if (token.TokenType == EFormulaToken.Measurement || token.TokenType == EFormulaToken.Measurement_Original)
+            if (token.TokenType == EFormulaToken.INPUT || token.TokenType == EFormulaToken.PATH)
             {
               CLElementBase target = token.FindTarget();
               if (target != null)
@@ -1072,12 +1072,12 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
           string formula = string.Empty;
           foreach (CLFormulaToken token in par.Expression.TokenList)
           {
-            if (token.TokenType == EFormulaToken.Constant)
+            if (token.TokenType == EFormulaToken.CONST)
             {
               // The first character of a constant token is dropped when the formula text is built.
               formula += token.TokenString.Substring(1) + " ";
             }
-            else if (token.TokenType == EFormulaToken.Measurement || token.TokenType == EFormulaToken.Measurement_Original)
+            else if (token.TokenType == EFormulaToken.INPUT || token.TokenType == EFormulaToken.PATH)
             {
               CLElementBase target = token.FindTarget();
               if (target != null)

@@ -219,7 +219,7 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
 
         private void OutputVimDescriptorBlock(CLCMMConfig stream, CLVim vim)
         {
-            CLSignalServer plant = vim.Plant;
+            CLPlant plant = vim.Plant;
 
             int descId = stream.FindIdOfObject(vim);
 

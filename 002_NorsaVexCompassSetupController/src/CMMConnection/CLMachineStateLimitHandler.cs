@@ -1,5 +1,4 @@
 using NorsaVex.Compass.Setup.DataModel;
-using NorsaVex.Compass.Setup.GUI;
 using NorsaVex.Compass.Setup.XmlTransmitter;
 using NorsaVex.Compass.CommonDataModel;
 
@@ -90,9 +89,9 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
             else if (thvMeasurement.MeasurementType == EMeasurementLimitType.Physical)
             {
                CLPhysicalParameter upperLimit = 
-                   MachineStateLimit.ParameterList[EMachineStateSetupNames.ULim] as CLPhysicalParameter;
+                   MachineStateLimit.ParameterList[EMachineStateSetupNames.UpperLimit] as CLPhysicalParameter;
                CLPhysicalParameter lowerLimit = 
-                   MachineStateLimit.ParameterList[EMachineStateSetupNames.LLim] as CLPhysicalParameter;
+                   MachineStateLimit.ParameterList[EMachineStateSetupNames.LowerLimit] as CLPhysicalParameter;
 
                // Both limit parameters must exist, even though either one may be empty, and the
                // check happens before the tag is opened.

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.Setup.DataModel;
-using NorsaVex.Compass.Setup.GUI;
 using NorsaVex.Compass.Setup.XmlTransmitter;
 
 namespace NorsaVex.Compass.Setup.Controller.CMMConnection

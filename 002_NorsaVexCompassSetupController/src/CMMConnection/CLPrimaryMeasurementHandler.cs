@@ -4,7 +4,6 @@ using System.Collections;
 using NorsaVex.Compass.Setup.XmlTransmitter;
 using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass.Setup.DataModel.PacketFiles;
-using NorsaVex.Compass.Setup.DataModel.TaggedValueList;
 
 namespace NorsaVex.Compass.Setup.Controller.CMMConnection
 {
@@ -224,13 +223,13 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
 			int id = stream.FindIdOfObject(Measurement);
 			CLParameterBase parameter = Measurement.ParameterList[EVimParameterNames.Measurement];
 			CLPacketID packetID = parameter.OPCTag.PacketID;
-			if (packetID == null || packetID.PacketType == EPacketType.NotDefined)
+			if (packetID == null || packetID.PacketType == EPacketType.None)
 			{
 				stream.AddError(string.Format("No valid PacketID in Parameter '{0}'", parameter.FullName));
 				return;
 			}
 
-			bool isScalar	= (packetID.PacketType == EPacketType.Scalar);
+			bool isScalar	= (packetID.PacketType == EPacketType.Value);
 			if (isScalar)
 				stream.StartTag("ScalarInputBlock", "ID", id.ToString());
 			else
@@ -343,7 +342,7 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
 			CLModule module = channel.Owner as CLSMM;
 
 			bool isMeasurement	= (parameterName == EMeasurementParameterNames.Measurement.ToString());
-			bool isScalar		= (packetID.PacketType == EPacketType.Scalar);
+			bool isScalar		= (packetID.PacketType == EPacketType.Value);
 
 			CLParameterBase parameter = Measurement.ParameterList[parameterName];
 			if (parameter == null)

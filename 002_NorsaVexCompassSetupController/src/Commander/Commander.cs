@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using NorsaVex.Diagnostics;
 
 namespace NorsaVex.Compass.Setup.Controller.Commander
 {

@@ -285,11 +285,11 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
                 CLFormulaParameter paramExpression = adaptedMeasurement.ParameterList[EAdaptedMeasurementParameterNames.Expression] as CLFormulaParameter;
                 foreach (CLFormulaToken token in paramExpression.Expression.ParseString((measSetup as cs).Formula))
                 {
-                    if (token.TokenType == EFormulaToken.Target)
+                    if (token.TokenType == EFormulaToken.PATH)
                     {
                         token.FindTarget();
                     }
-                    if (token.TokenType == EFormulaToken.Measurement)
+                    if (token.TokenType == EFormulaToken.INPUT)
                     {
                         // The first character of the token string is dropped. The rest is used as
                         // the measurement id.

@@ -4,7 +4,6 @@ using log4net;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass.Setup.CompassSimulator;
-using NorsaVex.Compass.Setup.Repository;
 
 namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using NorsaVex.Compass.Commanding;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.Setup.Controller.Helper;
 using NorsaVex.Compass.Setup.CompassSimulator;

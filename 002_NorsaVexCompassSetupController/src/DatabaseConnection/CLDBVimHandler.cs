@@ -69,7 +69,7 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 			{
 				if (channel != null)
 				{
-					new CLDBChannelHandler(channel).LoadParticle(CLDatabaseHelper.GetNodeKey(nodeKey, ((CLMemberBase) channel).NodeId));
+					new CLDBChannelHandler(channel).LoadParticle(CLDatabaseHelper.GetNodeKey(nodeKey, ((CLElementBase) channel).NodeId));
 				}
 			}
 		}

@@ -23,7 +23,12 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 		/// <summary>
 		/// New members go after Load so the values that are already stored keep their meaning.
 		/// </summary>
-		Load
+		Load,
+
+		/// <summary>
+		/// The database handlers write ToDB for the save direction.
+		/// </summary>
+		ToDB = Save
 	}
 
 	#endregion

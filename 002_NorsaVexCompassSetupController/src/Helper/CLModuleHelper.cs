@@ -5,11 +5,8 @@ using System.Collections;
 using NorsaVex.Compass.Setup.XmlTransmitter;
 using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass.Setup.DataModel.LookupLists;
-using NorsaVex.Compass.Setup.DataModel.Filters;
 using NorsaVex.Compass.Setup.Controller.Commander;
 using NorsaVex.Compass.Setup.Controller.Commander.Commands;
-using NorsaVex.Compass.Setup.Controller.UI.SysAdmin;
-using NorsaVex.Compass.Setup.Controller.UI.SysAdmin.Plant;
 
 namespace NorsaVex.Compass.Setup.Controller.Helper
 {

@@ -375,7 +375,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 					int one = 0;
 					int two = 0;
 					int three = 0;
-					if (CLChannel.SplitChannelConfiguration(targetParm.OPCVal, ref one, ref two, ref three))
+					if (CLChannel.SplitChannelConfiguration(targetParm.OPCVal, out one, out two, out three))
 					{
 						// When the string cannot be split, no swap is made and the precedence
 						// rules below are not tried either.

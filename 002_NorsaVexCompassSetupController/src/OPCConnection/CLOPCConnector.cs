@@ -10,15 +10,12 @@ using NorsaVex.Compass.Plugin;
 using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass.Setup.DataModel.Validation;
 using NorsaVex.Compass.Setup.XmlTransmitter;
-using NorsaVex.Compass.Setup.Repository;
 using NorsaVex.Compass.Setup.Controller;
 using NorsaVex.Compass.Setup.ModbusEditorCtrl;
 using System.Threading;
-using NorsaVex.Compass.Setup.DataModel.Observers;
 using NorsaVex.Compass;
 using NorsaVex.Common.OPCClient6000; 
 
-using NorsaVex.Compass.Setup.Controller.OPCConnection.Misc;
 namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 {
     /// <summary>
@@ -88,7 +85,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
             // check if device is online
             CLOPCDeviceFunctions deviceFunctions = new CLOPCDeviceFunctions(vc6000Device);
             EOPCXMLError check = deviceFunctions.CheckDevice();
-            if (check != EOPCXMLError.opcXMLOk)
+            if (check != EOPCXMLError.NoError)
             {
                 MessageBox.Show(
                     CLController.Instance.WindowService.ApplicationWindow,
@@ -394,7 +391,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
             // get current OPC status
             EOPCXMLError error = opcDeviceFunctions.CheckDevice();
 
-            if (error != EOPCXMLError.opcXMLOk)
+            if (error != EOPCXMLError.NoError)
             {
                 MessageBox.Show(
                     Form.ActiveForm,
@@ -1147,7 +1144,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
                 // The summary names the element the user started the operation on, not the last
                 // device processed.
                 string msg = CLTextRepository.Instance.GetTextFormatString("ErrorDialog.Msg.ErrorsOccured", _ErrorDialog.ListCount, _Element.FullName);
-                _ErrorDialog.Show(caption, msg, DialogButtons.OKCancel, MessageBoxIcon.Error);
+                _ErrorDialog.Show(caption, msg, DialogButtons.Ok, MessageBoxIcon.Error);
             }
             else
             {
@@ -1368,7 +1365,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
                 _ErrorDialog.Owner = CLController.Instance.WindowService.ApplicationWindow as Form;
                 string caption = CLTextRepository.Instance.GetText("ErrorDialog.Title.Write");
                 string msg = CLTextRepository.Instance.GetTextFormatString("ErrorDialog.Msg.ErrorsOccured", _ErrorDialog.ListCount, _Element.FullName);
-                _ErrorDialog.Show(caption, msg, DialogButtons.OKCancel, MessageBoxIcon.Error);
+                _ErrorDialog.Show(caption, msg, DialogButtons.Ok, MessageBoxIcon.Error);
             }
             else
             {
@@ -1595,7 +1592,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
                 _ErrorDialog.Owner = CLController.Instance.WindowService.ApplicationWindow as Form;
                 string caption = CLTextRepository.Instance.GetTextDelegated("ErrorDialog.Title.Compare");
                 string msg = string.Format(CLTextRepository.Instance.GetTextDelegated("Difference.Diff.Text"), _ErrorDialog.ListCount, _Element.FullName);
-                _ErrorDialog.Show(caption, msg, DialogButtons.OKCancel, MessageBoxIcon.Warning);
+                _ErrorDialog.Show(caption, msg, DialogButtons.Ok, MessageBoxIcon.Warning);
             }
             CLController.Instance.EndUpdate();
         }
@@ -2039,7 +2036,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
             }
             if (pb.ErrorCode != EParameterErrors.NoError)
             {
-                _ErrorDialog.AddMessage(pb, new XLMessage(XTMessageType.mesError, CLTextRepository.Instance.GetEnumText(pb.ErrorCode)));
+                _ErrorDialog.AddMessage(pb, new XLMessage(XTMessageType.Error, CLTextRepository.Instance.GetEnumText(pb.ErrorCode)));
                 return true;
             }
             return false;

@@ -30,7 +30,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
                 // A failed read returns null instead of throwing, so callers must handle null.
                 _OPCClient.ReadItemlistSync(col, false);
                 item = col[0];
-                if (item.QualityBits == (int)opc_quality_bits.OPC_QUALITY_GOOD)
+                if (item.QualityBits == opc_quality_bits.OPC_QUALITY_GOOD)
                 {
                     return CLOPCFunctionHelper.ConvertFromDevice(item);
                 }
@@ -57,7 +57,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
             {
                 _OPCClient.ReadItemlistSync(col, false);
                 item = col[0];
-                if (item.QualityBits == (int)opc_quality_bits.OPC_QUALITY_GOOD)
+                if (item.QualityBits == opc_quality_bits.OPC_QUALITY_GOOD)
                 {
                     // Returns null on bad quality; the cast throws when the item is not a byte
                     // array, and that is caught below.
@@ -117,7 +117,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 
                 _OPCClient.ReadItemlistSync(col, true);
 
-                if (item.QualityBits != (int)opc_quality_bits.OPC_QUALITY_GOOD)
+                if (item.QualityBits != opc_quality_bits.OPC_QUALITY_GOOD)
                 {
                     _log.Error(string.Format("Bad Quality while reading property from {0}", url));
                     AddError(_Element, string.Format("Bad Quality while reading property from {0}", url));
@@ -136,7 +136,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 
                 _OPCClient.ReadItemlistSync(col, false);
 
-                if (item.QualityBits != (int)opc_quality_bits.OPC_QUALITY_GOOD)
+                if (item.QualityBits != opc_quality_bits.OPC_QUALITY_GOOD)
                 {
                     _log.Error(string.Format("Bad Quality while reading {0}", url));
                     AddError(_Element, string.Format("Bad Quality while reading {0}", url));
@@ -144,7 +144,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
                 }
 
                 item = col[0];
-                if (item.QualityBits == (int)opc_quality_bits.OPC_QUALITY_GOOD)
+                if (item.QualityBits == opc_quality_bits.OPC_QUALITY_GOOD)
                 {
                     return CLOPCFunctionHelper.ConvertFromDevice(item);
                 }
@@ -196,7 +196,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
                 col.Add(item);
                 _OPCClient.ReadItemlistSync(col, true);
 
-                if (item.QualityBits != (int)opc_quality_bits.OPC_QUALITY_GOOD)
+                if (item.QualityBits != opc_quality_bits.OPC_QUALITY_GOOD)
                     if (throwException)
                         throw new BaseException(string.Format("Bad Quality while reading property from {0}", url));
                     else
@@ -266,7 +266,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
                 col.Add(item);
                 _OPCClient.ReadItemlistSync(col, true);
 
-                if (item.QualityBits != (int)opc_quality_bits.OPC_QUALITY_GOOD)
+                if (item.QualityBits != opc_quality_bits.OPC_QUALITY_GOOD)
                 {
                     _log.Error(string.Format("Bad Quality while reading property from {0}", url));
                     AddError(_Element, string.Format("Bad Quality while reading property from {0}", url));
@@ -283,7 +283,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
                 col.Add(item);
                 _OPCClient.ReadItemlistSync(col, false);
 
-                if (item.QualityBits != (int)opc_quality_bits.OPC_QUALITY_GOOD)
+                if (item.QualityBits != opc_quality_bits.OPC_QUALITY_GOOD)
                 {
                     _log.Error(string.Format("Bad Quality while reading {0}", url));
                     AddError(_Element, string.Format("Bad Quality while reading {0}", url));

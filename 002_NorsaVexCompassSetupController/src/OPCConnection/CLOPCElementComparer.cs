@@ -60,7 +60,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 
 			if (meas != null)
 			{
-				CLSMM smm = meas.Module;
+				CLSMM smm = meas.Module as CLSMM;
 				var ch = meas.Owner as CLChannel;
 				// Measurements of a used channel on a module with another application id are
 				// skipped entirely.

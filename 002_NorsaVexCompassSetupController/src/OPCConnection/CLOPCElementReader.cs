@@ -119,7 +119,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 							{
 								CLReferenceParameter rp = (CLReferenceParameter)pb;
 								// Skip Bandpass and Intrusion trip control snapshot value, if channel is not programmed for it
-								if (rp.ReferenceType == EModuleReferenceType.HeaderBandpass &&
+								if (rp.ReferenceType == EReferenceType.HeaderBandpass &&
 									rp.Owner != null &&
 									rp.Owner is CLChannel &&
 									(rp.Owner as CLChannel).ChannelFlags(EChannelFlags.IsMeasHeaderTriggerChannel))
@@ -508,7 +508,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
                 }
 
                 // Read additional informations
-                if (deviceInfo.DeviceType == EVC6000DeviceType.SMMDevice)
+                if (deviceInfo.DeviceType == OpcDeviceInfoType.SMM)
                 {
                     OPCItem6000Collection siList = new OPCItem6000Collection();
                     siList.Add(deviceInfo.SetupVersion);

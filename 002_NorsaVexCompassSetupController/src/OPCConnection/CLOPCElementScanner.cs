@@ -277,7 +277,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
             {
                 SlotInfo smm = (SlotInfo)smmList[i];
                 // Slots with bad quality keep a null EquipmentId and are skipped later.
-                if (smm.EquipmentIdItem.QualityBits == (int)opc_quality_bits.OPC_QUALITY_GOOD)
+                if (smm.EquipmentIdItem.QualityBits == opc_quality_bits.OPC_QUALITY_GOOD)
                 {
                     smm.EquipmentId = smm.EquipmentIdItem.ReadValue.ToString();
                     // SlotInfo is a struct, so the modified copy must be stored back into the

@@ -4,11 +4,8 @@ using System.Collections;
 
 using NorsaVex.Compass.Setup.XmlTransmitter;
 using NorsaVex.Common.OPCClient6000;
-using NorsaVex.Common.OpcNetApi;
 using NorsaVex.Common.VC6000ComLib.VC6000Data;
 using NorsaVex.Compass.Setup.DataModel;
-using NorsaVex.Compass.Setup.SetupCore;
-using NorsaVex.Compass.Setup.SetupInterface;
 using NorsaVex.Compass.Setup.ModbusEditorCtrl;
 
 
@@ -1109,8 +1106,8 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 
                     // Uses the short READ_DEVICE_TIMEOUT of 5 s. The returned array is indexed by
                     // slot-1, the same way as writeData.
-                    VC6000_WriteOperationCanceled result = _VC6000Connector.ReadDevices(operatingDevices, READ_DEVICE_TIMEOUT, out vc6000);
-                    if (result == VC6000_WriteOperationCanceled.Cancelled)
+                    MSG_ERROR result = _VC6000Connector.ReadDevices(operatingDevices, READ_DEVICE_TIMEOUT, out vc6000);
+                    if (result == MSG_ERROR.MSG_CANCELLED)
                     {
                         return;
                     }

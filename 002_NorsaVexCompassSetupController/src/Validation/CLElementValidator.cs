@@ -84,13 +84,13 @@ namespace NorsaVex.Compass.Setup.Controller.Validation {
 
             // A name with no dot is treated as a parameter path, and its property is null.
             ESplitResult er = SplitVariable(unknownParameter, out parameter, out property);
-            if ((er & ESplitResult.HasParameter) == ESplitResult.HasParameter) {
+            if ((er & ESplitResult.Parameter) == ESplitResult.Parameter) {
                 CLParameterBase parameterBase = _Element.Navigate(CLNavigationPath.Parse(_Element, parameter)) as CLParameterBase;
                 // With a property of null, GetParameterValue falls back to the default value:
                 // LookupId for lookups, otherwise Val.
                 result = GetParameterValue(parameterBase, property);
             }
-            else if ((er & ESplitResult.HasProperty) == ESplitResult.HasProperty) {
+            else if ((er & ESplitResult.Property) == ESplitResult.Property) {
                 result = GetElementValue(_Element, property);
             }
             // An unresolved name evaluates as "0" so the formula can still run; only a warning is
@@ -109,14 +109,14 @@ namespace NorsaVex.Compass.Setup.Controller.Validation {
             if (m.Success && m.Groups.Count == 3) {
                 parameter = m.Groups[1].ToString();
                 if (parameter != null && parameter.Length != 0)
-                    result |= ESplitResult.HasParameter;
+                    result |= ESplitResult.Parameter;
                 property = m.Groups[2].ToString();
                 if (property != null && property.Length != 0)
-                    result |= ESplitResult.HasProperty;
+                    result |= ESplitResult.Property;
             }
             else {
                 parameter = variable;
-                result = ESplitResult.HasParameter;
+                result = ESplitResult.Parameter;
             }
             return result;
         }

@@ -3,7 +3,6 @@ using System.Collections;
 using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass.Setup.DataModel.Validation;
 using NorsaVex.Compass.Setup.Controller.Commander.Commands;
-using NorsaVex.Compass.Setup.Controller.Windows;
 
 namespace NorsaVex.Compass.Setup.Controller.Validation
 {

@@ -5,7 +5,6 @@ using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass.Setup.DataModel.Validation;
 using NorsaVex.Compass.Setup.XmlTransmitter;
 using NorsaVex.Compass.Setup.Controller.Commander.Commands;
-using NorsaVex.Compass.Setup.Controller.Windows;
 
 namespace NorsaVex.Compass.Setup.Controller.Validation
 {

@@ -1,6 +1,5 @@
 using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass.Setup.XmlTransmitter;
-using NorsaVex.Compass.Setup.XmlTransmitter.Extensions;
 
 namespace NorsaVex.Compass.Setup.Controller.VimConnection
 {
@@ -34,16 +33,16 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
       {
         // A fresh Limits node is created on every write, so any limits already present in the
         // message are replaced.
-        WriteXmlElement(xml.limits = new XmlTransmitter.Limits());
+        WriteXmlElement(xml.limits = new Limits());
         // The detector is always written as rms; nothing on the read side stores it back into a
         // parameter.
-        xml.detector = XmlTransmitter.Detector.rms;
+        xml.detector = Detector.rms;
         xml.reference = GetParameterDouble(EMeasurementParameterNames.REFERENCE);
         xml.deadband = GetParameterDouble(EMeasurementParameterNames.DEADBAND);
         xml.updateRate = GetParameterDouble(EPrimaryMeasurementParameterNames.UPDATERATE);
       }
 
-      public override void ReadXmlElement(XmlTransmitter.Unit xml)
+      public override void ReadXmlElement(Unit xml)
       {
         if (xml.linear != null)
         {
@@ -51,13 +50,13 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
         }
         SetParameterUIString(xml.text, EMeasurementParameterNames.NAME);
       }
-      public override void WriteXmlElement(XmlTransmitter.Unit xml)
+      public override void WriteXmlElement(Unit xml)
       {
         // The channel is the owner of this measurement; if the owner is not a CLChannel this is
         // null and the unit lookup falls back to "mV".
         CLChannel channel = _Element.Owner as CLChannel;
 
-        xml.linear = new XmlTransmitter.Linear();
+        xml.linear = new Linear();
 
         xml.linear.offset = GetParameterDouble(EPrimaryMeasurementParameterNames.OFFSET);
         // Scaling is taken from the owning channel's NAME value, not this measurement's; for "mm"

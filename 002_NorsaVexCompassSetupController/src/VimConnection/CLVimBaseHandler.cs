@@ -3,9 +3,7 @@ using System.Globalization;
 using System.Linq;
 using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass.Setup.DataModel.LookupLists;
-using NorsaVex.Compass.Setup.XmlTransmitter.Extensions;
 using log4net;
-using Core.Utility;
 
 namespace NorsaVex.Compass.Setup.Controller.VimConnection
 {
@@ -40,267 +38,267 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
          return null;
       }
 
-      virtual public void WriteXmlElement(XmlTransmitter.Setup xml)
+      virtual public void WriteXmlElement(Setup xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Device xml)
+      virtual public void WriteXmlElement(Device xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.SetupVersion xml)
+      virtual public void WriteXmlElement(SetupVersion xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.SecureShell xml)
+      virtual public void WriteXmlElement(SecureShell xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.AutoDiscovery xml)
+      virtual public void WriteXmlElement(AutoDiscovery xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.WebServer xml)
+      virtual public void WriteXmlElement(WebServer xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.NetworkTimeProtocol xml)
+      virtual public void WriteXmlElement(NetworkTimeProtocol xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Network xml)
+      virtual public void WriteXmlElement(Network xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.LimitsSeverity xml)
+      virtual public void WriteXmlElement(LimitsSeverity xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.LimitsDirected xml)
+      virtual public void WriteXmlElement(LimitsDirected xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Limits xml)
+      virtual public void WriteXmlElement(Limits xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Sensor xml)
+      virtual public void WriteXmlElement(Sensor xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Sensitivity xml)
+      virtual public void WriteXmlElement(Sensitivity xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Range xml)
+      virtual public void WriteXmlElement(Range xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Unit xml)
+      virtual public void WriteXmlElement(Unit xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Linear xml)
+      virtual public void WriteXmlElement(Linear xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.AuxiliaryChannel xml)
+      virtual public void WriteXmlElement(AuxiliaryChannel xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Property xml)
+      virtual public void WriteXmlElement(Property xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.AuxiliaryVibrationChannel xml)
+      virtual public void WriteXmlElement(AuxiliaryVibrationChannel xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.CurvePoint[] xml)
+      virtual public void WriteXmlElement(CurvePoint[] xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.AuxiliaryBinaryChannel xml)
+      virtual public void WriteXmlElement(AuxiliaryBinaryChannel xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.AuxiliaryDevice xml)
+      virtual public void WriteXmlElement(AuxiliaryDevice xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Auxiliary xml)
+      virtual public void WriteXmlElement(Auxiliary xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Streaming xml)
+      virtual public void WriteXmlElement(Streaming xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Binary xml)
+      virtual public void WriteXmlElement(Binary xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Trigger xml)
+      virtual public void WriteXmlElement(Trigger xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Measurement xml)
+      virtual public void WriteXmlElement(Measurement xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Speed xml)
+      virtual public void WriteXmlElement(Speed xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Filter xml)
+      virtual public void WriteXmlElement(Filter xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Channel xml)
+      virtual public void WriteXmlElement(Channel xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Strand xml)
+      virtual public void WriteXmlElement(Strand xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.Circuit xml)
+      virtual public void WriteXmlElement(Circuit xml)
       {
          throwUp(xml);
       }
-      virtual public void WriteXmlElement(XmlTransmitter.SignalProcessing xml)
+      virtual public void WriteXmlElement(SignalProcessing xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Setup xml)
+      virtual public void ReadXmlElement(Setup xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Device xml)
+      virtual public void ReadXmlElement(Device xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.SetupVersion xml)
+      virtual public void ReadXmlElement(SetupVersion xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.SecureShell xml)
+      virtual public void ReadXmlElement(SecureShell xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.AutoDiscovery xml)
+      virtual public void ReadXmlElement(AutoDiscovery xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.WebServer xml)
+      virtual public void ReadXmlElement(WebServer xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.NetworkTimeProtocol xml)
+      virtual public void ReadXmlElement(NetworkTimeProtocol xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Network xml)
+      virtual public void ReadXmlElement(Network xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.LimitsSeverity xml)
+      virtual public void ReadXmlElement(LimitsSeverity xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.LimitsDirected xml)
+      virtual public void ReadXmlElement(LimitsDirected xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Limits xml)
+      virtual public void ReadXmlElement(Limits xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Sensor xml)
+      virtual public void ReadXmlElement(Sensor xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Sensitivity xml)
+      virtual public void ReadXmlElement(Sensitivity xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Range xml)
+      virtual public void ReadXmlElement(Range xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Unit xml)
+      virtual public void ReadXmlElement(Unit xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Linear xml)
+      virtual public void ReadXmlElement(Linear xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.AuxiliaryChannel xml)
+      virtual public void ReadXmlElement(AuxiliaryChannel xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Property xml)
+      virtual public void ReadXmlElement(Property xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.AuxiliaryVibrationChannel xml)
+      virtual public void ReadXmlElement(AuxiliaryVibrationChannel xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.CurvePoint[] xml)
+      virtual public void ReadXmlElement(CurvePoint[] xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.AuxiliaryBinaryChannel xml)
+      virtual public void ReadXmlElement(AuxiliaryBinaryChannel xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.AuxiliaryDevice xml)
+      virtual public void ReadXmlElement(AuxiliaryDevice xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Auxiliary xml)
+      virtual public void ReadXmlElement(Auxiliary xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Streaming xml)
+      virtual public void ReadXmlElement(Streaming xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Binary xml)
+      virtual public void ReadXmlElement(Binary xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Trigger xml)
+      virtual public void ReadXmlElement(Trigger xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Measurement xml)
+      virtual public void ReadXmlElement(Measurement xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Speed xml)
+      virtual public void ReadXmlElement(Speed xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Filter xml)
+      virtual public void ReadXmlElement(Filter xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Channel xml)
+      virtual public void ReadXmlElement(Channel xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Strand xml)
+      virtual public void ReadXmlElement(Strand xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.Circuit xml)
+      virtual public void ReadXmlElement(Circuit xml)
       {
          throwUp(xml);
       }
-      virtual public void ReadXmlElement(XmlTransmitter.SignalProcessing xml)
+      virtual public void ReadXmlElement(SignalProcessing xml)
       {
          throwUp(xml);
       }

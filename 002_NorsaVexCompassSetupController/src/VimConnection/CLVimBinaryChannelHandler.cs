@@ -1,6 +1,4 @@
 using NorsaVex.Compass.Setup.DataModel;
-using NorsaVex.Compass.Setup.XmlTransmitter.Extensions;
-using Core.Utility;
 
 namespace NorsaVex.Compass.Setup.Controller.VimConnection
 {
@@ -14,7 +12,7 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
 
         public CLVimBinaryChannelHandler(CLElementBase element) : base(element) {}
 
-        public override void ReadXmlElement(XmlTransmitter.Binary xml)
+        public override void ReadXmlElement(Binary xml)
         {
             // Assumes the channel has at least one child; an empty list throws here. A first child
             // that is not a primary measurement makes the read a no-op.
@@ -30,7 +28,7 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
 
         }
 
-        public override void WriteXmlElement(XmlTransmitter.Binary xml)
+        public override void WriteXmlElement(Binary xml)
         {
             var measurement = _Element.ElementList[0] as CLPrimaryMeasurement;
             if (measurement == null) return;
@@ -43,15 +41,15 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
             xml.delay = (System.Convert.ToInt32(delay*1000.0)).ToString();
         }
 
-        public override void ReadXmlElement(XmlTransmitter.AuxiliaryBinaryChannel xml)
+        public override void ReadXmlElement(AuxiliaryBinaryChannel xml)
         {
             // The binary auxiliary node carries only the common channel fields, so it is handled
             // by the base channel overload.
-            ReadXmlElement(xml as XmlTransmitter.AuxiliaryChannel);
+            ReadXmlElement(xml as AuxiliaryChannel);
         }
-        public override void WriteXmlElement(XmlTransmitter.AuxiliaryBinaryChannel xml)
+        public override void WriteXmlElement(AuxiliaryBinaryChannel xml)
         {
-            WriteXmlElement(xml as XmlTransmitter.AuxiliaryChannel);
+            WriteXmlElement(xml as AuxiliaryChannel);
         }
     }
 }

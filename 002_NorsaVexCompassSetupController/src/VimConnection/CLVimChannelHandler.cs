@@ -1,5 +1,4 @@
 using NorsaVex.Compass.Setup.DataModel;
-using NorsaVex.Compass.Setup.XmlTransmitter.Extensions;
 
 namespace NorsaVex.Compass.Setup.Controller.VimConnection
 {
@@ -31,12 +30,12 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
             return null;
         }
 
-        public override void ReadXmlElement(XmlTransmitter.AuxiliaryChannel xml)
+        public override void ReadXmlElement(AuxiliaryChannel xml)
         {
             SetParameterString(xml.machineName, EChannelParameterNames.MACHINE_NAME);
             SetParameterString(xml.channelName, EChannelParameterNames.CHANNELNAME);
         }
-        public override void WriteXmlElement(XmlTransmitter.AuxiliaryChannel xml)
+        public override void WriteXmlElement(AuxiliaryChannel xml)
         {
             // Empty strings are written when the channel has no such parameter, so these fields
             // are never null in the XML.

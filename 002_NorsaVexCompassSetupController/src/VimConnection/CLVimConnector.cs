@@ -11,9 +11,7 @@ using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass.Setup.DataModel.Validation;
 using NorsaVex.Common.VimCom;
 using NorsaVex.Common.NetworkDiscovery;
-using NorsaVex.Compass.Setup.Interface.Plugin;
 using NorsaVex.Compass.Setup.XmlTransmitter;
-using NorsaVex.Compass.Setup.UIText;
 
 namespace NorsaVex.Compass.Setup.Controller.VimConnection
 {
@@ -1260,7 +1258,7 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
 		{
 			if (_StatusBarService == null)
 			{
-                _StatusBarService = Plugin.CLControllerPlugin.Instance.StatusBarService;
+                _StatusBarService = CLControllerPlugin.Instance.StatusBarService;
 			}
 			if (_ErrorDialog != null)
 			{

@@ -4,7 +4,6 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
 
 	using SM = NorsaVex.Compass.Setup.DataModel.SetupModel;
 	using DM = NorsaVex.Compass.Setup.DataModel;
-	using KE = NorsaVex.Compass.Setup.DataModel.KeyElement;
 	using System.Collections;
 
 	#endregion
@@ -134,10 +133,40 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
 		/// <param name="sToken"></param>
 		public CLSetParameterLogicExpression(DM.CLParameterBase param, string sToken)
 		{
-			// Only the parameter and token are stored here; this class declares no Execute, Undo
-			// or Redo of its own.
 			Parameter = param;
 			NewValue = sToken;
+		}
+
+		/// <summary>
+		/// Execute
+		/// </summary>
+		/// <returns></returns>
+		public override int Execute()
+		{
+			DM.CLLogicExpression expression = (Parameter as DM.CLExpressionParameter).Expression;
+			OldValue = expression.TokenString;
+			expression.TokenString = NewValue;
+			return 0;
+		}
+
+		/// <summary>
+		/// Undo
+		/// </summary>
+		/// <returns></returns>
+		public override int Undo()
+		{
+			(Parameter as DM.CLExpressionParameter).Expression.TokenString = OldValue;
+			return 0;
+		}
+
+		/// <summary>
+		/// Redo
+		/// </summary>
+		/// <returns></returns>
+		public override int Redo()
+		{
+			(Parameter as DM.CLExpressionParameter).Expression.TokenString = NewValue;
+			return 0;
 		}
 
 		#endregion

@@ -3,7 +3,6 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
     #region Using Directives
     using SM = NorsaVex.Compass.Setup.DataModel.SetupModel;
     using DM = NorsaVex.Compass.Setup.DataModel;
-    using KE = NorsaVex.Compass.Setup.DataModel.KeyElement;
     #endregion
 
     /// <summary>

@@ -3,9 +3,7 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
     #region Using Directives
     using SM = NorsaVex.Compass.Setup.DataModel.SetupModel;
     using DM = NorsaVex.Compass.Setup.DataModel;
-    using KE = NorsaVex.Compass.Setup.DataModel.KeyElement;
     using System;
-    using NorsaVex.Compass.Setup.DataModel.Devices;
 	#endregion
 
 	#region CLCreateVimCommand

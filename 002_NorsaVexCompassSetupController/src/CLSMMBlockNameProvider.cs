@@ -1,0 +1,10 @@
+namespace NorsaVex.Compass.Setup.Controller
+{
+	/// <summary>
+	/// Names of the SMM blocks for the editor. The controller only creates it; it was missing from the tree and
+	/// holds no members because nothing reads any.
+	/// </summary>
+	public class CLSMMBlockNameProvider
+	{
+	}
+}
