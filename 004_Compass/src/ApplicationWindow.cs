@@ -257,7 +257,7 @@ namespace NorsaVex.Compass
         /// <summary>
         /// Restores the layout saved in LayoutFile. Each saved window is asked for through
         /// LoadWindowEvent; the windows already open are taken off the panel first (the panel
-        /// loads a layout only when empty) and are put back when the layout does not name them.
+        /// loads a layout only when empty) and are put back as they were when the layout does not name them.
         /// </summary>
         public void RestoreLayout()
         {
@@ -266,6 +266,7 @@ namespace NorsaVex.Compass
                 return;
             }
             List<IDockContent> open = dockPanel.Contents.ToList();
+            Dictionary<IDockContent, DockState> states = open.ToDictionary(c => c, c => c.DockHandler.DockState);
             foreach (IDockContent content in open)
             {
                 content.DockHandler.DockPanel = null;
@@ -286,7 +287,7 @@ namespace NorsaVex.Compass
                 }
                 else
                 {
-                    content.DockHandler.DockPanel = dockPanel;
+                    content.DockHandler.Show(dockPanel, states[content]);
                 }
             }
         }

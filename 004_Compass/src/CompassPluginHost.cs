@@ -18,7 +18,7 @@ namespace NorsaVex.Compass
     /// plug-ins are the IPluginAdaptor types of the assemblies named in App.config "Plugins"
     /// (separated by ';', looked up beside the exe; a missing one is skipped). Load order: every
     /// plug-in is created and gets the host, their services are collected, then OnLoad runs for
-    /// each, then Start for each subsystem. Closing runs Stop, then OnUnLoad, in reverse order.
+    /// each, then Start for each subsystem, and the user logs in. Closing runs Stop, then OnUnLoad, in reverse order.
     /// </summary>
     public class CompassPluginHost : IPluginHost
     {
@@ -36,12 +36,30 @@ namespace NorsaVex.Compass
             AddService(new MenuService(applicationWindow));
             AddService(new ToolbarService(applicationWindow));
             AddService(new StatusBarService(statusStrip));
-            AddService(new WindowService(applicationWindow));
+            WindowService windowService = new WindowService(applicationWindow);
+            AddService(windowService);
             AddService(WorkSheetService);
             AddService(new NoLicenceAOLManagerService());
+            TreeService = new PlantTreeService(windowService);
+            AddService(TreeService);
+            AddService(new TreeNodeContextMenuService(TreeService));
+            AddService(new WebRequestService(statusStrip));
+            AddService(new HelpService());
+            UserService = new SignInUserService();
+            AddService(UserService);
+            AddService(new UserPreferenceService(UserService));
         }
 
         internal WorkSheetService WorkSheetService { get; private set; }
+
+        /// <summary>The plug-in assemblies LoadPlugins loads, separated by ';' (App.config "Plugins").</summary>
+        public string PluginNames { get; set; } = ConfigurationManager.AppSettings[PluginsKey] ?? string.Empty;
+
+        /// <summary>The plant tree tool window.</summary>
+        public PlantTreeService TreeService { get; private set; }
+
+        /// <summary>The sign-in: the configured user logs in once the plug-ins are started.</summary>
+        public SignInUserService UserService { get; private set; }
 
         /// <summary>The plug-ins loaded, in load order.</summary>
         public IList<IPluginAdaptor> Plugins
@@ -70,10 +88,10 @@ namespace NorsaVex.Compass
             services[service.ServiceType] = service;
         }
 
-        /// <summary>Loads the plug-ins of the assemblies named in App.config.</summary>
+        /// <summary>Loads the plug-ins of the assemblies named in PluginNames.</summary>
         public void LoadPlugins()
         {
-            string names = ConfigurationManager.AppSettings[PluginsKey] ?? string.Empty;
+            string names = PluginNames;
             string folder = AppDomain.CurrentDomain.BaseDirectory;
             var assemblies = new List<Assembly>();
             foreach (string name in names.Split(';').Select(n => n.Trim()).Where(n => n.Length > 0))
@@ -155,13 +173,14 @@ namespace NorsaVex.Compass
             return (IPluginAdaptor)Activator.CreateInstance(type, true);
         }
 
-        /// <summary>Starts every loaded subsystem.</summary>
+        /// <summary>Starts every loaded subsystem, then logs the user in (the plug-ins hear of it through NewUserLoggedIn).</summary>
         public void StartPlugins()
         {
             foreach (ISubsystem subsystem in plugins.OfType<ISubsystem>())
             {
                 subsystem.Start();
             }
+            UserService.Login();
         }
 
         /// <summary>Stops the subsystems that can stop, then unloads every plug-in, in reverse load order.</summary>

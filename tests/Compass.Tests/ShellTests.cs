@@ -19,6 +19,8 @@ namespace Compass.Tests
         {
             var window = new ApplicationWindow();
             window.LayoutFile = layoutFile;
+            // The shell alone: the plug-ins load once per process (PluginHostTests).
+            window.Host.PluginNames = string.Empty;
             window.Show();
             Application.DoEvents();
             return window;
@@ -64,7 +66,7 @@ namespace Compass.Tests
         {
             string layout = Path.GetTempFileName() + ".xml";
             var window = OpenWindow(layout);
-            var tree = new TreeView { Name = "plantTree" };
+            var tree = new TreeView { Name = "notesTree" };
             var windows = Service<IWindowService>(window);
             var images = new ImageList();
             images.Images.Add(new Bitmap(16, 16));
@@ -76,6 +78,7 @@ namespace Compass.Tests
 
             // The next start asks the plug-ins to recreate the saved window and docks it as saved.
             var next = new ApplicationWindow { LayoutFile = layout };
+            next.Host.PluginNames = string.Empty;
             var restored = new TreeView();
             var nextWindows = Service<IWindowService>(next);
             nextWindows.RestoreWindow += (sender, persistName) =>
@@ -87,7 +90,7 @@ namespace Compass.Tests
             Application.DoEvents();
             try
             {
-                Assert.Equal("plantTree", restored.Name);
+                Assert.Equal("notesTree", restored.Name);
                 Assert.Equal(DockState.DockRight, ((DockContent)restored.Parent).DockState);
             }
             finally
