@@ -7,6 +7,7 @@ using NorsaVex.Compass.WebServiceDef;
 using NorsaVex.CompassCore.DataCollectorFacade.Commands;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.Compass.DataCollector;
+using DataCache = NorsaVex.Compass.DataCollector.DataCollector.DataCache;
 
 namespace NorsaVex.Compass
 {

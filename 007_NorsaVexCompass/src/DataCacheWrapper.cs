@@ -8,6 +8,7 @@ using NorsaVex.Compass.WebServiceDef.LogViewService;
 using NorsaVex.CompassCore.DataCollectorFacade;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
+using NodeType = NorsaVex.Compass.CommonDataModel.NodeType;
 
 namespace NorsaVex.Compass
 {

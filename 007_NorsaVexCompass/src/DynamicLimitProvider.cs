@@ -4,6 +4,8 @@ using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.WebServiceDef.PlotServer;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.Compass.DataCollector;
+using DataCache = NorsaVex.Compass.DataCollector.DataCollector.DataCache;
+using MachineState = NorsaVex.Compass.DataModel.MachineState;
 
 namespace NorsaVex.Compass
 {

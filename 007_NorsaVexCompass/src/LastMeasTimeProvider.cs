@@ -7,6 +7,8 @@ using NorsaVex.Compass.WebServiceDef.PlotServer;
 using NorsaVex.CompassCore.DataCollectorFacade.Commands;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.Compass.DataCollector;
+using DataCache = NorsaVex.Compass.DataCollector.DataCollector.DataCache;
+using MeasName = NorsaVex.Compass.WebServiceDef.LogViewService.MeasName;
 
 namespace NorsaVex.Compass
 {

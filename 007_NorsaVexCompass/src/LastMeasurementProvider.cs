@@ -5,6 +5,7 @@ using NorsaVex.Compass.WebServiceDef.PlotServer;
 using NorsaVex.CompassCore.DataCollectorFacade.Commands;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.Compass.DataCollector;
+using DataCache = NorsaVex.Compass.DataCollector.DataCollector.DataCache;
 
 namespace NorsaVex.Compass
 {
@@ -63,7 +64,7 @@ namespace NorsaVex.Compass
         {
             get
             {
-                Point point = this.DataCache.Get(this.cacheKey) as Point;
+                Point point = DataCache.Get(this.cacheKey) as Point;
                 if (null != point)
                 {
                     // When no point is cached, InvalidValue is returned, so callers should not
@@ -82,7 +83,7 @@ namespace NorsaVex.Compass
         {
             get
             {
-                Point point = this.DataCache.Get(this.cacheKey) as Point;
+                Point point = DataCache.Get(this.cacheKey) as Point;
                 if (null != point)
                 {
                     return UnixTime.ToDateTime(point.pTime);

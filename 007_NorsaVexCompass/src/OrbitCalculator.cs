@@ -29,7 +29,16 @@ namespace NorsaVex.Compass {
 			Ya1,
 			Yp1,
 			Ya2,
-			Yp2
+			Yp2,
+			// Names the plots (010) use.
+			NX1FirstHarmo = 1000,
+			NX2FirstHarmo = 1001,
+			PHIN1FirstHarmo = 1002,
+			PHIN2FirstHarmo = 1003,
+			PHIX1FirstHarmo = 1004,
+			PHIX2FirstHarmo = 1005,
+			X1FirstHarmo = 1006,
+			X2FirstHarmo = 1007,
 		}
 
 		private IScalarPoint xa1;

@@ -3,13 +3,17 @@ namespace NorsaVex.CompassCore.DataCollectorFacade.DataModel
     /// <summary>State of a server connection.</summary>
     public enum ConnectionState
     {
-        CONNECTED, Connected, Connecting, DISCONNECTED, Disconnected, Disconnecting, FAILEDHELLO, GoingOffline, GoneOffline, INSUFFICIENT_LICENSE, Initialized, Invalid, NoLicense, NotSupported, OFFLINE, OPC_CONNECTED, Offline, OldVersion, Online, Open, Opened, Reconnecting, Synchronizing, VERSION_TOO_OLD
+        CONNECTED, Connecting, DISCONNECTED, Disconnected, Disconnecting, FAILEDHELLO, GoingOffline, GoneOffline, INSUFFICIENT_LICENSE, Initialized, Invalid, NoLicense, NotSupported, OFFLINE, OPC_CONNECTED, Offline, OldVersion, Online, Open, Opened, Reconnecting, Synchronizing, VERSION_TOO_OLD,
+        // A backend connection that answers: the data collector's connector says Online, the data model asks for Connected.
+        Connected = Online
     }
 
     /// <summary>Kind of a connection held by the connection service.</summary>
     public enum ConnectorType
     {
-        CVM, Compass, Device, GlobalSync, LocalHost, Plant, Plot, Preference, Remote, ServerConnection, Setup, SetupService, Standard, System, SystemConnector
+        Device, GlobalSync, Preference, Remote, Setup, SetupService, Standard, System,
+        // The names the data model (007) checks a backend server connection under; the data collector (006) gives it System.
+        CVM = System, Compass = System, LocalHost = System, Plant = System, Plot = System, ServerConnection = System, SystemConnector = System
     }
 
     /// <summary>What a cache handler or a subscription asks a connection for.</summary>

@@ -76,7 +76,7 @@ namespace CompassBackend.Tests
 
             Log.AlarmItem alarm = LogView(log, out _).Single();
             Assert.True(alarm.alarmActive);
-            Assert.Equal(0, alarm.acknowledgeTime);
+            Assert.Equal(-1, alarm.acknowledgeTime);
             Assert.Equal(Log.AlarmCode.XPACOALERTHIGH, alarm.alarmCode);
             Assert.Equal(1, log.AcknowledgeAlarms(new[] { new Log.AcknFromOneDB { database = "Plant1", alarmNos = new[] { alarm.alarmNo } } }));
             Assert.Equal(1, log.ChangeNotes(new[] { new Log.ChangeNotesOneDB { database = "Plant1", changeNotes = new[] { new Log.OneChangeNote {

@@ -43,6 +43,61 @@ namespace NorsaVex.Compass
         public static readonly string AlertExtension = "/8/8";
         public static readonly string VersionExtension = "/8/9";
         public static readonly string MachineStateTag = "/8/10";
+
+        /// <summary>
+        /// An item with no case of its own gets the OK suffix "/8/1", so an unmapped item is never
+        /// reported as an error here.
+        /// </summary>
+        public static string GetExtension(NorsaVex.Compass.DataModel.ResourceMeasurement meas)
+        {
+            switch (meas)
+            {
+                case NorsaVex.Compass.DataModel.ResourceMeasurement.ApplicationId:
+                    return ApplicationIdExtension;
+                case NorsaVex.Compass.DataModel.ResourceMeasurement.Latching:
+                    return LatchingExtension;
+                case NorsaVex.Compass.DataModel.ResourceMeasurement.OK:
+                    return OKExtension;
+                case NorsaVex.Compass.DataModel.ResourceMeasurement.SerialNumber:
+                    return SerialnumberExtension;
+                case NorsaVex.Compass.DataModel.ResourceMeasurement.TM:
+                    return TMExtension;
+                case NorsaVex.Compass.DataModel.ResourceMeasurement.TO:
+                    return TOExtension;
+                case NorsaVex.Compass.DataModel.ResourceMeasurement.Alert:
+                    return AlertExtension;
+                case NorsaVex.Compass.DataModel.ResourceMeasurement.Danger:
+                    return DangerExtension;
+                case NorsaVex.Compass.DataModel.ResourceMeasurement.SetupVersion:
+                    return VersionExtension;
+                case NorsaVex.Compass.DataModel.ResourceMeasurement.MachineState:
+                    return MachineStateTag;
+                default:
+                    return OKExtension;
+            }
+        }
+        /// <summary>
+        /// The setup number equals the last part of the suffix, e.g. 7 gives Danger, whose suffix
+        /// is "/8/7". Zero, negative or out-of-range numbers fall back to OK. When adding an item,
+        /// keep this switch and GetExtension in step.
+        /// </summary>
+        public static NorsaVex.Compass.DataModel.ResourceMeasurement GetResourceId(int setupno)
+        {
+            switch (setupno)
+            {
+                case 1: return NorsaVex.Compass.DataModel.ResourceMeasurement.OK;
+                case 2: return NorsaVex.Compass.DataModel.ResourceMeasurement.Latching;
+                case 3: return NorsaVex.Compass.DataModel.ResourceMeasurement.TM;
+                case 4: return NorsaVex.Compass.DataModel.ResourceMeasurement.TO;
+                case 5: return NorsaVex.Compass.DataModel.ResourceMeasurement.ApplicationId;
+                case 6: return NorsaVex.Compass.DataModel.ResourceMeasurement.SerialNumber;
+                case 7: return NorsaVex.Compass.DataModel.ResourceMeasurement.Danger;
+                case 8: return NorsaVex.Compass.DataModel.ResourceMeasurement.Alert;
+                case 9: return NorsaVex.Compass.DataModel.ResourceMeasurement.SetupVersion;
+                case 10: return NorsaVex.Compass.DataModel.ResourceMeasurement.MachineState;
+                default: return NorsaVex.Compass.DataModel.ResourceMeasurement.OK;
+            }
+        }
     }
 }
 

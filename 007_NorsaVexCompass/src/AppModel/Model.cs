@@ -1,4 +1,6 @@
 using System.Collections;
+using System.Collections.Generic;
+using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 
 namespace NorsaVex.Compass.AppModel
 {
@@ -8,14 +10,14 @@ namespace NorsaVex.Compass.AppModel
         /// Both keys depend only on the current server name, so every caller for the same server
         /// shares one cache entry.
         /// </summary>
-        public static NorsaVex.Compass.DataModel.CacheKey GetTreeRootCacheKey()
+        public static CacheKey GetTreeRootCacheKey()
         {
             return DataModel.TreeElement.CreateCacheKey(GlobalSettings.ServerName);
         }
 
-        public static NorsaVex.Compass.DataModel.CacheKey GetTreeAllServerDBCacheKey()
+        public static CacheKey GetTreeAllServerDBCacheKey()
         {
-            return new NorsaVex.Compass.DataModel.CacheKey(typeof(ArrayList), GlobalSettings.ServerName);
+            return new CacheKey(typeof(ArrayList), GlobalSettings.ServerName);
         }
 
         public Model()
@@ -25,18 +27,21 @@ namespace NorsaVex.Compass.AppModel
 
     public class SelectedDatabases
     {
-        public readonly ArrayList Databases;
+        public readonly string Server;
 
-        static public NorsaVex.Compass.DataModel.CacheKey CacheKeyObj
+        public readonly List<string> Databases;
+
+        static public CacheKey CacheKeyObj
         {
             get
             {
-                return new NorsaVex.Compass.DataModel.CacheKey(typeof(SelectedDatabases));
+                return new CacheKey(typeof(SelectedDatabases));
             }
         }
 
-        public SelectedDatabases(ArrayList databases)
+        public SelectedDatabases(string server, List<string> databases)
         {
+            Server = server;
             Databases = databases;
         }
 
@@ -52,11 +57,11 @@ namespace NorsaVex.Compass.AppModel
             // The list of all server databases is read from the cache first; on a miss the tree
             // root is loaded synchronously, which is expected to fill that list, and the cache is
             // read once more.
-            ArrayList databases = DataModel.DataCache.Get(Model.GetTreeAllServerDBCacheKey()) as ArrayList;
+            ArrayList databases = DataCollector.DataCollector.DataCache.Get(Model.GetTreeAllServerDBCacheKey()) as ArrayList;
             if(databases == null)
             {
                 NorsaVex.Compass.DataModel.TreeElementProvider.SyncUpdate(Model.GetTreeRootCacheKey());
-                databases = DataModel.DataCache.Get(Model.GetTreeAllServerDBCacheKey()) as ArrayList;
+                databases = DataCollector.DataCollector.DataCache.Get(Model.GetTreeAllServerDBCacheKey()) as ArrayList;
             }
             if (databases != null)
             {
@@ -66,7 +71,7 @@ namespace NorsaVex.Compass.AppModel
                     {
                         // Only the XPCMM and XPVIM node lines count; a database that matches by
                         // name but has another node line falls through and the search goes on.
-                        if (te.NodeFromServer.nodeLine == LogViewServer.NodeLine.XPCMM || te.NodeFromServer.nodeLine == LogViewServer.NodeLine.XPVIM)
+                        if (te.NodeFromServer.nodeLine == WebServiceDef.LogViewService.NodeLine.XPCMM || te.NodeFromServer.nodeLine == WebServiceDef.LogViewService.NodeLine.XPVIM)
                         {
                             return true;
                         }

@@ -8,7 +8,7 @@ using NorsaVex.Compass.WebServiceDef.ClassicViewServer;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
 
-using MveProvider;
+using static NorsaVex.Compass.MveProvider;
 
 
 namespace NorsaVex.Compass.CacheHandlers

@@ -66,7 +66,7 @@ namespace NorsaVex.Compass.CacheHandlers
 
                 serverNode.upNodeNames = upNodeNames;
 
-                element = creator.CreateElementforSetup(ele.ElementType, ele.Key, serverNode);
+                element = (TreeElement)creator.CreateElementforSetup(ele.ElementType, ele.Key, serverNode);
                 DataCache.Insert(element.CacheKeyObj, element);
             }
 		

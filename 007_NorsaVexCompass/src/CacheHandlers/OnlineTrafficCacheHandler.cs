@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
 using NorsaVex.Compass.WebServiceDef;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
-using NorsaVex.Compass.DataObjects;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataCollector;
 using NorsaVex.Compass.TreeInternals;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.WebServiceDef.SetupService;
 using log4net;
 using NorsaVex.Compass.DataCollector.DataCollector.SpecialQuerry;
 using NorsaVex.CompassCore.DataCollectorFacade.Commands;
-using NorsaVex.Compass.WebServiceDef.EasyEngineeringService;
 
 namespace NorsaVex.Compass.CacheHandlers
 {
@@ -133,7 +130,7 @@ namespace NorsaVex.Compass.CacheHandlers
                             NodeKey nodekey = new NodeKey(GlobalSettings.SetupApplicationId, String.Format("{0}/{1}/{2}", keypts[0], keypts[1], keypts[2]));
                             OPCAlarmValueEx opcAlarValue = opcTagDirectory[opcAlarmTag];
                             if (((OPCMeasValue)opcAlarValue.Value).Updated && opcAlarValue.Value.Quality.QualityField == OpcXmlClientLib.XMLService.qualityBits.good) {
-                                OPCMeasValue value = opcAlarValue.Value;
+                                OPCMeasValueEx value = opcAlarValue.Value;
                                 DataModelSubsystem.SetupChange.OnMachineStateChanged(nodekey, System.Convert.ToInt32(value.Value),value.Time );
                             }
                             continue;

@@ -8,8 +8,8 @@ using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.WebServiceDef;
 using NorsaVex.Compass.DataCollector;
 using NorsaVex.Compass.PlotInternals;
-using NorsaVex.Compass.WebServiceDef.SetupService;
 using NorsaVex.Compass.CommonDataModel;
+using NorsaVex.Compass.EnvironmentData;
 
 namespace NorsaVex.Compass.CacheHandlers
 {

@@ -8,9 +8,7 @@ using NorsaVex.Compass.TreeInternals;
 using System.Collections.Generic;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.Compass.WebServiceDef.LogViewService; using log4net;
-using NorsaVex.Compass.WebServiceDef.SetupService;
 using NorsaVex.Compass.WebServiceDef;
-using NorsaVex.Compass.WebServiceDef.EasyEngineeringService;
 
 namespace NorsaVex.Compass.CacheHandlers
 {

@@ -6,7 +6,6 @@ using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.Compass.DataCollector;
 using log4net;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.WebServiceDef.EasyEngineeringService;
 
 namespace NorsaVex.Compass.CacheHandlers
 {

@@ -11,6 +11,9 @@ using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
 using log4net;
 using NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers;
+using NorsaVex.Compass.AppModel;
+using NorsaVex.Compass.EnvironmentData;
+using NodeState = NorsaVex.Compass.WebServiceDef.LogViewService.NodeState;
 
 namespace NorsaVex.Compass.DataModel
 {
@@ -471,7 +474,7 @@ namespace NorsaVex.Compass.DataModel
         {
             if (UserPreferenceService != null)
             {
-                UserPreferenceService.RegisterSerializationSurrogate(typeof(NodeDetails));
+                UserPreferenceService.RegisterSerializationSurrogate(typeof(NodeDetailsEx3));
                 UserPreferenceService.RegisterSerializationSurrogate(typeof(Filters));
                 UserPreferenceService.RegisterSerializationSurrogate(typeof(CPoint));
                 UserPreferenceService.RegisterSerializationSurrogate(typeof(Point));

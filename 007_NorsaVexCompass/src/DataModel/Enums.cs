@@ -32,6 +32,7 @@ namespace NorsaVex.Compass.DataModel
         Danger = 3,
         Alert = 4,
         Ok = 5,
+        Undefined = 6,
     }
 
     public enum UIAlarmKind

@@ -2,6 +2,7 @@ using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataCollector.DataCollector;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
+using NodeType = NorsaVex.Compass.CommonDataModel.NodeType;
 
 namespace NorsaVex.Compass.DataModel
 {
@@ -27,7 +28,7 @@ namespace NorsaVex.Compass.DataModel
 			// so the result can be false until they are prefetched.
 			foreach (CacheKey key in ele.Children)
 			{
-				ITreeElement child = DataCollector.DataCache.Get(key) as ITreeElement;
+				ITreeElement child = DataCollector.DataCollector.DataCache.Get(key) as ITreeElement;
                 if (child != null && child.Type == NodeType.TreeElementChannel && child.Id.Measurement.Type.MeasNameEnum == global::NorsaVex.Compass.WebServiceDef.LogViewService.MeasName.DeviationFilterOrder1)
 					return true;
 			}
@@ -38,7 +39,7 @@ namespace NorsaVex.Compass.DataModel
 		{
 			foreach (CacheKey key in ele.Children)
 			{
-				ITreeElement child = DataCollector.DataCache.Get(key) as ITreeElement;
+				ITreeElement child = DataCollector.DataCollector.DataCache.Get(key) as ITreeElement;
                 // The phase check skips profile measurements, but the first-order amplitude check
                 // does not.
                 if (child != null && child.Type == NodeType.TreeElementChannel && !child.Id.Measurement.Type.IsProfile && child.Id.Measurement.Type.MeasNameEnum == global::NorsaVex.Compass.WebServiceDef.LogViewService.MeasName.DvPhaseFilterOrder1)
@@ -51,7 +52,7 @@ namespace NorsaVex.Compass.DataModel
         {
             foreach (CacheKey key in ele.Children)
             {
-                ITreeElement child = DataCollector.DataCache.Get(key) as ITreeElement;
+                ITreeElement child = DataCollector.DataCollector.DataCache.Get(key) as ITreeElement;
                 // The second-order amplitude check skips profiles, while the second-order phase
                 // check does not.
                 if (child != null && child.Type == NodeType.TreeElementChannel && !child.Id.Measurement.Type.IsProfile && child.Id.Measurement.Type.MeasNameEnum == global::NorsaVex.Compass.WebServiceDef.LogViewService.MeasName.DeviationFilterOrder2)
@@ -64,7 +65,7 @@ namespace NorsaVex.Compass.DataModel
         {
             foreach (CacheKey key in ele.Children)
             {
-                ITreeElement child = DataCollector.DataCache.Get(key) as ITreeElement;
+                ITreeElement child = DataCollector.DataCollector.DataCache.Get(key) as ITreeElement;
                 if (child != null && child.Type == NodeType.TreeElementChannel && child.Id.Measurement.Type.MeasNameEnum == global::NorsaVex.Compass.WebServiceDef.LogViewService.MeasName.DvPhaseFilterOrder2)
                     return true;
             }

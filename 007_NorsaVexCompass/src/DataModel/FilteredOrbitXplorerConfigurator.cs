@@ -48,7 +48,7 @@ namespace NorsaVex.Compass.DataModel
 
             foreach (CacheKey key in channel.Children)
             {
-                ITreeElement child = DataCollector.DataCache.Get(key) as ITreeElement;
+                ITreeElement child = DataCollector.DataCollector.DataCache.Get(key) as ITreeElement;
                 if (child == null || !FilteredOrbitValidator.HasFilteredOrbitPlot(child))
                     continue;
 

@@ -1,4 +1,4 @@
-using NorsaVex.Compass.LogViewServer;
+using NorsaVex.Compass.WebServiceDef.LogViewService;
 using NodeKey = NorsaVex.Compass.CommonDataModel.NodeKey;
 
 namespace NorsaVex.Compass.DataModel

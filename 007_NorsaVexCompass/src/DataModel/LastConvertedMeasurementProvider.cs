@@ -1,5 +1,4 @@
 using NorsaVex.Compass.DataCollector.DataCollector;
-using NorsaVex.Compass.DataModel.Trend;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 

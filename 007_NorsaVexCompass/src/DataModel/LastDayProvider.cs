@@ -1,5 +1,4 @@
 using System;
-using NorsaVex.Compass.DataModel.Trend;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataCollector.DataCollector;
 using NorsaVex.Compass.DataCollector.DataCollector.SpecialQuerry;

@@ -1,4 +1,3 @@
-using NorsaVex.Compass.DataModel.Trend;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataCollector.DataCollector;
 using NorsaVex.Compass.DataCollector.DataCollector.SpecialQuerry;

@@ -1,5 +1,4 @@
 using System;
-using NorsaVex.Compass.DataModel.Trend;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.WebServiceDef.PlotServer;
 using NorsaVex.Compass.DataCollector.DataCollector;

@@ -2,22 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NorsaVex.Compass.DataCollector;
-using NorsaVex.Compass.DataModelSubsystem;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.AppModel;
-using NorsaVex.Compass.Common;
 using NorsaVex.Compass.LogView;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
 
-using NorsaVex.Compass.CommonDataModel.preferences;
 using NorsaVex.Compass.Plugin;
-using NorsaVex.Compass.Common.InstanceRepository;
 
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 
 using log4net;
 
-using NorsaVex.Preferences;
 
 namespace NorsaVex.Compass.DataModel
 {

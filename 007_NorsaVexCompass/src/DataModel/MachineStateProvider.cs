@@ -1,11 +1,7 @@
 using System;
 using NorsaVex.Compass.DataCollector;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
-using NorsaVex.Compass.Native;
-using NorsaVex.Compass.Events;
-using NorsaVex.Compass.WebServiceProxy;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.Internals;
 
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.Compass.TreeInternals;

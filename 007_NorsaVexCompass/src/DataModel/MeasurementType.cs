@@ -17,7 +17,7 @@ namespace NorsaVex.Compass.DataModel
 	{
 		private static TextRepository textRepository = TextRepository.Instance;
 
-		public MeasurementType(LogView.MachineState machinestate, MeasName measName, MonExt monExt, bool cont, NodeLine nodeLine)
+		public MeasurementType(WebServiceDef.LogViewService.MachineState machinestate, MeasName measName, MonExt monExt, bool cont, NodeLine nodeLine)
 		{
 			this.machineState = machinestate;
 			this.measName = measName;
@@ -55,49 +55,49 @@ namespace NorsaVex.Compass.DataModel
 			{
 				switch (MeasNameEnum)
 				{
-					case LogView.MeasName.MD_AC_V:
-					case LogView.MeasName.MD_ACE_V:
-					case LogView.MeasName.MD_AC_DC_V:
-					case LogView.MeasName.MD_HARM_1_V:
-					case LogView.MeasName.MD_PEAK_V:
-					case LogView.MeasName.MD_HARM_1_A:
-					case LogView.MeasName.MD_PEAK_A:
-					case LogView.MeasName.MD_HARM_1_G:
-					case LogView.MeasName.MD_PEAK_G:
-					case LogView.MeasName.MD_HARM_2_V:
-					case LogView.MeasName.MD_PEAK_TRANS_NORM_V:
-					case LogView.MeasName.MD_HARM_2_A:
-					case LogView.MeasName.MD_PEAK_TRANS_NORM_A:
-					case LogView.MeasName.MD_HARM_2_G:
-					case LogView.MeasName.MD_PEAK_TRANS_NORM_G:
-					case LogView.MeasName.MD_HARM_3_V:
-					case LogView.MeasName.MD_PEAK_US_V:
-					case LogView.MeasName.MD_HARM_3_A:
-					case LogView.MeasName.MD_PEAK_US_A:
-					case LogView.MeasName.MD_HARM_3_G:
-					case LogView.MeasName.MD_PEAK_US_G:
-					case LogView.MeasName.MD_AC_M12_V:
-					case LogView.MeasName.MD_PEAK_M12_V:
-					case LogView.MeasName.MD_AC_TRUE_V:
-					case LogView.MeasName.MD_LOGIC_FREQ:
-					case LogView.MeasName.MD_DIG_OUT:
-					case LogView.MeasName.MD_CEPSTRUM:
-					case LogView.MeasName.MD_PEAK_V_SPECTRUM:
-					case LogView.MeasName.MD_AC_RMS_A:
-					case LogView.MeasName.MD_DC_A:
-					case LogView.MeasName.MD_AC_RMS_12_A:
-					case LogView.MeasName.MD_VMETER:
-					case LogView.MeasName.MD_DC_GAP_STEP:
-					case LogView.MeasName.MD_RU_SPECTRUM:
-					case LogView.MeasName.MD_CD_SPECTRUM:
-					case LogView.MeasName.MD_AC_RMS_HP_A:
-					case LogView.MeasName.MD_AC_RMS_MF_A:
-					case LogView.MeasName.MD_AC_PEAK_A:
-					case LogView.MeasName.MD_AC_RMS_RT_A:
-					case LogView.MeasName.MD_AC_RMS_ST_A:
-					case LogView.MeasName.MD_AC_TRUE_A:
-					case LogView.MeasName.MD_BODE_FREQ:
-					case LogView.MeasName.MD_DC_GAP:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_V:
+					case WebServiceDef.LogViewService.MeasName.MD_ACE_V:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_DC_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_1_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_1_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_A:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_1_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_G:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_2_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_TRANS_NORM_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_2_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_TRANS_NORM_A:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_2_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_TRANS_NORM_G:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_3_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_US_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_3_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_US_A:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_3_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_US_G:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_M12_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_M12_V:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_TRUE_V:
+					case WebServiceDef.LogViewService.MeasName.MD_LOGIC_FREQ:
+					case WebServiceDef.LogViewService.MeasName.MD_DIG_OUT:
+					case WebServiceDef.LogViewService.MeasName.MD_CEPSTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_V_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_A:
+					case WebServiceDef.LogViewService.MeasName.MD_DC_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_12_A:
+					case WebServiceDef.LogViewService.MeasName.MD_VMETER:
+					case WebServiceDef.LogViewService.MeasName.MD_DC_GAP_STEP:
+					case WebServiceDef.LogViewService.MeasName.MD_RU_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_CD_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_HP_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_MF_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_PEAK_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_RT_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_ST_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_TRUE_A:
+					case WebServiceDef.LogViewService.MeasName.MD_BODE_FREQ:
+					case WebServiceDef.LogViewService.MeasName.MD_DC_GAP:
 						return true;
 				}
 
@@ -113,7 +113,7 @@ namespace NorsaVex.Compass.DataModel
 				// A Bode frequency measurement never gets an extension, whatever its monExt is. An
 				// NA extension gives "", and ToString relies on that "" to leave out the
 				// separator.
-				if (monExt == LogView.MonExt.NA || MeasNameEnum == LogView.MeasName.MD_BODE_FREQ)
+				if (monExt == WebServiceDef.LogViewService.MonExt.NA || MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_BODE_FREQ)
 					ext = "";
 				else
 					ext = "/" + TextRepository.Instance.GetText("MonExt." + monExt + ".Text");
@@ -122,7 +122,18 @@ namespace NorsaVex.Compass.DataModel
 			}
 		}
 
-		public enum CategoryEnum { Magnitude, Phase, DC, RPM, Combined, Digital, MachineState, Logic, Invalid }
+		public enum CategoryEnum { Magnitude, Phase, DC, RPM, Combined, Digital, MachineState, Logic, Invalid,
+            // Names the plots (010) use.
+            ANYV = Digital,
+            AUTO = Combined,
+            LDCL = DC,
+            LETS = Logic,
+            MACH = MachineState,
+            MidSeries = 1005,
+            MidSeriesRipple = 1006,
+            SpectrumTranslation = 1007,
+            TORS = Phase,
+            VIBR = Magnitude, }
 
 
 		/// <summary>
@@ -135,84 +146,84 @@ namespace NorsaVex.Compass.DataModel
 			{
 				switch (MeasNameEnum)
 				{
-					case LogView.MeasName.INST_RPM_1:
-					case LogView.MeasName.INST_RPM_2:
-					case LogView.MeasName.MD_TEMP:
+					case WebServiceDef.LogViewService.MeasName.INST_RPM_1:
+					case WebServiceDef.LogViewService.MeasName.INST_RPM_2:
+					case WebServiceDef.LogViewService.MeasName.MD_TEMP:
 						return CategoryEnum.RPM;
 
-					case LogView.MeasName.MD_DC_V:
-					case LogView.MeasName.MD_DC_A:
-					case LogView.MeasName.MD_DC_G:
+					case WebServiceDef.LogViewService.MeasName.MD_DC_V:
+					case WebServiceDef.LogViewService.MeasName.MD_DC_A:
+					case WebServiceDef.LogViewService.MeasName.MD_DC_G:
 						return CategoryEnum.DC;
 
-					case LogView.MeasName.MD_AC_V:
-					case LogView.MeasName.MD_ACE_V:
-					case LogView.MeasName.MD_AC_DC_V:
-					case LogView.MeasName.MD_HARM_1_V:
-					case LogView.MeasName.MD_HARM_1_A:
-					case LogView.MeasName.MD_HARM_1_G:
-					case LogView.MeasName.MD_HARM_2_V:
-					case LogView.MeasName.MD_HARM_2_A:
-					case LogView.MeasName.MD_HARM_2_G:
-					case LogView.MeasName.MD_HARM_3_V:
-					case LogView.MeasName.MD_HARM_3_A:
-					case LogView.MeasName.MD_HARM_3_G:
-					case LogView.MeasName.MD_AC_M12_V:
-					case LogView.MeasName.MD_AC_TRUE_V:
-					case LogView.MeasName.MD_RAW_SPECTRUM:
-					case LogView.MeasName.MD_PEAK_V_SPECTRUM:
-					case LogView.MeasName.MD_FD_RMS_A:
-					case LogView.MeasName.MD_FD_RMS_G:
-					case LogView.MeasName.MD_FD_RMS_V:
-					case LogView.MeasName.MD_RU_SPECTRUM:
-					case LogView.MeasName.MD_CD_SPECTRUM:
-					case LogView.MeasName.MD_AC_PEAK_A:
-					case LogView.MeasName.MD_AC_G:
-					case LogView.MeasName.MD_AC_TRUE_A:
-					case LogView.MeasName.MD_AC_TRUE_G:
-					case LogView.MeasName.MD_AC_M12_A:
-					case LogView.MeasName.MD_AC_M12_G:
-					case LogView.MeasName.MD_AC_PEAK_G:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_V:
+					case WebServiceDef.LogViewService.MeasName.MD_ACE_V:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_DC_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_1_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_1_A:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_1_G:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_2_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_2_A:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_2_G:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_3_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_3_A:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_3_G:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_M12_V:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_TRUE_V:
+					case WebServiceDef.LogViewService.MeasName.MD_RAW_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_V_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_FD_RMS_A:
+					case WebServiceDef.LogViewService.MeasName.MD_FD_RMS_G:
+					case WebServiceDef.LogViewService.MeasName.MD_FD_RMS_V:
+					case WebServiceDef.LogViewService.MeasName.MD_RU_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_CD_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_PEAK_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_G:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_TRUE_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_TRUE_G:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_M12_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_M12_G:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_PEAK_G:
 						return CategoryEnum.Magnitude;
 
-					case LogView.MeasName.MD_PEAK_V:
-					case LogView.MeasName.MD_PEAK_A:
-					case LogView.MeasName.MD_PEAK_G:
-					case LogView.MeasName.MD_PEAK_TRANS_NORM_V:
-					case LogView.MeasName.MD_PEAK_TRANS_NORM_A:
-					case LogView.MeasName.MD_PEAK_TRANS_NORM_G:
-					case LogView.MeasName.MD_PEAK_US_V:
-					case LogView.MeasName.MD_PEAK_US_A:
-					case LogView.MeasName.MD_PEAK_US_G:
-					case LogView.MeasName.MD_PEAK_M12_V:
-					case LogView.MeasName.MD_PEAK_M12_A:
-					case LogView.MeasName.MD_PEAK_M12_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_TRANS_NORM_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_TRANS_NORM_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_TRANS_NORM_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_US_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_US_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_US_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_M12_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_M12_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_M12_G:
 						return CategoryEnum.Phase;
 
-					case LogView.MeasName.MD_CEPSTRUM:
-					case LogView.MeasName.MD_AC_RMS_A:
-					case LogView.MeasName.MD_AC_RMS_12_A:
-					case LogView.MeasName.MD_AC_RMS_HP_A:
-					case LogView.MeasName.MD_DUT:
-					case LogView.MeasName.MD_DERIVED_SPECTRUM:
-					case LogView.MeasName.MD_AC_RMS_MF_A:
-					case LogView.MeasName.MD_AC_RMS_RT_A:
-					case LogView.MeasName.MD_AC_RMS_ST_A:
-					case LogView.MeasName.MD_AIRGAP:
-					case LogView.MeasName.MD_MF:
-					case LogView.MeasName.MD_RT:
-					case LogView.MeasName.MD_BLADETIP:
-					case LogView.MeasName.MD_AC_RMS_A_12:
+					case WebServiceDef.LogViewService.MeasName.MD_CEPSTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_12_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_HP_A:
+					case WebServiceDef.LogViewService.MeasName.MD_DUT:
+					case WebServiceDef.LogViewService.MeasName.MD_DERIVED_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_MF_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_RT_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_ST_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AIRGAP:
+					case WebServiceDef.LogViewService.MeasName.MD_MF:
+					case WebServiceDef.LogViewService.MeasName.MD_RT:
+					case WebServiceDef.LogViewService.MeasName.MD_BLADETIP:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_A_12:
 						return CategoryEnum.Combined;
 
-					case LogView.MeasName.MD_LOGIC_FREQ:
+					case WebServiceDef.LogViewService.MeasName.MD_LOGIC_FREQ:
 						return CategoryEnum.Digital;
 
-					case LogView.MeasName.MD_GAP_STEP:
-					case LogView.MeasName.MD_RELAY_STATUS:
+					case WebServiceDef.LogViewService.MeasName.MD_GAP_STEP:
+					case WebServiceDef.LogViewService.MeasName.MD_RELAY_STATUS:
 						return CategoryEnum.Logic;
 
-					case LogView.MeasName.MD_MACHINE_STATE:
+					case WebServiceDef.LogViewService.MeasName.MD_MACHINE_STATE:
 						return CategoryEnum.MachineState;
 
 					default:
@@ -276,7 +287,7 @@ namespace NorsaVex.Compass.DataModel
 		{
 			get
 			{
-				return MeasNameEnum == LogView.MeasName.MD_RELAY_STATUS;
+				return MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_RELAY_STATUS;
 			}
 		}
 
@@ -284,7 +295,7 @@ namespace NorsaVex.Compass.DataModel
 		{
 			get
 			{
-				return monExt == LogView.MonExt.PROFILE;
+				return monExt == WebServiceDef.LogViewService.MonExt.PROFILE;
 			}
 		}
 
@@ -292,7 +303,7 @@ namespace NorsaVex.Compass.DataModel
 		{
 			get
 			{
-				return MeasNameEnum == LogView.MeasName.MD_BODE_FREQ;
+				return MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_BODE_FREQ;
 			}
 		}
 
@@ -303,7 +314,7 @@ namespace NorsaVex.Compass.DataModel
 				// Bode frequency is always a correlation, whatever the extension. Otherwise only
 				// the RESTRICTED_MM extension makes a correlation. The plain RESTRICTED extension
 				// is handled by IsRestricted instead.
-				return MeasNameEnum == LogView.MeasName.MD_BODE_FREQ || monExt == LogView.MonExt.RESTRICTED_MM;
+				return MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_BODE_FREQ || monExt == WebServiceDef.LogViewService.MonExt.RESTRICTED_MM;
 			}
 		}
 
@@ -311,7 +322,7 @@ namespace NorsaVex.Compass.DataModel
 		{
 			get
 			{
-				return monExt == LogView.MonExt.RESTRICTED;
+				return monExt == WebServiceDef.LogViewService.MonExt.RESTRICTED;
 			}
 		}
 
@@ -319,7 +330,7 @@ namespace NorsaVex.Compass.DataModel
 		{
 			get
 			{
-				return MeasNameEnum == LogView.MeasName.MD_MACHINE_STATE;
+				return MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_MACHINE_STATE;
 			}
 		}
 
@@ -327,7 +338,7 @@ namespace NorsaVex.Compass.DataModel
 		{
 			get
 			{
-				return MeasNameEnum == LogView.MeasName.MD_CEPSTRUM;
+				return MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_CEPSTRUM;
 			}
 		}
 
@@ -345,54 +356,54 @@ namespace NorsaVex.Compass.DataModel
 			{
 				switch (MeasNameEnum)
 				{
-					case LogView.MeasName.MD_DC_V:
-					case LogView.MeasName.MD_AC_V:
-					case LogView.MeasName.MD_ACE_V:
-					case LogView.MeasName.MD_AC_DC_V:
-					case LogView.MeasName.MD_HARM_1_V:
-					case LogView.MeasName.MD_PEAK_V:
-					case LogView.MeasName.MD_HARM_1_A:
-					case LogView.MeasName.MD_PEAK_A:
-					case LogView.MeasName.MD_HARM_1_G:
-					case LogView.MeasName.MD_PEAK_G:
-					case LogView.MeasName.MD_HARM_2_V:
-					case LogView.MeasName.MD_PEAK_TRANS_NORM_V:
-					case LogView.MeasName.MD_HARM_2_A:
-					case LogView.MeasName.MD_PEAK_TRANS_NORM_A:
-					case LogView.MeasName.MD_HARM_2_G:
-					case LogView.MeasName.MD_PEAK_TRANS_NORM_G:
-					case LogView.MeasName.MD_HARM_3_V:
-					case LogView.MeasName.MD_PEAK_US_V:
-					case LogView.MeasName.MD_HARM_3_A:
-					case LogView.MeasName.MD_PEAK_US_A:
-					case LogView.MeasName.MD_HARM_3_G:
-					case LogView.MeasName.MD_PEAK_US_G:
-					case LogView.MeasName.MD_AC_M12_V:
-					case LogView.MeasName.MD_PEAK_M12_V:
-					case LogView.MeasName.MD_AC_TRUE_V:
-					case LogView.MeasName.INST_RPM_1:
-					case LogView.MeasName.MD_AC_RMS_A:
-					case LogView.MeasName.MD_DC_A:
-					case LogView.MeasName.MD_AC_RMS_12_A:
-					case LogView.MeasName.MD_VMETER:
-					case LogView.MeasName.SE_GAPVOLTAGE:
-					case LogView.MeasName.MD_AC_RMS_MF_A:
-					case LogView.MeasName.MD_AC_PEAK_A:
-					case LogView.MeasName.MD_AC_RMS_RT_A:
-					case LogView.MeasName.MD_AC_RMS_ST_A:
-					case LogView.MeasName.INST_RPM_2:
-					case LogView.MeasName.MD_AC_G:
-					case LogView.MeasName.MD_AC_TRUE_A:
-					case LogView.MeasName.MD_TEMP:
-					case LogView.MeasName.MD_AC_TRUE_G:
-					case LogView.MeasName.MD_AC_M12_A:
-					case LogView.MeasName.MD_PEAK_M12_A:
-					case LogView.MeasName.MD_AC_M12_G:
-					case LogView.MeasName.MD_PEAK_M12_G:
-					case LogView.MeasName.MD_DC_G:
-					case LogView.MeasName.MD_AC_PEAK_G:
-					case LogView.MeasName.MD_DC_GAP:
-					case LogView.MeasName.MD_AC_RMS_A_12:
+					case WebServiceDef.LogViewService.MeasName.MD_DC_V:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_V:
+					case WebServiceDef.LogViewService.MeasName.MD_ACE_V:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_DC_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_1_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_1_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_A:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_1_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_G:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_2_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_TRANS_NORM_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_2_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_TRANS_NORM_A:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_2_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_TRANS_NORM_G:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_3_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_US_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_3_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_US_A:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_3_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_US_G:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_M12_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_M12_V:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_TRUE_V:
+					case WebServiceDef.LogViewService.MeasName.INST_RPM_1:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_A:
+					case WebServiceDef.LogViewService.MeasName.MD_DC_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_12_A:
+					case WebServiceDef.LogViewService.MeasName.MD_VMETER:
+					case WebServiceDef.LogViewService.MeasName.SE_GAPVOLTAGE:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_MF_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_PEAK_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_RT_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_ST_A:
+					case WebServiceDef.LogViewService.MeasName.INST_RPM_2:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_G:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_TRUE_A:
+					case WebServiceDef.LogViewService.MeasName.MD_TEMP:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_TRUE_G:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_M12_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_M12_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_M12_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_M12_G:
+					case WebServiceDef.LogViewService.MeasName.MD_DC_G:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_PEAK_G:
+					case WebServiceDef.LogViewService.MeasName.MD_DC_GAP:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_RMS_A_12:
 						return true;
 				}
 
@@ -406,18 +417,18 @@ namespace NorsaVex.Compass.DataModel
 			{
 				switch (MeasNameEnum)
 				{
-					case LogView.MeasName.MD_HARM_1_V:
-					case LogView.MeasName.MD_HARM_1_A:
-					case LogView.MeasName.MD_HARM_1_G:
-					case LogView.MeasName.MD_HARM_2_V:
-					case LogView.MeasName.MD_HARM_2_A:
-					case LogView.MeasName.MD_HARM_2_G:
-					case LogView.MeasName.MD_HARM_3_V:
-					case LogView.MeasName.MD_HARM_3_A:
-					case LogView.MeasName.MD_HARM_3_G:
-					case LogView.MeasName.MD_AC_M12_V:
-					case LogView.MeasName.MD_AC_M12_A:
-					case LogView.MeasName.MD_AC_M12_G:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_1_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_1_A:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_1_G:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_2_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_2_A:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_2_G:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_3_V:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_3_A:
+					case WebServiceDef.LogViewService.MeasName.MD_HARM_3_G:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_M12_V:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_M12_A:
+					case WebServiceDef.LogViewService.MeasName.MD_AC_M12_G:
 						return true;
 				}
 				return false;
@@ -430,18 +441,18 @@ namespace NorsaVex.Compass.DataModel
 			{
 				switch (MeasNameEnum)
 				{
-					case LogView.MeasName.MD_PEAK_V:
-					case LogView.MeasName.MD_PEAK_A:
-					case LogView.MeasName.MD_PEAK_G:
-					case LogView.MeasName.MD_PEAK_TRANS_NORM_V:
-					case LogView.MeasName.MD_PEAK_TRANS_NORM_A:
-					case LogView.MeasName.MD_PEAK_TRANS_NORM_G:
-					case LogView.MeasName.MD_PEAK_US_V:
-					case LogView.MeasName.MD_PEAK_US_A:
-					case LogView.MeasName.MD_PEAK_US_G:
-					case LogView.MeasName.MD_PEAK_M12_V:
-					case LogView.MeasName.MD_PEAK_M12_A:
-					case LogView.MeasName.MD_PEAK_M12_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_TRANS_NORM_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_TRANS_NORM_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_TRANS_NORM_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_US_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_US_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_US_G:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_M12_V:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_M12_A:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_M12_G:
 						return true;
 				}
 				return false;
@@ -454,8 +465,8 @@ namespace NorsaVex.Compass.DataModel
 			{
 				switch (MeasNameEnum)
 				{
-					case LogView.MeasName.MD_RU_SPECTRUM:
-					case LogView.MeasName.MD_CD_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_RU_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_CD_SPECTRUM:
 						return true;
 				}
 				return false;
@@ -468,15 +479,15 @@ namespace NorsaVex.Compass.DataModel
 			{
 				switch (MeasNameEnum)
 				{
-					case LogView.MeasName.MD_RAW_SPECTRUM:
-					case LogView.MeasName.MD_CEPSTRUM:
-					case LogView.MeasName.MD_PEAK_V_SPECTRUM:
-					case LogView.MeasName.MD_FD_RMS_A:
-					case LogView.MeasName.MD_FD_RMS_G:
-					case LogView.MeasName.MD_FD_RMS_V:
-					case LogView.MeasName.MD_RU_SPECTRUM:
-					case LogView.MeasName.MD_CD_SPECTRUM:
-					case LogView.MeasName.MD_DERIVED_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_RAW_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_CEPSTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_PEAK_V_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_FD_RMS_A:
+					case WebServiceDef.LogViewService.MeasName.MD_FD_RMS_G:
+					case WebServiceDef.LogViewService.MeasName.MD_FD_RMS_V:
+					case WebServiceDef.LogViewService.MeasName.MD_RU_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_CD_SPECTRUM:
+					case WebServiceDef.LogViewService.MeasName.MD_DERIVED_SPECTRUM:
 						return true;
 				}
 				return false;
@@ -489,9 +500,9 @@ namespace NorsaVex.Compass.DataModel
 			{
 				switch (MeasNameEnum)
 				{
-					case LogView.MeasName.MD_FD_RMS_A:
-					case LogView.MeasName.MD_FD_RMS_G:
-					case LogView.MeasName.MD_FD_RMS_V:
+					case WebServiceDef.LogViewService.MeasName.MD_FD_RMS_A:
+					case WebServiceDef.LogViewService.MeasName.MD_FD_RMS_G:
+					case WebServiceDef.LogViewService.MeasName.MD_FD_RMS_V:
 						return true;
 				}
 
@@ -503,7 +514,7 @@ namespace NorsaVex.Compass.DataModel
 		{
 			get
 			{
-				return MeasNameEnum == LogView.MeasName.MD_DUT;
+				return MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_DUT;
 			}
 		}
 
@@ -511,10 +522,10 @@ namespace NorsaVex.Compass.DataModel
 		{
 			get
 			{
-				return MeasNameEnum == LogView.MeasName.MD_AIRGAP ||
-					MeasNameEnum == LogView.MeasName.MD_BLADETIP ||
-					MeasNameEnum == LogView.MeasName.MD_MF ||
-					MeasNameEnum == LogView.MeasName.MD_RT;
+				return MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_AIRGAP ||
+					MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_BLADETIP ||
+					MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_MF ||
+					MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_RT;
 			}
 		}
 
@@ -522,7 +533,7 @@ namespace NorsaVex.Compass.DataModel
 		{
 			get
 			{
-				return MeasNameEnum == LogView.MeasName.MD_AIRGAP;
+				return MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_AIRGAP;
 			}
 		}
 
@@ -530,7 +541,7 @@ namespace NorsaVex.Compass.DataModel
 		{
 			get
 			{
-				return MeasNameEnum == LogView.MeasName.MD_BLADETIP;
+				return MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_BLADETIP;
 			}
 		}
 
@@ -538,7 +549,7 @@ namespace NorsaVex.Compass.DataModel
 		{
 			get
 			{
-				return MeasNameEnum == LogView.MeasName.MD_MF;
+				return MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_MF;
 			}
 		}
 
@@ -546,7 +557,7 @@ namespace NorsaVex.Compass.DataModel
 		{
 			get
 			{
-				return MeasNameEnum == LogView.MeasName.MD_RT;
+				return MeasNameEnum == WebServiceDef.LogViewService.MeasName.MD_RT;
 			}
 		}
 
@@ -601,7 +612,7 @@ namespace NorsaVex.Compass.DataModel
 				return MeasName;
 		}
 
-		private LogView.MachineState machineState;
+		private WebServiceDef.LogViewService.MachineState machineState;
 		private MeasName measName;
 		private MonExt monExt;
 		private NodeLine nodeLine;

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 
-using NorsaVex.Compass.ColumnChanges;
 using NorsaVex.Compass.DataCollector.DataCollector;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.WebServiceDef.LogViewService;

@@ -1,11 +1,11 @@
 using System;
 using NorsaVex.Compass.DataCollector;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
-using NorsaVex.Compass.Native;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.TreeInternals;
 
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
+using NodeType = NorsaVex.Compass.WebServiceDef.LogViewService.NodeType;
 
 namespace NorsaVex.Compass.DataModel
 {

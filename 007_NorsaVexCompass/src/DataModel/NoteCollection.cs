@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using NorsaVex.Compass.DataCollector;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
-using NorsaVex.Compass.Events;
-using NorsaVex.Compass.Locale;
 using NorsaVex.Compass.UserPreference;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.TreeInternals;

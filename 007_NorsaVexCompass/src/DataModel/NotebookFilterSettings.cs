@@ -8,7 +8,6 @@ using System.Runtime.Serialization;
 using NorsaVex.Compass.LogView;
 using NorsaVex.Compass.AppModel;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
-using NorsaVex.Compass.WebServiceProxy;
 using NorsaVex.Compass.DataCollector;
 using NorsaVex.Compass.UserPreference;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;

@@ -7,7 +7,6 @@ using log4net;
 using NorsaVex.Compass.CommonDataModel;
 
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
-using NorsaVex.CompassCore.DataCollectorFacade.Exceptions;
 
 namespace NorsaVex.Compass.DataModel
 {

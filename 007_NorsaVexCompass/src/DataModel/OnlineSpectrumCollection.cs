@@ -86,7 +86,7 @@ namespace NorsaVex.Compass.DataModel
         {
             // The unit comes from the resource setup cached under this key. Values arrive in m/s²
             // or m and are converted to the user's unit.
-            PhysicalsProvider provider = new PhysicalsProvider(DataCollector.DataCache.Get(new CacheKey(typeof (IResourceSetupTreeElement), Key.ToString())) as ITreeElement);         
+            PhysicalsProvider provider = new PhysicalsProvider(DataCollector.DataCollector.DataCache.Get(new CacheKey(typeof (IResourceSetupTreeElement), Key.ToString())) as ITreeElement);         
             string unit = provider.Physicals.Unit;
 
             switch (unit)

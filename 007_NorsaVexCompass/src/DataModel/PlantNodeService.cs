@@ -7,6 +7,8 @@ using NorsaVex.Compass.AppModel;
 using NorsaVex.Compass.Plugin;
 using NorsaVex.Compass.DataCollector;
 using log4net;
+using NodeType = NorsaVex.Compass.CommonDataModel.NodeType;
+using NodeState = NorsaVex.Compass.CommonDataModel.NodeState;
 
 namespace NorsaVex.Compass.DataModel
 {

@@ -1,5 +1,5 @@
 using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.LogViewServer;
+using NorsaVex.Compass.WebServiceDef.LogViewService;
 using NorsaVex.Compass.GridDataConverters;
 using NorsaVex.Compass.CommonDataModel;
 

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using log4net;
 
 using NorsaVex.Compass.WebServiceDef.LogViewService;
-using NorsaVex.Compass.ColumnChanges;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataModel;
 

@@ -2,11 +2,10 @@ using System;
 
 using System.Collections;
 
-using NorsaVex.Compass.PlotServer;
+using NorsaVex.Compass.WebServiceDef.PlotServer;
 using NorsaVex.Compass.CommonDataModel;
 using log4net;
 using NorsaVex.Compass.DataModel.Plot;
-using NorsaVex.Compass.Utilities;
 using System.Drawing.Imaging;
 
 namespace NorsaVex.Compass.DataModel

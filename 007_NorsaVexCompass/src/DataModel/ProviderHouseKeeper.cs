@@ -4,7 +4,6 @@ namespace NorsaVex.Compass.DataModel
     using System.Collections;
     using System.Threading;
     using log4net;
-    using CompassCore.DataCollector.DataCollector;
     using WebServiceDef.PlotServer;
     using CompassCore.DataCollectorFacade.DataModel;
     using CommonDataModel;

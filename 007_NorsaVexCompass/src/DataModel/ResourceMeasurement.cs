@@ -20,6 +20,11 @@ namespace NorsaVex.Compass.DataModel
         SerialNumber,
         ApplicationId,
         SetupVersion,
-        MachineState
+        MachineState,
+        // Names the current code uses: the same items under their newer names, and the further
+        // items of a module, which have no suffix of their own.
+        ApplicationID = ApplicationId, ApplID = ApplicationId, SerNum = SerialNumber, Setup = SetupVersion,
+        Temperature = MachineState + 1, Run_Idle, Trigger_Speed, Trigger_Limit, Channel_Speed, RelativePhase,
+        Chart, Spectrum, Status, Trend, TimeDomain, TimeView
     }
 }

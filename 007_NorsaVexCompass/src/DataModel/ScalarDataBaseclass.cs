@@ -3,7 +3,6 @@ using NorsaVex.Compass.CommonDataModel;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using NorsaVex.Compass.WebServiceDef.LicenseService;
 using NorsaVex.Compass.WebServiceDef.PlotServer;
 using NorsaVex.Compass.ServerCommunication;
 using NorsaVex.Compass.PlotInternals;

@@ -2,7 +2,8 @@ using System;
 
 using System.Windows.Forms;
 
-using NorsaVex.Compass.ServerCommunication.Request;
+using NorsaVex.Compass.CommonDataModel;
+using NorsaVex.Compass.ServerCommunication;
 using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 

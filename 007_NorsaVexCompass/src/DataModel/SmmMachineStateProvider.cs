@@ -2,6 +2,8 @@ using System;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.GridDataConverters;
+using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
+using NorsaVex.Compass.DataCollector.DataCollector;
 
 namespace NorsaVex.Compass.DataModel
 {

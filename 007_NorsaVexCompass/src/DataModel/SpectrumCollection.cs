@@ -4,15 +4,14 @@ namespace NorsaVex.Compass.DataModel
     using System.Collections;
     using System.Collections.Generic;
     using System.Diagnostics;
-    using NorsaVex.Compass.Model;
     using NorsaVex.Compass.CommonDataModel;
     using log4net;
     using DataModel.Plot;
     using Setup.CompassSimulator;
     using WebServiceDef.PlotServer;
     using CompassCore.DataCollectorFacade.DataModel;
-    using CompassCore.DataCollector.DataCollector;
     using NorsaVex.Compass.DataCollector.DataCollector;
+    using PlotServer = NorsaVex.Compass.WebServiceDef.PlotServer;
 
     /// <summary>
     /// List of spectra for one node and time window; each element is wrapped on demand as a

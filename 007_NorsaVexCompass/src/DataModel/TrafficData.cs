@@ -7,6 +7,7 @@ using NorsaVex.Compass.WebServiceDef;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using System;
+using NodeState = NorsaVex.Compass.WebServiceDef.LogViewService.NodeState;
 
 namespace NorsaVex.Compass.DataModel
 {
@@ -286,7 +287,7 @@ namespace NorsaVex.Compass.DataModel
         {
             get
             {
-                var v = DataCollector.DataCache.Get(cachekey);
+                var v = DataCollector.DataCollector.DataCache.Get(cachekey);
                 var t = new NodeStateEx();
                 // If there is no cached TrafficLightInfo yet, the node defaults to Off for both
                 // alert and danger.
@@ -337,7 +338,7 @@ namespace NorsaVex.Compass.DataModel
         {
             get
             {
-                var v = DataCollector.DataCache.Get(cachekey);
+                var v = DataCollector.DataCollector.DataCache.Get(cachekey);
                 var t = new NodeStateEx();
                 if (v is TrafficLightInfo)
                 {
@@ -383,7 +384,7 @@ namespace NorsaVex.Compass.DataModel
         {
             get
             {
-                var v = DataCollector.DataCache.Get(cachekey);
+                var v = DataCollector.DataCollector.DataCache.Get(cachekey);
                 var t = new NodeStateEx();
                 if (v is TrafficLightInfo)
                 {
@@ -442,7 +443,7 @@ namespace NorsaVex.Compass.DataModel
         {
             bool allBlue = false;
 
-            var v = DataCollector.DataCache.Get(cachekey);
+            var v = DataCollector.DataCollector.DataCache.Get(cachekey);
             if (v is TrafficLightInfo)
             {
                 allBlue = (v as TrafficLightInfo).System == TrafficLightInfo.LightState.On;

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataCollector;
-using NorsaVex.Compass.Exceptions;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
 using NorsaVex.CompassCore.DataCollectorFacade.Commands;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
+using NodeState = NorsaVex.Compass.WebServiceDef.LogViewService.NodeState;
 
 namespace NorsaVex.Compass.DataModel
 {
@@ -21,7 +21,9 @@ namespace NorsaVex.Compass.DataModel
             Off   = 0,
             On    = 1,
             Blink = 2,
-            Slow  = 3 
+            Slow  = 3,
+            Ok    = Off,
+            Undefined = 4
         }
 
 

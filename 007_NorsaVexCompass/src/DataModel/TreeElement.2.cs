@@ -5,10 +5,7 @@ namespace NorsaVex.Compass.DataModel
 
     using log4net;
 
-    using NorsaVex.Compass.Duplicate;
     using NorsaVex.Compass.ServerCommunication;
-    using GlobalEnum = NorsaVex.Compass.CommonDataModel.GlobalEnum;
-    using MeasurementEnum = NorsaVex.Compass.CommonDataModel.MeasurementEnum;
     using NorsaVex.Compass.CommonDataModel;
     using NorsaVex.Compass.GridDataConverters;
 

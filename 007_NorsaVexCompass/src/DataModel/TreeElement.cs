@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Windows.Forms;
 using NorsaVex.Compass.DataModel.MeasOnDemand;
-using NorsaVex.Compass.DataModel.SpectrumGroup;
 using NorsaVex.Compass.Extensions;
 using NorsaVex.Compass.TreeInternals;
 using NorsaVex.Compass.WebServiceDef.LogViewService;

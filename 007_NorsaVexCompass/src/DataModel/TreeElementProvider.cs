@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using NorsaVex.Compass.CacheHandlers;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.Exceptions;
 using NorsaVex.Compass.DataCollector;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
 using NorsaVex.CompassCore.DataCollectorFacade.Commands;

@@ -3,6 +3,8 @@ using System;
 namespace NorsaVex.Compass.DataModel
 {
     using NorsaVex.Compass.GridDataConverters;
+    using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
+    using NorsaVex.Compass.DataCollector.DataCollector;
 
     /// <summary>
     /// Provides a cached tree element and forwards its changes, waiting for the dependency to load

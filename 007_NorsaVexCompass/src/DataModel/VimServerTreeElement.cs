@@ -1,8 +1,8 @@
 using System;
 
-using NorsaVex.Compass.LogViewServer;
-using CompassCore.TimeRoutines;
+using NorsaVex.Compass.WebServiceDef.LogViewService;
 using NodeKey = NorsaVex.Compass.CommonDataModel.NodeKey;
+using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 
 namespace NorsaVex.Compass.DataModel
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using NorsaVex.Compass.Calculations.AlarmCoordination;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
-using NorsaVex.Compass.DataModel.Views;
 using log4net;
 
 namespace NorsaVex.Compass.GridDataConverters

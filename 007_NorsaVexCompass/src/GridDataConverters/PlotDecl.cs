@@ -1,5 +1,4 @@
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.Wizards;
 
 namespace NorsaVex.Compass.GridDataConverters
 {

@@ -7,8 +7,6 @@ using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.WebServiceDef;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
-using NorsaVex.Compass.Messaging;
-using NorsaVex.Compass.DataModel.Utils;
 using NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers;
 using NorsaVex.CompassCore.DataCollectorFacade.Commands;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;

@@ -7,6 +7,8 @@ using NorsaVex.Compass.DataCollector.DataCollector.SpecialQuerry;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
+using NodeType = NorsaVex.Compass.CommonDataModel.NodeType;
+using SetupHelpers = NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers;
 
 namespace NorsaVex.Compass.GridDataConverters
 {

@@ -6,6 +6,7 @@ namespace NorsaVex.Compass.LogView
     using NorsaVex.Compass.WebServiceDef.LogViewService;
     using NorsaVex.Compass.WebServiceDef.PlotServer;
     using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
+    using MachineState = NorsaVex.Compass.WebServiceDef.LogViewService.MachineState;
 
     /// <summary>
     /// Alarm log filter for one server, kept as the SOAP Filters object plus the time limits and

@@ -108,7 +108,7 @@ namespace NorsaVex.Compass.LogView
                 ref objectToLoad,
                 CLogViewFilterSettings,
                 ref defaultObject,
-                GlobalEnum.PreferenceSettings.PersonalSettings);
+                GlobalEnum.PreferenceSettings.PersonalSettings, string.Empty);
         }
     }
 }

@@ -95,6 +95,9 @@ namespace NorsaVex.Compass.WebServiceDef.LogViewService {
         
         /// <remarks/>
         instrument,
+        
+        // Values the current client code names (newer contract).
+        Root, ConfigurationLog, OverAll, ndServer, ndRack, ndDevice, ndHW, ndGroup, ndMeasurement, group, Group, Module, Part, machineState, MachineChannel, MachineStateMeasurements, MeasurmentFld, MeasurmentNode,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -138,6 +141,9 @@ namespace NorsaVex.Compass.WebServiceDef.LogViewService {
         
         /// <remarks/>
         mux,
+        
+        // Values the current client code names (newer contract).
+        NA, PROFILE, RESTRICTED, RESTRICTED_MM,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]
@@ -1037,6 +1043,9 @@ namespace NorsaVex.Compass.WebServiceDef.LogViewService {
         
         /// <remarks/>
         ContinuousFFT,
+        
+        // Values the current client code names (newer contract).
+        AlarmEvents, INST_RPM_1, INST_RPM_2, ISO10816_7, MD_ACE_V, MD_AC_DC_V, MD_AC_G, MD_AC_M12_A, MD_AC_M12_G, MD_AC_M12_V, MD_AC_PEAK_A, MD_AC_PEAK_G, MD_AC_RMS_12_A, MD_AC_RMS_A, MD_AC_RMS_A_12, MD_AC_RMS_HP_A, MD_AC_RMS_MF_A, MD_AC_RMS_RT_A, MD_AC_RMS_ST_A, MD_AC_TRUE_A, MD_AC_TRUE_G, MD_AC_TRUE_V, MD_AC_V, MD_AIRGAP, MD_BLADETIP, MD_BODE_FREQ, MD_CD_SPECTRUM, MD_CEPSTRUM, MD_DC_A, MD_DC_G, MD_DC_GAP, MD_DC_GAP_STEP, MD_DC_V, MD_DERIVED_SPECTRUM, MD_DIG_OUT, MD_DUT, MD_FD_RMS_A, MD_FD_RMS_G, MD_FD_RMS_V, MD_GAP_STEP, MD_HARM_1_A, MD_HARM_1_G, MD_HARM_1_V, MD_HARM_2_A, MD_HARM_2_G, MD_HARM_2_V, MD_HARM_3_A, MD_HARM_3_G, MD_HARM_3_V, MD_LOGIC_FREQ, MD_MACHINE_STATE, MD_MF, MD_PEAK_A, MD_PEAK_G, MD_PEAK_M12_A, MD_PEAK_M12_G, MD_PEAK_M12_V, MD_PEAK_TRANS_NORM_A, MD_PEAK_TRANS_NORM_G, MD_PEAK_TRANS_NORM_V, MD_PEAK_US_A, MD_PEAK_US_G, MD_PEAK_US_V, MD_PEAK_V, MD_PEAK_V_SPECTRUM, MD_RAW_SPECTRUM, MD_RELAY_STATUS, MD_RT, MD_RU_SPECTRUM, MD_TEMP, MD_VMETER, MachineState, ORDER_INV_ACC, ORDER_INV_DISP, ORDER_INV_POS, ORDER_INV_VELOC, SE_GAPVOLTAGE,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]

@@ -2,7 +2,6 @@ using System;
 
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.Exceptions;
 using log4net;
 
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.Utils;
 
 namespace NorsaVex.Compass.Plot
 {
@@ -61,7 +60,7 @@ namespace NorsaVex.Compass.Plot
             // The list is rebuilt on each update, so providers from an earlier update are dropped.
             this.PhysicalsProviders = new List<PhysicalsProvider>();
             NodeKey[] sensorKeys = this.PhysicalsX.Physicals.SensorKeys;
-            NodeKey tachoKey = this.PhysicalsX.Physicals.TachoChannel;
+            NodeKey tachoKey = this.PhysicalsX.Physicals.TachoChannel?.PlotKey;
 
             if (sensorKeys == null)
             {

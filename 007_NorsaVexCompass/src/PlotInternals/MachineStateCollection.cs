@@ -5,6 +5,7 @@ using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.WebServiceDef.PlotServer;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using Mst = NorsaVex.Compass.WebServiceDef.PlotServer.Mst;
+using MachineState = NorsaVex.Compass.WebServiceDef.PlotServer.MachineState;
 
 namespace NorsaVex.Compass.PlotInternals
 {
@@ -176,17 +177,17 @@ namespace NorsaVex.Compass.PlotInternals
                             // YLast is also drawn when the record's Last state matches the one
                             // paired with this state in the rows below, so a state change shows on
                             // the chart.
-                            return point.Value.Otherwise || point.Last == MachineState.Running ? new MeasurementValue(1f) : MeasurementValue.InvalidValue;
+                            return point.Value.Otherwise || point.Last == MachineState.XPRUNNING ? new MeasurementValue(1f) : MeasurementValue.InvalidValue;
                         case 1:
-                            return point.Value.Stopped || point.Last == MachineState.Otherwise ? new MeasurementValue(2f) : MeasurementValue.InvalidValue;
+                            return point.Value.Stopped || point.Last == MachineState.XPOTHERW ? new MeasurementValue(2f) : MeasurementValue.InvalidValue;
                         case 2:
-                            return point.Value.Turning || point.Last == MachineState.Stopped ? new MeasurementValue(3f) : MeasurementValue.InvalidValue;
+                            return point.Value.Turning || point.Last == MachineState.XPSTOPPED ? new MeasurementValue(3f) : MeasurementValue.InvalidValue;
                         case 3:
-                            return point.Value.RunUp || point.Last == MachineState.Turning ? new MeasurementValue(4f) : MeasurementValue.InvalidValue;
+                            return point.Value.RunUp || point.Last == MachineState.XPTURNING ? new MeasurementValue(4f) : MeasurementValue.InvalidValue;
                         case 4:
-                            return point.Value.CoastDown || point.Last == MachineState.CoastDown ? new MeasurementValue(5f) : MeasurementValue.InvalidValue;
+                            return point.Value.CoastDown || point.Last == MachineState.XPCOASTDOWN ? new MeasurementValue(5f) : MeasurementValue.InvalidValue;
                         case 5:
-                            return point.Value.Running || point.Last == MachineState.RunUp ? new MeasurementValue(6f) : MeasurementValue.InvalidValue;
+                            return point.Value.Running || point.Last == MachineState.XPRUNUP ? new MeasurementValue(6f) : MeasurementValue.InvalidValue;
                         default:
                             return new MeasurementValue((float)MeasurementValue.InvalidValue);
                         

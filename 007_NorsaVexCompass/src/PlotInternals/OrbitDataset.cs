@@ -7,6 +7,7 @@ using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.GridDataConverters;
 using NorsaVex.Compass.WebServiceDef.PlotServer;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
+using NodeDetailsEx2 = NorsaVex.Compass.WebServiceDef.LogViewService.NodeDetailsEx2;
 
 namespace NorsaVex.Compass.PlotInternals
 {
@@ -248,6 +249,23 @@ namespace NorsaVex.Compass.PlotInternals
                     Changed(sender, e);
                 }
             }
+        }
+
+        /// <summary>
+        /// Sets up the elements of a view (plant) pair: the measurements are looked up under the
+        /// channels' setup keys as in setup mode, without asking for the setup data first.
+        /// </summary>
+        private void InitViewModeElement()
+        {
+            tacho = OnlineMeasurementSetup.GetConnectedTacho(xElement.PlotKey);
+            xAmp1 = OnlineMeasurementSetup.GetFirstOrderAmplitude(xElement.PlotKey);
+            xPhase1 = OnlineMeasurementSetup.GetFirstOrderPhase(xElement.PlotKey);
+            xAmp2 = OnlineMeasurementSetup.GetSecondOrderAmplitude(xElement.PlotKey);
+            xPhase2 = OnlineMeasurementSetup.GetSecondOrderPhase(xElement.PlotKey);
+            yAmp1 = OnlineMeasurementSetup.GetFirstOrderAmplitude(yElement.PlotKey);
+            yPhase1 = OnlineMeasurementSetup.GetFirstOrderPhase(yElement.PlotKey);
+            yAmp2 = OnlineMeasurementSetup.GetSecondOrderAmplitude(yElement.PlotKey);
+            yPhase2 = OnlineMeasurementSetup.GetSecondOrderPhase(yElement.PlotKey);
         }
 
         /// <summary>

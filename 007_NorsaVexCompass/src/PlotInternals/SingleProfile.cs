@@ -11,7 +11,7 @@ namespace NorsaVex.Compass.PlotInternals
     /// lowerSpeed and upperSpeed.
     /// </summary>
     [Serializable]
-    public class SingleProfile : ScalarDataBaseclass
+    public class SingleProfile : ScalarDataBaseclass, IScalarData
     {
         private readonly Profile profile;
         private string name;

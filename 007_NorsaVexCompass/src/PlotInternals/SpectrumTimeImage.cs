@@ -6,12 +6,13 @@ namespace NorsaVex.Compass.PlotInternals
     using NorsaVex.Compass.DataModel;
     using NorsaVex.Compass.WebServiceDef;
     using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
+    using NorsaVex.Compass.EnvironmentData;
 
     /// <summary>
     /// Spectrum timestamps as a series: each date is X, and Y marks whether that date falls inside
     /// the requested time window.
     /// </summary>
-    public class SpectrumTimeImage : ScalarDataBaseclass
+    public class SpectrumTimeImage : ScalarDataBaseclass, IScalarData
     {
         private readonly bool isLoaded;
         private readonly double[] dates;

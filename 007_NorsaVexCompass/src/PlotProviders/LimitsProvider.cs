@@ -18,7 +18,12 @@ namespace NorsaVex.Compass.PlotProviders
         {
             Scalar,
             Spectrum,
-            Segmented
+            Segmented,
+            // Names the plots (010) use.
+            ARRAY = Spectrum,
+            SCALAR = Scalar,
+            SEG = Segmented,
+            View = 1000,
         }
         protected ITreeElement TreeElement;
         protected NodeKey Key;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using NorsaVex.Compass.Setup;
 using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.Logging;
-using NorsaVex.Compass.DataCollector.MeasPro;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataCollector;
 using NorsaVex.Compass.DataModel.Plot;
@@ -12,8 +10,10 @@ using NorsaVex.Compass.Setup.CompassSimulator;
 using NorsaVex.Compass.WebServiceDef.PlotServer;
 using DataCollectorFacade = NorsaVex.CompassCore.DataCollectorFacade;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
-using NorsaVex.Compass.DataCollector.Remote;
 using LogViewService = NorsaVex.Compass.WebServiceDef.LogViewService;
+using MachineState = NorsaVex.Compass.DataModel.MachineState;
+using EnumMachineState = NorsaVex.Compass.WebServiceDef.LogViewService.MachineState;
+using CacheKey = NorsaVex.CompassCore.DataCollectorFacade.DataModel.CacheKey;
 
 
 namespace NorsaVex.Compass.SetupInterface
@@ -25,7 +25,7 @@ namespace NorsaVex.Compass.SetupInterface
     /// </summary>
     public class SetupLimitProvider
     {
-        readonly ISetupService ss = null;
+        readonly CompassSetupService ss = null;
         PlotModel model = null;
         readonly NodeKey key;
 
@@ -34,7 +34,7 @@ namespace NorsaVex.Compass.SetupInterface
             this.key = key;
             // If the subsystem has no setup service, ss stays null and the guarded methods below
             // do nothing.
-            ss = DataModelSubsystem.SetupService;
+            ss = DataModelSubsystem.SetupService as CompassSetupService;
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace NorsaVex.Compass.SetupInterface
         }
         public LogViewService.MeasName SetupMeasname
         {
-            get { return ss.MeasPro.Measurement.Measname; }
+            get { return (LogViewService.MeasName)System.Enum.Parse(typeof(LogViewService.MeasName), ss.MeasPro.Measurement.Measname.ToString()); }
         }
 
         public bool IsSvsPlot

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using NorsaVex.Compass.AppModel;
-using NorsaVex.Compass.AppModel.UniversalDataModel;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.CompassCore.DataCollectorFacade.Commands;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;

@@ -279,7 +279,7 @@ namespace CompassServer.Services
                             Enum("alarmCode", Tns + "AlarmCode", AlarmCode(a)),
                             Int("violated", a.Active ? 1 : 0),
                             Double("alarmTime", a.Time),
-                            Double("acknowledgeTime", a.AcknowledgeTime),
+                            Double("acknowledgeTime", a.AcknowledgeTime == 0 ? -1 : a.AcknowledgeTime),
                             Bool("alarmActive", a.Active),
                             Text("compPhysPar", a.Message ?? ""))));
                 }

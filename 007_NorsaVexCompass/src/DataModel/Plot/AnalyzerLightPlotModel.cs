@@ -25,7 +25,14 @@ namespace NorsaVex.Compass.DataModel.Plot
     {
       unfiltered,
       first,
-      second
+      second,
+      // Names the plots (010) use.
+      FIRST = 1000,
+      First = first,
+      Off = 1001,
+      SECOND = 1002,
+      Second = second,
+      Unfiltered = unfiltered,
     }
 
     private bool captureLiveData;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.CommonUtilities;
 using NorsaVex.Compass.DataCollector;
 using log4net;
 
@@ -102,7 +101,7 @@ namespace NorsaVex.Compass.DataModel.Plot
     #endregion
 
     DisplacementGapConverter.UnitPair unitPair;
-    NorsaVex.Compass.DataModel.SensitivityUnit sensUnit;
+    NorsaVex.Compass.DataModel.Plot.SensitivityUnit sensUnit;
     IMeasurementPhysicalsEx physicals;
 
     public DisplacementGapConverter(IMeasurementPhysicalsEx physicals)

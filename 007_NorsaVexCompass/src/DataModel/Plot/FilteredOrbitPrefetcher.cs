@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using NorsaVex.Compass.DataCollector;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.CommonUtilities;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 
 namespace NorsaVex.Compass.DataModel.Plot

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using NorsaVex.Compass.CommonDataModelApi;
 using NorsaVex.Compass.DataCollector;
-using NorsaVex.Common.Licencing.Expiration;
-using NorsaVex.Compass.SetupDataModel;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.Compass.CommonDataModel;

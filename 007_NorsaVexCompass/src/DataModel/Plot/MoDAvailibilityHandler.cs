@@ -222,7 +222,7 @@ namespace NorsaVex.Compass.DataModel.Plot
 
                 GenericTreeElement machineNode = node.Parent as GenericTreeElement;
                 if (machineNode != null)
-                    machine = DataModelSubsystem.PlantNodeService.GetCashedTreeElement(machineNode.Key);
+                    machine = DataModelSubsystem.PlantNodeService.GetCashedTreeElement(machineNode.Key) as ITreeElement;
             }
 
             return machine;

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using NorsaVex.Compass.DataModel.Settings;
 using System.Runtime.Serialization;
 using System.Drawing;
 using System.Windows.Forms;

@@ -4,7 +4,7 @@ using System.Linq;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataCollector;
 using NorsaVex.Compass.PlotProviders;
-using static NorsaVex.Compass.DataCollector.DataCollector;
+using NorsaVex.Compass.DataCollector.DataCollector;
 
 namespace NorsaVex.Compass.DataModel.Plot
 {

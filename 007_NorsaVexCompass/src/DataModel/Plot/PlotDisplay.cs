@@ -27,22 +27,22 @@ namespace NorsaVex.Compass.DataModel.Plot
 
       switch (type)
       {
-        case NorsaVex.Compass.DataModel.Xtype.CPB70:
-        case NorsaVex.Compass.DataModel.Xtype.CPB23:
-        case NorsaVex.Compass.DataModel.Xtype.CPB6:
+        case Xtype.CPB70:
+        case Xtype.CPB23:
+        case Xtype.CPB6:
 
           return cpbResolution;
 
-        case NorsaVex.Compass.DataModel.Xtype.AbsTime:
-        case NorsaVex.Compass.DataModel.Xtype.Revolutions:
+        case Xtype.AbsTime:
+        case Xtype.Revolutions:
           return dutResolution;
 
-        case NorsaVex.Compass.DataModel.Xtype.Time:
-        case NorsaVex.Compass.DataModel.Xtype.Rpm:
-        case NorsaVex.Compass.DataModel.Xtype.Scalar:
+        case Xtype.Time:
+        case Xtype.Rpm:
+        case Xtype.Scalar:
           return plotResolution;
 
-        case NorsaVex.Compass.DataModel.Xtype.TimeOverlay:
+        case Xtype.TimeOverlay:
           return overlayresolution;
 
         default:
@@ -60,25 +60,25 @@ namespace NorsaVex.Compass.DataModel.Plot
 
       switch (type)
       {
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.singleCPB70:
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.singleCPB23:
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.singleCPB6:
+        case PlotModel.PlotModes.singleCPB70:
+        case PlotModel.PlotModes.singleCPB23:
+        case PlotModel.PlotModes.singleCPB6:
           return cpbResolution;
 
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.dual:
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.dualmulti:
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.pv:
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.orbitOnline:
+        case PlotModel.PlotModes.dual:
+        case PlotModel.PlotModes.dualmulti:
+        case PlotModel.PlotModes.pv:
+        case PlotModel.PlotModes.orbitOnline:
           return dutResolution;
 
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.overlay:
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.multi:
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.vector:
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.centerline:
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.xy:
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.ScalarVsScalar:
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.vectorOnline:
-        case NorsaVex.Compass.DataModel.PlotModel.PlotModes.filteredOrbit:
+        case PlotModel.PlotModes.overlay:
+        case PlotModel.PlotModes.multi:
+        case PlotModel.PlotModes.vector:
+        case PlotModel.PlotModes.centerline:
+        case PlotModel.PlotModes.xy:
+        case PlotModel.PlotModes.ScalarVsScalar:
+        case PlotModel.PlotModes.vectorOnline:
+        case PlotModel.PlotModes.filteredOrbit:
           return plotResolution;
 
         default:

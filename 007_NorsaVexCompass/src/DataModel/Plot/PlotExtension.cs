@@ -2,12 +2,8 @@ using System;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
 using NorsaVex.Compass.DataCollector;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.DataModel.Plot.Properties.Details;
-using NorsaVex.Compass.DataModel.Plot.Properties.Keys;
-using NorsaVex.Compass.DataModel.Plot.Properties.Optional;
-using NorsaVex.Compass.DataModel.Plot.Properties.Settings;
-using NorsaVex.Compass.DataModel.Plot.Properties;
 using log4net;
+using NodeType = NorsaVex.Compass.WebServiceDef.LogViewService.NodeType;
 
 namespace NorsaVex.Compass.DataModel.Plot
 {

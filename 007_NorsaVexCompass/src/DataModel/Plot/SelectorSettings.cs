@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using NorsaVex.Compass.CommonDataModel.Graphics;
 using System.Text;
 using System.IO;
 using System.Xml;

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.CommonDataModel.RequestInterfaces;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using log4net;
 

@@ -225,7 +225,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
                 SpectrumInfo specInfo;
                 RuCdInfo ruCdInfo;
                 SegData[] SegValues;
-                x.GetResults(out cPoints, out profList, out dutList, out dpoints, out mpoints, out specInfo, out ruCdInfo, out SegValues);
+                Point[] points = x.GetResults(out cPoints, out profList, out dutList, out dpoints, out mpoints, out specInfo, out ruCdInfo, out SegValues);
 
                 switch (requestedType)
                 {
@@ -241,6 +241,15 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
                         break;
                     case PlotRequestType.SegData:
                         OnServerUpdate(typeof(SegData), requestDictionary[req], SegValues);
+                        break;
+                    case PlotRequestType.Trend:
+                        OnServerUpdate(typeof(MixedPoint), requestDictionary[req], new List<object> { points, cPoints });
+                        break;
+                    case PlotRequestType.DiPlot:
+                        OnServerUpdate(typeof(Di), requestDictionary[req], dpoints);
+                        break;
+                    case PlotRequestType.MST:
+                        OnServerUpdate(typeof(Mst), requestDictionary[req], mpoints);
                         break;
 
                     default: // Nothing to do for simple cases, spectrum can be handled here as well
@@ -272,7 +281,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
                 SpectrumInfo specInfo;
                 RuCdInfo ruCdInfo;
                 SegData[] SegValues;
-                x.GetResults(out cPoints, out profList, out dutList, out dpoints, out mpoints, out specInfo, out ruCdInfo, out SegValues);
+                Point[] points = x.GetResults(out cPoints, out profList, out dutList, out dpoints, out mpoints, out specInfo, out ruCdInfo, out SegValues);
                 // Counts the pending requests before this one is removed.
                 Log.Debug(string.Format("GetSingle: no of req in dictionary {0}",requestDictionary.Keys.Count));
                 switch (requestedType)

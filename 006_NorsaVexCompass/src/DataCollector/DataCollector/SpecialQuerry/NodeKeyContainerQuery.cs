@@ -16,5 +16,10 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SpecialQuerry
             QueryType = queryType;
             ArgList = new List<object>() { nodeKey };
         }
+
+        public NodeKeyContainerQuery(NodeKey nodeKey, ConnectionQueryType queryType)
+            : this(nodeKey, queryType, ServerQueryAction.Get)
+        {
+        }
     }
 }
