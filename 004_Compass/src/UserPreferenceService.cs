@@ -107,6 +107,18 @@ namespace NorsaVex.Compass
             }
         }
 
+        public void DeletePreference(string name, GlobalEnum.PreferenceSettings who, string server)
+        {
+            try
+            {
+                Proxy(server).DeletePreference(UserOf(who), name);
+            }
+            catch (Exception e)
+            {
+                log.Error("Unable to delete the preference " + name, e);
+            }
+        }
+
         public bool GetObjectFromPreference(ref object obj, string name, ref object defaultObject, GlobalEnum.PreferenceSettings who, string server)
         {
             try

@@ -282,7 +282,7 @@ namespace NorsaVex.Compass.Plot
                     chart.AxisX.Grids.Major.Visible = onOff;
                     chart.AxisX.Style = (chart.AxisX.Style & ~AxisStyles.ReserveGapMin) & ~AxisStyles.ReserveGapMax;
 
-                    foreach (Axis axisY in chart.AxesY)
+                    foreach (ChartFX.WinForms.Axis axisY in chart.AxesY)
                     {
                         axisY.Grids.Major.Visible = onOff;
                         axisY.Style = (axisY.Style & ~AxisStyles.ReserveGapMin) & ~AxisStyles.ReserveGapMax;
@@ -296,7 +296,7 @@ namespace NorsaVex.Compass.Plot
                     }
                     chart.AxisX.Grids.Major.Visible = onOff;
                     chart.AxisX.Style = (chart.AxisX.Style & ~AxisStyles.ReserveGapMin) & ~AxisStyles.ReserveGapMax;
-                    foreach (Axis axisY in chart.AxesY)
+                    foreach (ChartFX.WinForms.Axis axisY in chart.AxesY)
                     {
                         axisY.Grids.Major.Visible = onOff;
                         axisY.Style = (axisY.Style & ~AxisStyles.ReserveGapMin) & ~AxisStyles.ReserveGapMax;
@@ -910,7 +910,7 @@ namespace NorsaVex.Compass.Plot
                 chart.Series[curve.Setup.curveindex].Line.Style = curve.Setup.linestyle;
                 chart.Series[curve.Setup.curveindex].Line.Width = curve.Setup.lineWidth;
                 chart.Series[curve.Setup.curveindex].Gallery = curve.Setup.gallery;
-                chart.Series[curve.Setup.curveindex].FillMode = FillMode.None;
+                chart.Series[curve.Setup.curveindex].FillMode = ChartFX.WinForms.FillMode.None;
                 // A marker size of 0 means no marker shape. Any other size draws a circle.
                 chart.Series[curve.Setup.curveindex].MarkerShape = curve.Setup.marker == 0 ? MarkerShape.None : MarkerShape.Circle;
                 chart.Series[curve.Setup.curveindex].MarkerSize = curve.Setup.marker;
@@ -992,7 +992,7 @@ namespace NorsaVex.Compass.Plot
         {
             AdjustYAxisLabels(axis.Axis);
         }
-        private void AdjustYAxisLabels(Axis axis)
+        private void AdjustYAxisLabels(ChartFX.WinForms.Axis axis)
         {
             if (!AxisContainsMaxLabel(axis))
                 axis.Style &= ~AxisStyles.ReserveGapMax;
@@ -1003,7 +1003,7 @@ namespace NorsaVex.Compass.Plot
         /// True when a parsed label equals the chart's Y maximum and the axis step matches the
         /// spacing of the last two labels. Labels that do not parse as numbers give false.
         /// </summary>
-        private Boolean AxisContainsMaxLabel(Axis axis)
+        private Boolean AxisContainsMaxLabel(ChartFX.WinForms.Axis axis)
         {
             double a = axis.Step;
             LabelCollection l = axis.Labels;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using NorsaVex.Compass.Common.ComponentModel;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.Extensions;
 using NorsaVex.Compass.Plot.Common;

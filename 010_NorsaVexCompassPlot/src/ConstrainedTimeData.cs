@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.DataModel.Model;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Axes;
 using NorsaVex.Compass.Plot.Common;
@@ -451,7 +450,7 @@ namespace NorsaVex.Compass.Plot
 
                                     string axisUnit = axis.Units.UnitExtended;
 
-                                    bool isAdapted = measurement.PlotKey.IsMeasurementNode && measurement.PlotKey.MachineState != MachineState.DoNotChange;
+                                    bool isAdapted = measurement.PlotKey.IsMeasurementNode && !measurement.PlotKey.IsPrimaryMeasurement;
                                     MeasHeader measheader = new MeasHeader(measurement.NodeIdString, isAdapted);
 
                                     // In DualTime the first spectrum is the X channel and the
@@ -584,7 +583,7 @@ namespace NorsaVex.Compass.Plot
 
             // Header text always comes from the first shown measurement.
             ITreeElement measurement = settings.ShowMeasurements[0].Measurement;
-            bool isAdapted = measurement.PlotKey.IsMeasurementNode && measurement.PlotKey.MachineState != MachineState.DoNotChange;
+            bool isAdapted = measurement.PlotKey.IsMeasurementNode && !measurement.PlotKey.IsPrimaryMeasurement;
             MeasHeader measdata = new MeasHeader(measurement.NodeIdString, isAdapted);
 
             string exportHeader = string.Format("\"Machine\"{0}{1}{0} \r\n\"Tag\"{0}{2}{0}", listSeparator, measdata.MachineName, measdata.ChannelName);

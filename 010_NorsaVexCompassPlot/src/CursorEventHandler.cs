@@ -1,6 +1,5 @@
 namespace NorsaVex.Compass.Plot
 {
-    using PlotProvider;
 
     /// <summary>
     /// Each handler carries the event arguments of its own cursor kind.

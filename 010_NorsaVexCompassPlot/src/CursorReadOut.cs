@@ -6,9 +6,6 @@ using System.Windows.Forms;
 
 using log4net;
 
-using NorsaVex.Compass.Interaces;
-using NorsaVex.Compass.Interfaces;
-using NorsaVex.Compass.Services;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.Plot.Common;
 

@@ -400,7 +400,7 @@ namespace NorsaVex.Compass.Plot
 
         private void buttonSaveAs_Click(object sender, EventArgs e)
         {
-            string serverOfSelectedNode = DataModelSubsystem.NodeService.SelectedElement.Id.Server;
+            string serverOfSelectedNode = ((ITreeElement)DataModelSubsystem.NodeService.SelectedElement).Id.Server;
             // A name has to be unique only within one server.
             if (maps.DisplayList.OfType<KeyValuePair<string, string>>().Any(item => item.Key == serverOfSelectedNode && item.Value == textBoxSaveName.Text))
             {

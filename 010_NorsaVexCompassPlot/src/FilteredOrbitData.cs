@@ -2,12 +2,13 @@ using System.Collections;
 using System.Collections.Generic;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
-using NorsaVex.Compass.OrbitCalculator;
+using static NorsaVex.Compass.OrbitCalculator;
 using NorsaVex.Compass.Plot.Displays;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
 using NorsaVex.Compass.Plot.Axes;
 using NorsaVex.Compass.Plot.Common;
 using NorsaVex.Compass.PlotInternals;
+using MachineState = NorsaVex.Compass.DataModel.MachineState;
 
 namespace NorsaVex.Compass.Plot
 {

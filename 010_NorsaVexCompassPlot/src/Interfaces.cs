@@ -1,15 +1,12 @@
 namespace NorsaVex.Compass.Plot
 {
     using Common;
-    using CompassCore.CommonDataModel;
     using System.Collections;
     using System.Collections.Generic;
     using DataModel;
     using DataModel.Plot;
     using Extensions;
-    using Interfaces;
     using PlotInternals;
-    using PlotProvider;
 
     /// <summary>
     ///  Displaydescription with Curves, Operationplots, Lines, Cursors  

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using NorsaVex.Compass.WebServiceDef;
+using LogViewService = NorsaVex.Compass.WebServiceDef.LogViewService;
 
 namespace NorsaVex.Compass.Plot
 {
@@ -283,7 +284,7 @@ namespace NorsaVex.Compass.Plot
                 // A row is dropped when its category differs, when its unit differs and the DUT
                 // check fails, or when its measurement name differs from the plot's. GENERIC and
                 // DemodulatedPhase pass the name test for any plot.
-                if ( refe.Category != (LogViewService.MeasCategory)plot.Axis.Meas.Category
+                if ( refe.Category != plot.Axis.Meas.Category
 					||( refe.UnitString.Trim() != plot.Axis.Units.UnitExtended.Trim() && !IsQualifiedDut( plot, refe ) )
 					|| (refe.MeasName != LogViewService.MeasName.GENERIC && refe.MeasName != plot.Axis.Meas.MeasNameEnum && refe.MeasName != LogViewService.MeasName.DemodulatedPhase) )
 				{

@@ -9,6 +9,7 @@ using NorsaVex.Compass.Plot.Axes;
 using NorsaVex.Compass.Plot.Displays;
 using NorsaVex.Compass.Plot.Common;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
+using NodeType = NorsaVex.Compass.CommonDataModel.NodeType;
 
 
 namespace NorsaVex.Compass.Plot
@@ -63,8 +64,8 @@ namespace NorsaVex.Compass.Plot
                         // computed scale, while yAxis is a separate object that starts as a copy
                         // of it. Both are passed to the plot, so one can be changed without
                         // altering the other.
-                        IYaxis yAxisTemp = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
-                        IYaxis yAxis = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
+                        IYaxis yAxisTemp = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Common.Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
+                        IYaxis yAxis = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Common.Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
                         yAxis.CopyFrom(yAxisTemp);
 
                         sum = new OrbitPlot(((IScalarPlot)enumerator.Value).Data, yAxisTemp, yAxis);
@@ -80,7 +81,7 @@ namespace NorsaVex.Compass.Plot
                         if (sum.RefPlot != null)
                         {
                             minMax = new MinMaxComputer(sum.RefPlot.ReferenceData);
-                            IYaxis refYaxis = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
+                            IYaxis refYaxis = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Common.Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
                             sum.RefPlot.ReferenceSettings = refYaxis;
                         }
 
@@ -166,8 +167,8 @@ namespace NorsaVex.Compass.Plot
                     {
                         minMax = new MinMaxComputer(((IScalarPlot)enumerator.Value).Data);
 
-                        IYaxis yAxisTemp = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
-                        IYaxis yAxis = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
+                        IYaxis yAxisTemp = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Common.Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
+                        IYaxis yAxis = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Common.Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
                         yAxis.CopyFrom(yAxisTemp);
 
                         sum = new OrbitPlot(((IScalarPlot)enumerator.Value).Data, yAxisTemp, yAxis);
@@ -179,7 +180,7 @@ namespace NorsaVex.Compass.Plot
                         if (sum.RefPlot != null)
                         {
                             minMax = new MinMaxComputer(sum.RefPlot.ReferenceData);
-                            IYaxis refYaxis = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
+                            IYaxis refYaxis = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Common.Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
                             sum.RefPlot.ReferenceSettings = refYaxis;
                         }
 

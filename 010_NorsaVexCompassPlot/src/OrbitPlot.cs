@@ -2,13 +2,8 @@ using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.PlotInternals;
 using NorsaVex.Compass.Plot.Displays;
-using NorsaVex.Compass.Plot.Views;
 using NorsaVex.Compass.Plot.Common;
 using NorsaVex.Compass.WebServiceDef.PlotServer;
-using NorsaVex.Compass.Plot.Annotation;
-using NorsaVex.Compass.CommonPlot;
-using NorsaVex.Compass.CommonPlot.Annotation;
-using NorsaVex.Compass.Clients.Display;
 
 namespace NorsaVex.Compass.Plot
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
-using NorsaVex.Compass.ExceptionHandlerSubsystem;
 using NorsaVex.Compass.DataModel;
 
 namespace NorsaVex.Compass.Plot

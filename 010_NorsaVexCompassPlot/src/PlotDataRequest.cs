@@ -12,7 +12,7 @@ using log4net;
 using NorsaVex.Compass.Plot.Internals;
 using NorsaVex.Compass.WebServiceDef.PlotServer;
 using NorsaVex.Compass.PlotInternals;
-using CompassCore.Utility;
+using SingleSpectrum = NorsaVex.Compass.Plot.Internals.SingleSpectrum;
 
 #endregion
 
@@ -312,7 +312,7 @@ namespace NorsaVex.Compass.Plot
 
             // Registration comes after the plot is stored and before Refresh, so the callback
             // finds both the plot and the pending key.
-            dataProvider.Register(GotNewDataUi);
+            ((IProvider)dataProvider).Register(GotNewDataUi);
             dataProvider.Refresh();
         }
 

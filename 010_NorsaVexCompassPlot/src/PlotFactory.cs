@@ -9,6 +9,8 @@ using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.CompassCore;
 using NorsaVex.Compass.DataCollector;
 using NorsaVex.Compass.GridDataConverters;
+using MachineState = NorsaVex.Compass.DataModel.MachineState;
+using NodeType = NorsaVex.Compass.CommonDataModel.NodeType;
 
 namespace NorsaVex.Compass.Plot
 {

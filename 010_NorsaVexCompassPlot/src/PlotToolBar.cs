@@ -6,11 +6,12 @@ using ChartFX.WinForms;
 using System.IO;
 using System.Reflection;
 using NorsaVex.Compass.DataModel.Plot;
-using NorsaVex.Compass.DataModel.NetDataAccess.WebserviceManager.Controller;
 using NorsaVex.Compass.DataModel;
 
 namespace NorsaVex.Compass.Plot
 {
+    using ToolBar = ChartFX.WinForms.ToolBar;
+    using Command = ChartFX.WinForms.Command;
     public class PlotToolBar
     {
         #region ---- Private Variablen ------

@@ -5,6 +5,7 @@ using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Common;
 using NorsaVex.Compass.PlotInternals;
+using NorsaVex.Compass.Plot.Axes;
 
 namespace NorsaVex.Compass.Plot
 {
@@ -132,7 +133,7 @@ namespace NorsaVex.Compass.Plot
                                                         Settings.ScaleMode == PlotModel.ScaleModes.AUTO,
                                                         new ScaleSize(minmax.MinValue, minmax.MaxValue),
                                                         plot.Axis.DisplayNumber,
-                                                        Extensions.IsPlotVisible(Settings, et.Key as ITreeElement));
+                                                        Common.Extensions.IsPlotVisible(Settings, et.Key as ITreeElement));
                             y.Compensated = Settings.SlowRollVectorCompensation;
                             // Only a single profile is plotted as-is and becomes the display's
                             // first data; other profile collections are shown as empty plots.
@@ -159,7 +160,7 @@ namespace NorsaVex.Compass.Plot
                                                              Settings.ScaleMode == PlotModel.ScaleModes.AUTO,
                                                              new ScaleSize(minmax.MinValue, minmax.MaxValue),
                                                              plot.Axis.DisplayNumber,
-                                                             Extensions.IsPlotVisible(Settings, et.Key as ITreeElement));
+                                                             Common.Extensions.IsPlotVisible(Settings, et.Key as ITreeElement));
                                 i.RefPlot.ReferenceSettings = yy;
                             }
 
@@ -188,7 +189,7 @@ namespace NorsaVex.Compass.Plot
                                                         Settings.ScaleMode == PlotModel.ScaleModes.AUTO,
                                                         new ScaleSize(minmax.MinValue, minmax.MaxValue),
                                                         plot.Axis.DisplayNumber,
-                                                        Extensions.IsPlotVisible(Settings, et.Key as ITreeElement));
+                                                        Common.Extensions.IsPlotVisible(Settings, et.Key as ITreeElement));
                             y.Compensated = Settings.SlowRollVectorCompensation;
                             i = new ScalarPlot((IScalarData) profiler.ProfileList[plot.Data], y);
                             // Machine-state collections are never displayable, so their source
@@ -213,7 +214,7 @@ namespace NorsaVex.Compass.Plot
                                                              Settings.ScaleMode == PlotModel.ScaleModes.AUTO,
                                                              new ScaleSize(minmax.MinValue, minmax.MaxValue),
                                                              plot.Axis.DisplayNumber,
-                                                             Extensions.IsPlotVisible(Settings, et.Key as ITreeElement));
+                                                             Common.Extensions.IsPlotVisible(Settings, et.Key as ITreeElement));
                                 i.RefPlot.ReferenceSettings = yy;
                             }
                             i.SelectorNode =

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.ExceptionHandlerSubsystem;
 using NorsaVex.Compass.Plot;
 using NorsaVex.Compass.PlotInternals;
 using NorsaVex.Compass.WebServiceDef.LogViewService;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using ChartFX.WinForms;
-using CompassCore.BkAnnotation;
 
 using NorsaVex.Compass.DataModel.Plot;
 

@@ -8,9 +8,7 @@ using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Displays;
 using NorsaVex.Compass;
-using NorsaVex.Compass.Service;
 using log4net;
-using NorsaVex.Compass.Log;
 using NorsaVex.Compass.Util;
 
 namespace NorsaVex.Compass.Plot

@@ -5,7 +5,6 @@ using NorsaVex.Compass.PlotInternals;
 using ChartFX.WinForms;
 using log4net;
 using System.Linq;
-using NorsaVex.Compass.DataModel.AbsoluteBand;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.WebServiceDef;
 using NorsaVex.Compass.WebServiceDef.LogViewService;

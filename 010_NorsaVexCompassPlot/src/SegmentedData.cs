@@ -5,22 +5,14 @@ using System.Windows.Forms;
 using NorsaVex.Compass.Extensions;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
-using NorsaVex.Compass.Globals;
 using NorsaVex.Compass.PlotInternals;
 using NorsaVex.Compass.Plot.Axes;
 using NorsaVex.Compass.Plot.Common;
 using NorsaVex.Compass.WebServiceDef.PlotServer;
-using NorsaVex.Compass.Portal;
 using NorsaVex.Compass.Plot.Displays;
-using NorsaVex.Compass.Plot.Annotation;
 using NorsaVex.Compass.WebServiceDef;
-using NorsaVex.Compass.CommonPlot;
-using NorsaVex.Compass.CommonPlot.Annotation;
-using NorsaVex.Compass.Config.Conversion;
-using NorsaVex.Compass.GeLink;
 using NorsaVex.Compass.LogView;
-using NorsaVex.Compass.Clients.Display;
-using NorsaVex.Compass.Config;
+using LogViewService = NorsaVex.Compass.WebServiceDef.LogViewService;
 
 
 namespace NorsaVex.Compass.Plot
@@ -551,7 +543,7 @@ namespace NorsaVex.Compass.Plot
                 display?.OverlayAdd(myEnum.Key, (ISegPlot)myEnum.Value);
             }
 
-            display.PlotMode = Settings.XYPlotMode;
+            ((ProfileDisplay)display).PlotMode = Settings.XYPlotMode;
             display.Refresh();
 
             return display;

@@ -8,12 +8,8 @@ using NorsaVex.Compass;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.PlotInternals;
 using NorsaVex.Compass.DataModel.Plot;
-using NorsaVex.Compass.Plot.UI;
-using NorsaVex.Compass.Plot.Drivers;
 using NorsaVex.Compass.Plot.Displays;
-using NorsaVex.Compass.Plot.Parameters;
 using NorsaVex.Compass.Plot.PlotCursor;
-using NorsaVex.Compass.Plot.Cursor;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 
@@ -826,7 +822,7 @@ namespace NorsaVex.Compass.Plot
 
         private void Selector_DoubleClick(object sender, HitTestEventArgs e)
         {
-            Axis xAxis = this.Selector.AxisX;
+            ChartFX.WinForms.Axis xAxis = this.Selector.AxisX;
             double xValueUnderMouse = xAxis.PixelToValue(e.X);
             // A double-click beyond the right end of the x range pages newer, and one left of 0
             // pages older. Shift+double-click zooms out, and a plain double-click zooms into the
@@ -861,7 +857,7 @@ namespace NorsaVex.Compass.Plot
             if (e.Button == MouseButtons.Left &&
                 e.HitType == HitType.Series)
             {
-                Axis xAxis = this.Selector.AxisX;
+                ChartFX.WinForms.Axis xAxis = this.Selector.AxisX;
                 double xValue = xAxis.PixelToValue(e.X);
                 // This edge test uses PlotResolution, whereas double-click uses XAxis.PlotPoints.
                 if (xValue > settings.PlotResolution)

@@ -4,11 +4,9 @@ using System.Linq;
 
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.Plot.Forms;
 using NorsaVex.Compass.Plot.Displays;
 using NorsaVex.Compass.PlotInternals;
 using NorsaVex.Compass;
-using NorsaVex.Compass.Log;
 
 
 namespace NorsaVex.Compass.Plot

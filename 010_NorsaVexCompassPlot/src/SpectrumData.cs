@@ -7,7 +7,6 @@ using NorsaVex.Compass.Plot.Axes;
 using NorsaVex.Compass.Plot.Common;
 using NorsaVex.Compass.Plot.Displays;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
-using PlotColors = NorsaVex.Compass.DataModel.Plot.PlotColors;
 using PlotDisplay = NorsaVex.Compass.DataModel.Plot.PlotDisplay;
 using PlotExtension = NorsaVex.Compass.DataModel.Plot.PlotExtension;
 using PlotModel = NorsaVex.Compass.DataModel.Plot.PlotModel;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
-using CompassCore.BkAnnotation;
 using ChartFX.WinForms;
 using ChartFX.WinForms.Adornments;
 

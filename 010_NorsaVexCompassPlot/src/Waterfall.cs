@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Collections.Generic;
 
-using CompassCore.BkAnnotation;
 using ChartFX.WinForms;
 using ChartFX;
 

@@ -98,6 +98,9 @@ namespace NorsaVex.Compass.Plugin
         /// <summary>Saves obj under name in the preferences of who (on server; empty for all servers).</summary>
         bool SaveObjectToPreference(object obj, string name, GlobalEnum.PreferenceSettings who, string server);
 
+        /// <summary>Removes what is saved under name in the preferences of who (on server).</summary>
+        void DeletePreference(string name, GlobalEnum.PreferenceSettings who, string server);
+
         /// <summary>Loads the object saved under name into obj; defaultObject when there is none.</summary>
         bool GetObjectFromPreference(ref object obj, string name, ref object defaultObject, GlobalEnum.PreferenceSettings who, string server);
 

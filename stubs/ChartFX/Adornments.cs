@@ -36,7 +36,7 @@ namespace ChartFX.WinForms
         public bool Enabled { get; set; }
         public bool Cluster { get; set; }
         public bool Rotated { get; set; }
-        public bool Perspective { get; set; }
+        public int Perspective { get; set; }
         public int AngleX { get; set; }
         public int AngleY { get; set; }
         public int Depth { get; set; }

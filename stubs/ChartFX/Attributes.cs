@@ -165,7 +165,10 @@ namespace ChartFX.WinForms
         public bool Cache { get; set; }
     }
 
-    public class AllSeriesAttributes : PointAttributes
+    /// <summary>Attributes shared by all series (the type AllSeries is read as).</summary>
+    public class GlobalAttributes : PointAttributes { }
+
+    public class AllSeriesAttributes : GlobalAttributes
     {
         public PointLabelOrganizer PointLabelOrganizer { get; } = new PointLabelOrganizer();
     }

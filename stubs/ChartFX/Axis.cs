@@ -125,7 +125,7 @@ namespace ChartFX.WinForms
             return (int)Math.Round(Math.Max(-1e6, Math.Min(1e6, px)));
         }
 
-        public double PixelToValue(int pixel)
+        public double PixelToValue(double pixel)
         {
             Rectangle r = Area;
             if (horizontal) return FromFraction(r.Width == 0 ? 0 : (pixel - r.Left) / (double)r.Width);

@@ -30,6 +30,7 @@ namespace NorsaVex.Compass.DataModel.Tests
         public void RemoveCMMConfig(string server, string database, string cmmName) { }
         public void RegisterSerializationSurrogate(Type type) { }
         public bool SaveObjectToPreference(object obj, string name, GlobalEnum.PreferenceSettings who, string server) => false;
+        public void DeletePreference(string name, GlobalEnum.PreferenceSettings who, string server) { }
         public bool GetObjectFromPreference(ref object obj, string name, ref object defaultObject, GlobalEnum.PreferenceSettings who, string server) => false;
         public bool SaveObjectToLocalPreference(object obj, string name, GlobalEnum.PreferenceSettings who, string server) => false;
         public bool GetObjectFromLocalPreference(ref object obj, string name, ref object defaultObject, GlobalEnum.PreferenceSettings who, string server) => false;

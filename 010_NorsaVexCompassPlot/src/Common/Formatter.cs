@@ -2,6 +2,7 @@ using System;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.WebServiceDef;
+using LogViewService = NorsaVex.Compass.WebServiceDef.LogViewService;
 
 namespace NorsaVex.Compass.Plot.Common
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using NorsaVex.CompassCore.DataCollectorFacade;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.Plot.Axes;
-using NorsaVex.Compass.CompassServices;
 using log4net;
 using ChartFX.WinForms.Adornments;
 using NorsaVex.Compass.DataModel.Plot;

@@ -3,11 +3,9 @@ using System.Collections;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Axes;
-using NorsaVex.Compass.DataModel.Plot.PlotModel;
+using static NorsaVex.Compass.DataModel.Plot.PlotModel;
 
 using log4net;
-using NorsaVex.Compass.RequestServiceDef;
-using NorsaVex.Cappa.OperationSummaryServices.AlarmHandlingServiceDef;
 
 namespace NorsaVex.Compass.Plot.Displays
 {

@@ -161,7 +161,7 @@ namespace NorsaVex.Compass.Plot.Displays
 
 			driver.LoadSetup();
 			driver.SetCurves(MainSetup.Curves);
-			driver.PlotdataArray = chartFXData;
+			driver.PlotdataArray = (ArrayList)chartFXData;
 		}
 
 		/// <summary>

@@ -3,12 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.DataModel.Data.Operations;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Axes;
 
 namespace NorsaVex.Compass.Plot.Displays {
   public class Display: DisplayBase {
+    /// <summary>The value of a point that is not drawn.</summary>
+    protected const double compass_null_value = 1e108;
+
     #region Private Members
 
     /// <summary>

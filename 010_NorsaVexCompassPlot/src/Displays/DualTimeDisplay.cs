@@ -8,10 +8,9 @@ using NorsaVex.Compass.DataModel.Plot;
 using System.Windows.Forms;
 using ChartFX.WinForms;
 using NorsaVex.Compass.Plot.Axes;
-using NorsaVex.Compass.DataModel.Plot.PlotModel;
+using static NorsaVex.Compass.DataModel.Plot.PlotModel;
 using ChartFX.WinForms.DataProcessor;
 using NorsaVex.Compass.DataCollector;
-using ApplicationCommon.GUI;
 
 namespace NorsaVex.Compass.Plot.Displays
 {

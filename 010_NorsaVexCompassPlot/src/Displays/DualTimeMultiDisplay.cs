@@ -405,7 +405,7 @@ namespace NorsaVex.Compass.Plot.Displays {
                     , pane.PaneSetup.paneIndex, XY == 0 ? TextRepository.Instance.GetText("Plot.OrbitYChannel.Text") : TextRepository.Instance.GetText("Plot.OrbitXChannel.Text"));
             }
             
-            driver.PlotdataArray = chartFXData;
+            driver.PlotdataArray = (ArrayList)chartFXData;
             driver.AdjustYAxisEnds();
             // Clears any section coloring across the whole plot width.
             driver.ColorPlotSection(0, 0, XAxis.PlotPoints, Color.Empty);

@@ -4,12 +4,8 @@ using System.Drawing;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Axes;
-using NorsaVex.Compass.Plot.Data;
 using ChartFX.WinForms;
 using System.Windows.Forms;
-using NorsaVex.Compass.Plot.Scaling;
-using NorsaVex.Compass.Plot.Scaling.XAxes;
-using NorsaVex.Compass.Plot.Scaling.YAxes;
 using Gfx=System.Drawing.Graphics;
 
 namespace NorsaVex.Compass.Plot.Displays

@@ -3,7 +3,6 @@ using System.Collections;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
 using ChartFX.WinForms;
-using NorsaVex.Compass.Plot.Scaling.XAxes;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 
 namespace NorsaVex.Compass.Plot.Displays

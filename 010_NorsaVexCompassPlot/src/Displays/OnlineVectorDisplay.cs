@@ -1,5 +1,5 @@
 using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.DataModel.Plot.PlotModel;
+using static NorsaVex.Compass.DataModel.Plot.PlotModel;
 using log4net;
 
 namespace NorsaVex.Compass.Plot.Displays {

@@ -2,10 +2,8 @@ using System;
 using System.Collections;
 using System.Drawing;
 using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.DataModel.Plot.PlotModel;
+using static NorsaVex.Compass.DataModel.Plot.PlotModel;
 using NorsaVex.Compass.Plot.Axes;
-using CompassCore;
-using CompassCore.CompassText;
 using NorsaVex.Compass;
 
 namespace NorsaVex.Compass.Plot.Displays

@@ -14,7 +14,7 @@ using NorsaVex.Compass.Plot.Axes;
 using NorsaVex.Compass.DataModel;
 using System.Collections.Generic;
 using System.Globalization;
-using NorsaVex.Compass.DataModel.Plot.PlotModel;
+using static NorsaVex.Compass.DataModel.Plot.PlotModel;
 
 namespace NorsaVex.Compass.Plot.Displays
 {

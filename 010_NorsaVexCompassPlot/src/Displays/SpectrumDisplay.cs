@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
 using ChartFX.WinForms;
-using NorsaVex.Compass.Model.SettingsModel;
 
 namespace NorsaVex.Compass.Plot.Displays
 {
@@ -153,7 +152,7 @@ namespace NorsaVex.Compass.Plot.Displays
             MainSetup.xaxis = XAxis;
             driver.Setup = MainSetup;
             driver.LoadSetup();
-            driver.PlotdataArray = chartFXData;
+            driver.PlotdataArray = (ArrayList)chartFXData;
 
             return;
         }

@@ -2,10 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using ChartFX.WinForms;
 using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.Plot.Overlay;
 using NorsaVex.Compass.DataModel.Plot;
 using ChartFX.WinForms.Adornments;
-using NorsaVex.Compass.Plot.PlotData;
 
 namespace NorsaVex.Compass.Plot.Displays
 {

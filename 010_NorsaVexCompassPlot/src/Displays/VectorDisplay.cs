@@ -4,7 +4,7 @@ using System.Collections;
 using NorsaVex.Compass.DataModel;
 using ChartFX.WinForms;
 using System.Collections.Generic;
-using NorsaVex.Compass.DataModel.Plot.PlotModel;
+using static NorsaVex.Compass.DataModel.Plot.PlotModel;
 using log4net;
 using System.Drawing;
 

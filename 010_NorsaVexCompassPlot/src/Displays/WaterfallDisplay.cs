@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using NorsaVex.Compass.DataCollector.DataCollector;
 using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.DataModel.MetaDataModel;
 using NorsaVex.Compass.DataModel.Plot;
 
 namespace NorsaVex.Compass.Plot.Displays

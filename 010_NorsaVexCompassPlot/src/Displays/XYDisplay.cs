@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.Compass.DataCollector.DataCollector;
 using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.DataModel.MetaDataModel;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.PlotCursor;
 using log4net;

@@ -1,7 +1,7 @@
 using System;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
-using NorsaVex.Compass.Extensions.PlotModelExtensions;
+using static NorsaVex.Compass.Extensions.PlotModelExtensions;
 using NorsaVex.Compass.WebServiceDef.PlotServer;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using log4net;

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using NorsaVex.Compass.Plot.Plotting;
 
 namespace NorsaVex.Compass.Plot.PlotCursor
 {

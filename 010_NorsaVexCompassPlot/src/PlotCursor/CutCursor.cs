@@ -1,5 +1,4 @@
 using System.Drawing;
-using NorsaVex.Compass.Plot.Plotting;
 
 namespace NorsaVex.Compass.Plot.PlotCursor
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using NorsaVex.Compass;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Axes;
-using NorsaVex.Compass.Plot.Base;
 using NorsaVex.Compass.Plot.Displays;
 using log4net;
 
@@ -32,7 +31,7 @@ namespace NorsaVex.Compass.Plot.PlotCursor
         private readonly double minimumLineWidth;
         private readonly double reductionFactor;
         
-        private XAxisData _zoomdata = null;
+        private XAxisData _zoomdata = default(XAxisData);
         private double _absoluteFrom = 0;
         private double _absoluteTo = 0;
         private Display _disp;

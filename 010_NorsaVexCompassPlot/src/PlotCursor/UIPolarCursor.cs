@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
 using ChartFX.WinForms;
-using NorsaVex.Compass.Plot.Plotting;
-using NorsaVex.Compass.Plot.Axis;
 using NorsaVex.Compass.Plot.Displays;
 
 namespace NorsaVex.Compass.Plot.PlotCursor

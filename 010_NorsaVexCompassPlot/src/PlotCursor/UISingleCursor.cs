@@ -9,6 +9,7 @@ using System.Drawing.Drawing2D;
 
 namespace NorsaVex.Compass.Plot.PlotCursor
 {
+    using Line = ChartFX.WinForms.Line;
 	///public class UICursor - liefert eine einzelne Cursorlinie
 	public class UISingleCursor : IuiCursor
 	{

@@ -10,6 +10,7 @@ using System.Drawing.Drawing2D;
 
 namespace NorsaVex.Compass.Plot.PlotCursor
 {
+    using Line = ChartFX.WinForms.Line;
 	/// <summary>
 	/// Beschreibung für UITrendCursor.
 	/// </summary>

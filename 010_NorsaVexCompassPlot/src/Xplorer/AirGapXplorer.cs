@@ -5,11 +5,8 @@ using System.Windows.Forms;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataModel.Plot;
-using NorsaVex.Compass.Plot.Control;
-using NorsaVex.Compass.Plot.Drivers;
 using NorsaVex.Compass.Plot.PlotCursor;
 using System.Drawing;
-using NorsaVex.Compass.Plot.Utilities;
 
 namespace NorsaVex.Compass.Plot.Xplorer
 {

@@ -10,8 +10,6 @@ using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Common;
 using NorsaVex.Compass.Plot.PlotCursor;
 using NorsaVex.Compass.GlobalEnum;
-using NorsaVex.Compass.DataModel.ClaxxDatabaseTableObjects;
-using NorsaVex.Compass.DataModel.Localization;
 using NorsaVex.CompassCore;
 using NorsaVex.CompassCore.DataCollectorFacade;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;

@@ -8,22 +8,18 @@ using System.ComponentModel;
 
 using ChartFX.WinForms;
 
-using Conversion = NorsaVex.Compass.Common.Core.PhysicalsCore.Conversion;
 
 using NorsaVex.Compass.DataModel;
 using CommonDataModel = NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.PlotInternals;
-using NorsaVex.Compass.OrbitCalculator;
+using static NorsaVex.Compass.OrbitCalculator;
 using NorsaVex.Compass.Plot.Displays;
 
 using LogViewService = NorsaVex.Compass.WebServiceDef.LogViewService;
 
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.Compass.Plot.Common;
-using NorsaVex.Compass.Plot.LimitCursor;
-using NorsaVex.Compass.LogView.Presentation.Helper;
-using NorsaVex.Compass.Plot.Readout;
 using NorsaVex.Compass.Plot.PlotCursor;
 
 namespace NorsaVex.Compass.Plot.Xplorer

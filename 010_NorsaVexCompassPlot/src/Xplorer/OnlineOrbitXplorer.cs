@@ -24,6 +24,9 @@ using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 
 namespace NorsaVex.Compass.Plot.Xplorer
 {
+    using Axis = ChartFX.WinForms.Axis;
+    using Point = System.Drawing.Point;
+    using SetupHelpers = NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers;
     public class OnlineOrbitXplorer : OrbitXplorer
     {
         private readonly ITreeElement onlineDut;

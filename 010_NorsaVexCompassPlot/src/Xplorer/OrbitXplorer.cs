@@ -21,6 +21,7 @@ using ChartFX.WinForms ;
 
 namespace NorsaVex.Compass.Plot.Xplorer
 {
+    using Axis = ChartFX.WinForms.Axis;
 	public class OrbitXplorer : PlotXplorer
 	{
 		protected Chart orbit ;

@@ -1,5 +1,6 @@
 namespace NorsaVex.Compass.Plot.Xplorer
 {
+    using Axis = ChartFX.WinForms.Axis;
     using NorsaVex.Compass;
     using NorsaVex.Compass.DataModel;
     using NorsaVex.Compass.DataModel.Plot;
@@ -14,6 +15,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
     using System.ComponentModel;
     using System.Drawing;
     using System.Windows.Forms;
+    using UnixTime = NorsaVex.Compass.UnixTime;
 
     public class PVXplorer : PlotXplorer
     {
@@ -48,7 +50,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
         private void Initialize()
         {
             this.cursorMaster = new NorsaVex.Compass.Plot.PlotCursor.CursorManager(this.chart);
-            this.ChartDriver = new NorsaVex.Compass.Plot.Xplorer.ChartDriver(this.chart, base.Settings);
+            this.ChartDriver = new NorsaVex.Compass.Plot.ChartDriver(this.chart, base.Settings);
             this.orbitDriver = new Orbit(this.orbit, base.Settings);
             // The main chart driver forwards to the companion driver through AuxDriver, so both
             // are set up before data arrives.

@@ -32,6 +32,7 @@ using UnixTime = NorsaVex.CompassCore.DataCollectorFacade.DataModel.UnixTime;
 
 namespace NorsaVex.Compass.Plot.Xplorer
 {
+    using Axis = ChartFX.WinForms.Axis;
   public class PlotXplorer : UserControl, IContainerChild
     {
         /// <summary>
@@ -2107,7 +2108,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
             {
                 Yax = userDisplay.OverlayGet(item.Measurement).Axis;
 
-                if (Yax != null) temp = IOGroup.Axis.CreateYaxis(Yax.Meas, Yax.Units, Yax.Log, Yax.Size, Yax.DisplayNumber, item.Visible);
+                if (Yax != null) temp = NorsaVex.Compass.Plot.Axis.CreateYaxis(Yax.Meas, Yax.Units, Yax.Log, Yax.Size, Yax.DisplayNumber, item.Visible);
             }
             snapshothandler.saveSnapshot(item.Measurement, selectorPlot.GetSelection(), temp);
         }
@@ -3367,14 +3368,14 @@ namespace NorsaVex.Compass.Plot.Xplorer
             this.chart = new ChartFX.WinForms.Chart();
             this.splitter1 = new System.Windows.Forms.Splitter();
             this.Panel2 = new System.Windows.Forms.Panel();
-            this.selectorPlot = new NorsaVex.Compass.Plot.Xplorer.SelectorPlotControl();
+            this.selectorPlot = new NorsaVex.Compass.Plot.SelectorPlotControl();
             this.splitter2 = new System.Windows.Forms.Splitter();
             this.rightPanel = new System.Windows.Forms.Panel();
-            this.limitReadout = new NorsaVex.Compass.Plot.Axes.CursorReadOut();
+            this.limitReadout = new NorsaVex.Compass.Plot.CursorReadOut();
             this.splitter4 = new System.Windows.Forms.Splitter();
-            this.readOut = new NorsaVex.Compass.Plot.Axes.CursorReadOut();
+            this.readOut = new NorsaVex.Compass.Plot.CursorReadOut();
             this.splitter3 = new System.Windows.Forms.Splitter();
-            this.displayedMeasurements = new NorsaVex.Compass.Plot.Xplorer.DisplayedMeasurements();
+            this.displayedMeasurements = new NorsaVex.Compass.Plot.DisplayedMeasurements();
             NorsaVex.Compass.Plot.Common.Extensions.DoubleBuffered(this.displayedMeasurements, true);
             this.panel1.SuspendLayout();
             this.Panel2.SuspendLayout();
@@ -3701,7 +3702,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
             private IScalarPlot isplot;
             internal enum LimitType
             {
-                highig, hig, low, lowlow, inv
+                highig, hig, low, lowlow, inv, none
             }
             /// <summary>
             /// plotsteps is the X distance between two plotted points. For example, 3600 s shown

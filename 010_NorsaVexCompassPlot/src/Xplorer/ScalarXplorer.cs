@@ -6,13 +6,8 @@ using System.Windows.Forms;
 using log4net;
 using NorsaVex.Compass.DataCollector.DataCollector;
 using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.DataModel.Measurements;
 using NorsaVex.Compass.DataModel.Plot;
-using NorsaVex.Compass.Messages.Log;
-using NorsaVex.Compass.DataModel.Types;
-using NorsaVex.Compass.Plot.Chart;
 using NorsaVex.Compass.Plot.Common;
-using NorsaVex.Compass.Plot.Display;
 using NorsaVex.Compass.Plot.PlotCursor;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 

@@ -4,7 +4,6 @@ namespace NorsaVex.Compass.Plot.Xplorer
     using NorsaVex.Compass.Plot.Dialogs;
     using NorsaVex.Compass.Plot.Displays;
     using NorsaVex.Compass.Plot.Axes;
-    using DataCollector.DataModel;
     using log4net;
     using System;
     using System.Collections;
@@ -19,9 +18,9 @@ namespace NorsaVex.Compass.Plot.Xplorer
     using NorsaVex.Compass.DataModel.Plot;
     using NorsaVex.Compass.Plot;
     using NorsaVex.Compass.Plot.Common;
-    using NorsaVex.Compass.ServiceInterface;
     using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
     using ChartFX.WinForms;
+    using UnixTime = NorsaVex.Compass.UnixTime;
 
     public class ShaftCenterlineXplorer : PlotXplorer
     {

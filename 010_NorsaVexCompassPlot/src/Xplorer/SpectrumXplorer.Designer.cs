@@ -4,10 +4,10 @@ namespace NorsaVex.Compass.Plot.Xplorer {
         private void InitializeComponent() {
             this.splitter6 = new System.Windows.Forms.Splitter();
             this.trend = new ChartFX.WinForms.Chart();
-            this.cutReadout = new NorsaVex.Compass.Plot.Xplorer.CursorReadOut();
-            this.harmoReadout = new NorsaVex.Compass.Plot.Xplorer.Cursor3TabReadout(new int[] {80, 120, 190}, -1);
-            this.sidebandReadout = new NorsaVex.Compass.Plot.Xplorer.Cursor3TabReadout(new int[] {80, 120, 190}, -1);
-            this.deltadiffReadout = new NorsaVex.Compass.Plot.Xplorer.Cursor3TabReadout(new int[] {80, 120, 140}, -1);
+            this.cutReadout = new NorsaVex.Compass.Plot.CursorReadOut();
+            this.harmoReadout = new NorsaVex.Compass.Plot.Cursor3TabReadout(new int[] {80, 120, 190}, -1);
+            this.sidebandReadout = new NorsaVex.Compass.Plot.Cursor3TabReadout(new int[] {80, 120, 190}, -1);
+            this.deltadiffReadout = new NorsaVex.Compass.Plot.Cursor3TabReadout(new int[] {80, 120, 140}, -1);
             this.Panel2.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.chart)).BeginInit();
             this.panel1.SuspendLayout();

@@ -17,6 +17,7 @@ using NorsaVex.Compass.Plot.PlotCursor;
 using Axis = ChartFX.WinForms.Axis;
 
 namespace NorsaVex.Compass.Plot.Xplorer {
+    using Axis = ChartFX.WinForms.Axis;
 
     public partial class SpectrumXplorer : PlotXplorer {
 
@@ -106,7 +107,7 @@ namespace NorsaVex.Compass.Plot.Xplorer {
 
             this.trend.MouseDown += this.TrendMouseDown;
             this.trend.MouseUp += this.TrendMouseUp;
-            this.trend.GetTip += this.TrendGetTip;
+            this.trend.GetTip += TrendGetTip;
             this.trend.Layout += this.TrendLayout;
 
             this.displayedMeasurements.ListViewDisplayedMeasurements.Scrollable = false;

@@ -2,17 +2,15 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using ChartFX.WinForms;
-using NorsaVex.Compass.Alarmsystem;
-using NorsaVex.Compass.Configuration;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
-using NorsaVex.Compass.Forms;
 using NorsaVex.Compass.Plot.Displays;
 using NorsaVex.Compass.Plot.Dialogs;
 using NorsaVex.Compass.Plot.PlotCursor;
 using NorsaVex.Compass.Plot.Xplorer;
 using NorsaVex.Compass.WebServiceDef.LogViewService;
 using log4net;
+using MachineState = NorsaVex.Compass.WebServiceDef.LogViewService.MachineState;
 
 namespace NorsaVex.Compass.Plot.Xplorer
 {
@@ -443,7 +441,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 double diffPosition1 = 0;
                 double diffPosition2 = 0;
 
-                var isOnlyDesigned = new MeasurementType(MachineState.StandStill, MeasName.Amplitude, MonExt.Unknown, true, NodeLine.Unknown);
+                var isOnlyDesigned = new MeasurementType(MachineState.XPSTOPPED, MeasName.Amplitude, MonExt.Unknown, true, NodeLine.Unknown);
                 bool isOnlyDesignedInMeasToShow = true;
                 foreach (var measToShow in Settings.DisplayedMeasurements)
                 {

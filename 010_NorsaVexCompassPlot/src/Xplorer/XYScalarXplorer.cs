@@ -13,7 +13,6 @@ using NorsaVex.Compass.Plot.Common;
 using NorsaVex.Compass.Plot.Displays;
 using NorsaVex.Compass.Plot.PlotCursor;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
-using NorsaVex.CompassCore.DataCollectorFacade.Model;
 
 namespace NorsaVex.Compass.Plot.Xplorer
 {

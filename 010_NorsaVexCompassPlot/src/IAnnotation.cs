@@ -1,0 +1,9 @@
+namespace NorsaVex.Compass.Plot
+{
+    /// <summary>
+    /// An annotation kept with a chart setup.
+    /// </summary>
+    public interface IAnnotation
+    {
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace NorsaVex.Compass.Plot
+{
+    /// <summary>
+    /// Turns the readings of two probes mounted at angle1 and angle2 (degrees, counterclockwise
+    /// from the horizontal) into horizontal/vertical coordinates. Each reading is the projection of
+    /// the shaft displacement on its probe's direction. Hidden points (1e108) stay hidden.
+    /// </summary>
+    public static class PlotRotationUtility
+    {
+        private const double Hidden = 1e108;
+
+        /// <summary>
+        /// Returns a list of two ArrayLists of doubles: the horizontal and the vertical values.
+        /// </summary>
+        public static IList GetRotatedValues(IList valuesX, IList valuesY, double angle1, double angle2)
+        {
+            ArrayList x = new ArrayList();
+            ArrayList y = new ArrayList();
+            int n = Math.Min(valuesX.Count, valuesY.Count);
+            for (int i = 0; i < n; i++)
+            {
+                double h, v;
+                Rotate(Convert.ToDouble(valuesX[i]), Convert.ToDouble(valuesY[i]), angle1, angle2, out h, out v);
+                x.Add(h);
+                y.Add(v);
+            }
+            return new ArrayList { x, y };
+        }
+
+        public static IList GetRotatedSclValues(IList valuesX, IList valuesY, double angleX, double angleY)
+        {
+            return GetRotatedValues(valuesX, valuesY, angleX, angleY);
+        }
+
+        private static void Rotate(double p1, double p2, double angle1, double angle2, out double h, out double v)
+        {
+            double a1 = angle1 * Math.PI / 180.0, a2 = angle2 * Math.PI / 180.0;
+            double det = Math.Sin(a2 - a1);
+            if (p1 >= Hidden || p2 >= Hidden || Math.Abs(det) < 1e-9)
+            {
+                h = p1;
+                v = p2;
+                return;
+            }
+            h = (p1 * Math.Sin(a2) - p2 * Math.Sin(a1)) / det;
+            v = (p2 * Math.Cos(a1) - p1 * Math.Cos(a2)) / det;
+        }
+    }
+}
