@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using NorsaVex.Compass;
 using NorsaVex.Compass.Plugin;
 using WeifenLuo.WinFormsUI.Docking;
+using TreeView = System.Windows.Forms.TreeView;
 using Xunit;
 
 namespace Compass.Tests

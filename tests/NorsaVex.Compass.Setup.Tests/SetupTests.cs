@@ -170,6 +170,37 @@ namespace NorsaVex.Compass.Setup.Tests
             Assert.True(onServer == null || onServer.Length == 0);
         }
 
+        /// <summary>The commit from behind the licence check: it carries on with the open header a granted StartSave hands back.</summary>
+        private sealed class BehindLicenceCheck : DatabaseCommitWrapper
+        {
+            public BehindLicenceCheck(NodeKey key) : base(key)
+            {
+                OpenDatabase = new StartSaveFeedback { OpenHeader = new WServerHeader(key.ToString()).W };
+                commitPlant = new CommitPlantList(key.Server, OpenDatabase.OpenHeader, key.ToString(), plant);
+                end.Header = OpenDatabase.OpenHeader;
+            }
+        }
+
+        [Fact]
+        public void PlantCommitBehindTheLicenceCheckLeavesTheServerHoldingTheNewSetup()
+        {
+            string plantKey = f.Key("PlantS");
+            var machine = new MachineServerSetupNode { NodeKey = f.Key("PlantS/9"), ParentKey = f.Key("PlantS/1"), NodeId = 9, NodeName = "Fan", NodeType = SetupNodeType.Machine, DefaultMachine = true };
+            new PlantTreeProvider(new NodeKey(plantKey)).Update(Plant("PlantS", (5, "A")).Append(machine).ToArray());
+            new ChannelProvider(new NodeKey(f.Key("PlantS/5"))).Update(Channel(5, "bearing 5"));
+
+            var commit = new BehindLicenceCheck(new NodeKey(plantKey));
+            Assert.Equal(CommitState.NoLicense, commit.State);
+            Assert.True(commit.CommitAll());
+
+            Application.OpenForms.OfType<CommitProgress>().Last().Close();
+            var header = new WServerHeader(plantKey).W;
+            f.Remote().LoadPlantTree(header, plantKey, out ServerSetupNode[] onServer);
+            Assert.Equal(new[] { "A", "Fan" }, onServer.Select(n => n.NodeName).OrderBy(n => n));
+            f.Remote().LoadChannel(header, f.Key("PlantS/5"), out ChannelSetupDataEx channel);
+            Assert.Equal("bearing 5", channel.ChannelSetting.MachineName);
+        }
+
         [Fact]
         public void CommitStopsOnAnIncompatibleSetupInterface()
         {

@@ -1,10 +1,11 @@
 // Stand-in for the backend server's setup service ISetupServer (namespace http://norsavex.com/setup,
 // SOAP 1.2 document/literal, wrapped), which the client's CompassSimulator.SetupServer proxy calls at
 // .../Setup (remote) and /Compass-6000-Setup/Setup.asmx (local). Each Save* keeps what the client sent
-// (SavedSetups) under the header's database (the client's working copy, or "OriginalStorage" for its
-// original copies) and the node key; the matching Load*/Get* sends it back; GetOrg returns the original
-// copy of a type. The saved plant trees are what the monitoring tree shows. Opening a save session on
-// the server (StartSave) needs a licence for the CMMs, and the stand-in holds none: it answers -2.
+// (SavedSetups; SavePlantTree applies the sent nodes to the stored tree by their status) under the header's
+// database (the client's working copy, or "OriginalStorage" for its original copies) and the node key;
+// the matching Load*/Get* sends it back; GetOrg returns the original copy of a type. The saved plant
+// trees are what the monitoring tree shows. Opening a save session on the server (StartSave) needs a
+// licence for the CMMs, and the stand-in holds none: it answers -2.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -99,7 +100,23 @@ namespace CompassServer.Services
                 return Answer(r, 0, "OK");
             }
             string nodeKey = Arg(r, "NodeKey");
+            XElement stored = kind[0] == "PlantTree" ? Backend.Saved.Load(db, kind[0], nodeKey) : null;
             Backend.Saved.Save(db, kind[0], nodeKey, value);
+            if (kind[0] == "PlantTree")
+            {
+                // A commit sends its changed nodes in batches, each node with its status: a node
+                // replaces the stored one of its key or joins the tree, a Deleted one leaves it.
+                XElement sent = Backend.Saved.Load(db, kind[0], nodeKey);
+                Func<XElement, string> key = e => (string)e.Element(S + "NodeKey");
+                var nodes = (stored?.Elements() ?? Enumerable.Empty<XElement>()).ToList();
+                foreach (XElement node in sent.Elements())
+                {
+                    int at = nodes.FindIndex(e => key(e) == key(node));
+                    if (at < 0) nodes.Add(node);
+                    else nodes[at] = node;
+                }
+                Backend.Saved.Save(db, kind[0], nodeKey, new XElement(sent.Name, nodes.Where(e => (string)e.Element(S + "Status") != "Deleted")));
+            }
             if (db != SavedSetups.OriginalStorage)
             {
                 Backend.LogBook.AddSetupLog(db, new Entry
