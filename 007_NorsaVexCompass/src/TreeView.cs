@@ -3,6 +3,7 @@ using log4net;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.AppModel;
+using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
 
 namespace NorsaVex.Compass
 {
@@ -86,6 +87,40 @@ namespace NorsaVex.Compass
             TreeElementProvider.Update(key);
             PhysicalsProvider.PushAll(plantKey.Server);
             TrafficLightProvider.PushAll(plantKey.Server);
+        }
+
+        /// <summary>
+        /// Shows a connected server in the shell's plant tree: the server node and, below it, the
+        /// nodes of its selected databases as the model holds them.
+        /// </summary>
+        public void ShowServer(IServerConnection connection)
+        {
+            ITreeElement server = TreeElementProvider.SyncUpdate(TreeElementProvider.GetCacheKey(new NodeKey(connection.Server)));
+            if (server == null) return;
+            // The connection keeps the server's node from its database list; the plant nodes'
+            // answers carry it.
+            connection.GetDatabaseList();
+            ShowNode(null, server);
+            foreach (CompassCore.DataCollectorFacade.DataModel.CacheKey plant in server.Children)
+            {
+                if (connection.DatabaseList != null && connection.DatabaseList.Contains(new NodeKey(plant.NodeKey).Database))
+                    ShowNode(new NodeKey(connection.Server), TreeElementProvider.SyncPlantNode(plant), true);
+            }
+        }
+
+        private static void ShowNode(NodeKey parent, ITreeElement element, bool withChildren = false)
+        {
+            if (element == null) return;
+            NodeKey key = ((TreeElement)element).key;
+            if (DataModelSubsystem.TreeService.NodeCollection.Get(key) == null)
+                DataModelSubsystem.TreeService.InsertNode(parent, key, 0);
+            DataModelSubsystem.TreeService.UpdateNode(key, 0, element.NameInTree);
+            if (!withChildren) return;
+            foreach (CompassCore.DataCollectorFacade.DataModel.CacheKey child in element.Children)
+            {
+                // Each node is asked for anew: an answer holds the children of the nodes asked for.
+                ShowNode(key, TreeElementProvider.SyncUpdate(child), true);
+            }
         }
 
         private void StartUpdates()

@@ -149,8 +149,9 @@ namespace NorsaVex.Compass.Plot
         }
 
         /// <summary>
-        /// Picks the x-axis class from the x type; the order, harmonic and subharmonic types share
-        /// the CPB axis, and Hz/kHz share the frequency axis.
+        /// Picks the x-axis class from the x type; the order, harmonic and subharmonic types and the
+        /// CPB spectra (RU, CD, RA) share the CPB axis, and Hz/kHz and the single spectrum's types
+        /// share the frequency axis.
         /// </summary>
         public static IXaxis CreateXaxis(Xtype xtype, int plotpoints)
         {
@@ -175,12 +176,18 @@ namespace NorsaVex.Compass.Plot
                 case Xtype.Order:
                 case Xtype.Harmonic:
                 case Xtype.Subharmonic:
+                case Xtype.RU:
+                case Xtype.CD:
+                case Xtype.RA:
                 {
                     x = new XaxisCPB(plotpoints);
                     break;
                 }
                 case Xtype.Hz:
                 case Xtype.kHz:
+                case Xtype.Fourier:
+                case Xtype.AmpTM:
+                case Xtype.UmTM:
                 {
                     x = new XaxisFrequency(plotpoints);
                     break;

@@ -168,6 +168,9 @@ namespace NorsaVex.Compass.Plot
                 return;
             }
 
+            // A node without a measurement (the parent machine the model adds) has no data to plot.
+            if (neP.element.Id.Measurement == null)
+                return;
             // The measurement is replaced by the loaded element, so later lookups in plotArray use
             // the same object the plots are stored under.
             curShowMeasurement.Measurement = neP.element;

@@ -32,24 +32,24 @@ namespace NorsaVex.Compass.Plot
         private ChartFX.WinForms.Chart chart1;
 
         /// <summary>
-        /// These ids are raw integers and must equal the matching plotCommands values, because user
-        /// commands are matched by the enum while Commands is read by these constants.
+        /// These ids are the matching plotCommands values, because user commands are matched by the
+        /// enum while Commands is read by these constants.
         /// </summary>
-        const int toggleGridCommand = 22;
-        const int toggleSMaxCommand = 56;
-        const int togglePeakCommand = 58;
-        const int toggleLimitCursorCommand = 31;
-        const int toggleCutCursorCommand = 46;
-        const int toggleHarmoCursorCommand = 48;
-        const int toggleSidebandCursorCommand = 50;
-        const int toggleDeltadiffCursorCommand = 52;
-        const int toggleTrendCursorCommand = 54;
-        const int toggleAutoUpdateCommand = 64;
-        const int toggleCaptureLiveDataCommand = 66;
-        const int toggleSlowRollCommand = 60;
-        const int toggleSubmitModCommand = 62;
-        const int toggleAirGapCommand = 70;
-        const int toggleStatorCommand = 72;
+        const int toggleGridCommand = (int)PlotModel.plotCommands.toggleGridCommand;
+        const int toggleSMaxCommand = (int)PlotModel.plotCommands.toggleSMaxCommand;
+        const int togglePeakCommand = (int)PlotModel.plotCommands.togglePeakCommand;
+        const int toggleLimitCursorCommand = (int)PlotModel.plotCommands.toggleLimitCursorCommand;
+        const int toggleCutCursorCommand = (int)PlotModel.plotCommands.toggleCutCursorCommand;
+        const int toggleHarmoCursorCommand = (int)PlotModel.plotCommands.toggleHarmoCursorCommand;
+        const int toggleSidebandCursorCommand = (int)PlotModel.plotCommands.toggleSidebandCursorCommand;
+        const int toggleDeltadiffCursorCommand = (int)PlotModel.plotCommands.toggleDeltadiffCursorCommand;
+        const int toggleTrendCursorCommand = (int)PlotModel.plotCommands.toggleTrendCursorCommand;
+        const int toggleAutoUpdateCommand = (int)PlotModel.plotCommands.toggleAutoUpdateCommand;
+        const int toggleCaptureLiveDataCommand = (int)PlotModel.plotCommands.toggleCaptureLiveDataCommand;
+        const int toggleSlowRollCommand = (int)PlotModel.plotCommands.toggleSlowRollCommand;
+        const int toggleSubmitModCommand = (int)PlotModel.plotCommands.toggleSubmitModCommand;
+        const int toggleAirGapCommand = (int)PlotModel.plotCommands.toggleAirGapCommand;
+        const int toggleStatorCommand = (int)PlotModel.plotCommands.toggleStatorCommand;
         private bool printEnabled = false;
 
         const int minimumHeight = 28;

@@ -372,7 +372,7 @@ namespace NorsaVex.Compass.Plot
         private bool showlimits; //Limits
         private IScalarReference refplot;
         private bool showsnapshot;
-        private bool displayable;
+        private bool displayable = true;
         private PlotExtension node;
         private bool manualOverride;
         private double scaleMax;

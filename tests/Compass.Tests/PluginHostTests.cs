@@ -1,15 +1,24 @@
+using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
+using ChartFX.WinForms;
+using CompassServer;
 using NorsaVex.Compass;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers;
 using NorsaVex.Compass.DataModel;
+using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plugin;
 using NorsaVex.Compass.Setup;
 using NorsaVex.Compass.Setup.Controller;
 using NorsaVex.Compass.Setup.DataModel;
+using NorsaVex.Compass.Plot.Xplorer;
+using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
 using Xunit;
 using Xunit.Abstractions;
@@ -33,16 +42,72 @@ namespace Compass.Tests
         }
     }
 
-    /// <summary>The host loads the built plug-ins named in App.config (run under Xvfb, no backend).</summary>
-    public class PluginHostTests
+    /// <summary>
+    /// The client started with the built plug-ins named in App.config against the backend stand-in,
+    /// which holds one machine (Pump) with the DC measurement 1/8/1 (run under Xvfb).
+    /// </summary>
+    public sealed class ClientWithBackend : IDisposable
     {
+        private readonly string dataDir = Path.Combine(Path.GetTempPath(), "client-tests-" + Guid.NewGuid().ToString("N"));
+
+        public ClientWithBackend()
+        {
+            string plant = Path.Combine(dataDir, "Xplorer", "config", "cmm", "Plant1");
+            Directory.CreateDirectory(plant);
+            File.WriteAllText(Path.Combine(plant, "Cmm1.cmm"),
+                "<CMM><MachineMonitors><MachineMonitor ID='100'><Alias>Pump</Alias><ValueOutputBlock><OutputAddress>1/8/1</OutputAddress>" +
+                "<ValueType>DC</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
+            // Mono: the first SOAP client installs System.Web's config system, which then reads the
+            // test host's config instead of App.config; put the client config system back.
+            var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+            object clientConfig = configSystem?.GetValue(null);
+            new NorsaVex.Compass.WebServiceDef.AboutServer.AboutServer().Dispose();
+            configSystem?.SetValue(null, clientConfig);
+            CompassServerHost.Log = _ => { };
+            Server = new CompassServerHost(0, dataDir);
+            Server.Start();
+            GlobalSettings.ServerName = Server.ServerName;
+            Window = new ApplicationWindow { LayoutFile = Path.GetTempFileName() + ".xml" };
+            Window.Show();
+            Application.DoEvents();
+        }
+
+        public CompassServerHost Server { get; }
+
+        public ApplicationWindow Window { get; }
+
+        public void Dispose()
+        {
+            Window.Close();
+            Server.Dispose();
+            Directory.Delete(dataDir, true);
+        }
+    }
+
+    public class PluginHostTests : IClassFixture<ClientWithBackend>
+    {
+        private readonly ClientWithBackend client;
+
+        public PluginHostTests(ClientWithBackend client)
+        {
+            this.client = client;
+        }
+
+        private static bool PumpUntil(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(30);
+            while (!condition() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return condition();
+        }
+
         [Fact]
         public void Built_plugins_are_loaded_started_and_serve_through_the_host()
         {
-            var window = new ApplicationWindow { LayoutFile = Path.GetTempFileName() + ".xml" };
-            window.Show();
-            Application.DoEvents();
-            try
+            var window = client.Window;
             {
                 IPluginHost host = window.Host;
                 Assert.Equal(new[] { "ConnectorPlugin", "DataModelSubsystem", "SetupMainPlugin", "CLControllerPlugin", "CLReportToolPlugin", "PlotPlugin" },
@@ -86,10 +151,38 @@ namespace Compass.Tests
                 Assert.Same(setupNode, contextMenu.GetContextObject());
                 contextMenu.ContextMenu.Close();
             }
-            finally
-            {
-                window.Close();
-            }
         }
+
+        [Fact]
+        public void Trend_of_imported_values_opens_from_the_plant_tree()
+        {
+            IPluginHost host = client.Window.Host;
+            string server = client.Server.ServerName;
+            // Once the user is logged in (which restores the user's saved connections), the backend is
+            // connected with its database selected, as Tools > New connection does: the tree shows its plant.
+            Assert.True(PumpUntil(() => ((IUserService)host.GetPluginService(typeof(IUserService).FullName)).AlreadyLoggedIn));
+            var connections = (IConnectionService)host.GetPluginService(typeof(IConnectionService).FullName);
+            IServerConnection connection = connections.CreateConnection(server, ConnectorType.System);
+            connections.Connect(connection);
+            connection.DatabaseList = new List<string> { "Plant1" };
+            GenericTreeElement node = null;
+            Assert.True(PumpUntil(() => (node = client.Window.Host.TreeService.NodeCollection.Get(new NodeKey(server + "/Plant1/1/8/1"))) != null));
+            Assert.Equal("Pump", client.Window.Host.TreeService.NodeCollection.Get(new NodeKey(server + "/Plant1/100")).Text);
+
+            // The measurement's context menu offers the trend; it opens as a sheet on that measurement.
+            var contextMenu = (TreeNodeContextMenuService)host.GetPluginService(typeof(ITreeNodeContextMenuService).FullName);
+            client.Window.Host.TreeService.SelectedNode = node;
+            contextMenu.ContextMenu.Show(client.Window.Host.TreeService.TreeView, System.Drawing.Point.Empty);
+            ToolStripItem trend = ((ToolStripMenuItem)contextMenu.ContextMenu.Items["plotMenu"]).DropDownItems.Cast<ToolStripItem>().Single();
+            contextMenu.ContextMenu.Close();
+            trend.PerformClick();
+            var sheet = (ScalarXplorer)((IWorkSheetService)host.GetPluginService(typeof(IWorkSheetService).FullName)).GetSelectedSheetChild();
+            Assert.Equal(node.Key, sheet.Settings.ShowMeasurements[0].Measurement.PlotKey);
+            // Its toolbar holds the trend's commands (lin/log, limit cursor, ...).
+            Assert.NotNull(Charts(sheet).First().Commands[(int)PlotModel.plotCommands.toggleLimitCursorCommand]);
+        }
+
+        private static IEnumerable<Chart> Charts(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(c => (c is Chart chart ? new[] { chart } : Enumerable.Empty<Chart>()).Concat(Charts(c)));
     }
 }

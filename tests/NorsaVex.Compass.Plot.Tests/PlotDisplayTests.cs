@@ -64,7 +64,7 @@ namespace NorsaVex.Compass.Plot.Tests
         {
             var chart = new Chart();
             IScalarData data = Ramp();
-            Show(new SpectrumDisplay(new ChartDriver(chart, new PlotModel()), data, PlotAxis.CreateXaxis(Xtype.Hz, Points)), data);
+            Show(new SpectrumDisplay(new ChartDriver(chart, new PlotModel()), data, PlotAxis.CreateXaxis(Xtype.AmpRPM, Points)), data);
             double[] curve = Curve(chart, 0);
             Assert.InRange(curve.Min(), 0, 1); // the line at the first bin's edge is skipped
             Assert.InRange(curve.Max(), Points - 2, Points - 1);

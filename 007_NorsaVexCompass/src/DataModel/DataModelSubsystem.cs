@@ -398,6 +398,7 @@ namespace NorsaVex.Compass.DataModel
                 // but only so it can update the selected database with a database of the server we are interested in
                 var spr = new Compass.AppModel.SelectedDatabaseProvider(server.Server);
                 spr.Update(new SelectedDatabases(server.Server, server.DatabaseList));
+                CompassData.GetCompassData().Tree.ShowServer(server);
             }
         }
 

@@ -40,7 +40,7 @@ namespace NorsaVex.Compass.DataModel
                     ArrayList children = new ArrayList();
                     foreach (CacheKey el in node.Children)
                     {
-                        children.Add(el.NodeKey);
+                        children.Add(new NodeKey(el.NodeKey));
                     }
                     return (NodeKey[])children.ToArray(typeof(NodeKey));
                 }

@@ -624,10 +624,10 @@ namespace NorsaVex.Compass.Plot.Displays
 						new MeasurementValue((float)data[i].YLast));
 				}
 				// The carried value may only continue into the next bucket when the last consumed
-				// sample is valid and either more data follows, the axis is not the time axis (Id
-				// 0), or this bucket does not reach past RequestTime. Otherwise the curve would
-				// extend into the future.
-				bool firstOut = i > 0 && !data[i - 1].YLast.Invalid && (i < data.Count || (xAxis.Id != 0 ||
+				// sample is valid and either more data follows, the axis is not a time axis, or
+				// this bucket does not reach past RequestTime. Otherwise the curve would extend
+				// into the future.
+				bool firstOut = i > 0 && !data[i - 1].YLast.Invalid && (i < data.Count || ((xAxis.Id != Xtype.Time && xAxis.Id != Xtype.DateTime) ||
 					fromIndex + ind * step <= UnixTime.FromDateTime(RequestTime)));
 				list.Add(new DefaultScalarPoint(fromIndex + ind * step, new MeasurementValue((float)point.YMin),
 					new MeasurementValue((float)point.YMax), new MeasurementValue((float)point.YLast)));

@@ -17,7 +17,7 @@ namespace CompassServer.Data
         public string Key;
         public string Parent;
         public string Name;
-        /// <summary>LogView NodeType wire name: Plant, MachineGroup, Machine, Channel, MachineState, Measurement.</summary>
+        /// <summary>LogView NodeType wire name as the client reads it: Plant, MachineGroup, Machine, Channel, MachineStateMeasurements, Measurement.</summary>
         public string Kind;
         public bool Visible = true;
         public bool Enabled = true;
@@ -92,7 +92,7 @@ namespace CompassServer.Data
                         string channel = db + "/" + parts[0], state = channel + "/" + parts[1], meas = state + "/" + parts[2];
                         string valueType = (string)output.Element("ValueType");
                         add(new PlantNode { Db = db, Key = channel, Parent = channel == machine ? db : machine, Name = "Channel " + parts[0], Kind = "Channel", RequesterId = requester });
-                        add(new PlantNode { Db = db, Key = state, Parent = channel, Name = "Machine state " + parts[1], Kind = "MachineState", RequesterId = requester });
+                        add(new PlantNode { Db = db, Key = state, Parent = channel, Name = "Machine state " + parts[1], Kind = "MachineStateMeasurements", RequesterId = requester });
                         add(new PlantNode { Db = db, Key = meas, Parent = state, Name = valueType ?? parts[2], Kind = "Measurement", Measurement = valueType, RequesterId = requester });
                     }
                 }
@@ -170,7 +170,7 @@ namespace CompassServer.Data
                 case "machinegroup": kind = "MachineGroup"; break;
                 case "machine": kind = "Machine"; break;
                 case "channel": kind = "Channel"; break;
-                case "machinestate": kind = "MachineState"; break;
+                case "machinestate": kind = "MachineStateMeasurements"; break;
                 case "primarymeasurement":
                 case "adaptedmeasurement": kind = "Measurement"; break;
                 default: return null;

@@ -209,9 +209,11 @@ namespace CompassServer.Services
             var fields = new List<XElement>
             {
                 Enum("nodeLine", Tns + "NodeLine", "XP-CMM"),
-                Enum("transducer", Tns + "Transducer", "NO-TRANSDUCER-DEFINED"),
+                // The stand-in's plant database holds no sensors: a measurement reports a tacho for the
+                // speed and an accelerometer otherwise, without integration.
+                Enum("transducer", Tns + "Transducer", n?.Kind != "Measurement" ? "NO-TRANSDUCER-DEFINED" : MeasNameOf(n) == "XP-RPM" ? "XP-ANALOG-TACHO" : "XP-RADIAL-ACCELEROMETER"),
                 Enum("measName", Tns + "MeasName", n == null ? "XP-NO-MON" : MeasNameOf(n)),
-                Enum("integration", Tns + "Integration", "NO-INTEGRATION-DEFINED"),
+                Enum("integration", Tns + "Integration", n?.Kind != "Measurement" ? "NO-INTEGRATION-DEFINED" : "XP-INTEGRATION-0"),
                 Enum("detector", Tns + "Detector", "NO-DETECTOR-DEFINED"),
                 Enum("scale", Tns + "AmplitudeScale", "NO-AMPLITUDESCALE-DEFINED"),
                 Enum("weighting", Tns + "Weighting", "NO-WEIGHTING-DEFINED"),

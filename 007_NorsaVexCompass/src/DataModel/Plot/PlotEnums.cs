@@ -34,7 +34,8 @@ namespace NorsaVex.Compass.DataModel.Plot
         TimeOverlay = 13,
         // Names the plots (010) use.
         APR = 1000,
-        AmpRPM = 1001,
+        // The single spectrum's x axes: frequency (Hz or CPM) and, when tracking, orders.
+        AmpRPM = Fourier,
         AmpRunScalar = 1002,
         AmpTM = 1003,
         BeatTime = 1004,
@@ -81,7 +82,7 @@ namespace NorsaVex.Compass.DataModel.Plot
         TachH = 1040,
         TimeH = 1041,
         Torsion = 1042,
-        UmRPM = 1043,
+        UmRPM = Fourier,
         UmTM = 1044,
         _Time = 1045,
         kHz = 1046,

@@ -218,7 +218,7 @@ namespace NorsaVex.Compass.DataModel.Plot
             tempprofile,
             bladetip,
             magneticflux,
-            // Names the plots (010) use.
+            // Names the plots (010) use; the toolbar's display modes stand for the modes the plot windows open in.
             AWEK = 1000,
             Airgap = 1001,
             BLADE = 1002,
@@ -324,28 +324,28 @@ namespace NorsaVex.Compass.DataModel.Plot
             displayHydroEccentricity = 1087,
             displayInstantMeas_LightModelMinMaxAvgMode = 1088,
             displayInstantMeas_LightModelOverlayMode = 1089,
-            displayInstantMeas_MultiChartMode = 1090,
+            displayInstantMeas_MultiChartMode = overlay,
             displayInstantMeas_PSDMode = 1091,
-            displayInstantMeas_TimeWaveMode = 1092,
+            displayInstantMeas_TimeWaveMode = multi,
             displayInstantMeas_Torsional = 1093,
             displayLiveRun1_2 = 1094,
             displayLiveRun1_3 = 1095,
             displayLiveRun3_4 = 1096,
-            displayMeas_Campbell = 1097,
+            displayMeas_Campbell = Campbell,
             displayMeas_MultiChartMode = 1098,
             displayMeas_OrbitMode = 1099,
             displayMeas_Overlay_MultiChartMode = 1100,
             displayMeas_Overlay_PSDMode = 1101,
             displayMeas_Overlay_TimeWaveMode = 1102,
-            displayMeas_PSDMode = 1103,
+            displayMeas_PSDMode = Spectrum,
             displayMeas_Peak2Peak = 1104,
             displayMeas_SingleChartMode = 1105,
             displayMeas_TimeWaveMode = 1106,
             displayMeas_Torsional = 1107,
             displayMeas_TorsionalMulti = 1108,
             displayMeas_Trend = 1109,
-            displayMeas_WaterfallMode = 1110,
-            displayXYCompare = 1111,
+            displayMeas_WaterfallMode = WaterFall,
+            displayXYCompare = XYScalar,
             time3d = 1112,
         };
 
@@ -1594,10 +1594,9 @@ namespace NorsaVex.Compass.DataModel.Plot
                     if (showMeasurement != null)
                         showMeasurement.Parent = this;
                 }
-                var sms = new ShowMeasurement[showMeasurements.Count];
-                for (int i = 0; i < showMeasurements.Count; i++)
-                    sms[i] = (ShowMeasurement)showMeasurements[i];
-                return sms;
+                // One copy: the parent machine is added from a worker thread while a plot window
+                // opens.
+                return (ShowMeasurement[])showMeasurements.ToArray(typeof(ShowMeasurement));
             }
             // Reorders the incoming items: visible ones first, then invisible ones, each group in
             // its original order. A null value throws before anything is added, but only after the
