@@ -43,8 +43,9 @@ namespace NorsaVex.CompassCore.DataCollectorFacade.DataModel
     /// <summary>Which plot data a PlotDataCommand asks for.</summary>
     public enum PlotRequestType
     {
-        DcPlot, DiPlot, MST, OnlineSpectrum, Orbit, RuCdInfo, RusSpectrum, SegData, Spectrum, SpectrumPlot, SpectrumTime, Trend,
+        DcPlot, DiPlot, MST, OnlineSpectrum, Orbit, RuCdInfo, SegData, SpectrumPlot, SpectrumTime, Trend,
         // The names the data model's plot providers ask under (007) for what the data collector answers (006).
-        Digital = DiPlot, Dut = DcPlot, MachineState = MST, Profile = Orbit, ScalarData = Trend, SegmentedMeasurement = SegData
+        Digital = DiPlot, Dut = DcPlot, MachineState = MST, Profile = Orbit, ScalarData = Trend, SegmentedMeasurement = SegData,
+        Spectrum = SpectrumPlot, RusSpectrum = RuCdInfo
     }
 }

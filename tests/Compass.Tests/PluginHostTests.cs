@@ -44,7 +44,7 @@ namespace Compass.Tests
 
     /// <summary>
     /// The client started with the built plug-ins named in App.config against the backend stand-in,
-    /// which holds one machine (Pump) with the DC measurement 1/8/1 (run under Xvfb).
+    /// which holds one machine (Pump) with the DC measurement 1/8/1 and the spectrum 1/8/2 (run under Xvfb).
     /// </summary>
     public sealed class ClientWithBackend : IDisposable
     {
@@ -56,7 +56,7 @@ namespace Compass.Tests
             Directory.CreateDirectory(plant);
             File.WriteAllText(Path.Combine(plant, "Cmm1.cmm"),
                 "<CMM><MachineMonitors><MachineMonitor ID='100'><Alias>Pump</Alias><ValueOutputBlock><OutputAddress>1/8/1</OutputAddress>" +
-                "<ValueType>DC</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
+                "<ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/2</OutputAddress><ValueType>AS</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
             // Mono: the first SOAP client installs System.Web's config system, which then reads the
             // test host's config instead of App.config; put the client config system back.
             var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
@@ -154,32 +154,53 @@ namespace Compass.Tests
         }
 
         [Fact]
-        public void Trend_of_imported_values_opens_from_the_plant_tree()
+        public void Trend_opens_from_the_plant_tree()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/1");
+            Assert.IsType<ScalarXplorer>(sheet);
+            Assert.Equal("Pump", client.Window.Host.TreeService.NodeCollection.Get(new NodeKey(client.Server.ServerName + "/Plant1/100")).Text);
+            // Its toolbar holds the trend's commands (lin/log, limit cursor, ...).
+            Assert.NotNull(Charts(sheet).First().Commands[(int)PlotModel.plotCommands.toggleLimitCursorCommand]);
+        }
+
+        [Fact]
+        public void Spectrum_opens_from_the_plant_tree()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/2");
+            Assert.IsType<SpectrumXplorer>(sheet);
+            Assert.Equal(PlotModel.PlotModes.Spectrum, sheet.Settings.PlotMode);
+            // Its toolbar holds the spectrum's commands (lin/log, cut and harmonic cursors, ...).
+            Assert.NotNull(Charts(sheet).First().Commands[(int)PlotModel.plotCommands.toggleHarmoCursorCommand]);
+        }
+
+        /// <summary>
+        /// Once the user is logged in (which restores the user's saved connections), the backend is connected with its
+        /// database selected, as Tools > New connection does; the plant tree then shows the measurement, and the only
+        /// entry of its plot menu opens as a sheet.
+        /// </summary>
+        private PlotXplorer OpenFromTree(string relativeKey)
         {
             IPluginHost host = client.Window.Host;
             string server = client.Server.ServerName;
-            // Once the user is logged in (which restores the user's saved connections), the backend is
-            // connected with its database selected, as Tools > New connection does: the tree shows its plant.
             Assert.True(PumpUntil(() => ((IUserService)host.GetPluginService(typeof(IUserService).FullName)).AlreadyLoggedIn));
             var connections = (IConnectionService)host.GetPluginService(typeof(IConnectionService).FullName);
-            IServerConnection connection = connections.CreateConnection(server, ConnectorType.System);
-            connections.Connect(connection);
-            connection.DatabaseList = new List<string> { "Plant1" };
+            if (connections.GetConnection(server) == null)
+            {
+                IServerConnection connection = connections.CreateConnection(server, ConnectorType.System);
+                connections.Connect(connection);
+                connection.DatabaseList = new List<string> { "Plant1" };
+            }
             GenericTreeElement node = null;
-            Assert.True(PumpUntil(() => (node = client.Window.Host.TreeService.NodeCollection.Get(new NodeKey(server + "/Plant1/1/8/1"))) != null));
-            Assert.Equal("Pump", client.Window.Host.TreeService.NodeCollection.Get(new NodeKey(server + "/Plant1/100")).Text);
-
-            // The measurement's context menu offers the trend; it opens as a sheet on that measurement.
+            Assert.True(PumpUntil(() => (node = client.Window.Host.TreeService.NodeCollection.Get(new NodeKey(server + relativeKey))) != null));
             var contextMenu = (TreeNodeContextMenuService)host.GetPluginService(typeof(ITreeNodeContextMenuService).FullName);
             client.Window.Host.TreeService.SelectedNode = node;
             contextMenu.ContextMenu.Show(client.Window.Host.TreeService.TreeView, System.Drawing.Point.Empty);
-            ToolStripItem trend = ((ToolStripMenuItem)contextMenu.ContextMenu.Items["plotMenu"]).DropDownItems.Cast<ToolStripItem>().Single();
+            ToolStripItem plot = ((ToolStripMenuItem)contextMenu.ContextMenu.Items["plotMenu"]).DropDownItems.Cast<ToolStripItem>().Single();
             contextMenu.ContextMenu.Close();
-            trend.PerformClick();
-            var sheet = (ScalarXplorer)((IWorkSheetService)host.GetPluginService(typeof(IWorkSheetService).FullName)).GetSelectedSheetChild();
+            plot.PerformClick();
+            var sheet = (PlotXplorer)((IWorkSheetService)host.GetPluginService(typeof(IWorkSheetService).FullName)).GetSelectedSheetChild();
             Assert.Equal(node.Key, sheet.Settings.ShowMeasurements[0].Measurement.PlotKey);
-            // Its toolbar holds the trend's commands (lin/log, limit cursor, ...).
-            Assert.NotNull(Charts(sheet).First().Commands[(int)PlotModel.plotCommands.toggleLimitCursorCommand]);
+            return sheet;
         }
 
         private static IEnumerable<Chart> Charts(Control parent) =>

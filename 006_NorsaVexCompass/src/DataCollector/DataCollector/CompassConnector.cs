@@ -380,7 +380,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                     break;
                 case PlotRequestType.Spectrum:
                 case PlotRequestType.RusSpectrum:
-                    plotDataHandler.GetPlotEvent(command);
+                    plotDataHandler.GetPlotEvents(command);
                     break;
                 default:
                     plotDataHandler.GetPlotData(command);

@@ -112,12 +112,12 @@ namespace NorsaVex.Compass.DataModel.Plot
             Single,
             // Names the plots (010) use.
             Curve = 1000,
-            MAX = 1001,
-            MIN = 1002,
+            MAX = MaxHold,
+            MIN = MinHold,
             MaxHoldCompression = MaxHold,
             MinHoldCompression = MinHold,
             Raw = 1003,
-            SINGLE = 1004,
+            SINGLE = Single,
             SingleDisplay = Single,
         }
 
