@@ -4,7 +4,6 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using ChartFX.WinForms;
 using CompassServer;
@@ -86,6 +85,9 @@ namespace Compass.Tests
 
     public class PluginHostTests : IClassFixture<ClientWithBackend>
     {
+        /// <summary>How long the client may take to log in, fill its tree or load a plot.</summary>
+        private const int ClientSeconds = 30;
+
         private readonly ClientWithBackend client;
 
         public PluginHostTests(ClientWithBackend client)
@@ -93,64 +95,51 @@ namespace Compass.Tests
             this.client = client;
         }
 
-        private static bool PumpUntil(Func<bool> condition)
-        {
-            DateTime end = DateTime.Now.AddSeconds(30);
-            while (!condition() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            return condition();
-        }
-
         [Fact]
         public void Built_plugins_are_loaded_started_and_serve_through_the_host()
         {
             var window = client.Window;
+            IPluginHost host = window.Host;
+            Assert.Equal(new[] { "ConnectorPlugin", "DataModelSubsystem", "SetupMainPlugin", "CLControllerPlugin", "CLReportToolPlugin", "PlotPlugin" },
+                window.Host.Plugins.Select(p => p.GetType().Name));
+
+            // 006: OnLoad added its Tools menu, Start created the setup connection of the service it publishes.
+            Assert.NotNull(((IMenuService)host.GetPluginService(typeof(IMenuService).FullName)).Get("toolsMainMenu"));
+            var connections = (IConnectionService)host.GetPluginService(typeof(IConnectionService).FullName);
+            Assert.NotNull(connections.GetConnection(GlobalSettings.SetupOnlineServer));
+
+            // 007: its four services are published, OnLoad took the shell's and 006's services, Start made the tree model.
+            var dataModel = window.Host.Plugins.OfType<DataModelSubsystem>().Single();
+            foreach (var type in new[] { typeof(INodeService), typeof(IDataCacheWrapper), typeof(ISetupChangedHandler), typeof(IOnlineMeasurementSetup) })
             {
-                IPluginHost host = window.Host;
-                Assert.Equal(new[] { "ConnectorPlugin", "DataModelSubsystem", "SetupMainPlugin", "CLControllerPlugin", "CLReportToolPlugin", "PlotPlugin" },
-                    window.Host.Plugins.Select(p => p.GetType().Name));
-
-                // 006: OnLoad added its Tools menu, Start created the setup connection of the service it publishes.
-                Assert.NotNull(((IMenuService)host.GetPluginService(typeof(IMenuService).FullName)).Get("toolsMainMenu"));
-                var connections = (IConnectionService)host.GetPluginService(typeof(IConnectionService).FullName);
-                Assert.NotNull(connections.GetConnection(GlobalSettings.SetupOnlineServer));
-
-                // 007: its four services are published, OnLoad took the shell's and 006's services, Start made the tree model.
-                var dataModel = window.Host.Plugins.OfType<DataModelSubsystem>().Single();
-                foreach (var type in new[] { typeof(INodeService), typeof(IDataCacheWrapper), typeof(ISetupChangedHandler), typeof(IOnlineMeasurementSetup) })
-                {
-                    Assert.IsAssignableFrom(type, host.GetPluginService(type.FullName));
-                    Assert.Same(dataModel.GetServiceObject(type.FullName), host.GetPluginService(type.FullName));
-                }
-                Assert.Same(window.Host.TreeService, DataModelSubsystem.TreeService);
-                Assert.Same(connections, DataModelSubsystem.ConnectionService);
-                Assert.NotNull(CompassData.GetCompassData().Tree);
-
-                // 011: OnLoad took 007's node service, and so left the setup server node to it; its setup service is published.
-                var setupKey = new NodeKey(GlobalSettings.SetupApplicationId, GlobalSettings.SetupServerName);
-                Assert.Same(host.GetPluginService(typeof(INodeService).FullName), SetupModel.Instance.NodeService);
-                Assert.Null(window.Host.TreeService.NodeCollection.Get(setupKey));
-                Assert.NotNull(host.GetPluginService(typeof(ISetupService).FullName));
-
-                // 002: OnLoad took the shell's services, Start created the controller.
-                Assert.Same(host.GetPluginService(typeof(IUserService).FullName), CLControllerPlugin.Instance.UserService);
-                Assert.Same(window.Host.TreeService, CLController.Instance.TreeViewService);
-
-                // 005 (Start, after OnLoad found the tree services) and 010 (OnLoad) hooked their sub-menus into the tree's context menu.
-                var contextMenu = (TreeNodeContextMenuService)host.GetPluginService(typeof(ITreeNodeContextMenuService).FullName);
-                Assert.NotNull(contextMenu.ContextMenu.Items["printMenu"]);
-                Assert.NotNull(contextMenu.ContextMenu.Items["plotMenu"]);
-                // Opening the menu on a node (the setup server node, as the tree shows it) lets both fill their menus for it.
-                window.Host.TreeService.InsertNode(null, setupKey, 16);
-                var setupNode = window.Host.TreeService.NodeCollection.Get(setupKey);
-                window.Host.TreeService.SelectedNode = setupNode;
-                contextMenu.ContextMenu.Show(window.Host.TreeService.TreeView, System.Drawing.Point.Empty);
-                Assert.Same(setupNode, contextMenu.GetContextObject());
-                contextMenu.ContextMenu.Close();
+                Assert.IsAssignableFrom(type, host.GetPluginService(type.FullName));
+                Assert.Same(dataModel.GetServiceObject(type.FullName), host.GetPluginService(type.FullName));
             }
+            Assert.Same(window.Host.TreeService, DataModelSubsystem.TreeService);
+            Assert.Same(connections, DataModelSubsystem.ConnectionService);
+            Assert.NotNull(CompassData.GetCompassData().Tree);
+
+            // 011: OnLoad took 007's node service, and so left the setup server node to it; its setup service is published.
+            var setupKey = new NodeKey(GlobalSettings.SetupApplicationId, GlobalSettings.SetupServerName);
+            Assert.Same(host.GetPluginService(typeof(INodeService).FullName), SetupModel.Instance.NodeService);
+            Assert.Null(window.Host.TreeService.NodeCollection.Get(setupKey));
+            Assert.NotNull(host.GetPluginService(typeof(ISetupService).FullName));
+
+            // 002: OnLoad took the shell's services, Start created the controller.
+            Assert.Same(host.GetPluginService(typeof(IUserService).FullName), CLControllerPlugin.Instance.UserService);
+            Assert.Same(window.Host.TreeService, CLController.Instance.TreeViewService);
+
+            // 005 (Start, after OnLoad found the tree services) and 010 (OnLoad) hooked their sub-menus into the tree's context menu.
+            var contextMenu = (TreeNodeContextMenuService)host.GetPluginService(typeof(ITreeNodeContextMenuService).FullName);
+            Assert.NotNull(contextMenu.ContextMenu.Items["printMenu"]);
+            Assert.NotNull(contextMenu.ContextMenu.Items["plotMenu"]);
+            // Opening the menu on a node (the setup server node, as the tree shows it) lets both fill their menus for it.
+            window.Host.TreeService.InsertNode(null, setupKey, 16);
+            var setupNode = window.Host.TreeService.NodeCollection.Get(setupKey);
+            window.Host.TreeService.SelectedNode = setupNode;
+            contextMenu.ContextMenu.Show(window.Host.TreeService.TreeView, System.Drawing.Point.Empty);
+            Assert.Same(setupNode, contextMenu.GetContextObject());
+            contextMenu.ContextMenu.Close();
         }
 
         [Fact]
@@ -182,7 +171,7 @@ namespace Compass.Tests
         {
             IPluginHost host = client.Window.Host;
             string server = client.Server.ServerName;
-            Assert.True(PumpUntil(() => ((IUserService)host.GetPluginService(typeof(IUserService).FullName)).AlreadyLoggedIn));
+            Assert.True(ShellTests.PumpUntil(() => ((IUserService)host.GetPluginService(typeof(IUserService).FullName)).AlreadyLoggedIn, ClientSeconds));
             var connections = (IConnectionService)host.GetPluginService(typeof(IConnectionService).FullName);
             if (connections.GetConnection(server) == null)
             {
@@ -191,7 +180,7 @@ namespace Compass.Tests
                 connection.DatabaseList = new List<string> { "Plant1" };
             }
             GenericTreeElement node = null;
-            Assert.True(PumpUntil(() => (node = client.Window.Host.TreeService.NodeCollection.Get(new NodeKey(server + relativeKey))) != null));
+            Assert.True(ShellTests.PumpUntil(() => (node = client.Window.Host.TreeService.NodeCollection.Get(new NodeKey(server + relativeKey))) != null, ClientSeconds));
             var contextMenu = (TreeNodeContextMenuService)host.GetPluginService(typeof(ITreeNodeContextMenuService).FullName);
             client.Window.Host.TreeService.SelectedNode = node;
             contextMenu.ContextMenu.Show(client.Window.Host.TreeService.TreeView, System.Drawing.Point.Empty);

@@ -119,9 +119,10 @@ namespace Compass.Tests
             }
         }
 
-        private static bool PumpUntil(Func<bool> condition)
+        /// <summary>Runs the window's messages until the condition holds or the seconds have passed.</summary>
+        internal static bool PumpUntil(Func<bool> condition, int seconds = 5)
         {
-            DateTime end = DateTime.Now.AddSeconds(5);
+            DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!condition() && DateTime.Now < end)
             {
                 Application.DoEvents();
