@@ -463,6 +463,20 @@ namespace ChartFX.WinForms
         protected override void OnPaint(PaintEventArgs pe)
         {
             painted = version;
+            try
+            {
+                Draw(pe);
+            }
+            catch (Exception e) when (e is InvalidOperationException || e is ArgumentException || e is IndexOutOfRangeException)
+            {
+                // The plots also change what a chart holds from data threads; a paint that met such a
+                // change is done again at the next repaint tick.
+                painted = -1;
+            }
+        }
+
+        void Draw(PaintEventArgs pe)
+        {
             Graphics g = pe.Graphics;
             Arrange();
             background?.Draw(g, ClientRectangle);

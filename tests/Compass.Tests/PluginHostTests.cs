@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using ChartFX.WinForms;
 using CompassServer;
 using NorsaVex.Compass;
@@ -43,7 +44,7 @@ namespace Compass.Tests
 
     /// <summary>
     /// The client started with the built plug-ins named in App.config against the backend stand-in,
-    /// which holds one machine (Pump) with the DC measurement 1/8/1 and the spectrum 1/8/2 (run under Xvfb).
+    /// which holds one machine (Pump) with the DC measurement 1/8/1 and the spectrum 1/8/2 and their imported values (run under Xvfb).
     /// </summary>
     public sealed class ClientWithBackend : IDisposable
     {
@@ -65,6 +66,12 @@ namespace Compass.Tests
             CompassServerHost.Log = _ => { };
             Server = new CompassServerHost(0, dataDir);
             Server.Start();
+            // What the CMM imported in the last hours: the values 1..6 of 1/8/1, spectra of 1/8/2 with a peak at line 1.
+            DateTime now = DateTime.UtcNow;
+            Server.Received.Add("Plant1", Enumerable.Range(1, 6).Select(h => XElement.Parse(
+                    $"<scalar nodeKey='1/8/1' kind='CMK-DC' ts='{now.AddHours(h - 7):s}' val='{h}'/>"))
+                .Concat(Enumerable.Range(1, 3).Select(h => XElement.Parse(
+                    $"<array nodeKey='1/8/2' kind='CMK-AS' ts='{now.AddHours(h - 4):s}' speed='1500' values='0.1 2 0.1 0.1'/>"))).ToList());
             GlobalSettings.ServerName = Server.ServerName;
             Window = new ApplicationWindow { LayoutFile = Path.GetTempFileName() + ".xml" };
             Window.Show();
@@ -150,6 +157,9 @@ namespace Compass.Tests
             Assert.Equal("Pump", client.Window.Host.TreeService.NodeCollection.Get(new NodeKey(client.Server.ServerName + "/Plant1/100")).Text);
             // Its toolbar holds the trend's commands (lin/log, limit cursor, ...).
             Assert.NotNull(Charts(sheet).First().Commands[(int)PlotModel.plotCommands.toggleLimitCursorCommand]);
+            // The main plot draws the imported values 1..6 of the time range the selector chose.
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(6), ClientSeconds));
+            Assert.Equal(1, Drawn(MainPlot(sheet)).Min());
         }
 
         [Fact]
@@ -160,6 +170,9 @@ namespace Compass.Tests
             Assert.Equal(PlotModel.PlotModes.Spectrum, sheet.Settings.PlotMode);
             // Its toolbar holds the spectrum's commands (lin/log, cut and harmonic cursors, ...).
             Assert.NotNull(Charts(sheet).First().Commands[(int)PlotModel.plotCommands.toggleHarmoCursorCommand]);
+            // The main plot draws the newest imported spectrum (0.1 with its peak 2).
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(2), ClientSeconds));
+            Assert.Equal(0.1, Drawn(MainPlot(sheet)).Min(), 6);
         }
 
         /// <summary>
@@ -183,14 +196,27 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => (node = client.Window.Host.TreeService.NodeCollection.Get(new NodeKey(server + relativeKey))) != null, ClientSeconds));
             var contextMenu = (TreeNodeContextMenuService)host.GetPluginService(typeof(ITreeNodeContextMenuService).FullName);
             client.Window.Host.TreeService.SelectedNode = node;
-            contextMenu.ContextMenu.Show(client.Window.Host.TreeService.TreeView, System.Drawing.Point.Empty);
-            ToolStripItem plot = ((ToolStripMenuItem)contextMenu.ContextMenu.Items["plotMenu"]).DropDownItems.Cast<ToolStripItem>().Single();
-            contextMenu.ContextMenu.Close();
-            plot.PerformClick();
+            // The menu offers the plots once the measurement's details have come.
+            ToolStripItem[] plots = null;
+            Assert.True(ShellTests.PumpUntil(() =>
+            {
+                contextMenu.ContextMenu.Show(client.Window.Host.TreeService.TreeView, System.Drawing.Point.Empty);
+                plots = ((ToolStripMenuItem)contextMenu.ContextMenu.Items["plotMenu"]).DropDownItems.Cast<ToolStripItem>().ToArray();
+                contextMenu.ContextMenu.Close();
+                return plots.Length > 0;
+            }, ClientSeconds));
+            plots.Single().PerformClick();
             var sheet = (PlotXplorer)((IWorkSheetService)host.GetPluginService(typeof(IWorkSheetService).FullName)).GetSelectedSheetChild();
             Assert.Equal(node.Key, sheet.Settings.ShowMeasurements[0].Measurement.PlotKey);
             return sheet;
         }
+
+        /// <summary>The window's main plot (beside its selector and side plots), once it is built.</summary>
+        private static Chart MainPlot(Control sheet) => Charts(sheet).FirstOrDefault(c => c.Name == "chart");
+
+        /// <summary>The values a chart draws (hidden points left out).</summary>
+        private static List<double> Drawn(Chart chart) => chart == null ? new List<double>() :
+            Enumerable.Range(0, chart.Data.Series).SelectMany(s => Enumerable.Range(0, chart.Data.Points).Select(p => chart.Data[s, p])).Where(v => v != Chart.Hidden).ToList();
 
         private static IEnumerable<Chart> Charts(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => (c is Chart chart ? new[] { chart } : Enumerable.Empty<Chart>()).Concat(Charts(c)));
