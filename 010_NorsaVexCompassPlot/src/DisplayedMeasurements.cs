@@ -209,6 +209,8 @@ namespace NorsaVex.Compass.Plot
         {
             this.plotModel = plotModel;
             this.plotModel.PlotModelChanged += plotModelHasChanged;
+            // The measurements the model already holds are listed at once.
+            plotModelHasChanged(PlotModel.plotCommands.ShowMeasurementsChanged);
         }
 
 

@@ -22,7 +22,7 @@ namespace NorsaVex.Compass.Plot
             object defaultDisplayList = string.Empty;
             var loadedDisplayList = new ReferenceDisplayList();
             var serverNames = from item in NorsaVex.Compass.DataModel.DataModelSubsystem.ConnectionService.GetConnections()
-                              where item.Type == ConnectorType.Standard
+                              where item.Type == ConnectorType.System
                               select item.Server;
 
             foreach (var serverName in serverNames)

@@ -856,6 +856,10 @@ namespace NorsaVex.Compass.Plot
         private void NewlimitsUi(object target, EventArgs args)
         {
             var curTarget = (LimitsProvider) target;
+            // ForceUpdate notifies at once; until the pushed limits are cached, its Limit is the
+            // empty fallback, so the provider stays registered and the request outstanding.
+            if (curTarget != null && !curTarget.IsLoaded)
+                return;
             if (curTarget != null)
             {
                 var key = (PlotKey) outStandingLimits[target];

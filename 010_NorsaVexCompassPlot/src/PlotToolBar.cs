@@ -808,6 +808,7 @@ namespace NorsaVex.Compass.Plot
                             settings.PlotMode = PlotModel.PlotModes.displayMeas_Campbell;
                             break;
                     }
+                    settings.raisePlotModelChanged(PlotModel.plotCommands.PLOTMODEWATER);
                     break;
             }
         }

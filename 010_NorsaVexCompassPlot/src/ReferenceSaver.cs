@@ -30,7 +30,7 @@ namespace NorsaVex.Compass.Plot
             // has a saved list.
             var loadedDisplayList = new ReferenceDisplayList();
             var serverNames = from item in NorsaVex.Compass.DataModel.DataModelSubsystem.ConnectionService.GetConnections()
-                              where item.Type == ConnectorType.Standard
+                              where item.Type == ConnectorType.System
                               select item.Server;
 
             foreach (var serverName in serverNames)

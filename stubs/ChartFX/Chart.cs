@@ -231,8 +231,9 @@ namespace ChartFX.WinForms
             toolbarRect = Rectangle.Empty;
             if (ToolBar.Visible)
             {
-                toolbarRect = new Rectangle(r.Left, r.Top, r.Width, ToolBar.Height);
-                r.Y += ToolBar.Height; r.Height -= ToolBar.Height;
+                int bottom = LayOutToolBar(r);
+                toolbarRect = new Rectangle(r.Left, r.Top, r.Width, bottom - r.Top);
+                r.Y += toolbarRect.Height; r.Height -= toolbarRect.Height;
             }
             titleRects.Clear();
             foreach (TitleDockable t in Titles)
@@ -520,21 +521,37 @@ namespace ChartFX.WinForms
             base.OnPaint(pe);
         }
 
-        void DrawToolBar(Graphics g)
+        /// <summary>Places the toolbar's buttons (a separator as id -1) in rows of ToolBar.Height
+        /// across the width, a button that does not fit starting the next row; gives the bottom.</summary>
+        int LayOutToolBar(Rectangle area)
         {
             toolbarButtons.Clear();
-            using (var b = new SolidBrush(SystemColors.Control)) g.FillRectangle(b, toolbarRect);
-            int x = toolbarRect.Left + 2, size = Math.Max(16, toolbarRect.Height - 4);
+            int x = area.Left + 2, top = area.Top, size = Math.Max(16, ToolBar.Height - 4);
             for (int i = 0; i < ToolBar.Length; i++)
             {
                 int id = ToolBar[i].CommandId;
-                if (id == -1) { g.DrawLine(SystemPens.ControlDark, x + 3, toolbarRect.Top + 3, x + 3, toolbarRect.Bottom - 3); x += 8; continue; }
-                Command c = Commands[id];
-                if (c == null) continue;
+                Command c = id == -1 ? null : Commands[id];
+                if (id != -1 && c == null) continue;
+                Image img = c != null && c.ImageIndex >= 0 && c.ImageIndex < Commands.Images.Count ? Commands.Images[c.ImageIndex] : null;
+                int w = c == null ? 6 : img != null ? size : Math.Max(size, TextRenderer.MeasureText(c.Text, Font).Width + 6);
+                if (c != null && c.SubCommands.Count > 0) w += 8;
+                if (x + w > area.Right - 2 && x > area.Left + 2) { x = area.Left + 2; top += ToolBar.Height; }
+                toolbarButtons.Add(new KeyValuePair<Rectangle, int>(new Rectangle(x, top + 2, w, size), id));
+                x += w + 2;
+            }
+            return top + ToolBar.Height;
+        }
+
+        void DrawToolBar(Graphics g)
+        {
+            using (var b = new SolidBrush(SystemColors.Control)) g.FillRectangle(b, toolbarRect);
+            int size = Math.Max(16, ToolBar.Height - 4);
+            foreach (var button in toolbarButtons)
+            {
+                Rectangle r = button.Key;
+                if (button.Value == -1) { g.DrawLine(SystemPens.ControlDark, r.Left + 3, r.Top + 1, r.Left + 3, r.Bottom - 1); continue; }
+                Command c = Commands[button.Value];
                 Image img = c.ImageIndex >= 0 && c.ImageIndex < Commands.Images.Count ? Commands.Images[c.ImageIndex] : null;
-                int w = img != null ? size : Math.Max(size, TextRenderer.MeasureText(c.Text, Font).Width + 6);
-                if (c.SubCommands.Count > 0) w += 8;
-                var r = new Rectangle(x, toolbarRect.Top + 2, w, size);
                 if (c.Checked) g.FillRectangle(SystemBrushes.ControlLight, r);
                 g.DrawRectangle(c.Checked ? SystemPens.ControlDarkDark : SystemPens.ControlDark, r);
                 if (img != null) g.DrawImage(img, new Rectangle(r.Left + 2, r.Top + 2, size - 4, size - 4));
@@ -542,8 +559,6 @@ namespace ChartFX.WinForms
                     c.Enabled ? SystemColors.ControlText : SystemColors.GrayText, TextFormatFlags.VerticalCenter | TextFormatFlags.HorizontalCenter);
                 if (c.SubCommands.Count > 0)
                     g.FillPolygon(SystemBrushes.ControlText, new[] { new Point(r.Right - 7, r.Top + size / 2 - 1), new Point(r.Right - 2, r.Top + size / 2 - 1), new Point(r.Right - 5, r.Top + size / 2 + 2) });
-                toolbarButtons.Add(new KeyValuePair<Rectangle, int>(r, id));
-                x += w + 2;
             }
         }
 

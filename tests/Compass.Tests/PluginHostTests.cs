@@ -44,7 +44,7 @@ namespace Compass.Tests
 
     /// <summary>
     /// The client started with the built plug-ins named in App.config against the backend stand-in,
-    /// which holds one machine (Pump) with the DC measurement 1/8/1 and the spectrum 1/8/2 and their imported values (run under Xvfb).
+    /// which holds one machine (Pump) with the DC measurements 1/8/1 and 1/8/3 and the spectrum 1/8/2 and their imported values (run under Xvfb).
     /// </summary>
     public sealed class ClientWithBackend : IDisposable
     {
@@ -56,7 +56,7 @@ namespace Compass.Tests
             Directory.CreateDirectory(plant);
             File.WriteAllText(Path.Combine(plant, "Cmm1.cmm"),
                 "<CMM><MachineMonitors><MachineMonitor ID='100'><Alias>Pump</Alias><ValueOutputBlock><OutputAddress>1/8/1</OutputAddress>" +
-                "<ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/2</OutputAddress><ValueType>AS</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
+                "<ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/2</OutputAddress><ValueType>AS</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/3</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
             // Mono: the first SOAP client installs System.Web's config system, which then reads the
             // test host's config instead of App.config; put the client config system back.
             var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
@@ -66,12 +66,16 @@ namespace Compass.Tests
             CompassServerHost.Log = _ => { };
             Server = new CompassServerHost(0, dataDir);
             Server.Start();
-            // What the CMM imported in the last hours: the values 1..6 of 1/8/1, spectra of 1/8/2 with a peak at line 1.
+            // What the CMM imported in the last hours: the values 1..6 of 1/8/1, spectra of 1/8/2 with a peak at line 1, 10..30 of 1/8/3.
             DateTime now = DateTime.UtcNow;
             Server.Received.Add("Plant1", Enumerable.Range(1, 6).Select(h => XElement.Parse(
                     $"<scalar nodeKey='1/8/1' kind='CMK-DC' ts='{now.AddHours(h - 7):s}' val='{h}'/>"))
+                .Concat(Enumerable.Range(1, 3).Select(h => XElement.Parse($"<scalar nodeKey='1/8/3' kind='CMK-DC' ts='{now.AddHours(h - 4):s}' val='{10 * h}'/>")))
                 .Concat(Enumerable.Range(1, 3).Select(h => XElement.Parse(
                     $"<array nodeKey='1/8/2' kind='CMK-AS' ts='{now.AddHours(h - 4):s}' speed='1500' values='0.1 2 0.1 0.1'/>"))).ToList());
+            // The channel's limit band, as a setup commit saves it with the backend, which answers the limits from it.
+            Server.Saved.Save("Plant1", "Channel", Server.ServerName + "/Plant1/1",
+                XElement.Parse("<Channel><ScalarLimit><LowLow>0.5</LowLow><Low>0.8</Low><Ref>3</Ref><High>4.5</High><HighHigh>5.5</HighHigh></ScalarLimit></Channel>"));
             GlobalSettings.ServerName = Server.ServerName;
             Window = new ApplicationWindow { LayoutFile = Path.GetTempFileName() + ".xml" };
             Window.Show();
@@ -163,6 +167,30 @@ namespace Compass.Tests
         }
 
         [Fact]
+        public void Trend_draws_limits_and_exports_csv()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/1");
+            Chart chart = null;
+            Assert.True(ShellTests.PumpUntil(() => Drawn(chart = MainPlot(sheet)).Contains(6), ClientSeconds));
+
+            // A trend shows its channel's alarm limits as lines at the band; the toolbar turns the limit cursor on.
+            Assert.Equal(new[] { 5.5, 4.5, 3, 0.8, 0.5 }, chart.AxesY.Cast<ChartFX.WinForms.Axis>().SelectMany(a => a.CustomGridLines).Select(l => Math.Round(l.Value, 3)));
+            Press(chart, PlotModel.plotCommands.toggleLimitCursorCommand);
+            Assert.True(sheet.Settings.LimitCursor);
+
+            // The selector's context menu exports the shown trend: the values 1..6 of the last hours.
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+            ContextMenuStrip plotMenu = Controls(sheet).Select(c => c.ContextMenuStrip).First(m => m != null && m.Items.ContainsKey("scalarDataExportMenu"));
+            using (AnswerDialog(dialog => Controls(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path))
+                plotMenu.Items["scalarDataExportMenu"].PerformClick();
+            string[] lines = File.ReadAllLines(path);
+            File.Delete(path);
+            string sep = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+            Assert.StartsWith("\"Machine\"" + sep + "Pump", lines[0]);
+            Assert.Equal(new[] { "1", "2", "3", "4", "5", "6" }, lines.Skip(6).Where(l => l.Trim().Length > 0).Select(l => l.Split(new[] { sep }, StringSplitOptions.None)[3]).Where(v => v != "-").Distinct());
+        }
+
+        [Fact]
         public void Spectrum_opens_from_the_plant_tree()
         {
             PlotXplorer sheet = OpenFromTree("/Plant1/1/8/2");
@@ -175,12 +203,68 @@ namespace Compass.Tests
             Assert.Equal(0.1, Drawn(MainPlot(sheet)).Min(), 6);
         }
 
+        [Fact]
+        public void Spectrum_window_shows_the_spectra_as_waterfall_from_its_toolbar()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/2");
+            Chart chart = MainPlot(sheet);
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(2), ClientSeconds));
+            // The display drop-down (single, waterfall, Campbell): pick waterfall, as its menu item does.
+            chart.Commands[(int)PlotModel.plotCommands.cmdContainer].SubCommands.SelectedIndex = 1;
+            typeof(Chart).GetMethod("RaiseCommand", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { (int)PlotModel.plotCommands.cmdContainer, false });
+            Assert.Equal(PlotModel.PlotModes.WATERFALL, sheet.Settings.PlotMode);
+            // The chart becomes the waterfall's 60 rows over the selector's time window; the row of the imported spectra draws them (0.1 with the peak 2).
+            Assert.True(ShellTests.PumpUntil(() => chart.Data.Series == 60 && Drawn(chart).Contains(2), ClientSeconds));
+            Assert.Equal(0.1, Drawn(chart).Min(), 6);
+        }
+
+        [Fact]
+        public void Scalar_vs_scalar_opens_from_the_DC_measurements_plot_menu()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/3", "Scalar vs scalar Xplorer");
+            Assert.IsType<XYScalarXplorer>(sheet);
+            Assert.Equal(PlotModel.PlotModes.ScalarVsScalar, sheet.Settings.PlotMode);
+            // The main plot draws the imported values of the measurement (10..30).
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(30), ClientSeconds));
+            Assert.Subset(new HashSet<double> { 10, 20, 30 }, new HashSet<double>(Drawn(MainPlot(sheet))));
+        }
+
+        /// <summary>
+        /// In the spectrum window the single cursor clicked onto the peak's bar, and the harmonic,
+        /// sideband and delta cursors switched on from the toolbar, read their values; the log
+        /// button turns the y axis logarithmic.
+        /// </summary>
+        [Fact]
+        public void Spectrum_window_cursors_read_the_peak_and_log_scale_switches()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/2");
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(2), ClientSeconds));
+            Chart chart = MainPlot(sheet);
+            Click(chart, Bar(chart, 2));
+            Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "readOut").ElementAtOrDefault(1)?.StartsWith("2.000") == true, ClientSeconds));
+            Press(chart, PlotModel.plotCommands.toggleHarmoCursorCommand);
+            Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "harmoReadout").Any(l => l.StartsWith("2.000")), ClientSeconds));
+            Press(chart, PlotModel.plotCommands.toggleSidebandCursorCommand);
+            Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "sidebandReadout").Any(l => l.StartsWith("2.000")), ClientSeconds));
+            // The delta cursors' two pins stand beside the peak, on 0.1 (shown as 100.0 m).
+            Press(chart, PlotModel.plotCommands.toggleDeltadiffCursorCommand);
+            Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "deltadiffReadout").Count(l => l.StartsWith("\t100.0\t m")) == 2, ClientSeconds));
+            Press(chart, PlotModel.plotCommands.vsLog);
+            Assert.True(ShellTests.PumpUntil(() => MainPlot(sheet).AxisY.LogBase == 10 && MainPlot(sheet).AxisY.Min > 0, ClientSeconds));
+            // Back to linear, the cursors off again, for the windows opened after.
+            Press(chart, PlotModel.plotCommands.vsLin);
+            Assert.True(ShellTests.PumpUntil(() => MainPlot(sheet).AxisY.LogBase == 0, ClientSeconds));
+            foreach (var cursor in new[] { PlotModel.plotCommands.toggleHarmoCursorCommand, PlotModel.plotCommands.toggleSidebandCursorCommand, PlotModel.plotCommands.toggleDeltadiffCursorCommand })
+                Press(chart, cursor);
+            ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
+        }
+
         /// <summary>
         /// Once the user is logged in (which restores the user's saved connections), the backend is connected with its
-        /// database selected, as Tools > New connection does; the plant tree then shows the measurement, and the only
-        /// entry of its plot menu opens as a sheet.
+        /// database selected, as Tools > New connection does; the plant tree then shows the measurement, and the entry of
+        /// its plot menu with the given text (else the first) opens as a sheet.
         /// </summary>
-        private PlotXplorer OpenFromTree(string relativeKey)
+        private PlotXplorer OpenFromTree(string relativeKey, string menuText = null)
         {
             IPluginHost host = client.Window.Host;
             string server = client.Server.ServerName;
@@ -203,9 +287,9 @@ namespace Compass.Tests
                 contextMenu.ContextMenu.Show(client.Window.Host.TreeService.TreeView, System.Drawing.Point.Empty);
                 plots = ((ToolStripMenuItem)contextMenu.ContextMenu.Items["plotMenu"]).DropDownItems.Cast<ToolStripItem>().ToArray();
                 contextMenu.ContextMenu.Close();
-                return plots.Length > 0;
+                return menuText == null ? plots.Length > 0 : plots.Any(p => p.Text == menuText);
             }, ClientSeconds));
-            plots.Single().PerformClick();
+            (menuText == null ? plots.First() : plots.Single(p => p.Text == menuText)).PerformClick();
             var sheet = (PlotXplorer)((IWorkSheetService)host.GetPluginService(typeof(IWorkSheetService).FullName)).GetSelectedSheetChild();
             Assert.Equal(node.Key, sheet.Settings.ShowMeasurements[0].Measurement.PlotKey);
             return sheet;
@@ -220,5 +304,62 @@ namespace Compass.Tests
 
         private static IEnumerable<Chart> Charts(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => (c is Chart chart ? new[] { chart } : Enumerable.Empty<Chart>()).Concat(Charts(c)));
+
+        private static IEnumerable<Control> Controls(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+
+        /// <summary>Answers the next modal dialog when it opens: fills it in and presses its accept button.</summary>
+        private static Timer AnswerDialog(Action<Form> fill)
+        {
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                fill(dialog);
+                ((Button)dialog.AcceptButton).PerformClick();
+            };
+            timer.Start();
+            return timer;
+        }
+
+        /// <summary>A left click on the plot at the given x value, as the mouse gives it.</summary>
+        private static void Click(Chart chart, double x)
+        {
+            chart.Refresh();
+            var e = new MouseEventArgs(MouseButtons.Left, 1, chart.AxisX.ValueToPixel(x), chart.AxisY.ValueToPixel((chart.AxisY.Min + chart.AxisY.Max) / 2), 0);
+            foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
+                typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chart, new object[] { e });
+            Application.DoEvents();
+        }
+
+        /// <summary>The x of the middle of the bar drawn at the given value.</summary>
+        private static double Bar(Chart chart, double value)
+        {
+            List<int> bar = Enumerable.Range(0, chart.Data.Points).Where(p => chart.Data.Y[0, p] == value).ToList();
+            return chart.Data.X[0, bar[bar.Count / 2]];
+        }
+
+        /// <summary>A click on the chart's toolbar button of a command.</summary>
+        private static void Press(Chart chart, PlotModel.plotCommands command)
+        {
+            chart.Refresh();
+            var buttons = (List<KeyValuePair<System.Drawing.Rectangle, int>>)typeof(Chart).GetField("toolbarButtons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chart);
+            System.Drawing.Rectangle r = buttons.Single(b => b.Value == (int)command).Key;
+            var e = new MouseEventArgs(MouseButtons.Left, 1, r.Left + r.Width / 2, r.Top + r.Height / 2, 0);
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chart, new object[] { e });
+            Application.DoEvents();
+        }
+
+        /// <summary>The lines a cursor readout shows: its label, then its list.</summary>
+        private static List<string> ReadOut(Control sheet, string name)
+        {
+            var readout = (NorsaVex.Compass.Plot.CursorReadOut)sheet.Controls.Find(name, true).First();
+            var lines = new List<string> { (string)typeof(NorsaVex.Compass.Plot.CursorReadOut).GetField("cursorlabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(readout) ?? "" };
+            lines.AddRange(readout.Controls.OfType<ListBox>().Single().Items.Cast<object>().Select(i => i.ToString()));
+            return lines;
+        }
     }
 }

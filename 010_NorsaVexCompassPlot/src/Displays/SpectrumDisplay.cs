@@ -177,7 +177,9 @@ namespace NorsaVex.Compass.Plot.Displays
             xAcceptanceRange = step / 8.0;
             // Start X is chosen so that the last plot point lands on toIndex.
             double rStep = toIndex - step * (xAxis.PlotPoints - 1);
-            xAxis.SpectrumPins = data.Count;
+            // A pin is the plot points one line spans, so the pins are the lines the plot can hold:
+            // the line count when the lines fill it, more when a few lines span 32 points each.
+            xAxis.SpectrumPins = data.XResolution != 0.0 ? (int)Math.Round(step * xAxis.PlotPoints / data.XResolution) : data.Count;
             // Lines before the first bin are skipped and never reach the output.
             while (index < data.Count && data[index].X < rStep + xAcceptanceRange)
             {

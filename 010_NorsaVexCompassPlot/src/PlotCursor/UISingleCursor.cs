@@ -187,8 +187,7 @@ namespace NorsaVex.Compass.Plot.PlotCursor
                 return;
 
             if (this.moving) {
-                // The pin is set from the raw pixel X, not from an axis value.
-                this.Pin.SetValue((double)e.X);
+                this.Pin.SetValue(e.X);
                 CursorNotify(this, new CursorEventArgs(this.Pin.Value));
                 e.Handled = true;
             } else 
@@ -217,14 +216,14 @@ namespace NorsaVex.Compass.Plot.PlotCursor
                 this.chart.Cursor = System.Windows.Forms.Cursors.SizeWE;
                 e.Handled = true;
                 this.moving = true;
-                this.Pin.SetValue((double)e.X);
+                this.Pin.SetValue(e.X);
 
             } else {
                 this.chart.Cursor = System.Windows.Forms.Cursors.Default;
                 // A click away from the pin jumps the pin there and starts dragging, but only when
                 // zoom is off, so a zoom drag does not move the cursor.
                 if (this.chart.Zoom == false) { // move cursor directly to mouse position
-                    this.Pin.SetValue((double)e.X);
+                    this.Pin.SetValue(e.X);
                     this.moving = true;
                 }
             }

@@ -985,6 +985,14 @@ namespace NorsaVex.Compass.Plot.Xplorer
         {
             if (plotArray.Count > 0)
             {
+                // Zero or negative positions are stored only in time mode. Other modes keep the
+                // last positive position. It is stored before the throttle, so that a redraw in
+                // between puts the cursors back where the user left them.
+                if (e.Position > 0|| Settings.VsMode== PlotModel.VsModes.VsTime)
+                {
+                    Settings.CursorXValue = e.Position;
+                }
+
                 #region Throttling code
                 // Throttle. The first cursor event starts a 500 ms timer and is drawn at once.
                 // Events that arrive while the timer runs only overwrite the stored sender and
@@ -1015,13 +1023,6 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 string strx = CreateCursorXLabel(sender, e);
 
                 ((ICursor)sender).WriteLine(Color.White, 0, strx);
-
-                // Zero or negative positions are stored only in time mode. Other modes keep the
-                // last positive position.
-                if (e.Position > 0|| Settings.VsMode== PlotModel.VsModes.VsTime)
-                {
-                    Settings.CursorXValue = e.Position;
-                }
 
 
 

@@ -154,6 +154,8 @@ namespace NorsaVex.Compass.Plot.Xplorer {
                 case PlotModel.plotCommands.X_AXIS_MIN:
                 case PlotModel.plotCommands.UNIT_CHANGED:
                 case PlotModel.plotCommands.PLOT_RESOLUTION:
+                case PlotModel.plotCommands.vsLin:
+                case PlotModel.plotCommands.vsLog:
                     showData();
                     break;
                 case PlotModel.plotCommands.WATUPDATEUNIT:

@@ -2,7 +2,7 @@
 // RPC/encoded), which the client's PlotServer proxy calls: plot data, events, last values and times
 // from what the CMM imported through cmmServer (ReceivedStore): scalars as points, arrays as spectra,
 // segmented measurements as SegData. Limits come from the limit bands of the setup the stand-in holds;
-// a measurement without saved limits has none (all zero).
+// a measurement without saved limits has none (all zero; a spectrum's limit arrays empty).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -178,8 +178,9 @@ namespace CompassServer.Services
 
         private XElement SpectrumLimits(string key)
         {
-            int lines = Values(key, "array").Select(a => ParseFloats((string)a.Attribute("values")).Length).LastOrDefault();
             float[] band = LimitBand(key);
+            // Without saved limits the arrays are empty: the client then draws no limit lines.
+            int lines = band.All(v => v == 0) ? 0 : Values(key, "array").Select(a => ParseFloats((string)a.Attribute("values")).Length).LastOrDefault();
             return Struct("Item", Tns + "SpectrumLimits",
                 Floats("highHigh", Enumerable.Repeat(band[4], lines)), Floats("high", Enumerable.Repeat(band[3], lines)),
                 Floats("low", Enumerable.Repeat(band[1], lines)), Floats("lowLow", Enumerable.Repeat(band[0], lines)),

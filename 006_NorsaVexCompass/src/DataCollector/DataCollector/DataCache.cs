@@ -24,7 +24,8 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
         private static readonly Hashtable PendingSubscriptions = new Hashtable();
 		private static readonly Hashtable PendingUnsubscriptions = new Hashtable();
         private static readonly ILog log = LogManager.GetLogger(typeof(DataCache));
-        private static int runawayHazard = 0;
+        [ThreadStatic]
+        private static int runawayHazard;
 
         #region Drop/remove
         public static void Insert(CacheKey cacheKey, object item)
@@ -180,9 +181,9 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
         public static void Subscribe(CacheKey cacheKey, DelegateForCacheKey handler)
         {
             string key = cacheKey.KeyAsString;
-            // While handlers are being invoked, runawayHazard is above zero; a subscription made
-            // then is parked and added once the outermost notification has finished, so a handler
-            // cannot grow the list it is part of.
+            // While handlers are being invoked on this thread, runawayHazard is above zero; a
+            // subscription made then is parked and added once the outermost notification has
+            // finished or another thread notifies, so a handler cannot grow the list it is part of.
             if (runawayHazard < 1)
             {
                 Subscribe(key, handler, EventHandlers);
@@ -190,9 +191,12 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             else
             {
 				// delay subscription to handle potential runaway (if the handler triggers an Event-update itself).
-                if (!PendingSubscriptions.Contains(handler))
+                lock (PendingSubscriptions.SyncRoot)
                 {
-                    PendingSubscriptions.Add(handler, key);
+                    if (!PendingSubscriptions.Contains(handler))
+                    {
+                        PendingSubscriptions.Add(handler, key);
+                    }
                 }
             }
         }
@@ -318,6 +322,9 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
 
         private static void NotifyHandlers(CacheKey cacheKey, string key, Hashtable handlerTable)
         {
+            // Changes parked by another thread's notification are applied first, so a subscriber
+            // waiting for this item hears of it.
+            ApplyPendingChanges();
             var handlers = handlerTable[key] as ArrayList;
             if (handlers != null)
             {
@@ -342,7 +349,12 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                 // handler fails or not.
                 runawayHazard--;
             }
-            // Parked changes are applied only when no notification is still running, and
+            ApplyPendingChanges();
+        }
+
+        private static void ApplyPendingChanges()
+        {
+            // Parked changes are applied only when no notification is still running on this thread, and
             // subscriptions before unsubscriptions, so a handler that subscribes then unsubscribes
             // in one pass ends up removed.
             if (PendingSubscriptions.Count > 0 && runawayHazard < 1)
