@@ -216,6 +216,10 @@ namespace Compass.Tests
             // The chart becomes the waterfall's 60 rows over the selector's time window; the row of the imported spectra draws them (0.1 with the peak 2).
             Assert.True(ShellTests.PumpUntil(() => chart.Data.Series == 60 && Drawn(chart).Contains(2), ClientSeconds));
             Assert.Equal(0.1, Drawn(chart).Min(), 6);
+            chart.Commands[(int)PlotModel.plotCommands.cmdContainer].SubCommands.SelectedIndex = 2;
+            typeof(Chart).GetMethod("RaiseCommand", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { (int)PlotModel.plotCommands.cmdContainer, false });
+            // Campbell: the lines of the spectra over their speed (1500 rpm).
+            Assert.True(ShellTests.PumpUntil(() => sheet.Settings.PlotMode == PlotModel.PlotModes.Campbell && Drawn(chart).Contains(1500), ClientSeconds));
         }
 
         [Fact]
@@ -226,7 +230,17 @@ namespace Compass.Tests
             Assert.Equal(PlotModel.PlotModes.ScalarVsScalar, sheet.Settings.PlotMode);
             // The main plot draws the imported values of the measurement (10..30).
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(30), ClientSeconds));
-            Assert.Subset(new HashSet<double> { 10, 20, 30 }, new HashSet<double>(Drawn(MainPlot(sheet))));
+            Assert.Equal(new HashSet<double> { 10, 20, 30 }, new HashSet<double>(Drawn(MainPlot(sheet))));
+        }
+
+        [Fact]
+        public void XY_scalar_opens_from_the_DC_measurements_plot_menu()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/3", "XY scalar Xplorer");
+            Assert.Equal(PlotModel.PlotModes.XYScalar, sheet.Settings.PlotMode);
+            // The main plot draws the imported values of the measurement (10..30).
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(30), ClientSeconds));
+            Assert.Equal(new HashSet<double> { 10, 20, 30 }, new HashSet<double>(Drawn(MainPlot(sheet))));
         }
 
         /// <summary>

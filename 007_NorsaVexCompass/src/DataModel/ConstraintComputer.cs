@@ -123,9 +123,11 @@ namespace NorsaVex.Compass.DataModel
                 // >= 90 for that set to be kept.
                 insertDataPoints(validSetAtTime(endTime - timeDiff));
                 // Each step moves to the latest of the series' new positions at or before endTime
-                // - timeDiff, so the loop ends once it passes the earliest start time.
+                // - timeDiff, so the loop ends once it reaches the earliest start time.
                 endTime = moveBackToTime(endTime - timeDiff);
             }
+            // The walk stops on the earliest set, which is taken as well.
+            insertDataPoints(validSetAtTime(endTime - timeDiff));
 
             // Store the measurements in the output
             outputTable = new Hashtable();
