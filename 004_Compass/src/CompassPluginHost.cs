@@ -40,8 +40,9 @@ namespace NorsaVex.Compass
             AddService(windowService);
             AddService(WorkSheetService);
             AddService(new NoLicenceAOLManagerService());
-            TreeService = new PlantTreeService(windowService);
+            TreeService = new PlantTreeService(windowService, this);
             AddService(TreeService);
+            services[typeof(ISelectedNodeService).FullName] = TreeService;
             AddService(new TreeNodeContextMenuService(TreeService));
             AddService(new WebRequestService(statusStrip));
             AddService(new HelpService());

@@ -11,9 +11,10 @@ namespace NorsaVex.Compass
     /// <summary>
     /// The plant tree of the shell (ITreeViewService): a tree view of GenericTreeElement nodes,
     /// found by their node key, shown as a tool window docked left. The plug-ins insert and
-    /// update the nodes; its context menu is the TreeNodeContextMenuService.
+    /// update the nodes; its context menu is the TreeNodeContextMenuService. As ISelectedNodeService
+    /// it gives the data model's elements of the selected and the previously selected node.
     /// </summary>
-    public class PlantTreeService : ITreeViewService
+    public class PlantTreeService : ITreeViewService, ISelectedNodeService
     {
         /// <summary>Name of the tree control: the tool window is saved in the layout under it.</summary>
         public const string TreeName = "plantTree";
@@ -22,8 +23,13 @@ namespace NorsaVex.Compass
 
         private readonly GenericTreeElementCollection nodeCollection = new GenericTreeElementCollection();
 
-        public PlantTreeService(IWindowService windowService)
+        private readonly IPluginHost host;
+
+        private GenericTreeElement previousNode;
+
+        public PlantTreeService(IWindowService windowService, IPluginHost host)
         {
+            this.host = host;
             treeView = new TreeView();
             treeView.Name = TreeName;
             treeView.HideSelection = false;
@@ -36,6 +42,7 @@ namespace NorsaVex.Compass
                     treeView.SelectedNode = e.Node;
                 }
             };
+            treeView.BeforeSelect += delegate { previousNode = treeView.SelectedNode as GenericTreeElement; };
             windowService.CreateWindow(TextRepository.Instance.GetText("PlantTree.Title.Text"), new Size(250, 500), treeView, treeView.ImageList);
             windowService.Dock(treeView, DockStyle.Left);
         }
@@ -105,6 +112,36 @@ namespace NorsaVex.Compass
         }
 
         #endregion
+
+        #region ISelectedNodeService
+
+        public object SelectedElement
+        {
+            get { return ElementOf(SelectedNode); }
+        }
+
+        public object PreviousSelectedElement
+        {
+            get { return ElementOf(previousNode); }
+        }
+
+        /// <summary>
+        /// The shell serializes no tree elements itself (its layout is the docking XML, the preferences
+        /// hold the plug-ins' objects), so elements are serialized by the plug-ins, for the node selected.
+        /// </summary>
+        public SerializationContext SerializationContext
+        {
+            get { return SerializationContext.PluginSerialization; }
+        }
+
+        #endregion
+
+        /// <summary>The element that the data model's node service (INodeService) caches for a node of the tree.</summary>
+        private object ElementOf(GenericTreeElement node)
+        {
+            INodeService nodeService = host.GetPluginService(typeof(INodeService).FullName) as INodeService;
+            return node == null || nodeService == null ? null : nodeService.GetCashedTreeElement(node.Key);
+        }
 
         /// <summary>The plug-ins call from their worker threads too: the tree is changed on its own thread.</summary>
         private void OnTreeThread(MethodInvoker action)

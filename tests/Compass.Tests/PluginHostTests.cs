@@ -191,6 +191,37 @@ namespace Compass.Tests
         }
 
         [Fact]
+        public void Trend_snapshot_is_saved_and_loaded_from_the_measurement_list()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/1");
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(6), ClientSeconds));
+
+            // A right click on the measurement in the list, then Snapshot > Save (named) and Snapshot > Load (picked).
+            var list = Controls(sheet).OfType<NorsaVex.Compass.Plot.DisplayedMeasurements>().Single();
+            System.Drawing.Rectangle item = list.ListViewDisplayedMeasurements.Items[0].Bounds;
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list.ListViewDisplayedMeasurements,
+                new object[] { new MouseEventArgs(MouseButtons.Right, 1, item.Left + item.Width / 2, item.Top + item.Height / 2, 0) });
+            string name = "trend-" + Guid.NewGuid().ToString("N");
+            using (AnswerDialog(dialog => Controls(dialog).OfType<TextBox>().Single().Text = name))
+                SnapshotMenu(list, "Snapshot.Save.Text").PerformClick();
+            using (AnswerDialog(dialog => Controls(dialog).OfType<ListView>().Single().Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true))
+                SnapshotMenu(list, "Snapshot.Load.Text").PerformClick();
+            // The saved snapshot is loaded and kept with the measurement (saving it serialized the measurement, which needs the shell's ISelectedNodeService).
+            Assert.True(sheet.Settings.ShowMeasurements[0].ShowSnapShot);
+            Assert.Equal(name, sheet.Settings.ShowMeasurements[0].SnapShotFileName);
+            ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
+        }
+
+        /// <summary>The item of the measurement list's Snapshot sub-menu with the given text, as the menu offers it when it opens.</summary>
+        private static ToolStripItem SnapshotMenu(Control list, string text)
+        {
+            list.ContextMenuStrip.Show(list, System.Drawing.Point.Empty);
+            var snapshot = (ToolStripMenuItem)list.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == TextRepository.Instance.GetText("General.Snapshot.Text"));
+            list.ContextMenuStrip.Close();
+            return snapshot.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == TextRepository.Instance.GetText(text));
+        }
+
+        [Fact]
         public void Spectrum_opens_from_the_plant_tree()
         {
             PlotXplorer sheet = OpenFromTree("/Plant1/1/8/2");
