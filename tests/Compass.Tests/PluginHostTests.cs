@@ -240,15 +240,13 @@ namespace Compass.Tests
             PlotXplorer sheet = OpenFromTree("/Plant1/1/8/2");
             Chart chart = MainPlot(sheet);
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(2), ClientSeconds));
-            // The display drop-down (single, waterfall, Campbell): pick waterfall, as its menu item does.
-            chart.Commands[(int)PlotModel.plotCommands.cmdContainer].SubCommands.SelectedIndex = 1;
-            typeof(Chart).GetMethod("RaiseCommand", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { (int)PlotModel.plotCommands.cmdContainer, false });
+            // The display drop-down: pick waterfall.
+            PickDisplay(chart, 1);
             Assert.Equal(PlotModel.PlotModes.WATERFALL, sheet.Settings.PlotMode);
             // The chart becomes the waterfall's 60 rows over the selector's time window; the row of the imported spectra draws them (0.1 with the peak 2).
             Assert.True(ShellTests.PumpUntil(() => chart.Data.Series == 60 && Drawn(chart).Contains(2), ClientSeconds));
             Assert.Equal(0.1, Drawn(chart).Min(), 6);
-            chart.Commands[(int)PlotModel.plotCommands.cmdContainer].SubCommands.SelectedIndex = 2;
-            typeof(Chart).GetMethod("RaiseCommand", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { (int)PlotModel.plotCommands.cmdContainer, false });
+            PickDisplay(chart, 2);
             // Campbell: the lines of the spectra over their speed (1500 rpm).
             Assert.True(ShellTests.PumpUntil(() => sheet.Settings.PlotMode == PlotModel.PlotModes.Campbell && Drawn(chart).Contains(1500), ClientSeconds));
         }
@@ -347,8 +345,7 @@ namespace Compass.Tests
         private static List<double> Drawn(Chart chart) => chart == null ? new List<double>() :
             Enumerable.Range(0, chart.Data.Series).SelectMany(s => Enumerable.Range(0, chart.Data.Points).Select(p => chart.Data[s, p])).Where(v => v != Chart.Hidden).ToList();
 
-        private static IEnumerable<Chart> Charts(Control parent) =>
-            parent.Controls.Cast<Control>().SelectMany(c => (c is Chart chart ? new[] { chart } : Enumerable.Empty<Chart>()).Concat(Charts(c)));
+        private static IEnumerable<Chart> Charts(Control parent) => Controls(parent).OfType<Chart>();
 
         private static IEnumerable<Control> Controls(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
@@ -396,6 +393,13 @@ namespace Compass.Tests
             var e = new MouseEventArgs(MouseButtons.Left, 1, r.Left + r.Width / 2, r.Top + r.Height / 2, 0);
             typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chart, new object[] { e });
             Application.DoEvents();
+        }
+
+        /// <summary>Picks an entry of the toolbar's display drop-down (single, waterfall, Campbell), as its menu item does.</summary>
+        private static void PickDisplay(Chart chart, int index)
+        {
+            chart.Commands[(int)PlotModel.plotCommands.cmdContainer].SubCommands.SelectedIndex = index;
+            typeof(Chart).GetMethod("RaiseCommand", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { (int)PlotModel.plotCommands.cmdContainer, false });
         }
 
         /// <summary>The lines a cursor readout shows: its label, then its list.</summary>

@@ -316,15 +316,15 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
         {
             // Both the item key and its type key are notified, so per-item and per-type
             // subscribers each get the same CacheKey.
+            // Changes parked by another thread's notification are applied first, so a subscriber
+            // waiting for this item hears of it.
+            ApplyPendingChanges();
             NotifyHandlers(cacheKey, cacheKey.KeyAsString, EventHandlers);
             NotifyHandlers(cacheKey, cacheKey.ItemType.ToString(), EventHandlers);
         }
 
         private static void NotifyHandlers(CacheKey cacheKey, string key, Hashtable handlerTable)
         {
-            // Changes parked by another thread's notification are applied first, so a subscriber
-            // waiting for this item hears of it.
-            ApplyPendingChanges();
             var handlers = handlerTable[key] as ArrayList;
             if (handlers != null)
             {
