@@ -94,7 +94,7 @@ namespace Compass.Tests
         }
     }
 
-    public class PluginHostTests : IClassFixture<ClientWithBackend>
+    public partial class PluginHostTests : IClassFixture<ClientWithBackend>
     {
         /// <summary>How long the client may take to log in, fill its tree or load a plot.</summary>
         private const int ClientSeconds = 30;
