@@ -185,8 +185,11 @@ namespace NorsaVex.Compass.Plot
         }
         public void EnableLimitCursorCommand(bool enable)
         {
-            chart1.Commands[toggleLimitCursorCommand].Enabled = enable;
-            updButtons();
+            if (chart1.Commands[toggleLimitCursorCommand] != null)
+            {
+                chart1.Commands[toggleLimitCursorCommand].Enabled = enable;
+                updButtons();
+            }
         }
         public void EnableCutCursorCommand(bool enable)
         {

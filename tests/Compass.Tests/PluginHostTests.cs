@@ -257,9 +257,13 @@ namespace Compass.Tests
             PlotXplorer sheet = OpenFromTree("/Plant1/1/8/3", "Scalar vs scalar Xplorer");
             Assert.IsType<XYScalarXplorer>(sheet);
             Assert.Equal(PlotModel.PlotModes.ScalarVsScalar, sheet.Settings.PlotMode);
-            // The main plot draws the imported values of the measurement (10..30).
-            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(30), ClientSeconds));
+            // The main plot draws the imported values of the measurement (10..30); its toolbar holds no limit cursor,
+            // and drawing goes on past it to the bottom title.
+            Chart chart = MainPlot(sheet);
+            Assert.Null(chart.Commands[(int)PlotModel.plotCommands.toggleLimitCursorCommand]);
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(30) && chart.Titles.Count > 1, ClientSeconds));
             Assert.Equal(new HashSet<double> { 10, 20, 30 }, new HashSet<double>(Drawn(MainPlot(sheet))));
+            Assert.Equal(DockArea.Bottom, ((TitleDockable)chart.Titles[1]).Dock);
         }
 
         [Fact]

@@ -128,16 +128,16 @@ namespace NorsaVex.Compass.DataModel.Plot
         [Serializable]
         public enum ScaleModes { linScaling = 0, logScaling,
             // Names the plots (010) use.
-            AUTO = 1000,
+            AUTO = logScaling,
             Fixed = logScaling,
             LINEAR = linScaling,
             LOG = logScaling,
             Lin = linScaling,
             Log = logScaling,
-            LogLog = 1002,
-            LogOrExpon = 1003,
-            Logarithmic = 1004,
-            PerClass = 1005, }
+            LogLog = logScaling,
+            LogOrExpon = logScaling,
+            Logarithmic = logScaling,
+            PerClass = logScaling, }
 
         [Serializable]
         public enum XYPlotModes { dot = 0, join,
