@@ -194,7 +194,9 @@ namespace Compass.Tests
         public void Trend_snapshot_is_saved_and_loaded_from_the_measurement_list()
         {
             PlotXplorer sheet = OpenFromTree("/Plant1/1/8/1");
-            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(6), ClientSeconds));
+            Chart chart = null;
+            Assert.True(ShellTests.PumpUntil(() => Drawn(chart = MainPlot(sheet)).Contains(6), ClientSeconds));
+            int values = Curves(chart).First();
 
             // A right click on the measurement in the list, then Snapshot > Save (named) and Snapshot > Load (picked).
             var list = Controls(sheet).OfType<NorsaVex.Compass.Plot.DisplayedMeasurements>().Single();
@@ -209,6 +211,16 @@ namespace Compass.Tests
             // The saved snapshot is loaded and kept with the measurement (saving it serialized the measurement, which needs the shell's ISelectedNodeService).
             Assert.True(sheet.Settings.ShowMeasurements[0].ShowSnapShot);
             Assert.Equal(name, sheet.Settings.ShowMeasurements[0].SnapShotFileName);
+            // The snapshot, a profile over the selector's values, has its own curve; over the scalar axis it draws the values 1..5
+            // (6 lies half a slot of its profile past the axis' end), each beside the value's x in the live curve.
+            Press(chart, PlotModel.plotCommands.vsScalar);
+            Assert.Equal(2, Curves(chart).Count());
+            int snapshot = Curves(chart).Last();
+            Assert.NotEqual(values, snapshot);
+            foreach (int v in Enumerable.Range(1, 5))
+                Assert.InRange(At(chart, snapshot, v) - At(chart, values, v), -0.05, 0.05);
+            Press(chart, PlotModel.plotCommands.vsTime);
+            Assert.True(At(chart, values, 1) > 0.5);
             ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
         }
 

@@ -260,14 +260,14 @@ namespace NorsaVex.Compass.DataModel
         private ProfileSlot getProfileSlot(IScalarPoint point)
         {
             // Invalid or out-of-range speeds map to slot 0, the sentinel that calculateMeasProfile
-            // removes.
-            if(point.YMax.Invalid || point.YMin.Invalid || point.YMin.Value >= maxRpm || point.YMax.Value < minRpm)
+            // removes; a speed at maxRpm belongs to the last slot.
+            if(point.YMax.Invalid || point.YMin.Invalid || point.YMin.Value > maxRpm || point.YMax.Value < minRpm)
                 return new ProfileSlot(point.X, 0, 0);
 
             // Slots are numbered from 1: with min 0 and step 100, a speed of 250 gives slot 3, and
             // the result is capped at numberOfSlots.
             int max = Math.Min((int)Math.Floor((point.YMax.Value - minRpm) / stepSize) + 1, numberOfSlots);
-            int min = Math.Max((int)Math.Floor((point.YMin.Value - minRpm) / stepSize) + 1, 1);
+            int min = Math.Max(Math.Min((int)Math.Floor((point.YMin.Value - minRpm) / stepSize) + 1, numberOfSlots), 1);
             return new ProfileSlot(point.X, min, max);
         }
 

@@ -273,6 +273,8 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 case PlotModel.plotCommands.enableMeasurementOnDemand:
                 case PlotModel.plotCommands.disableMeasurementOnDemand:
                 case PlotModel.plotCommands.overlapLimitsChanged:
+                case PlotModel.plotCommands.vsTime:
+                case PlotModel.plotCommands.vsScalar:
                     {
                         showData();
                         break;

@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using System.Linq;
+using ChartFX.WinForms;
+using NorsaVex.Compass;
+using NorsaVex.Compass.DataModel.Plot;
+using NorsaVex.Compass.Plot.Xplorer;
+using NorsaVex.Compass.Plugin;
+using Xunit;
+
+namespace Compass.Tests
+{
+    /// <summary>The plot windows' toolbar switches between the time axis and the speed or scalar axis.</summary>
+    public partial class PluginHostTests
+    {
+        [Fact]
+        public void Trend_switches_between_time_and_scalar_axis_from_its_toolbar()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/1");
+            Chart chart = null;
+            Assert.True(ShellTests.PumpUntil(() => Drawn(chart = MainPlot(sheet)).Contains(6), ClientSeconds));
+            int values = Curves(chart).First();
+            // Over time the values 1..6 stand in the last hours of the selector's window.
+            Assert.True(At(chart, values, 1) > 0.5);
+
+            // The press redraws the plot over the selector's measurement (the trend's own values, in m/s²): each value stands
+            // at its own x, 1 at the left end, 6 at the right.
+            Press(chart, PlotModel.plotCommands.vsScalar);
+            Assert.Equal(PlotModel.VsModes.Scalar, sheet.Settings.VsMode);
+            Assert.StartsWith("m/s", chart.AxisX.Title.Text);
+            foreach (int v in Enumerable.Range(1, 6))
+                Assert.InRange(At(chart, values, v), (v - 1) / 5.0 - 0.01, (v - 1) / 5.0 + 0.01);
+
+            Press(chart, PlotModel.plotCommands.vsTime);
+            Assert.True(At(chart, values, 1) > 0.5);
+            Assert.Contains(6, Drawn(chart));
+            ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
+        }
+
+        [Fact]
+        public void Waterfall_switches_between_time_and_speed_rows_from_its_toolbar()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/2");
+            Chart chart = MainPlot(sheet);
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(2), ClientSeconds));
+            PickDisplay(chart, 1);
+            Assert.True(ShellTests.PumpUntil(() => chart.Data.Series == 60 && Drawn(chart).Contains(2), ClientSeconds));
+            // The rows stand over time (3D vs time is on): the shown row is labelled with its spectrum's time stamp.
+            Assert.True(chart.Commands[(int)PlotModel.plotCommands.threeDVsTime].Checked);
+            Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", RowLabels(chart).Single());
+
+            // 3D vs speed: the rows stand over the spectra's speed, 1500 rpm.
+            Press(chart, PlotModel.plotCommands.threeDVsSpeed);
+            string rpm = "1500 " + TextRepository.Instance.GetText("PhysUnit.UNIT_RPM.Text");
+            Assert.Equal(new[] { rpm }, RowLabels(chart));
+            Assert.True(chart.Commands[(int)PlotModel.plotCommands.threeDVsSpeed].Checked);
+            Assert.Contains(2, Drawn(chart));
+
+            Press(chart, PlotModel.plotCommands.threeDVsTime);
+            Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", RowLabels(chart).Single());
+            ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
+        }
+
+        /// <summary>The series of the chart that draw a point.</summary>
+        private static IEnumerable<int> Curves(Chart chart) =>
+            Enumerable.Range(0, chart.Data.Series).Where(s => Enumerable.Range(0, chart.Data.Points).Any(p => chart.Data[s, p] != Chart.Hidden));
+
+        /// <summary>Where along the x axis (0 its left end, 1 its right end) the series first draws the value (-1: nowhere).</summary>
+        private static double At(Chart chart, int series, double value)
+        {
+            int p = Enumerable.Range(0, chart.Data.Points).FirstOrDefault(i => chart.Data[series, i] == value);
+            return chart.Data.Points == 0 || chart.Data[series, p] != value ? -1 : (double)p / chart.Data.Points;
+        }
+
+        /// <summary>The labels the waterfall's rows show (blank rows left out).</summary>
+        private static IEnumerable<string> RowLabels(Chart chart) =>
+            Enumerable.Range(0, chart.Data.Series).Select(s => chart.Series[s].Text).Where(t => !string.IsNullOrWhiteSpace(t));
+    }
+}
