@@ -48,12 +48,12 @@ namespace Compass.Tests
             Assert.True(chart.Commands[(int)PlotModel.plotCommands.threeDVsTime].Checked);
             Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", RowLabels(chart).Single());
 
-            // 3D vs speed: the rows stand over the spectra's speed, 1500 rpm.
+            // 3D vs speed (the cascade): the rows span the spectra's speeds (1500..2500 rpm); the first row, named by its speed,
+            // draws the slowest spectrum (0.1 with the peak 2).
             Press(chart, PlotModel.plotCommands.threeDVsSpeed);
-            string rpm = "1500 " + TextRepository.Instance.GetText("PhysUnit.UNIT_RPM.Text");
-            Assert.Equal(new[] { rpm }, RowLabels(chart));
             Assert.True(chart.Commands[(int)PlotModel.plotCommands.threeDVsSpeed].Checked);
-            Assert.Contains(2, Drawn(chart));
+            Assert.True(ShellTests.PumpUntil(() => chart.Series[0].Text.StartsWith("1500 " + TextRepository.Instance.GetText("PhysUnit.UNIT_RPM.Text")), ClientSeconds));
+            Assert.Equal(new[] { 0.1, 2 }, Enumerable.Range(0, chart.Data.Points).Select(p => chart.Data[0, p]).Where(v => v != Chart.Hidden).Select(v => System.Math.Round(v, 3)).Distinct());
 
             Press(chart, PlotModel.plotCommands.threeDVsTime);
             Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", RowLabels(chart).Single());

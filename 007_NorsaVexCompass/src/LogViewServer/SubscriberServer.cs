@@ -784,9 +784,6 @@ namespace NorsaVex.Compass.WebServiceDef.LogViewService {
         BINSTATUS,
         
         /// <remarks/>
-        Cd,
-        
-        /// <remarks/>
         CompareAngleOfSpeed1XMAIN,
         
         /// <remarks/>
@@ -916,12 +913,6 @@ namespace NorsaVex.Compass.WebServiceDef.LogViewService {
         ROUGH_FREQUENCY_DOMAIN_SPECTRUM,
         
         /// <remarks/>
-        Ra,
-        
-        /// <remarks/>
-        Ru,
-        
-        /// <remarks/>
         SGL4,
         
         /// <remarks/>
@@ -1045,9 +1036,11 @@ namespace NorsaVex.Compass.WebServiceDef.LogViewService {
         ContinuousFFT,
         
         // Values the current client code names (newer contract).
-        AlarmEvents, INST_RPM_1, INST_RPM_2, ISO10816_7, MD_ACE_V, MD_AC_DC_V, MD_AC_G, MD_AC_M12_A, MD_AC_M12_G, MD_AC_M12_V, MD_AC_PEAK_A, MD_AC_PEAK_G, MD_AC_RMS_12_A, MD_AC_RMS_A, MD_AC_RMS_A_12, MD_AC_RMS_HP_A, MD_AC_RMS_MF_A, MD_AC_RMS_RT_A, MD_AC_RMS_ST_A, MD_AC_TRUE_A, MD_AC_TRUE_G, MD_AC_TRUE_V, MD_AC_V, MD_AIRGAP, MD_BLADETIP, MD_BODE_FREQ, MD_DC_A, MD_DC_G, MD_DC_GAP, MD_DC_GAP_STEP, MD_DERIVED_SPECTRUM, MD_DIG_OUT, MD_DUT, MD_FD_RMS_A, MD_FD_RMS_G, MD_FD_RMS_V, MD_GAP_STEP, MD_HARM_1_A, MD_HARM_1_G, MD_HARM_1_V, MD_HARM_2_A, MD_HARM_2_G, MD_HARM_2_V, MD_HARM_3_A, MD_HARM_3_G, MD_HARM_3_V, MD_LOGIC_FREQ, MD_MACHINE_STATE, MD_MF, MD_PEAK_A, MD_PEAK_G, MD_PEAK_M12_A, MD_PEAK_M12_G, MD_PEAK_M12_V, MD_PEAK_TRANS_NORM_A, MD_PEAK_TRANS_NORM_G, MD_PEAK_TRANS_NORM_V, MD_PEAK_US_A, MD_PEAK_US_G, MD_PEAK_US_V, MD_PEAK_V, MD_PEAK_V_SPECTRUM, MD_RELAY_STATUS, MD_RT, MD_TEMP, MD_VMETER, MachineState, ORDER_INV_ACC, ORDER_INV_DISP, ORDER_INV_POS, ORDER_INV_VELOC, SE_GAPVOLTAGE,
+        AlarmEvents, INST_RPM_1, INST_RPM_2, ISO10816_7, MD_ACE_V, MD_AC_DC_V, MD_AC_G, MD_AC_M12_A, MD_AC_M12_G, MD_AC_M12_V, MD_AC_PEAK_A, MD_AC_PEAK_G, MD_AC_RMS_12_A, MD_AC_RMS_A, MD_AC_RMS_A_12, MD_AC_RMS_HP_A, MD_AC_RMS_MF_A, MD_AC_RMS_RT_A, MD_AC_RMS_ST_A, MD_AC_TRUE_A, MD_AC_TRUE_G, MD_AC_TRUE_V, MD_AC_V, MD_AIRGAP, MD_BLADETIP, MD_BODE_FREQ, MD_DC_A, MD_DC_G, MD_DC_GAP, MD_DC_GAP_STEP, MD_DERIVED_SPECTRUM, MD_DIG_OUT, MD_DUT, MD_GAP_STEP, MD_HARM_1_A, MD_HARM_1_G, MD_HARM_1_V, MD_HARM_2_A, MD_HARM_2_G, MD_HARM_2_V, MD_HARM_3_A, MD_HARM_3_G, MD_HARM_3_V, MD_LOGIC_FREQ, MD_MACHINE_STATE, MD_MF, MD_PEAK_A, MD_PEAK_G, MD_PEAK_M12_A, MD_PEAK_M12_G, MD_PEAK_M12_V, MD_PEAK_TRANS_NORM_A, MD_PEAK_TRANS_NORM_G, MD_PEAK_TRANS_NORM_V, MD_PEAK_US_A, MD_PEAK_US_G, MD_PEAK_US_V, MD_PEAK_V, MD_PEAK_V_SPECTRUM, MD_RELAY_STATUS, MD_RT, MD_TEMP, MD_VMETER, MachineState, ORDER_INV_ACC, ORDER_INV_DISP, ORDER_INV_POS, ORDER_INV_VELOC, SE_GAPVOLTAGE,
         // The spectra the server names: auto spectrum, cepstrum, run-up and coast-down spectra; and its DC value.
         MD_RAW_SPECTRUM = XPAS, MD_CEPSTRUM = XPCEP, MD_RU_SPECTRUM = XPRUAS, MD_CD_SPECTRUM = XPCDAS, MD_DC_V = XPDC,
+        // The CPB (1/1, 1/3, 1/12 octave) spectra, by the names of the data model's flags and of the plots' CPB displays.
+        MD_FD_RMS_A = XPOCT1, MD_FD_RMS_G = XPOCT3, MD_FD_RMS_V = XPOCT12, Ru = XPOCT1, Cd = XPOCT3, Ra = XPOCT12,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]

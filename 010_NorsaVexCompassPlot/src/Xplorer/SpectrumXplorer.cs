@@ -156,11 +156,11 @@ namespace NorsaVex.Compass.Plot.Xplorer {
                 case PlotModel.plotCommands.PLOT_RESOLUTION:
                 case PlotModel.plotCommands.vsLin:
                 case PlotModel.plotCommands.vsLog:
-                case PlotModel.plotCommands.threeDVsTime:
-                case PlotModel.plotCommands.threeDVsSpeed:
                     showData();
                     break;
                 case PlotModel.plotCommands.WATUPDATEUNIT:
+                case PlotModel.plotCommands.threeDVsTimeCommand:
+                case PlotModel.plotCommands.threeDVsSpeedCommand:
                     waterDriver.CleanCursors();
                     showData();
                     break;
@@ -288,7 +288,7 @@ namespace NorsaVex.Compass.Plot.Xplorer {
                         }
 
                         //ShowAsHistory even in waterfall and campell Spectrum mode
-                        userDisplay = this.Settings.ShowMeasurements[0].Measurement.Id.Measurement.Type.IsRuAsCdAsSpectrum || this.Settings.PlotMode == PlotModel.PlotModes.CAMPELL || this.Settings.ThreeDVsMode == PlotModel.ThreeDVsModes.Speed 
+                        userDisplay = this.Settings.ShowMeasurements[0].Measurement.Id.Measurement.Type.IsRuAsCdAsSpectrum || this.Settings.ThreeDVsMode == PlotModel.ThreeDVsModes.Speed 
                             ? this.specData.ShowSpectrumHistorySpeed(this.waterDriver, campellDriver, ((ScalarPlot)enumerator.Value).Data, dataCollection) 
                             : this.specData.ShowSpectrumHistory(this.waterDriver, campellDriver,  ((ScalarPlot)enumerator.Value).Data, dataCollection);
                     }
