@@ -178,6 +178,16 @@ namespace Compass.Tests
             Assert.Equal(new[] { 5.5, 4.5, 3, 0.8, 0.5 }, chart.AxesY.Cast<ChartFX.WinForms.Axis>().SelectMany(a => a.CustomGridLines).Select(l => Math.Round(l.Value, 3)));
             Press(chart, PlotModel.plotCommands.toggleLimitCursorCommand);
             Assert.True(sheet.Settings.LimitCursor);
+            // The measurement list's Alarm limit item hides the lines and shows them again.
+            var list = Controls(sheet).OfType<NorsaVex.Compass.Plot.DisplayedMeasurements>().Single();
+            RightClickFirst(list);
+            foreach (int shown in new[] { 0, 5 })
+            {
+                list.ContextMenuStrip.Show(list, System.Drawing.Point.Empty);
+                list.ContextMenuStrip.Close();
+                list.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == TextRepository.Instance.GetText("General.AlarmLimit.Text")).PerformClick();
+                Assert.True(ShellTests.PumpUntil(() => MainPlot(sheet).AxesY.Cast<ChartFX.WinForms.Axis>().Sum(a => a.CustomGridLines.Count) == shown, ClientSeconds));
+            }
 
             // The selector's context menu exports the shown trend: the values 1..6 of the last hours.
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
@@ -201,9 +211,7 @@ namespace Compass.Tests
 
             // A right click on the measurement in the list, then Snapshot > Save (named) and Snapshot > Load (picked).
             var list = Controls(sheet).OfType<NorsaVex.Compass.Plot.DisplayedMeasurements>().Single();
-            System.Drawing.Rectangle item = list.ListViewDisplayedMeasurements.Items[0].Bounds;
-            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list.ListViewDisplayedMeasurements,
-                new object[] { new MouseEventArgs(MouseButtons.Right, 1, item.Left + item.Width / 2, item.Top + item.Height / 2, 0) });
+            RightClickFirst(list);
             string name = "trend-" + Guid.NewGuid().ToString("N");
             using (AnswerDialog(dialog => Controls(dialog).OfType<TextBox>().Single().Text = name))
                 SnapshotMenu(list, "Snapshot.Save.Text").PerformClick();
@@ -223,6 +231,14 @@ namespace Compass.Tests
             Press(chart, PlotModel.plotCommands.vsTime);
             Assert.True(At(chart, values, 1) > 0.5);
             ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
+        }
+
+        /// <summary>A right click on the first measurement of the window's measurement list, which selects it for the list's menu.</summary>
+        private static void RightClickFirst(NorsaVex.Compass.Plot.DisplayedMeasurements list)
+        {
+            System.Drawing.Rectangle item = list.ListViewDisplayedMeasurements.Items[0].Bounds;
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list.ListViewDisplayedMeasurements,
+                new object[] { new MouseEventArgs(MouseButtons.Right, 1, item.Left + item.Width / 2, item.Top + item.Height / 2, 0) });
         }
 
         /// <summary>The item of the measurement list's Snapshot sub-menu with the given text, as the menu offers it when it opens.</summary>
