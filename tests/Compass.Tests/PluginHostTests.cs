@@ -44,7 +44,7 @@ namespace Compass.Tests
 
     /// <summary>
     /// The client started with the built plug-ins named in App.config against the backend stand-in,
-    /// which holds one machine (Pump) with the DC measurements 1/8/1 and 1/8/3 and the spectrum 1/8/2, the 1/3 octave (CPB) spectrum 1/8/4 and their imported values (run under Xvfb).
+    /// which holds one machine (Pump) with the DC measurements 1/8/1, 1/8/3 and 2/8/1, the spectrum 1/8/2, the 1/3 octave (CPB) spectrum 1/8/4 and their imported values (run under Xvfb).
     /// </summary>
     public sealed class ClientWithBackend : IDisposable
     {
@@ -56,7 +56,7 @@ namespace Compass.Tests
             Directory.CreateDirectory(plant);
             File.WriteAllText(Path.Combine(plant, "Cmm1.cmm"),
                 "<CMM><MachineMonitors><MachineMonitor ID='100'><Alias>Pump</Alias><ValueOutputBlock><OutputAddress>1/8/1</OutputAddress>" +
-                "<ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/2</OutputAddress><ValueType>AS</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/3</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/4</OutputAddress><ValueType>OCT-3</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
+                "<ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/2</OutputAddress><ValueType>AS</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/3</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>2/8/1</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/4</OutputAddress><ValueType>OCT-3</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
             // Mono: the first SOAP client installs System.Web's config system, which then reads the
             // test host's config instead of App.config; put the client config system back.
             var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
@@ -66,17 +66,19 @@ namespace Compass.Tests
             CompassServerHost.Log = _ => { };
             Server = new CompassServerHost(0, dataDir);
             Server.Start();
-            // What the CMM imported in the last hours: the values 1..6 of 1/8/1, spectra of 1/8/2 with a peak at line 1 at 1500..2500 rpm, 10..30 of 1/8/3, 1/3 octave bands of 1/8/4 peaking at 3.
+            // What the CMM imported in the last hours: the values 1..6 of 1/8/1, spectra of 1/8/2 with a peak at line 1 at 1500..2500 rpm, 10..30 of 1/8/3 and 2/8/1, 1/3 octave bands of 1/8/4 peaking at 3.
             DateTime now = DateTime.UtcNow;
             Server.Received.Add("Plant1", Enumerable.Range(1, 6).Select(h => XElement.Parse(
                     $"<scalar nodeKey='1/8/1' kind='CMK-DC' ts='{now.AddHours(h - 7):s}' val='{h}'/>"))
                 .Concat(Enumerable.Range(1, 3).Select(h => XElement.Parse($"<scalar nodeKey='1/8/3' kind='CMK-DC' ts='{now.AddHours(h - 4):s}' val='{10 * h}'/>")))
+                .Concat(Enumerable.Range(1, 3).Select(h => XElement.Parse($"<scalar nodeKey='2/8/1' kind='CMK-DC' ts='{now.AddHours(h - 4):s}' val='{10 * h}'/>")))
                 .Concat(Enumerable.Range(1, 3).Select(h => XElement.Parse(
                     $"<array nodeKey='1/8/2' kind='CMK-AS' ts='{now.AddHours(h - 4):s}' speed='{1000 + 500 * h}' values='0.1 2 0.1 0.1'/>")))
                 .Concat(Enumerable.Range(1, 2).Select(h => XElement.Parse($"<array nodeKey='1/8/4' kind='CMK-OCT-3' ts='{now.AddHours(h - 3):s}' speed='1500' values='0.5 1 3 1 0.5'/>"))).ToList());
-            // The channel's limit band, as a setup commit saves it with the backend, which answers the limits from it.
+            // The channel's limit band and the probes' angles, as a setup commit saves them with the backend, which answers the limits and physicals from them.
             Server.Saved.Save("Plant1", "Channel", Server.ServerName + "/Plant1/1",
-                XElement.Parse("<Channel><ScalarLimit><LowLow>0.5</LowLow><Low>0.8</Low><Ref>3</Ref><High>4.5</High><HighHigh>5.5</HighHigh></ScalarLimit></Channel>"));
+                XElement.Parse("<Channel><ChannelSetting><SensorAngle>45</SensorAngle></ChannelSetting><ScalarLimit><LowLow>0.5</LowLow><Low>0.8</Low><Ref>3</Ref><High>4.5</High><HighHigh>5.5</HighHigh></ScalarLimit></Channel>"));
+            Server.Saved.Save("Plant1", "Channel", Server.ServerName + "/Plant1/2", XElement.Parse("<Channel><ChannelSetting><SensorAngle>135</SensorAngle></ChannelSetting></Channel>"));
             GlobalSettings.ServerName = Server.ServerName;
             Window = new ApplicationWindow { LayoutFile = Path.GetTempFileName() + ".xml" };
             Window.Show();

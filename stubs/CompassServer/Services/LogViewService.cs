@@ -1,7 +1,8 @@
 // Stand-in for the backend server's SOAP service "logViewServer" (namespace http://norsavex.com/compass,
 // RPC/encoded), which the client's LogViewServer proxy calls: the monitoring tree and node details from
-// the setup the stand-in holds (Plant), traffic lights and machine states from what the CMM imported,
-// and the log view (alarms, notes, setup log) from the LogBook, where acknowledgements and notes stay.
+// the setup the stand-in holds (Plant; a measurement's sensor angle from its channel's saved setup), traffic
+// lights and machine states from what the CMM imported, and the log view (alarms, notes, setup log) from
+// the LogBook, where acknowledgements and notes stay.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -232,7 +233,7 @@ namespace CompassServer.Services
             fields.Add(Enum("SlashSmonMeas", Tns + "MeasName", "XP-NO-MON"));
             fields.Add(String("TachoChannelKey", null));
             fields.Add(String("YChannelKey", null));
-            fields.Add(Float("SensorAngle", 0));
+            fields.Add(Float("SensorAngle", SensorAngle(n)));
             fields.Add(Float("Sensitivity", 0));
             fields.Add(String("SensitivityUnit", null));
             fields.Add(String("ChannelUnit", null));
@@ -244,6 +245,15 @@ namespace CompassServer.Services
                 fields.Add(Int("PoleCount", 0));
             }
             return Struct("Item", Tns + (ex3 ? "NodeDetailsEx3" : "NodeDetailsEx2"), fields.ToArray());
+        }
+
+        /// <summary>The sensor angle (degrees) of a measurement's channel as its saved channel setup holds it; 0 without one.</summary>
+        private float SensorAngle(PlantNode n)
+        {
+            string[] parts = n?.Kind == "Measurement" ? n.Key.Split('/') : null;
+            XElement angle = parts == null ? null : Backend.Saved.Load(parts[0], "Channel", "_/" + parts[0] + "/" + parts[1])?
+                .Descendants().FirstOrDefault(e => e.Name.LocalName == "SensorAngle");
+            return angle != null && float.TryParse(angle.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v) ? v : 0;
         }
 
         private SoapResponse GetLogViewData(SoapRequest request)

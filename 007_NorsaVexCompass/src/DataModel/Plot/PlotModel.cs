@@ -233,7 +233,7 @@ namespace NorsaVex.Compass.DataModel.Plot
             Campbell = campbell,
             CampbellDiagram = ScalarVsScalar,
             Cascade = 1012,
-            CenterShaft = 1013,
+            CenterShaft = centerline,
             CompleteOrbit = 1014,
             Diagram = 1015,
             Digital = 1016,
@@ -516,7 +516,7 @@ namespace NorsaVex.Compass.DataModel.Plot
             PLOT_RESOLUTION = 138,
             PlotAllPoints = 139,
             PlotAnnotationChange = 140,
-            PlotMeasurementAdded = 141,
+            PlotMeasurementAdded = LimitResolutionChange,
             PlotNotInterpolated = 142,
             PlotTypeChanged = 143,
             PlotUpDisplay = 144,
@@ -747,9 +747,8 @@ namespace NorsaVex.Compass.DataModel.Plot
             xAxisMax = 1;
             xAxisMin = 0;
 
-            // Uses double division, so a resolution of 402 gives 100.5. This reads PlotResolution,
-            // so it depends on plotMode having been set above.
-            selectorFraction = PlotResolution / 4d;
+            // A quarter of the selector's x points (the delta cursor's width in them).
+            selectorFraction = PlotDisplay.Resolution(Xtype.DateTime) / 4d;
 
             // Here -1 means the cursor position is not yet set. The deserialization fallbacks use
             // the same marker.
