@@ -61,7 +61,7 @@ namespace NorsaVex.Compass.Plot
             double min = double.MaxValue, max = double.MinValue;
             for (int i = from; i < to; i++)
             {
-                double v = Convert.ToDouble(data[i]);
+                double v = (float)data[i].YLast;
                 if (v >= 1e108) continue;
                 min = Math.Min(min, v);
                 max = Math.Max(max, v);

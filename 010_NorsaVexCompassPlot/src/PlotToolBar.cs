@@ -435,6 +435,7 @@ namespace NorsaVex.Compass.Plot
 
                     break;
                 case PlotModel.PlotModes.displayXYCompare:
+                case PlotModel.PlotModes.Vector:
                     AddSeparator();
                     AddCommand(PlotModel.plotCommands.vsLin, TextRepository.Instance.GetText("Plot.LinCommand.Text"), CommandStyles.Button);
                     AddCommand(PlotModel.plotCommands.vsLog, TextRepository.Instance.GetText("Plot.LogCommand.Text"), CommandStyles.Button);

@@ -20,8 +20,8 @@ namespace NorsaVex.Compass.Plot
             int n = Math.Min(x.Count, y.Count);
             for (int i = 0; i < n; i++)
             {
-                double xv = Convert.ToDouble(x[i]);
-                double yv = Convert.ToDouble(y[i]);
+                double xv = (float)((NorsaVex.Compass.DataModel.IScalarPoint)x[i]).YLast;
+                double yv = (float)((NorsaVex.Compass.DataModel.IScalarPoint)y[i]).YLast;
                 double s = Math.Sqrt(xv * xv + yv * yv);
                 if (s > smax)
                 {

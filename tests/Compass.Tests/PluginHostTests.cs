@@ -44,7 +44,7 @@ namespace Compass.Tests
 
     /// <summary>
     /// The client started with the built plug-ins named in App.config against the backend stand-in,
-    /// which holds one machine (Pump) with the DC measurements 1/8/1, 1/8/3 and 2/8/1, the spectrum 1/8/2, the 1/3 octave (CPB) spectrum 1/8/4 and their imported values (run under Xvfb).
+    /// which holds one machine (Pump) with the DC measurements 1/8/1, 1/8/3 and 2/8/1, the spectrum 1/8/2, the 1/3 octave (CPB) spectrum 1/8/4, the 1X magnitude 3/8/1 and phase 3/8/2, the dual time waveforms (orbit) 3/8/3 and their imported values (run under Xvfb).
     /// </summary>
     public sealed class ClientWithBackend : IDisposable
     {
@@ -56,7 +56,9 @@ namespace Compass.Tests
             Directory.CreateDirectory(plant);
             File.WriteAllText(Path.Combine(plant, "Cmm1.cmm"),
                 "<CMM><MachineMonitors><MachineMonitor ID='100'><Alias>Pump</Alias><ValueOutputBlock><OutputAddress>1/8/1</OutputAddress>" +
-                "<ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/2</OutputAddress><ValueType>AS</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/3</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>2/8/1</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/4</OutputAddress><ValueType>OCT-3</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
+                "<ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/2</OutputAddress><ValueType>AS</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/3</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>2/8/1</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/4</OutputAddress><ValueType>OCT-3</ValueType></ValueOutputBlock>" +
+                "<ValueOutputBlock><OutputAddress>3/8/1</OutputAddress><ValueType>X1MA</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>3/8/2</OutputAddress><ValueType>X1PH</ValueType></ValueOutputBlock>" +
+                "<ValueOutputBlock><OutputAddress>3/8/3</OutputAddress><ValueType>dut-abs</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
             // Mono: the first SOAP client installs System.Web's config system, which then reads the
             // test host's config instead of App.config; put the client config system back.
             var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
@@ -74,7 +76,12 @@ namespace Compass.Tests
                 .Concat(Enumerable.Range(1, 3).Select(h => XElement.Parse($"<scalar nodeKey='2/8/1' kind='CMK-DC' ts='{now.AddHours(h - 4):s}' val='{10 * h}'/>")))
                 .Concat(Enumerable.Range(1, 3).Select(h => XElement.Parse(
                     $"<array nodeKey='1/8/2' kind='CMK-AS' ts='{now.AddHours(h - 4):s}' speed='{1000 + 500 * h}' values='0.1 2 0.1 0.1'/>")))
-                .Concat(Enumerable.Range(1, 2).Select(h => XElement.Parse($"<array nodeKey='1/8/4' kind='CMK-OCT-3' ts='{now.AddHours(h - 3):s}' speed='1500' values='0.5 1 3 1 0.5'/>"))).ToList());
+                .Concat(Enumerable.Range(1, 2).Select(h => XElement.Parse($"<array nodeKey='1/8/4' kind='CMK-OCT-3' ts='{now.AddHours(h - 3):s}' speed='1500' values='0.5 1 3 1 0.5'/>")))
+                // The 1X vector of channel 3 over the last days (magnitude 1..10, phase 10..100 degrees) and its orbit (X and Y waveforms of 7 and 5 peak).
+                .Concat(Enumerable.Range(1, 10).SelectMany(d => new[] { XElement.Parse($"<scalar nodeKey='3/8/1' kind='CMK-X1-MA' ts='{now.AddDays(d - 11):s}' val='{d}'/>"),
+                    XElement.Parse($"<scalar nodeKey='3/8/2' kind='CMK-X1-PH' ts='{now.AddDays(d - 11):s}' val='{10 * d}'/>") }))
+                .Concat(new[] { new XElement("array", new XAttribute("nodeKey", "3/8/3"), new XAttribute("kind", "CMK-DUT"), new XAttribute("ts", now.AddHours(-1).ToString("s")), new XAttribute("speed", 1500),
+                    new XAttribute("values", Waveform(i => 7 * Math.Sin(Math.PI * i / 64))), new XAttribute("values2", Waveform(i => 5 * Math.Cos(Math.PI * i / 64)))) }).ToList());
             // The channel's limit band and the probes' angles, as a setup commit saves them with the backend, which answers the limits and physicals from them.
             Server.Saved.Save("Plant1", "Channel", Server.ServerName + "/Plant1/1",
                 XElement.Parse("<Channel><ChannelSetting><SensorAngle>45</SensorAngle></ChannelSetting><ScalarLimit><LowLow>0.5</LowLow><Low>0.8</Low><Ref>3</Ref><High>4.5</High><HighHigh>5.5</HighHigh></ScalarLimit></Channel>"));
@@ -86,6 +93,10 @@ namespace Compass.Tests
         }
 
         public CompassServerHost Server { get; }
+
+        /// <summary>A waveform of 1024 samples as the CMM sends it (space-separated).</summary>
+        private static string Waveform(Func<int, double> sample) =>
+            string.Join(" ", Enumerable.Range(0, 1024).Select(i => ((float)sample(i)).ToString("R", System.Globalization.CultureInfo.InvariantCulture)));
 
         public ApplicationWindow Window { get; }
 

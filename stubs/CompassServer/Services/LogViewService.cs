@@ -87,6 +87,8 @@ namespace CompassServer.Services
                     : Nil("measNode"));
         }
 
+        private static bool Sensed(PlantNode n) => n?.Kind == "Measurement" || n?.Kind == "Channel";
+
         private string MeasNameOf(PlantNode n)
         {
             XElement last = RecordsOf(n.Key, null).LastOrDefault(r => r.Attribute("kind") != null);
@@ -210,11 +212,11 @@ namespace CompassServer.Services
             var fields = new List<XElement>
             {
                 Enum("nodeLine", Tns + "NodeLine", "XP-CMM"),
-                // The stand-in's plant database holds no sensors: a measurement reports a tacho for the
-                // speed and an accelerometer otherwise, without integration.
-                Enum("transducer", Tns + "Transducer", n?.Kind != "Measurement" ? "NO-TRANSDUCER-DEFINED" : MeasNameOf(n) == "XP-RPM" ? "XP-ANALOG-TACHO" : "XP-RADIAL-ACCELEROMETER"),
+                // The stand-in's plant database holds no sensors: a channel (the client asks its measurements'
+                // sensor there) or measurement reports a tacho for the speed and an accelerometer otherwise, without integration.
+                Enum("transducer", Tns + "Transducer", !Sensed(n) ? "NO-TRANSDUCER-DEFINED" : MeasNameOf(n) == "XP-RPM" ? "XP-ANALOG-TACHO" : "XP-RADIAL-ACCELEROMETER"),
                 Enum("measName", Tns + "MeasName", n == null ? "XP-NO-MON" : MeasNameOf(n)),
-                Enum("integration", Tns + "Integration", n?.Kind != "Measurement" ? "NO-INTEGRATION-DEFINED" : "XP-INTEGRATION-0"),
+                Enum("integration", Tns + "Integration", !Sensed(n) ? "NO-INTEGRATION-DEFINED" : "XP-INTEGRATION-0"),
                 Enum("detector", Tns + "Detector", "NO-DETECTOR-DEFINED"),
                 Enum("scale", Tns + "AmplitudeScale", "NO-AMPLITUDESCALE-DEFINED"),
                 Enum("weighting", Tns + "Weighting", "NO-WEIGHTING-DEFINED"),

@@ -1,7 +1,8 @@
 // Stand-in for the backend server's SOAP service "plotServer" (namespace http://norsavex.com/plot,
 // RPC/encoded), which the client's PlotServer proxy calls: plot data, events, last values and times
 // from what the CMM imported through cmmServer (ReceivedStore): scalars as points, arrays as spectra,
-// segmented measurements as SegData. Limits come from the limit bands of the setup the stand-in holds;
+// dual time arrays (CMK-DUT) as Duts (the import carries no waveform length: timeSpan 0), segmented
+// measurements as SegData. Limits come from the limit bands of the setup the stand-in holds;
 // a measurement without saved limits has none (all zero; a spectrum's limit arrays empty).
 using System;
 using System.Collections.Generic;
@@ -66,7 +67,8 @@ namespace CompassServer.Services
         {
             switch (eventKind)
             {
-                case "SOAP-ARRAY": case "SOAP-MIN-MAX-ARRAY": case "SOAP-RU-ARRAY": case "SOAP-CD-ARRAY": case "spectrum": case "spektrum": return "array";
+                case "SOAP-ARRAY": case "SOAP-MIN-MAX-ARRAY": case "SOAP-RU-ARRAY": case "SOAP-CD-ARRAY": case "spectrum": case "spektrum":
+                case "SOAP-DUT": case "dut": return "array";
                 case "segment": return "seg";
                 case "alarm_events": return "alarm";
                 default: return "scalar";
@@ -87,6 +89,9 @@ namespace CompassServer.Services
             };
             var scalars = limit(Values(key, "scalar").Where(inRange)).ToList();
             var arrays = limit(Values(key, "array").Where(inRange)).ToList();
+            // Dual time waveforms (CMK-DUT: X in values, Y in values2) are the orbit's records, the other arrays spectra.
+            var duts = arrays.Where(a => (string)a.Attribute("kind") == "CMK-DUT").ToList();
+            arrays = arrays.Except(duts).ToList();
             var segs = limit(Values(key, "seg").Where(inRange)).ToList();
             int seconds = ResolutionSeconds(resolution);
             var points = seconds == 0 ? scalars : new List<XElement>();
@@ -105,7 +110,15 @@ namespace CompassServer.Services
                     Double("pTime", g.Key * (double)seconds),
                     Float("pMin", g.Min(Val)), Float("pMax", g.Max(Val)), Float("pLast", Val(g.Last()))))),
                 Array("profList", Tns + "Profile", new XElement[0]),
-                Array("dutList", Tns + "Dut", new XElement[0]),
+                Array("dutList", Tns + "Dut", duts.Select(d => Struct("Item", Tns + "Dut",
+                    Double("Time", Time(d)),
+                    Float("Speed", float.Parse((string)d.Attribute("speed") ?? "0", CultureInfo.InvariantCulture)),
+                    Bool("Tracking", false),
+                    Float("timeSpan", 0),
+                    Enum("triggerValue", Tns + "analyzerTriggerEnum", "XP-FREE-RUN"),
+                    Float("triggerDelay", 0),
+                    Floats("X", ParseFloats((string)d.Attribute("values"))),
+                    Floats("Y", ParseFloats((string)d.Attribute("values2")))))),
                 Array("Dpoints", Tns + "Di", new XElement[0]),
                 Array("Mpoints", Tns + "Mst", new XElement[0]),
                 Struct("specInfo", Tns + "SpectrumInfo",

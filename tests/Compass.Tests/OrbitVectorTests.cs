@@ -1,0 +1,43 @@
+using System;
+using System.Linq;
+using ChartFX.WinForms;
+using NorsaVex.Compass.CommonDataModel;
+using NorsaVex.Compass.DataModel;
+using NorsaVex.Compass.DataModel.Plot;
+using NorsaVex.Compass.Plot.Xplorer;
+using Xunit;
+
+namespace Compass.Tests
+{
+    public partial class PluginHostTests
+    {
+        [Fact]
+        public void Vector_opens_from_the_1X_magnitudes_plot_menu_and_draws_with_its_phase()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/3/8/1", "Vector Xplorer");
+            Assert.IsType<VectorXplorer>(sheet);
+            Assert.Equal(PlotModel.PlotModes.Vector, sheet.Settings.PlotMode);
+            // The main plot draws the imported magnitudes 1..10.
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(10), ClientSeconds));
+            // The phase, once its details are there as the tree shows them, dropped from the tree onto the vector plot.
+            ITreeElement phase = TreeElementProvider.GetElementFromCache(new NodeKey(client.Server.ServerName + "/Plant1/3/8/2"));
+            var physicals = new PhysicalsProvider(phase);
+            physicals.ForceUpdate();
+            Assert.True(ShellTests.PumpUntil(() => physicals.IsLoaded, ClientSeconds));
+            Chart vector = Charts(sheet).Single(c => c.Name == "auxiliary");
+            Drop(vector, "/Plant1/3/8/2");
+            // The phases 10..100 join the magnitudes; the vector plot draws the newest vector, magnitude 10 at 100 degrees (10 cos 100 = -1.736).
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(100) && Drawn(vector).Any(v => Math.Round(v, 3) == -1.736), ClientSeconds));
+        }
+
+        [Fact]
+        public void Orbit_opens_from_the_dual_time_waveforms_plot_menu()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/3/8/3", "Orbit Xplorer");
+            Assert.IsType<OrbitXplorer>(sheet);
+            // The main plot draws the imported waveforms X (peak 7) and Y (peak 5), the orbit plot the X over the Y.
+            Chart orbit = Charts(sheet).Single(c => c.Name == "orbit");
+            Assert.True(ShellTests.PumpUntil(() => new[] { 7.0, -7, 5, -5 }.All(Drawn(MainPlot(sheet)).Contains) && Drawn(orbit).Contains(7) && Drawn(orbit).Contains(-7), ClientSeconds));
+        }
+    }
+}
