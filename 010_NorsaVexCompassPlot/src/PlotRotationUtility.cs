@@ -5,16 +5,19 @@ using System.Collections.Generic;
 namespace NorsaVex.Compass.Plot
 {
     /// <summary>
-    /// Turns the readings of two probes mounted at angle1 and angle2 (degrees, counterclockwise
-    /// from the horizontal) into horizontal/vertical coordinates. Each reading is the projection of
-    /// the shaft displacement on its probe's direction. Hidden points (1e108) stay hidden.
+    /// Turns the readings of two probes mounted at angle1 and angle2 (degrees, in the plot's
+    /// frame as SensorAngles gives them) into the displacement's components along 0 and 90
+    /// degrees. Each reading is the projection of the shaft displacement on its probe's
+    /// direction, so the order of the two probes does not matter as long as each reading comes
+    /// with its own probe's angle. Hidden points (1e108) stay hidden.
     /// </summary>
     public static class PlotRotationUtility
     {
         private const double Hidden = 1e108;
 
         /// <summary>
-        /// Returns a list of two ArrayLists of doubles: the horizontal and the vertical values.
+        /// Returns a list of two ArrayLists of doubles: the components along 0 and along 90
+        /// degrees, which the XY drivers take as a (value, x value) pair.
         /// </summary>
         public static IList GetRotatedValues(IList valuesX, IList valuesY, double angle1, double angle2)
         {

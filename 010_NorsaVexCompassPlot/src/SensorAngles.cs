@@ -5,9 +5,12 @@ using NorsaVex.Compass.DataModel.Plot;
 namespace NorsaVex.Compass.Plot
 {
     /// <summary>
-    /// The mounting angles of the two probes of a plot (degrees, counterclockwise from the
-    /// horizontal), chosen by the plot's rotation setting: none (0 and 90), the angles of the
-    /// setup, or the manual angle of the X probe with the Y probe 90 degrees from it.
+    /// The mounting angles of the two probes of a plot, chosen by the plot's rotation setting:
+    /// none (0 and 90), the angles of the setup, or the manual angle of the X probe with the Y
+    /// probe 90 degrees from it. The setup's angles run counterclockwise from the horizontal (as
+    /// the profile plot draws them); the orbit and shaft centreline drivers draw the first list
+    /// of a pair on the vertical axis, so their angles run clockwise from the top and a setup
+    /// angle a is handed to them as 90 - a.
     /// </summary>
     public class SensorAngles
     {
@@ -48,8 +51,8 @@ namespace NorsaVex.Compass.Plot
                     {
                         return false;
                     }
-                    angle1 = physicals.PhysicalsX.Physicals.SensorAngle;
-                    angle2 = physicals.PhysicalsY.Physicals.SensorAngle;
+                    angle1 = 90 - physicals.PhysicalsX.Physicals.SensorAngle;
+                    angle2 = 90 - physicals.PhysicalsY.Physicals.SensorAngle;
                     return true;
                 case PlotModel.OrbitRotationType.Manual:
                     angle1 = settings.XAngle;

@@ -32,13 +32,15 @@ namespace Compass.Tests
             Assert.All(Points(centerline, 0), p => Assert.InRange(Math.Round(p.Value, 6), 1, 6));
 
             // Shaft centerline properties: the rotation dialog offers the probes' angles of the setup (channel 1 at 45, channel 2
-            // at 135 degrees), which the backend serves with their physicals. The probe markers turn onto those axes, and the
-            // positions keep their distance from the centre (the two probes stand at right angles).
+            // at 135 degrees), which the backend serves with their physicals. The probe markers turn onto those angles, and each
+            // position (readings a of 1/8/1, b of 2/8/1; the probes at right angles) becomes a along 45 plus b along 135 degrees.
+            var readings = Points(centerline, 0);
             ContextMenuStrip menu = Controls(sheet).Select(c => c.ContextMenuStrip).First(m => m != null && m.Items.Cast<ToolStripItem>().Any(i => i.Text == "Shaft centerline properties"));
             using (AnswerDialog(dialog => Controls(dialog).OfType<RadioButton>().Single(r => r.Name == "rdbSetupAngle" && r.Enabled).Checked = true))
                 menu.Items.Cast<ToolStripItem>().Single(i => i.Text == "Shaft centerline properties").PerformClick();
-            Assert.True(ShellTests.PumpUntil(() => Math.Round(Direction(Points(centerline, 1)), 3) == 45 && Math.Round(Direction(Points(centerline, 2)), 3) % 180 == 135, ClientSeconds));
-            Assert.All(Points(centerline, 0), p => Assert.Contains(new[] { 10.0, 20, 30 }, b => new[] { 1.0, 2, 3, 4, 5, 6 }.Contains(Math.Round(Math.Sqrt(p.Key * p.Key + p.Value * p.Value - b * b), 6))));
+            Assert.True(ShellTests.PumpUntil(() => Math.Round(Direction(Points(centerline, 1)), 3) == 45 && Math.Round(Direction(Points(centerline, 2)), 3) == 135, ClientSeconds));
+            double h = Math.Sqrt(0.5);
+            Assert.Equal(readings.Select(r => $"{h * (r.Value - r.Key):F6} {h * (r.Value + r.Key):F6}"), Points(centerline, 0).Select(p => $"{p.Key:F6} {p.Value:F6}"));
             ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
         }
 
