@@ -43,6 +43,17 @@ namespace NorsaVex.Compass
                 }
             };
             treeView.BeforeSelect += delegate { previousNode = treeView.SelectedNode as GenericTreeElement; };
+            // A node dragged from the tree carries the data model's element under its ITreeElement interface,
+            // the format the plot windows take on a drop.
+            treeView.ItemDrag += delegate(object sender, ItemDragEventArgs e)
+            {
+                object element = ElementOf(e.Item as GenericTreeElement);
+                Type format = element == null ? null : element.GetType().GetInterface("ITreeElement");
+                if (format != null)
+                {
+                    treeView.DoDragDrop(new DataObject(format.FullName, element), DragDropEffects.Copy);
+                }
+            };
             windowService.CreateWindow(TextRepository.Instance.GetText("PlantTree.Title.Text"), new Size(250, 500), treeView, treeView.ImageList);
             windowService.Dock(treeView, DockStyle.Left);
         }
