@@ -346,6 +346,7 @@ namespace NorsaVex.Compass.Plot
                 case PlotModel.PlotModes.displayInstantMeas_MultiChartMode:
                 case PlotModel.PlotModes.displayInstantMeas_PSDMode:
                 case PlotModel.PlotModes.displayInstantMeas_TimeWaveMode:      
+                case PlotModel.PlotModes.Airgap:
                     AddSeparator();
                     AddCommand(PlotModel.plotCommands.vsLin, TextRepository.Instance.GetText("Plot.LinCommand.Text"), CommandStyles.Button);
                     AddCommand(PlotModel.plotCommands.vsLog, TextRepository.Instance.GetText("Plot.LogCommand.Text"), CommandStyles.Button);                    

@@ -1,0 +1,25 @@
+using System.Linq;
+using NorsaVex.Compass.DataModel.Plot;
+using NorsaVex.Compass.Plot.Xplorer;
+using NorsaVex.Compass.Plugin;
+using Xunit;
+
+namespace Compass.Tests
+{
+    /// <summary>The air gap window of a DC measurement.</summary>
+    public partial class PluginHostTests
+    {
+        [Fact]
+        public void Air_gap_window_draws_the_gap_values_over_time()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/1", "Air gap Xplorer");
+            Assert.IsType<AirGapXplorer>(sheet);
+            // Its toolbar holds the trend's commands, which the window enables after each redraw.
+            Assert.NotNull(MainPlot(sheet).Commands[(int)PlotModel.plotCommands.toggleDeltadiffCursorCommand]);
+            // The main plot draws the imported gap values 1..6 of the time range the selector chose.
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(6), ClientSeconds));
+            Assert.Equal(1, Drawn(MainPlot(sheet)).Min());
+            ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
+        }
+    }
+}
