@@ -44,14 +44,8 @@ namespace NorsaVex.Compass.WebServiceDef.PlotServer {
         [global::System.Xml.Serialization.SoapEnumAttribute("NO-OF-DIG-STATES")]
         NOOFDIGSTATES,
         
-        /// <remarks/>
-        Active,
-        
-        /// <remarks/>
-        Delayed,
-        
-        /// <remarks/>
-        Passive,
+        // The states by the names the data model's digital collection reads.
+        Active = ACTIVEDIG, Delayed = DELAYEDDIG, Passive = PASSIVEDIG,
     }
     
     /// <remarks/>

@@ -1,9 +1,9 @@
 // Stand-in for the backend server's SOAP service "plotServer" (namespace http://norsavex.com/plot,
 // RPC/encoded), which the client's PlotServer proxy calls: plot data, events, last values and times
 // from what the CMM imported through cmmServer (ReceivedStore): scalars as points, arrays as spectra,
-// dual time arrays (CMK-DUT) as Duts (the import carries no waveform length: timeSpan 0), segmented
-// measurements as SegData. Limits come from the limit bands of the setup the stand-in holds;
-// a measurement without saved limits has none (all zero; a spectrum's limit arrays empty).
+// dual time arrays (CMK-DUT) as Duts (the import carries no waveform length: timeSpan 0), digital input
+// states (CMK-DI) as Dis, segmented measurements as SegData. Limits come from the limit bands of the
+// setup the stand-in holds; a measurement without saved limits has none (all zero; a spectrum's limit arrays empty).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -88,6 +88,9 @@ namespace CompassServer.Services
                 return max <= 0 || l.Count <= max ? l : fromEnd ? l.Skip(l.Count - max) : l.Take(max);
             };
             var scalars = limit(Values(key, "scalar").Where(inRange)).ToList();
+            // Digital input states (CMK-DI: 0 passive, else active) are the digital plot's records, the other scalars points.
+            var digital = scalars.Where(s => (string)s.Attribute("kind") == "CMK-DI").ToList();
+            scalars = scalars.Except(digital).ToList();
             var arrays = limit(Values(key, "array").Where(inRange)).ToList();
             // Dual time waveforms (CMK-DUT: X in values, Y in values2) are the orbit's records, the other arrays spectra.
             var duts = arrays.Where(a => (string)a.Attribute("kind") == "CMK-DUT").ToList();
@@ -119,7 +122,10 @@ namespace CompassServer.Services
                     Float("triggerDelay", 0),
                     Floats("X", ParseFloats((string)d.Attribute("values"))),
                     Floats("Y", ParseFloats((string)d.Attribute("values2")))))),
-                Array("Dpoints", Tns + "Di", new XElement[0]),
+                Array("Dpoints", Tns + "Di", digital.Select(d => Struct("Item", Tns + "Di",
+                    Double("Time", Time(d)),
+                    Struct("Value", Tns + "DiBits", Bool("Passive", Val(d) == 0), Bool("Active", Val(d) != 0), Bool("Delayed", false)),
+                    Enum("Last", Tns + "DiEnum", Val(d) == 0 ? "PASSIVE-DIG" : "ACTIVE-DIG")))),
                 Array("Mpoints", Tns + "Mst", new XElement[0]),
                 Struct("specInfo", Tns + "SpectrumInfo",
                     Int("Tracking", 0),
