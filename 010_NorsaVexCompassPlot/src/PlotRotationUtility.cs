@@ -34,9 +34,14 @@ namespace NorsaVex.Compass.Plot
             return new ArrayList { x, y };
         }
 
+        /// <summary>
+        /// The shaft centreline's form: the same two components, horizontal (along 90) first and
+        /// vertical (along 0) second, as the shaft centreline display names them.
+        /// </summary>
         public static IList GetRotatedSclValues(IList valuesX, IList valuesY, double angleX, double angleY)
         {
-            return GetRotatedValues(valuesX, valuesY, angleX, angleY);
+            IList rotated = GetRotatedValues(valuesX, valuesY, angleX, angleY);
+            return new ArrayList { rotated[1], rotated[0] };
         }
 
         private static void Rotate(double p1, double p2, double angle1, double angle2, out double h, out double v)

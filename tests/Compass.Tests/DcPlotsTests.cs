@@ -41,6 +41,16 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => Math.Round(Direction(Points(centerline, 1)), 3) == 45 && Math.Round(Direction(Points(centerline, 2)), 3) == 135, ClientSeconds));
             double h = Math.Sqrt(0.5);
             Assert.Equal(readings.Select(r => $"{h * (r.Value - r.Key):F6} {h * (r.Value + r.Key):F6}"), Points(centerline, 0).Select(p => $"{p.Key:F6} {p.Value:F6}"));
+            // The main plot's cursor clicked onto the time of 1/8/1's value 5: the centreline's crosshair and its vertical and
+            // horizontal readouts stand on the position drawn for that time.
+            Chart main = MainPlot(sheet);
+            int at = Enumerable.Range(0, main.Data.Points).First(p => main.Data.Y[0, p] == 5);
+            Click(main, main.Data.X[0, at]);
+            double x = centerline.Data.X[0, at], y = centerline.Data.Y[0, at];
+            Assert.True(ShellTests.PumpUntil(() => centerline.AxisX.CustomGridLines.Count == 1 && Math.Abs(centerline.AxisX.CustomGridLines[0].Value - x) < 1e-5, ClientSeconds));
+            Assert.Equal(y, centerline.AxisY.CustomGridLines[0].Value, 5);
+            Assert.Contains($"{y:G4}", centerline.Titles.Single(t => t.Text?.StartsWith("Vertical: ") == true).Text.Split('\t', ' '));
+            Assert.Contains($"{x:G4}", centerline.Titles.Single(t => t.Text?.StartsWith("Horizontal: ") == true).Text.Split('\t', ' '));
             ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
         }
 

@@ -367,10 +367,10 @@ namespace NorsaVex.Compass.Plot.Displays
             if (xChannelIndex >= 0 && yChannelIndex >= 0)
             {
                 IList rotatedValuesList = PlotRotationUtility.GetRotatedSclValues((IList) overlayPoints[xChannelIndex], (IList) overlayPoints[yChannelIndex],offsetAngle, angle);//reverse order since we need main, measure angle
-                foreach (ArrayList list in AddHorizontalVerticalOffset((IList) rotatedValuesList[0], (IList) rotatedValuesList[1]))
-                {
-                    chartFXPolarData.Add(list);
-                }
+                // The driver takes a pair as (value, x value): the vertical list first.
+                IList positions = AddHorizontalVerticalOffset((IList) rotatedValuesList[0], (IList) rotatedValuesList[1]);
+                chartFXPolarData.Add(positions[1]);
+                chartFXPolarData.Add(positions[0]);
             }
             else
             {
