@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ChartFX.WinForms;
 using NorsaVex.Compass.Plot.Xplorer;
 using Xunit;
@@ -21,6 +22,17 @@ namespace Compass.Tests
             Assert.IsType<ScalarXplorer>(sheet);
             Assert.True(ShellTests.PumpUntil(() => new HashSet<double>(Drawn(chart = MainPlot(sheet))).SetEquals(new double[] { 1, 3 }), ClientSeconds));
             Assert.Equal(new[] { 0.8, 3.2 }, new[] { chart.AxisY.Min, chart.AxisY.Max });
+        }
+
+        [Fact]
+        public void Trend_of_the_machine_state_draws_the_detected_states()
+        {
+            // The pump's machine-state measurement: its imported states stopped, run-up and running at the state axis' levels 2, 4 and 6 (of 0.8..6.2).
+            PlotXplorer sheet = OpenFromTree("/Plant1/100/0/0");
+            Assert.IsType<ScalarXplorer>(sheet);
+            Chart chart = null;
+            Assert.True(ShellTests.PumpUntil(() => new[] { 2.0, 4, 6 }.All(Drawn(chart = MainPlot(sheet)).Contains), ClientSeconds));
+            Assert.Equal(new[] { 0.8, 6.2 }, new[] { chart.AxisY.Min, chart.AxisY.Max });
         }
     }
 }

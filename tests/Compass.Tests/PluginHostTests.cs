@@ -44,7 +44,7 @@ namespace Compass.Tests
 
     /// <summary>
     /// The client started with the built plug-ins named in App.config against the backend stand-in,
-    /// which holds one machine (Pump) with the DC measurements 1/8/1, 1/8/3 and 2/8/1, the spectrum 1/8/2, the 1/3 octave (CPB) spectrum 1/8/4, the 1X magnitude 3/8/1 and phase 3/8/2, the dual time waveforms (orbit) 3/8/3, the relay output 4/8/1 and digital input 4/8/2 and their imported values (run under Xvfb).
+    /// which holds one machine (Pump) with the DC measurements 1/8/1, 1/8/3 and 2/8/1, the spectrum 1/8/2, the 1/3 octave (CPB) spectrum 1/8/4, the 1X magnitude 3/8/1 and phase 3/8/2, the dual time waveforms (orbit) 3/8/3, the relay output 4/8/1, digital input 4/8/2 and machine state 100/0/0 and their imported values (run under Xvfb).
     /// </summary>
     public sealed class ClientWithBackend : IDisposable
     {
@@ -58,7 +58,7 @@ namespace Compass.Tests
                 "<CMM><MachineMonitors><MachineMonitor ID='100'><Alias>Pump</Alias><ValueOutputBlock><OutputAddress>1/8/1</OutputAddress>" +
                 "<ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/2</OutputAddress><ValueType>AS</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/3</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>2/8/1</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/4</OutputAddress><ValueType>OCT-3</ValueType></ValueOutputBlock>" +
                 "<ValueOutputBlock><OutputAddress>3/8/1</OutputAddress><ValueType>X1MA</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>3/8/2</OutputAddress><ValueType>X1PH</ValueType></ValueOutputBlock>" +
-                "<ValueOutputBlock><OutputAddress>3/8/3</OutputAddress><ValueType>dut-abs</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>4/8/1</OutputAddress><ValueType>RO</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>4/8/2</OutputAddress><ValueType>DI</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
+                "<ValueOutputBlock><OutputAddress>3/8/3</OutputAddress><ValueType>dut-abs</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>4/8/1</OutputAddress><ValueType>RO</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>4/8/2</OutputAddress><ValueType>DI</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>100/0/0</OutputAddress><ValueType>ms</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
             // Mono: the first SOAP client installs System.Web's config system, which then reads the
             // test host's config instead of App.config; put the client config system back.
             var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
@@ -83,7 +83,9 @@ namespace Compass.Tests
                 .Concat(new[] { new XElement("array", new XAttribute("nodeKey", "3/8/3"), new XAttribute("kind", "CMK-DUT"), new XAttribute("ts", now.AddHours(-1).ToString("s")), new XAttribute("speed", 1500),
                     new XAttribute("values", Waveform(i => 7 * Math.Sin(Math.PI * i / 64))), new XAttribute("values2", Waveform(i => 5 * Math.Cos(Math.PI * i / 64)))) })
                 // The relay output and the digital input of channel 4 switching on and off over the last hours (0 1 0 1).
-                .Concat(Enumerable.Range(1, 4).SelectMany(h => new[] { "4/8/1' kind='CMK-RO", "4/8/2' kind='CMK-DI" }.Select(k => XElement.Parse($"<scalar nodeKey='{k}' ts='{now.AddHours(h - 5):s}' val='{1 - h % 2}'/>")))).ToList());
+                .Concat(Enumerable.Range(1, 4).SelectMany(h => new[] { "4/8/1' kind='CMK-RO", "4/8/2' kind='CMK-DI" }.Select(k => XElement.Parse($"<scalar nodeKey='{k}' ts='{now.AddHours(h - 5):s}' val='{1 - h % 2}'/>"))))
+                // The pump's detected machine states (its machine-state measurement 100/0/0): stopped, run-up, running.
+                .Concat(new[] { 0, 2, 3 }.Select((state, h) => XElement.Parse($"<scalar nodeKey='100/0/0' kind='CMK-MS' ts='{now.AddHours(h - 3):s}' val='{state}'/>"))).ToList());
             // The channel's limit band and the probes' angles, as a setup commit saves them with the backend, which answers the limits and physicals from them.
             Server.Saved.Save("Plant1", "Channel", Server.ServerName + "/Plant1/1",
                 XElement.Parse("<Channel><ChannelSetting><SensorAngle>45</SensorAngle></ChannelSetting><ScalarLimit><LowLow>0.5</LowLow><Low>0.8</Low><Ref>3</Ref><High>4.5</High><HighHigh>5.5</HighHigh></ScalarLimit></Channel>"));

@@ -1036,7 +1036,7 @@ namespace NorsaVex.Compass.WebServiceDef.LogViewService {
         ContinuousFFT,
         
         // Values the current client code names (newer contract).
-        AlarmEvents, INST_RPM_1, INST_RPM_2, ISO10816_7, MD_ACE_V, MD_AC_DC_V, MD_AC_G, MD_AC_M12_A, MD_AC_M12_G, MD_AC_M12_V, MD_AC_PEAK_A, MD_AC_PEAK_G, MD_AC_RMS_12_A, MD_AC_RMS_A, MD_AC_RMS_A_12, MD_AC_RMS_HP_A, MD_AC_RMS_MF_A, MD_AC_RMS_RT_A, MD_AC_RMS_ST_A, MD_AC_TRUE_A, MD_AC_TRUE_G, MD_AC_TRUE_V, MD_AC_V, MD_AIRGAP, MD_BLADETIP, MD_BODE_FREQ, MD_DC_A, MD_DC_G, MD_DC_GAP, MD_DC_GAP_STEP, MD_DERIVED_SPECTRUM, MD_DIG_OUT, MD_GAP_STEP, MD_HARM_1_A, MD_HARM_1_G, MD_HARM_2_A, MD_HARM_2_G, MD_HARM_2_V, MD_HARM_3_A, MD_HARM_3_G, MD_HARM_3_V, MD_MACHINE_STATE, MD_MF, MD_PEAK_A, MD_PEAK_G, MD_PEAK_M12_A, MD_PEAK_M12_G, MD_PEAK_M12_V, MD_PEAK_TRANS_NORM_A, MD_PEAK_TRANS_NORM_G, MD_PEAK_TRANS_NORM_V, MD_PEAK_US_A, MD_PEAK_US_G, MD_PEAK_US_V, MD_PEAK_V_SPECTRUM, MD_RT, MD_TEMP, MD_VMETER, MachineState, ORDER_INV_ACC, ORDER_INV_DISP, ORDER_INV_POS, ORDER_INV_VELOC, SE_GAPVOLTAGE,
+        AlarmEvents, INST_RPM_1, INST_RPM_2, ISO10816_7, MD_ACE_V, MD_AC_DC_V, MD_AC_G, MD_AC_M12_A, MD_AC_M12_G, MD_AC_M12_V, MD_AC_PEAK_A, MD_AC_PEAK_G, MD_AC_RMS_12_A, MD_AC_RMS_A, MD_AC_RMS_A_12, MD_AC_RMS_HP_A, MD_AC_RMS_MF_A, MD_AC_RMS_RT_A, MD_AC_RMS_ST_A, MD_AC_TRUE_A, MD_AC_TRUE_G, MD_AC_TRUE_V, MD_AC_V, MD_AIRGAP, MD_BLADETIP, MD_BODE_FREQ, MD_DC_A, MD_DC_G, MD_DC_GAP, MD_DC_GAP_STEP, MD_DERIVED_SPECTRUM, MD_DIG_OUT, MD_GAP_STEP, MD_HARM_1_A, MD_HARM_1_G, MD_HARM_2_A, MD_HARM_2_G, MD_HARM_2_V, MD_HARM_3_A, MD_HARM_3_G, MD_HARM_3_V, MD_MF, MD_PEAK_A, MD_PEAK_G, MD_PEAK_M12_A, MD_PEAK_M12_G, MD_PEAK_M12_V, MD_PEAK_TRANS_NORM_A, MD_PEAK_TRANS_NORM_G, MD_PEAK_TRANS_NORM_V, MD_PEAK_US_A, MD_PEAK_US_G, MD_PEAK_US_V, MD_PEAK_V_SPECTRUM, MD_RT, MD_TEMP, MD_VMETER, MachineState, ORDER_INV_ACC, ORDER_INV_DISP, ORDER_INV_POS, ORDER_INV_VELOC, SE_GAPVOLTAGE,
         // The spectra the server names: auto spectrum, cepstrum, run-up and coast-down spectra; and its DC value.
         MD_RAW_SPECTRUM = XPAS, MD_CEPSTRUM = XPCEP, MD_RU_SPECTRUM = XPRUAS, MD_CD_SPECTRUM = XPCDAS, MD_DC_V = XPDC,
         // The CPB (1/1, 1/3, 1/12 octave) spectra, by the names of the data model's flags and of the plots' CPB displays.
@@ -1045,6 +1045,8 @@ namespace NorsaVex.Compass.WebServiceDef.LogViewService {
         MD_HARM_1_V = XPX1MA, MD_PEAK_V = XPX1PH, MD_DUT = XPDUT,
         // Its digital input and relay output, the digital and logic measurements.
         MD_LOGIC_FREQ = XPDI, MD_RELAY_STATUS = XPRO,
+        // Its machine-state measurement (the states the CMM detects).
+        MD_MACHINE_STATE = XPMS,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]

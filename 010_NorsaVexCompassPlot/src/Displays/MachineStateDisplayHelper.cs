@@ -164,7 +164,7 @@ namespace NorsaVex.Compass.Plot.Displays
 				// A bucket stays valid only if the latest entry read has a valid last value. For
 				// time axes, buckets after the last entry count only up to the request time.
 				bool isValid=i>5&&!data[i-6].YLast.Invalid;
-				isValid=isValid&&(i<data.Count||xAxis.Id!=Xtype.Time||fromIndex+t*plotstep<=UnixTime.FromDateTime(requestTime));
+				isValid=isValid&&(i<data.Count||xAxis.Id!=Xtype.Time&&xAxis.Id!=Xtype.DateTime||fromIndex+t*plotstep<=UnixTime.FromDateTime(requestTime));
 				buffer1.Add(new DefaultScalarPoint(fromIndex+t*plotstep,new MeasurementValue((float)ymin),new MeasurementValue((float)ymax),current.YLast));
 				if(!isValid)
 				{

@@ -2,8 +2,9 @@
 // RPC/encoded), which the client's PlotServer proxy calls: plot data, events, last values and times
 // from what the CMM imported through cmmServer (ReceivedStore): scalars as points, arrays as spectra,
 // dual time arrays (CMK-DUT) as Duts (the import carries no waveform length: timeSpan 0), digital input
-// states (CMK-DI) as Dis, segmented measurements as SegData. Limits come from the limit bands of the
-// setup the stand-in holds; a measurement without saved limits has none (all zero; a spectrum's limit arrays empty).
+// states (CMK-DI) as Dis, machine states (CMK-MS) as Msts, segmented measurements as SegData. Limits come
+// from the limit bands of the setup the stand-in holds; a measurement without saved limits has none (all
+// zero; a spectrum's limit arrays empty).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -90,7 +91,9 @@ namespace CompassServer.Services
             var scalars = limit(Values(key, "scalar").Where(inRange)).ToList();
             // Digital input states (CMK-DI: 0 passive, else active) are the digital plot's records, the other scalars points.
             var digital = scalars.Where(s => (string)s.Attribute("kind") == "CMK-DI").ToList();
-            scalars = scalars.Except(digital).ToList();
+            // Machine states (CMK-MS: the detected state's number, 0 stopped .. 5 otherwise) are the machine-state plot's records.
+            var states = scalars.Where(s => (string)s.Attribute("kind") == "CMK-MS").ToList();
+            scalars = scalars.Except(digital).Except(states).ToList();
             var arrays = limit(Values(key, "array").Where(inRange)).ToList();
             // Dual time waveforms (CMK-DUT: X in values, Y in values2) are the orbit's records, the other arrays spectra.
             var duts = arrays.Where(a => (string)a.Attribute("kind") == "CMK-DUT").ToList();
@@ -126,7 +129,11 @@ namespace CompassServer.Services
                     Double("Time", Time(d)),
                     Struct("Value", Tns + "DiBits", Bool("Passive", Val(d) == 0), Bool("Active", Val(d) != 0), Bool("Delayed", false)),
                     Enum("Last", Tns + "DiEnum", Val(d) == 0 ? "PASSIVE-DIG" : "ACTIVE-DIG")))),
-                Array("Mpoints", Tns + "Mst", new XElement[0]),
+                Array("Mpoints", Tns + "Mst", states.Select(m => Struct("Item", Tns + "Mst",
+                    Double("Time", Time(m)),
+                    Struct("Value", Tns + "MstBits", Bool("Otherwise", Val(m) == 5), Bool("Stopped", Val(m) == 0), Bool("Turning", Val(m) == 1),
+                        Bool("Coast-Down", Val(m) == 4), Bool("Run-Up", Val(m) == 2), Bool("Running", Val(m) == 3)),
+                    Enum("Last", Tns + "MachineState", MachineStateName((int)Val(m)))))),
                 Struct("specInfo", Tns + "SpectrumInfo",
                     Int("Tracking", 0),
                     Floats("Xaxiz", Enumerable.Range(0, arrays.Count == 0 ? 0 : ParseFloats((string)arrays.Last().Attribute("values")).Length).Select(i => (float)i)),
