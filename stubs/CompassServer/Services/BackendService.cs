@@ -53,6 +53,13 @@ namespace CompassServer.Services
             return Backend.Received.Records(db, kind).Where(r => (string)r.Attribute("nodeKey") == nodeKey).ToList();
         }
 
+        /// <summary>The saved setup of the channel of a node at the relative key ("Db/channel/..."), null without one.</summary>
+        protected XElement ChannelSetup(string relative)
+        {
+            string[] parts = relative.Split('/');
+            return parts.Length < 2 ? null : Backend.Saved.Load(parts[0], "Channel", "_/" + parts[0] + "/" + parts[1]);
+        }
+
         /// <summary>The LogView measurement name (XP-...) of a CMM kind (CMK-...) or setup value type.</summary>
         protected static string MeasName(string kindOrValueType)
         {

@@ -252,9 +252,7 @@ namespace CompassServer.Services
         /// <summary>The sensor angle (degrees) of a measurement's channel as its saved channel setup holds it; 0 without one.</summary>
         private float SensorAngle(PlantNode n)
         {
-            string[] parts = n?.Kind == "Measurement" ? n.Key.Split('/') : null;
-            XElement angle = parts == null ? null : Backend.Saved.Load(parts[0], "Channel", "_/" + parts[0] + "/" + parts[1])?
-                .Descendants().FirstOrDefault(e => e.Name.LocalName == "SensorAngle");
+            XElement angle = n?.Kind == "Measurement" ? ChannelSetup(n.Key)?.Descendants().FirstOrDefault(e => e.Name.LocalName == "SensorAngle") : null;
             return angle != null && float.TryParse(angle.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v) ? v : 0;
         }
 

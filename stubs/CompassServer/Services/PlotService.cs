@@ -217,11 +217,8 @@ namespace CompassServer.Services
         private float[] LimitBand(string key)
         {
             Split(key, out _, out string relative);
-            string[] parts = relative.Split('/');
             var band = new float[5];
-            if (parts.Length < 2)
-                return band;
-            XElement channel = Backend.Saved.Load(parts[0], "Channel", "_/" + parts[0] + "/" + parts[1]);
+            XElement channel = ChannelSetup(relative);
             XElement limit = channel?.Descendants().FirstOrDefault(e => e.Name.LocalName.IndexOf("Limit", StringComparison.Ordinal) >= 0 &&
                                                                         e.Elements().Any(c => c.Name.LocalName.IndexOf("High", StringComparison.OrdinalIgnoreCase) >= 0));
             if (limit == null)
