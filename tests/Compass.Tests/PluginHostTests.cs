@@ -247,7 +247,7 @@ namespace Compass.Tests
                 Assert.InRange(At(chart, snapshot, v) - At(chart, values, v), -0.05, 0.05);
             Press(chart, PlotModel.plotCommands.vsTime);
             Assert.True(At(chart, values, 1) > 0.5);
-            ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
+            CloseSheet(sheet);
         }
 
         /// <summary>A right click on the first measurement of the window's measurement list, which selects it for the list's menu.</summary>
@@ -350,7 +350,7 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => MainPlot(sheet).AxisY.LogBase == 0, ClientSeconds));
             foreach (var cursor in new[] { PlotModel.plotCommands.toggleHarmoCursorCommand, PlotModel.plotCommands.toggleSidebandCursorCommand, PlotModel.plotCommands.toggleDeltadiffCursorCommand })
                 Press(chart, cursor);
-            ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
+            CloseSheet(sheet);
         }
 
         /// <summary>
@@ -388,6 +388,10 @@ namespace Compass.Tests
             Assert.Equal(node.Key, sheet.Settings.ShowMeasurements[0].Measurement.PlotKey);
             return sheet;
         }
+
+        /// <summary>Closes a plot window, so that the windows opened after start alone.</summary>
+        private void CloseSheet(PlotXplorer sheet) =>
+            ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
 
         /// <summary>The window's main plot (beside its selector and side plots), once it is built.</summary>
         private static Chart MainPlot(Control sheet) => Charts(sheet).FirstOrDefault(c => c.Name == "chart");

@@ -1,7 +1,6 @@
 using System.Linq;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Xplorer;
-using NorsaVex.Compass.Plugin;
 using Xunit;
 
 namespace Compass.Tests
@@ -19,7 +18,7 @@ namespace Compass.Tests
             // The main plot draws the imported gap values 1..6 of the time range the selector chose.
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(6), ClientSeconds));
             Assert.Equal(1, Drawn(MainPlot(sheet)).Min());
-            ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
+            CloseSheet(sheet);
         }
     }
 }

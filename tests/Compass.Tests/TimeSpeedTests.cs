@@ -4,7 +4,6 @@ using ChartFX.WinForms;
 using NorsaVex.Compass;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Xplorer;
-using NorsaVex.Compass.Plugin;
 using Xunit;
 
 namespace Compass.Tests
@@ -33,7 +32,7 @@ namespace Compass.Tests
             Press(chart, PlotModel.plotCommands.vsTime);
             Assert.True(At(chart, values, 1) > 0.5);
             Assert.Contains(6, Drawn(chart));
-            ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
+            CloseSheet(sheet);
         }
 
         [Fact]
@@ -57,7 +56,7 @@ namespace Compass.Tests
 
             Press(chart, PlotModel.plotCommands.threeDVsTime);
             Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", RowLabels(chart).Single());
-            ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveSheet(sheet);
+            CloseSheet(sheet);
         }
 
         /// <summary>The series of the chart that draw a point.</summary>
