@@ -165,6 +165,9 @@ namespace NorsaVex.Compass.Plot
                 {
                     deferredNodeLoadTable.Add(mLC, mdef);
                 }
+                // Both may have loaded before the checker was subscribed; it then stays silent.
+                if (mLC.IsLoaded)
+                    MeasurementLoadChecker(mLC, EventArgs.Empty);
                 return;
             }
 
