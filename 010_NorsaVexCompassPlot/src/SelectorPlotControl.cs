@@ -672,6 +672,7 @@ namespace NorsaVex.Compass.Plot
                         DisplayUpdatedSelectorSettings(e.SelectorSettings);
                     }
                     break;
+                case ApplicationCommandType.Disabled:
                 case ApplicationCommandType.IsAlive:
                 case ApplicationCommandType.StopServer:
                     // nothing to do;

@@ -68,14 +68,14 @@ namespace Compass.Tests
             CompassServerHost.Log = _ => { };
             Server = new CompassServerHost(0, dataDir);
             Server.Start();
-            // What the CMM imported in the last hours: the values 1..6 of 1/8/1, spectra of 1/8/2 with a peak at line 1 at 1500..2500 rpm, 10..30 of 1/8/3 and 2/8/1, 1/3 octave bands of 1/8/4 peaking at 3.
+            // What the CMM imported in the last hours: the values 1..6 of 1/8/1, spectra of 1/8/2 with a peak at line 1 at 1500..2500 rpm (line 3: 0.1, 0.3, 0.2), 10..30 of 1/8/3 and 2/8/1, 1/3 octave bands of 1/8/4 peaking at 3.
             DateTime now = DateTime.UtcNow;
             Server.Received.Add("Plant1", Enumerable.Range(1, 6).Select(h => XElement.Parse(
                     $"<scalar nodeKey='1/8/1' kind='CMK-DC' ts='{now.AddHours(h - 7):s}' val='{h}'/>"))
                 .Concat(Enumerable.Range(1, 3).Select(h => XElement.Parse($"<scalar nodeKey='1/8/3' kind='CMK-DC' ts='{now.AddHours(h - 4):s}' val='{10 * h}'/>")))
                 .Concat(Enumerable.Range(1, 3).Select(h => XElement.Parse($"<scalar nodeKey='2/8/1' kind='CMK-DC' ts='{now.AddHours(h - 4):s}' val='{10 * h}'/>")))
                 .Concat(Enumerable.Range(1, 3).Select(h => XElement.Parse(
-                    $"<array nodeKey='1/8/2' kind='CMK-AS' ts='{now.AddHours(h - 4):s}' speed='{1000 + 500 * h}' values='0.1 2 0.1 0.1'/>")))
+                    $"<array nodeKey='1/8/2' kind='CMK-AS' ts='{now.AddHours(h - 4):s}' speed='{1000 + 500 * h}' values='0.1 2 0.1 {new[] { "0.1", "0.3", "0.2" }[h - 1]}'/>")))
                 .Concat(Enumerable.Range(1, 2).Select(h => XElement.Parse($"<array nodeKey='1/8/4' kind='CMK-OCT-3' ts='{now.AddHours(h - 3):s}' speed='1500' values='0.5 1 3 1 0.5'/>")))
                 // The 1X vector of channel 3 over the last days (magnitude 1..10, phase 10..100 degrees) and its orbit (X and Y waveforms of 7 and 5 peak).
                 .Concat(Enumerable.Range(1, 10).SelectMany(d => new[] { XElement.Parse($"<scalar nodeKey='3/8/1' kind='CMK-X1-MA' ts='{now.AddDays(d - 11):s}' val='{d}'/>"),

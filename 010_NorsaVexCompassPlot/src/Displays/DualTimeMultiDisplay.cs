@@ -57,7 +57,7 @@ namespace NorsaVex.Compass.Plot.Displays {
         /// Returns runs of measurement indices split at invalid values. Each run is { start, length
         /// } and excludes the invalid point that ends it. xstart and xlen cover the whole stretch
         /// inside the open interval (fromMeasIndex, toMeasIndex), starting at the first valid
-        /// value. A start of 0 doubles as "not yet set".
+        /// value.
         /// </summary>
         private List<int[]> FindSpan(out int xstart, out int xlen) {
             xstart = 0;
@@ -72,7 +72,7 @@ namespace NorsaVex.Compass.Plot.Displays {
                     // Invalid values before a run has begun are skipped, so no run starts on an
                     // invalid point.
                     if (!(xlen == 0 && data[i].YLast == DataModel.MeasurementValue.InvalidValue)) {
-                        if (xstart == 0) {
+                        if (xlen == 0) {
                             xstart = i;
                         }
                         xlen++;
@@ -83,7 +83,7 @@ namespace NorsaVex.Compass.Plot.Displays {
                     && data[i].X < toMeasIndex && data[i].X > fromMeasIndex
                     ) {
                     if (!(ylen == 0 && data[i].YLast == DataModel.MeasurementValue.InvalidValue)) {
-                        if (ystart == 0) {
+                        if (ylen == 0) {
                             ystart = i;
                         }
                         ylen++;

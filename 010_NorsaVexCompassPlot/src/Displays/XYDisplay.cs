@@ -307,8 +307,8 @@ namespace NorsaVex.Compass.Plot.Displays
 					expectedxpoints.Add(point.X);
 					expectedypoints.Add(point.Y);
 				} 
-				xyPoints.Add(expectedxpoints);
 				xyPoints.Add(expectedypoints);
+				xyPoints.Add(expectedxpoints);
 			} 
 			else 
 			{
@@ -456,8 +456,8 @@ namespace NorsaVex.Compass.Plot.Displays
 						yPoints.Add(1E108);
 					}
 				}
-				xyPoints.Add(xPoints);
 				xyPoints.Add(yPoints);
+				xyPoints.Add(xPoints);
 			} else
 			{
 				xyPoints.Add(GetCurvePoints(XFrom,XTo, new EmptyCollection()));
@@ -487,8 +487,8 @@ namespace NorsaVex.Compass.Plot.Displays
 						{
 							((XY) driver.AuxDriver).SetCurveAnnotation((double) xpoints[xpoints.Count-1],(double) ypoints[ypoints.Count-1],baseline.CurveColor, baseline.ParameterValue.ToString());
 						}
-						xyPoints.Add(xpoints);
 						xyPoints.Add(ypoints);
+						xyPoints.Add(xpoints);
 					} 
 					else 
 					{

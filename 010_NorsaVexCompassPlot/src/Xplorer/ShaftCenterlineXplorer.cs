@@ -672,7 +672,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
             // non-measurement nodes are left out of the range.
             foreach (ShowMeasurement showMeasurement in Settings.ShowMeasurements)
             {
-                if ((showMeasurement.Measurement.Type == NodeType.Measurement)
+                if ((showMeasurement.Measurement.Type == NodeType.MEASUREMENT_TYPE)
                     && !showMeasurement.Measurement.Id.Measurement.Type.IsMachineState)
                 {
                     IYaxis axisOfMeas = userDisplay.GetYAxis(showMeasurement.Measurement);

@@ -168,6 +168,10 @@ namespace NorsaVex.Compass.Plot.Xplorer {
                     waterDriver.CleanAll();
                     showData();
                     break;
+                case PlotModel.plotCommands.toggleCompressionDisplayModeCommand:
+                    this.dataRequest.UpdateSpectrumFromList();
+                    this.showData();
+                    break;
                 case PlotModel.plotCommands.HIDE_GRID_LINES:
                     trendDriver.SetGrid(false);
                     if (cursorMaster.GetCursor(CursorNames.CutcursorName) is UICutCursor) {

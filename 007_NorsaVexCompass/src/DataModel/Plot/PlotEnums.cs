@@ -36,7 +36,7 @@ namespace NorsaVex.Compass.DataModel.Plot
         APR = 1000,
         // The single spectrum's x axes: frequency (Hz or CPM) and, when tracking, orders.
         AmpRPM = Fourier,
-        AmpRunScalar = 1002,
+        AmpRunScalar = Time,
         AmpTM = 1003,
         BeatTime = 1004,
         CALENDER_TIME_DELTA = 1005,
