@@ -18,6 +18,7 @@ namespace NorsaVex.Compass.Plot
         private readonly Label minLabel = new Label { AutoSize = true, Text = "Min" };
         private readonly Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
         private double yMin, yMax;
+        private bool minimumHidden;
 
         public AxisScale(IYaxis axis) : this(axis, string.Empty) { }
 
@@ -63,8 +64,8 @@ namespace NorsaVex.Compass.Plot
         /// <summary>Hides the minimum (scales that always start at zero).</summary>
         public bool IsMinimumHidden
         {
-            get { return !minBox.Visible; }
-            set { minBox.Visible = minLabel.Visible = !value; Validate_(); }
+            get { return minimumHidden; }
+            set { minimumHidden = value; minBox.Visible = minLabel.Visible = !value; Validate_(); }
         }
 
         public double YMin { get { return yMin; } }

@@ -520,7 +520,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
 		{
 			get {
 				System.Drawing.Point p = this.auxiliary.PointToClient(Control.MousePosition);
-				HitTestEventArgs hit = auxiliary.HitTest(p.X, p.Y, true);
+				HitTestEventArgs hit = auxiliary.HitTest(p.X, p.Y);
 				return (hit!=null) && (hit.HitType == HitType.Panel || hit.HitType == HitType.PanelTitle || hit.HitType == HitType.Legend || hit.HitType == HitType.Series);
 			}
 		}

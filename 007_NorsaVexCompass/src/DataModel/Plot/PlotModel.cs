@@ -223,7 +223,7 @@ namespace NorsaVex.Compass.DataModel.Plot
             Airgap = 1001,
             BLADE = 1002,
             BladeTipCurve = 1003,
-            Bode = 1004,
+            Bode = Vector,
             Bodechart = 1005,
             CAMPELL = Campbell,
             CD = 1007,
