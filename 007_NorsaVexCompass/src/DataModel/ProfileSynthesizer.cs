@@ -201,8 +201,6 @@ namespace NorsaVex.Compass.DataModel
 		        ScalarDataWrapper profile = new ScalarDataWrapper(item.Value as IScalarData);
                 ArrayList l = calculateMeasProfile((IScalarData)item.Value);
                 profile.List = l;
-                profile.MinX = ((IScalarData)item.Value).MinX;
-                profile.MaxX = ((IScalarData)item.Value).MaxX;
                 profilelist.Add(item.Key, profile);
                 list.Add(profile);
             }

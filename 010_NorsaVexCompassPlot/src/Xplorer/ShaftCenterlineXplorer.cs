@@ -395,6 +395,15 @@ namespace NorsaVex.Compass.Plot.Xplorer
                                                        });
         }
 
+        /// <copy-doc cref="PlotXplorer.DataExportScalar"/>
+        protected override void DataExportScalar(object obj, EventArgs e)
+        {
+            DataExport.DataExportScalar(Settings.VsMode == PlotModel.VsModes.TimePlot ? timedata.SumList : profiledata.SumList,
+                                        userDisplay,
+                                        dataRequest,
+                                        Settings);
+        }
+
         protected override void PlotXplorerContextMenuStrip_Opening(object sender, CancelEventArgs e)
         {
             try

@@ -1,0 +1,32 @@
+using System.Linq;
+using System.Windows.Forms;
+using ChartFX.WinForms;
+using NorsaVex.Compass.Plot.Xplorer;
+using Xunit;
+
+namespace Compass.Tests
+{
+    public partial class PluginHostTests
+    {
+        /// <summary>
+        /// The orbit window's peak and S-max readouts, its delta cursor readout and the orbit plot's grid show and hide
+        /// as soon as their switches change (as the toolbar's handler sets them), without waiting for a redraw.
+        /// </summary>
+        [Fact]
+        public void Orbit_window_shows_peak_smax_delta_readouts_and_grid_when_switched()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/3/8/3", "Orbit Xplorer");
+            Chart orbit = Charts(sheet).Single(c => c.Name == "orbit");
+            Assert.True(ShellTests.PumpUntil(() => Drawn(orbit).Contains(7), ClientSeconds));
+            Control peak = sheet.Controls.Find("readOutPeak", true)[0], smax = sheet.Controls.Find("readOutSMax", true)[0], delta = sheet.Controls.Find("deltadiffReadout", true)[0];
+            foreach (bool on in new[] { true, false })
+            {
+                sheet.Settings.ShowPeak = sheet.Settings.ShowSMax = sheet.Settings.ShowGrid = sheet.Settings.ShowDeltadiffCursor = on;
+                Assert.True(ShellTests.PumpUntil(() => peak.Visible == on && smax.Visible == on && delta.Visible == on && orbit.AxisX.Grids.Major.Visible == on && orbit.AxisY.Grids.Major.Visible == on, ClientSeconds));
+            }
+            // The peak readout reads the waveforms' peak-to-peak values (X 14, Y 10).
+            Assert.Contains(peak.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())).OfType<ListBox>().SelectMany(l => l.Items.Cast<object>()), i => i.ToString().Contains("14.00") && i.ToString().Contains("10.00"));
+            CloseSheet(sheet);
+        }
+    }
+}
