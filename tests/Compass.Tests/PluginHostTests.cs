@@ -209,6 +209,15 @@ namespace Compass.Tests
             // The selector's context menu exports the shown trend: the values 1..6 of the last hours.
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
             ContextMenuStrip plotMenu = Controls(sheet).Select(c => c.ContextMenuStrip).First(m => m != null && m.Items.ContainsKey("scalarDataExportMenu"));
+            // It is offered with the mouse on the selector.
+            Chart selector = Charts(sheet).Single(c => c.Name == "Selector");
+            selector.Refresh();
+            var onSelector = new System.Drawing.Point(selector.AxisX.ValueToPixel((selector.AxisX.Min + selector.AxisX.Max) / 2), selector.AxisY.ValueToPixel((selector.AxisY.Min + selector.AxisY.Max) / 2));
+            Cursor.Position = selector.PointToScreen(onSelector);
+            typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(selector, new object[] { new MouseEventArgs(MouseButtons.None, 0, onSelector.X, onSelector.Y, 0) });
+            plotMenu.Show(sheet, System.Drawing.Point.Empty);
+            plotMenu.Close();
+            Assert.True(plotMenu.Items["scalarDataExportMenu"].Available);
             using (AnswerDialog(dialog => Controls(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path))
                 plotMenu.Items["scalarDataExportMenu"].PerformClick();
             string[] lines = File.ReadAllLines(path);

@@ -1177,7 +1177,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
                     string positionLabel = "Unknown";
                     if (positionValue == TextRepository.Instance.GetText("Plot.OutOfRange.Text"))
                     {
-                        positionLabel = " " + e.Position1Value;
+                        positionLabel = " " + (cursNum == 0 ? e.Position1Value : e.Position2Value);
                     }
                     else
                     {

@@ -514,7 +514,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
                     if (Settings.ShowDeltadiffCursor && Settings.PlotMode != PlotModel.PlotModes.__3D && Settings.ShowMeasurements.Length > 0)
                     {
                         //fill dictionary with units to remember the units of all measurements in plot
-                        _dicUnits = FillUnitDic(Settings.ShowMeasurements); // plotKey --> Unit
+                        _dicUnits = FillUnitDic(Settings.DisplayedMeasurements.ToArray()); // plotKey --> Unit
                         //fill table
                         _measTable = FillMeasTable(Settings.ShowMeasurements);
 
