@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
 using ChartFX.WinForms;
 using NorsaVex.Compass;
 using NorsaVex.Compass.DataModel.Plot;
@@ -43,9 +46,13 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(2), ClientSeconds));
             PickDisplay(chart, 1);
             Assert.True(ShellTests.PumpUntil(() => chart.Data.Series == 60 && Drawn(chart).Contains(2), ClientSeconds));
-            // The rows stand over time (3D vs time is on): the shown row is labelled with its spectrum's time stamp.
+            // The rows stand over time (3D vs time is on). A click on the shown row's peak puts the waterfall's cursor there:
+            // it reads the peak (2) and marks the row's label, its spectrum's time stamp.
             Assert.True(chart.Commands[(int)PlotModel.plotCommands.threeDVsTime].Checked);
-            Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", RowLabels(chart).Single());
+            ClickFirst(chart, 2);
+            Assert.StartsWith("2.000", ReadOut(sheet, "readOut")[1]);
+            string marked = "^" + Regex.Escape(TextRepository.Instance.GetText("Plot.MarkedLabel.Text")) + @"\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$";
+            Assert.Matches(marked, RowLabels(chart).Single());
 
             // 3D vs speed (the cascade): the rows span the spectra's speeds (1500..2500 rpm); the first row, named by its speed,
             // draws the slowest spectrum (0.1 with the peak 2).
@@ -55,7 +62,7 @@ namespace Compass.Tests
             Assert.Equal(new[] { 0.1, 2 }, Enumerable.Range(0, chart.Data.Points).Select(p => chart.Data[0, p]).Where(v => v != Chart.Hidden).Select(v => System.Math.Round(v, 3)).Distinct());
 
             Press(chart, PlotModel.plotCommands.threeDVsTime);
-            Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", RowLabels(chart).Single());
+            Assert.Matches(marked, RowLabels(chart).Single());
             CloseSheet(sheet);
         }
 
@@ -68,6 +75,18 @@ namespace Compass.Tests
         {
             int p = Enumerable.Range(0, chart.Data.Points).FirstOrDefault(i => chart.Data[series, i] == value);
             return chart.Data.Points == 0 || chart.Data[series, p] != value ? -1 : (double)p / chart.Data.Points;
+        }
+
+        /// <summary>A click on the first point that a row of the waterfall draws the value at.</summary>
+        private static void ClickFirst(Chart chart, double value)
+        {
+            chart.Refresh();
+            int s = Curves(chart).First(r => Enumerable.Range(0, chart.Data.Points).Any(p => chart.Data[r, p] == value));
+            int point = Enumerable.Range(0, chart.Data.Points).First(p => chart.Data[s, p] == value);
+            var e = new MouseEventArgs(MouseButtons.Left, 1, chart.Series[s].AxisX.ValueToPixel(chart.Data.X[s, point]), chart.Series[s].AxisY.ValueToPixel(value), 0);
+            foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
+                typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chart, new object[] { e });
+            Application.DoEvents();
         }
 
         /// <summary>The labels the waterfall's rows show (blank rows left out).</summary>

@@ -183,11 +183,14 @@ namespace NorsaVex.Compass.Plot.Displays
                     index++;
                 }
                 double xpoffset = 0;
+                // A pin is the plot points one line spans: the physicals' pins when the lines fill
+                // the plot, fewer when a few lines span 32 points each (as in SpectrumDisplay).
+                double pointsPerPin = data.XResolution != 0d ? data.XResolution / requestedresolution : xAxis.PointsPerSpectrumPin;
                 // Shifts points toward the middle of a spectrum pin when a pin spans more than two
                 // plot points.
-                if (xAxis.PointsPerSpectrumPin > 2 && data.Count > 2)
+                if (pointsPerPin > 2 && data.Count > 2)
                 {
-                    xpoffset = (xAxis.PointsPerSpectrumPin - 2)*requestedresolution/2;
+                    xpoffset = (pointsPerPin - 2)*requestedresolution/2;
                 }
                 for (int i = 0; i < xAxis.PlotPoints; i++)
                 {

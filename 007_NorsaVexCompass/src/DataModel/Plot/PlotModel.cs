@@ -315,7 +315,7 @@ namespace NorsaVex.Compass.DataModel.Plot
             WATERFALL = WaterFall,
             WaterFall = 1080,
             Waterfall = 1081,
-            Waterfall3D = 1082,
+            Waterfall3D = WaterFall,
             XYScalar = xy,
             __3D = 1083,
             displayHydroAC = 1084,
