@@ -21,7 +21,7 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(30), ClientSeconds));
             // The cursor clicked onto the value 5 of 1/8/1: the readout shows both probes' values there (2/8/1: 20).
             Chart main = MainPlot(sheet);
-            Click(main, main.Data.X[0, Enumerable.Range(0, main.Data.Points).First(p => main.Data.Y[0, p] == 5)]);
+            Click(main, FirstX(main, 5));
             Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "readOut").Count > 2, ClientSeconds));
             Assert.Contains("5.000", ReadOut(sheet, "readOut")[1]);
             Assert.Contains("20.00", ReadOut(sheet, "readOut")[2]);

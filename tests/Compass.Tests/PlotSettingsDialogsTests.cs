@@ -60,7 +60,7 @@ namespace Compass.Tests
             sheet = OpenFromTree("/Plant1/1/8/1", "EGT Xplorer");
             chart = MainPlot(sheet);
             Assert.True(ShellTests.PumpUntil(() => Drawn(chart).Contains(6), ClientSeconds));
-            Click(chart, chart.Data.X[0, Enumerable.Range(0, chart.Data.Points).First(p => chart.Data.Y[0, p] == 6)]);
+            Click(chart, FirstX(chart, 6));
             Chart probes = Charts(sheet).Single(c => c.Name == "auxiliary");
             Assert.True(ShellTests.PumpUntil(() => Points(probes, 0).Any(p => Math.Round(p.Key, 6) == 6 && Math.Round(p.Value, 6) == 0), ClientSeconds));
             probes.Refresh();
@@ -74,8 +74,7 @@ namespace Compass.Tests
         /// <summary>A right click on the chart at a point: the mouse moves there and the window's context menu opens (its offered items).</summary>
         private static ToolStripItem[] RightClickAt(PlotXplorer sheet, Chart chart, Point at)
         {
-            Cursor.Position = chart.PointToScreen(at);
-            typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chart, new object[] { new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, 0) });
+            MouseTo(chart, at);
             var menu = (ContextMenuStrip)typeof(PlotXplorer).GetField("plotXplorerContextMenuStrip", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sheet);
             typeof(PlotXplorer).GetMethod("PlotXplorerContextMenuStrip_Opening", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(sheet, new object[] { menu, new CancelEventArgs() });
             return menu.Items.Cast<ToolStripItem>().Where(i => i.Available).ToArray();

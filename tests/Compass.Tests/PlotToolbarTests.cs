@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using ChartFX.WinForms;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Xplorer;
@@ -29,8 +28,7 @@ namespace Compass.Tests
             // Compression of the spectra's line 3 (0.1, 0.3, 0.2): min hold, the newest (single), max hold.
             foreach (var pick in new[] { Tuple.Create(1, 0.1), Tuple.Create(2, 0.2), Tuple.Create(0, 0.3) })
             {
-                chart.Commands[(int)PlotModel.plotCommands.cmdCompressionContainer].SubCommands.SelectedIndex = pick.Item1;
-                typeof(Chart).GetMethod("RaiseCommand", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { (int)PlotModel.plotCommands.cmdCompressionContainer, false });
+                PickDisplay(chart, pick.Item1, PlotModel.plotCommands.cmdCompressionContainer);
                 Assert.True(ShellTests.PumpUntil(() => Enumerable.Range(0, chart.Data.Points).Select(p => chart.Data[0, p]).Where(v => v != Chart.Hidden).Max(v => v < 1 ? v : 0) == (float)pick.Item2, ClientSeconds));
             }
 

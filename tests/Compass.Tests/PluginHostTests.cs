@@ -213,8 +213,7 @@ namespace Compass.Tests
             Chart selector = Charts(sheet).Single(c => c.Name == "Selector");
             selector.Refresh();
             var onSelector = new System.Drawing.Point(selector.AxisX.ValueToPixel((selector.AxisX.Min + selector.AxisX.Max) / 2), selector.AxisY.ValueToPixel((selector.AxisY.Min + selector.AxisY.Max) / 2));
-            Cursor.Position = selector.PointToScreen(onSelector);
-            typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(selector, new object[] { new MouseEventArgs(MouseButtons.None, 0, onSelector.X, onSelector.Y, 0) });
+            MouseTo(selector, onSelector);
             plotMenu.Show(sheet, System.Drawing.Point.Empty);
             plotMenu.Close();
             Assert.True(plotMenu.Items["scalarDataExportMenu"].Available);
@@ -435,10 +434,27 @@ namespace Compass.Tests
         private static void Click(Chart chart, double x)
         {
             chart.Refresh();
-            var e = new MouseEventArgs(MouseButtons.Left, 1, chart.AxisX.ValueToPixel(x), chart.AxisY.ValueToPixel((chart.AxisY.Min + chart.AxisY.Max) / 2), 0);
+            ClickAt(chart, chart.AxisX.ValueToPixel(x), chart.AxisY.ValueToPixel((chart.AxisY.Min + chart.AxisY.Max) / 2));
+        }
+
+        /// <summary>A left click on the chart at a pixel, as the mouse gives it.</summary>
+        private static void ClickAt(Chart chart, int x, int y)
+        {
+            var e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
             foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
                 typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chart, new object[] { e });
             Application.DoEvents();
+        }
+
+        /// <summary>The x of the first point the chart's first series draws the value at.</summary>
+        private static double FirstX(Chart chart, double value) =>
+            chart.Data.X[0, Enumerable.Range(0, chart.Data.Points).First(p => chart.Data.Y[0, p] == value)];
+
+        /// <summary>The mouse moved onto the chart at a point (the cursor there, and the chart's mouse-move).</summary>
+        private static void MouseTo(Chart chart, System.Drawing.Point at)
+        {
+            Cursor.Position = chart.PointToScreen(at);
+            typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chart, new object[] { new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, 0) });
         }
 
         /// <summary>The x of the middle of the bar drawn at the given value.</summary>
@@ -459,11 +475,11 @@ namespace Compass.Tests
             Application.DoEvents();
         }
 
-        /// <summary>Picks an entry of the toolbar's display drop-down (single, waterfall, Campbell), as its menu item does.</summary>
-        private static void PickDisplay(Chart chart, int index)
+        /// <summary>Picks an entry of the toolbar's display drop-down (single, waterfall, Campbell), or of another drop-down, as its menu item does.</summary>
+        private static void PickDisplay(Chart chart, int index, PlotModel.plotCommands dropDown = PlotModel.plotCommands.cmdContainer)
         {
-            chart.Commands[(int)PlotModel.plotCommands.cmdContainer].SubCommands.SelectedIndex = index;
-            typeof(Chart).GetMethod("RaiseCommand", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { (int)PlotModel.plotCommands.cmdContainer, false });
+            chart.Commands[(int)dropDown].SubCommands.SelectedIndex = index;
+            typeof(Chart).GetMethod("RaiseCommand", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { (int)dropDown, false });
         }
 
         /// <summary>The lines a cursor readout shows: its label, then its list.</summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using ChartFX.WinForms;
@@ -83,10 +82,7 @@ namespace Compass.Tests
             chart.Refresh();
             int s = Curves(chart).First(r => Enumerable.Range(0, chart.Data.Points).Any(p => chart.Data[r, p] == value));
             int point = Enumerable.Range(0, chart.Data.Points).First(p => chart.Data[s, p] == value);
-            var e = new MouseEventArgs(MouseButtons.Left, 1, chart.Series[s].AxisX.ValueToPixel(chart.Data.X[s, point]), chart.Series[s].AxisY.ValueToPixel(value), 0);
-            foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
-                typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chart, new object[] { e });
-            Application.DoEvents();
+            ClickAt(chart, chart.Series[s].AxisX.ValueToPixel(chart.Data.X[s, point]), chart.Series[s].AxisY.ValueToPixel(value));
         }
 
         /// <summary>The labels the waterfall's rows show (blank rows left out).</summary>
