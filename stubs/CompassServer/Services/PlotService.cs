@@ -61,6 +61,8 @@ namespace CompassServer.Services
 
         private static float Val(XElement record) => float.Parse((string)record.Attribute("val") ?? "0", CultureInfo.InvariantCulture);
 
+        private static float Speed(XElement record) => float.Parse((string)record.Attribute("speed") ?? "0", CultureInfo.InvariantCulture);
+
         private static float[] ParseFloats(string values) =>
             string.IsNullOrEmpty(values) ? new float[0] : values.Split(' ').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
 
@@ -104,7 +106,7 @@ namespace CompassServer.Services
             var compressed = seconds == 0 ? new List<IGrouping<long, XElement>>() : scalars.GroupBy(s => (long)Math.Floor(Time(s) / seconds)).ToList();
             var spectra = arrays.Select(a => Struct("Item", Tns + "Spectrum",
                 Double("Time", Time(a)),
-                Float("Rpm", float.Parse((string)a.Attribute("speed") ?? "0", CultureInfo.InvariantCulture)),
+                Float("Rpm", Speed(a)),
                 Int("No-of-components", ParseFloats((string)a.Attribute("values")).Length),
                 Int("Delta-column", 0),
                 Floats("Value", ParseFloats((string)a.Attribute("values"))))).ToList();
@@ -118,7 +120,7 @@ namespace CompassServer.Services
                 Array("profList", Tns + "Profile", new XElement[0]),
                 Array("dutList", Tns + "Dut", duts.Select(d => Struct("Item", Tns + "Dut",
                     Double("Time", Time(d)),
-                    Float("Speed", float.Parse((string)d.Attribute("speed") ?? "0", CultureInfo.InvariantCulture)),
+                    Float("Speed", Speed(d)),
                     Bool("Tracking", false),
                     Float("timeSpan", 0),
                     Enum("triggerValue", Tns + "analyzerTriggerEnum", "XP-FREE-RUN"),
@@ -142,8 +144,8 @@ namespace CompassServer.Services
                 Array("SegValues", Tns + "SegData", segs.Select(s => Struct("Item", Tns + "SegData",
                     String("NodeKey", key),
                     Enum("Direction", Tns + "RotationDirection", Direction((string)s.Attribute("direction"))),
-                    Float("MaxSpeed", float.Parse((string)s.Attribute("speed") ?? "0", CultureInfo.InvariantCulture)),
-                    Float("MinSpeed", float.Parse((string)s.Attribute("speed") ?? "0", CultureInfo.InvariantCulture)),
+                    Float("MaxSpeed", Speed(s)),
+                    Float("MinSpeed", Speed(s)),
                     Double("TimeStamp", Time(s)),
                     JaggedArray("Values", Xsd + "float", s.Elements("row").Select(row => Floats("Item", ParseFloats(row.Value))))))),
             };
