@@ -10,7 +10,8 @@ namespace NorsaVex.Compass.Plot
 {
     /// <summary>
     /// The data of a plot versus time: one scalar plot per loaded series of the plot table, put in
-    /// the display the plot mode selects, zoomed to the selected time span. The time counterpart of
+    /// the display the plot mode selects (the air gap's own when the chart has an air gap beside it), zoomed to the
+    /// selected time span. The time counterpart of
     /// ProfileData (versus a selector) and ConstrainedTimeData (versus time under constraints).
     /// </summary>
     public class TimeData
@@ -98,7 +99,9 @@ namespace NorsaVex.Compass.Plot
             switch (Settings.PlotMode)
             {
                 case PlotModel.PlotModes.OVERLAY:
-                    disp = new OverLayDisplay(driver, plotData, xAxis, Settings.Smooth);
+                    disp = driver.AuxDriver is AirGap
+                        ? new AirGapOverlayDisplay(driver, plotData, xAxis, Settings.Smooth) { AngularPositions = Settings.EGTAngles, PlotMode = Settings.XYPlotMode }
+                        : new OverLayDisplay(driver, plotData, xAxis, Settings.Smooth);
                     break;
                 case PlotModel.PlotModes.VECTORPLOT:
                     disp = new VectorDisplay(driver, plotData, xAxis, Settings.Smooth);
@@ -117,7 +120,9 @@ namespace NorsaVex.Compass.Plot
                     disp = new OnlineVectorDisplay(driver, plotData, xAxis, Settings.Smooth);
                     break;
                 default:
-                    disp = new MultiDisplay(driver, plotData, xAxis, Settings.Smooth);
+                    disp = driver.AuxDriver is AirGap
+                        ? new AirGapMultiDisplay(driver, plotData, xAxis, Settings.Smooth) { AngularPositions = Settings.EGTAngles, PlotMode = Settings.XYPlotMode }
+                        : new MultiDisplay(driver, plotData, xAxis, Settings.Smooth);
                     break;
             }
             disp.Zoom(Settings.DeltaUnixStartTime, Settings.DeltaUnixEndTime);

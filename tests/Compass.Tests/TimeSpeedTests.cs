@@ -38,6 +38,23 @@ namespace Compass.Tests
         }
 
         [Fact]
+        public void Trend_switches_between_overlay_and_3D_from_its_toolbar()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/1");
+            Chart chart = null;
+            Assert.True(ShellTests.PumpUntil(() => Drawn(chart = MainPlot(sheet)).Contains(6), ClientSeconds));
+            int overlay = Drawn(chart).Count;
+            Assert.True(chart.Commands[(int)PlotModel.plotCommands.showOverlayInstantCommand].Checked);
+            // Each press redraws the trend at once: in 3D one point a value, then back over time.
+            Press(chart, PlotModel.plotCommands.show3DCommand);
+            Assert.True(chart.Commands[(int)PlotModel.plotCommands.show3DCommand].Checked);
+            Assert.True(ShellTests.PumpUntil(() => Drawn(chart).Count < overlay && Drawn(chart).Contains(6), ClientSeconds));
+            Press(chart, PlotModel.plotCommands.showOverlayInstantCommand);
+            Assert.True(ShellTests.PumpUntil(() => Drawn(chart).Count == overlay, ClientSeconds));
+            CloseSheet(sheet);
+        }
+
+        [Fact]
         public void Waterfall_switches_between_time_and_speed_rows_from_its_toolbar()
         {
             PlotXplorer sheet = OpenFromTree("/Plant1/1/8/2");

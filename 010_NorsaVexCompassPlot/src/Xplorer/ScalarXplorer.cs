@@ -275,6 +275,9 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 case PlotModel.plotCommands.overlapLimitsChanged:
                 case PlotModel.plotCommands.vsTime:
                 case PlotModel.plotCommands.vsScalar:
+                case PlotModel.plotCommands.overlayCommand:
+                case PlotModel.plotCommands.multiCommand:
+                case PlotModel.plotCommands.threeDCommand:
                     {
                         showData();
                         break;
