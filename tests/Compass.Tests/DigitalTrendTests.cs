@@ -27,11 +27,12 @@ namespace Compass.Tests
         [Fact]
         public void Trend_of_the_machine_state_draws_the_detected_states()
         {
-            // The pump's machine-state measurement: its imported states stopped, run-up and running at the state axis' levels 2, 4 and 6 (of 0.8..6.2).
+            // The pump's machine-state measurement: its imported states stopped, run-up and running at the state axis' levels 2, 4 and 6 (of 0.8..6.2),
+            // and at no other level (each record's last state drew the level of another state).
             PlotXplorer sheet = OpenFromTree("/Plant1/100/0/0");
             Assert.IsType<ScalarXplorer>(sheet);
             Chart chart = null;
-            Assert.True(ShellTests.PumpUntil(() => new[] { 2.0, 4, 6 }.All(Drawn(chart = MainPlot(sheet)).Contains), ClientSeconds));
+            Assert.True(ShellTests.PumpUntil(() => new HashSet<double>(Drawn(chart = MainPlot(sheet))).SetEquals(new double[] { 2, 4, 6 }), ClientSeconds));
             Assert.Equal(new[] { 0.8, 6.2 }, new[] { chart.AxisY.Min, chart.AxisY.Max });
         }
     }

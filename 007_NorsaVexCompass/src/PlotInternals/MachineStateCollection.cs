@@ -174,20 +174,18 @@ namespace NorsaVex.Compass.PlotInternals
                     switch (machinestate)
                     {
                         case 0:
-                            // YLast is also drawn when the record's Last state matches the one
-                            // paired with this state in the rows below, so a state change shows on
-                            // the chart.
-                            return point.Value.Otherwise || point.Last == MachineState.XPRUNNING ? new MeasurementValue(1f) : MeasurementValue.InvalidValue;
+                            // YLast is also drawn when the record's Last state is this row's state.
+                            return point.Value.Otherwise || point.Last == MachineState.XPOTHERW ? new MeasurementValue(1f) : MeasurementValue.InvalidValue;
                         case 1:
-                            return point.Value.Stopped || point.Last == MachineState.XPOTHERW ? new MeasurementValue(2f) : MeasurementValue.InvalidValue;
+                            return point.Value.Stopped || point.Last == MachineState.XPSTOPPED ? new MeasurementValue(2f) : MeasurementValue.InvalidValue;
                         case 2:
-                            return point.Value.Turning || point.Last == MachineState.XPSTOPPED ? new MeasurementValue(3f) : MeasurementValue.InvalidValue;
+                            return point.Value.Turning || point.Last == MachineState.XPTURNING ? new MeasurementValue(3f) : MeasurementValue.InvalidValue;
                         case 3:
-                            return point.Value.RunUp || point.Last == MachineState.XPTURNING ? new MeasurementValue(4f) : MeasurementValue.InvalidValue;
+                            return point.Value.RunUp || point.Last == MachineState.XPRUNUP ? new MeasurementValue(4f) : MeasurementValue.InvalidValue;
                         case 4:
                             return point.Value.CoastDown || point.Last == MachineState.XPCOASTDOWN ? new MeasurementValue(5f) : MeasurementValue.InvalidValue;
                         case 5:
-                            return point.Value.Running || point.Last == MachineState.XPRUNUP ? new MeasurementValue(6f) : MeasurementValue.InvalidValue;
+                            return point.Value.Running || point.Last == MachineState.XPRUNNING ? new MeasurementValue(6f) : MeasurementValue.InvalidValue;
                         default:
                             return new MeasurementValue((float)MeasurementValue.InvalidValue);
                         

@@ -115,6 +115,7 @@ namespace NorsaVex.Compass.DataModel.Plot {
                     case MeasName.OVERALLPHASEALERT:
                     case MeasName.ALERTDELTAPHASE:
                     case MeasName.BASEPHASE:
+                    case MeasName.XPX1PH:
                         return true;
                 }
                 return false;
@@ -834,6 +835,7 @@ namespace NorsaVex.Compass.DataModel.Plot {
             new MeasUnit(MeasName.PHASERADIALSIDEB, PhysUnit.UNIT_DEGREE),
             new MeasUnit(MeasName.PHASEVELYSIDEB, PhysUnit.UNIT_DEGREE),
             new MeasUnit(MeasName.OVERALLPHASEALERT, PhysUnit.UNIT_DEGREE),
+            new MeasUnit(MeasName.XPX1PH, PhysUnit.UNIT_DEGREE),
             new MeasUnit(MeasName.PEAKTOPEAK, PhysUnit.UNIT_DB),
             new MeasUnit(MeasName.RMS, PhysUnit.UNIT_DB),
             new MeasUnit(MeasName.KOMPLEXC, PhysUnit.UNIT_NONE),
