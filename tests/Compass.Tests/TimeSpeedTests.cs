@@ -49,6 +49,16 @@ namespace Compass.Tests
             Press(chart, PlotModel.plotCommands.show3DCommand);
             Assert.True(chart.Commands[(int)PlotModel.plotCommands.show3DCommand].Checked);
             Assert.True(ShellTests.PumpUntil(() => Drawn(chart).Count < overlay && Drawn(chart).Contains(6), ClientSeconds));
+            // The 3D cursor, grabbed on the value 2 and dragged onto 5, reads 5 (its drag hit-tested the mouse's client
+            // point as a screen point and stayed on 2).
+            chart.Refresh();
+            System.Drawing.Point At(double value) => new System.Drawing.Point(chart.AxisX.ValueToPixel(FirstX(chart, value)), chart.Series[0].AxisY.ValueToPixel(value));
+            void Button(string handler, System.Drawing.Point at) =>
+                typeof(Control).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(chart, new object[] { new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0) });
+            Button("OnMouseDown", At(2));
+            MouseTo(chart, At(5));
+            Button("OnMouseUp", At(5));
+            Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "readOut").ElementAtOrDefault(1)?.StartsWith("5.000") == true, ClientSeconds));
             Press(chart, PlotModel.plotCommands.showOverlayInstantCommand);
             Assert.True(ShellTests.PumpUntil(() => Drawn(chart).Count == overlay, ClientSeconds));
             CloseSheet(sheet);

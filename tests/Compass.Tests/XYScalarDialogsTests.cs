@@ -79,6 +79,31 @@ namespace Compass.Tests
             CloseSheet(sheet);
         }
 
+        /// <summary>
+        /// The XY window's menu, opened on the plot's time resolution title, offers the resolutions (the title was hit-tested
+        /// with the mouse's client point as a screen point), and the one picked redraws the plot, its title showing it (the
+        /// window redrew on a command name the model never raised).
+        /// </summary>
+        [Fact]
+        public void XY_scalar_time_resolution_from_the_menu_on_its_title()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/3", "XY scalar Xplorer");
+            Chart chart = null;
+            Assert.True(ShellTests.PumpUntil(() => Drawn(chart = MainPlot(sheet)).Contains(30), ClientSeconds));
+            chart.Refresh();
+            Point title = Enumerable.Range(0, chart.Height).Select(y => new Point(chart.Width / 2, y)).Last(p => chart.HitTest(p.X, p.Y).HitType == HitType.Title);
+            Cursor.Position = chart.PointToScreen(title);
+            ContextMenuStrip menu = Controls(sheet).Select(c => c.ContextMenuStrip).First(m => m != null && m.Items.Cast<ToolStripItem>().Any(i => i.Text == "00:02:00"));
+            foreach (string resolution in new[] { "00:02:00", "00:01:00" })
+            {
+                menu.Show(sheet, Point.Empty);
+                menu.Close();
+                menu.Items.Cast<ToolStripItem>().Single(i => i.Text == resolution && i.Available).PerformClick();
+                Assert.True(ShellTests.PumpUntil(() => chart.Titles[1].Text.EndsWith(resolution), ClientSeconds));
+            }
+            CloseSheet(sheet);
+        }
+
         private static Button DialogButton(Form dialog, string name) => (Button)Controls(dialog).Single(c => c.Name == name);
 
         /// <summary>Answers the modal dialogs that open in turn: each answer acts on the newest modal window once another has opened or come back on top.</summary>

@@ -466,7 +466,7 @@ namespace NorsaVex.Compass.Plot.PlotCursor
             // hit null and changes nothing.
             try
             {
-                hit = chart.HitTest(e.X, e.Y, true);
+                hit = chart.HitTest(e.X, e.Y);
             }
             catch (Exception ex)
             {

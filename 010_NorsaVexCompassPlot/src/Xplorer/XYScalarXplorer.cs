@@ -911,7 +911,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
       get
       {
         var pt = this.chart.PointToClient(Control.MousePosition);
-        var hit = this.chart.HitTest(pt.X, pt.Y, true);
+        var hit = this.chart.HitTest(pt.X, pt.Y);
         return hit != null && hit.HitType == HitType.Title;
       }
     }

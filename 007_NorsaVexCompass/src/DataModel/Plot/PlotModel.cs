@@ -539,7 +539,7 @@ namespace NorsaVex.Compass.DataModel.Plot
             SetLinear = 160,
             SetLog = 161,
             SetReferencePositionMeasurement = 162,
-            SetResolution = 163,
+            SetResolution = timeIntervalChanged,
             SetScalings = 164,
             SetTimeSpan = 165,
             SetUnit = 166,
