@@ -619,6 +619,8 @@ namespace NorsaVex.Compass.Plot
                 case PlotModel.plotCommands.showSingleChartCommand:
                 case PlotModel.plotCommands.showOverlayCommand:
                 case PlotModel.plotCommands.showMultiCommand:
+                case PlotModel.plotCommands.dualCommand:
+                case PlotModel.plotCommands.dualMultiCommand:
                 case PlotModel.plotCommands.showWaterFallCommand:
                 case PlotModel.plotCommands.showOverlayInstantCommand:
                 case PlotModel.plotCommands.showMultiInstantCommand:

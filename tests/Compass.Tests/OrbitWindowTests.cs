@@ -1,6 +1,9 @@
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using ChartFX.WinForms;
+using NorsaVex.Compass.DataModel.Plot;
+using NorsaVex.Compass.Plot.Displays;
 using NorsaVex.Compass.Plot.Xplorer;
 using Xunit;
 
@@ -9,8 +12,9 @@ namespace Compass.Tests
     public partial class PluginHostTests
     {
         /// <summary>
-        /// The orbit window's peak and S-max readouts, its delta cursor readout and the orbit plot's grid show and hide
-        /// as soon as their switches change (as the toolbar's handler sets them), without waiting for a redraw.
+        /// The orbit window's toolbar (the orbit's mode had no toolbar of its own): its peak and S-max readouts, its delta
+        /// cursor readout and the orbit plot's grid show and hide as soon as their buttons are pressed, without waiting for
+        /// a redraw; multi and overlay redraw the waveforms in the multi and the overlay display.
         /// </summary>
         [Fact]
         public void Orbit_window_shows_peak_smax_delta_readouts_and_grid_when_switched()
@@ -21,11 +25,20 @@ namespace Compass.Tests
             Control peak = sheet.Controls.Find("readOutPeak", true)[0], smax = sheet.Controls.Find("readOutSMax", true)[0], delta = sheet.Controls.Find("deltadiffReadout", true)[0];
             foreach (bool on in new[] { true, false })
             {
-                sheet.Settings.ShowPeak = sheet.Settings.ShowSMax = sheet.Settings.ShowGrid = sheet.Settings.ShowDeltadiffCursor = on;
+                foreach (var command in new[] { PlotModel.plotCommands.togglePeakCommand, PlotModel.plotCommands.toggleSMaxCommand, PlotModel.plotCommands.toggleDeltadiffCursorCommand, PlotModel.plotCommands.toggleGridCommand })
+                    Press(MainPlot(sheet), command);
                 Assert.True(ShellTests.PumpUntil(() => peak.Visible == on && smax.Visible == on && delta.Visible == on && orbit.AxisX.Grids.Major.Visible == on && orbit.AxisY.Grids.Major.Visible == on, ClientSeconds));
             }
             // The peak readout reads the waveforms' peak-to-peak values (X 14, Y 10).
             Assert.Contains(peak.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())).OfType<ListBox>().SelectMany(l => l.Items.Cast<object>()), i => i.ToString().Contains("14.00") && i.ToString().Contains("10.00"));
+            Chart chart = MainPlot(sheet);
+            FieldInfo display = typeof(PlotXplorer).GetField("userDisplay", BindingFlags.NonPublic | BindingFlags.Instance);
+            Press(chart, PlotModel.plotCommands.showMultiCommand);
+            Assert.IsType<DualTimeMultiDisplay>(display.GetValue(sheet));
+            Assert.True(chart.Commands[(int)PlotModel.plotCommands.showMultiCommand].Checked && !chart.Commands[(int)PlotModel.plotCommands.showOverlayCommand].Checked);
+            Press(chart, PlotModel.plotCommands.showOverlayCommand);
+            Assert.IsType<DualTimeDisplay>(display.GetValue(sheet));
+            Assert.True(Drawn(chart).Contains(7) && Drawn(chart).Contains(-5));
             CloseSheet(sheet);
         }
     }

@@ -894,6 +894,8 @@ namespace NorsaVex.Compass.Plot.Xplorer
 						break ;
 					}
 				case PlotModel.plotCommands.ResetScaling :
+				case PlotModel.plotCommands.dualCommand :
+				case PlotModel.plotCommands.dualMultiCommand :
 					{
 						showData() ;
 						break ;
