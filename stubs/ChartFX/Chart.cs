@@ -308,6 +308,7 @@ namespace ChartFX.WinForms
             Arrange();
             Point abs = IsHandleCreated ? PointToScreen(pt) : pt;
             HitTestEventArgs Result(HitType t, object o = null, int s = -1, int p = -1) => new HitTestEventArgs(t, o, s, p, pt.X, pt.Y, abs, button);
+            if (!ClientRectangle.Contains(pt)) return Result(HitType.None);
             if (toolbarRect.Contains(pt)) return Result(HitType.Other, ToolBar);
             // Custom grid lines first: their texts sit above the plot area.
             Rectangle lineZone = Rectangle.FromLTRB(plot.Left, plot.Top - 24, plot.Right, plot.Bottom);

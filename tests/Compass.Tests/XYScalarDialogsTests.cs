@@ -98,6 +98,8 @@ namespace Compass.Tests
             {
                 menu.Show(sheet, Point.Empty);
                 menu.Close();
+                // Off the XY plot beside, the menu offers none of its items.
+                Assert.DoesNotContain(menu.Items.Cast<ToolStripItem>(), i => i.Text == TextRepository.Instance.GetText("Plot.AddAnnotation.Text") && i.Available);
                 menu.Items.Cast<ToolStripItem>().Single(i => i.Text == resolution && i.Available).PerformClick();
                 Assert.True(ShellTests.PumpUntil(() => chart.Titles[1].Text.EndsWith(resolution), ClientSeconds));
             }
