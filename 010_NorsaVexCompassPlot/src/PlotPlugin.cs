@@ -8,7 +8,8 @@ namespace NorsaVex.Compass.Plot
 {
     /// <summary>
     /// Joins the plots to the shell: the plant tree's context menu offers, for a measurement
-    /// node, the plot windows PlotFactory names for it, and the one picked is shown as a sheet.
+    /// node, the plot windows PlotFactory names for it, and the one picked is shown as a sheet; a
+    /// plot's Go to selects its measurement in the plant tree.
     /// </summary>
     public class PlotPlugin : IPluginAdaptor
     {
@@ -16,6 +17,7 @@ namespace NorsaVex.Compass.Plot
 
         private ITreeNodeContextMenuService contextMenuService;
         private IWorkSheetService workSheetService;
+        private ITreeViewService treeViewService;
 
         public IPluginHost PluginHost { get; set; }
 
@@ -37,6 +39,8 @@ namespace NorsaVex.Compass.Plot
             {
                 contextMenuService.RegisterSubMenuItemHandler(PlotMenu, AddPlotMenuItems);
             }
+            treeViewService = PluginHost.GetPluginService(typeof(ITreeViewService).FullName) as ITreeViewService;
+            EventRouter.Activated += GoTo;
         }
 
         public void OnUnLoad()
@@ -44,6 +48,18 @@ namespace NorsaVex.Compass.Plot
             if (contextMenuService != null)
             {
                 contextMenuService.UnRegisterSubMenuItemHandler(PlotMenu, AddPlotMenuItems);
+            }
+            EventRouter.Activated -= GoTo;
+        }
+
+        /// <summary>A tree element handed on (a measurement list's Go to) is selected in the plant tree.</summary>
+        private void GoTo(Type kind, object item)
+        {
+            ITreeElement element = item as ITreeElement;
+            GenericTreeElement node = element == null || treeViewService == null ? null : treeViewService.NodeCollection.Get(element.PlotKey);
+            if (node != null)
+            {
+                treeViewService.SelectedNode = node;
             }
         }
 

@@ -258,6 +258,20 @@ namespace Compass.Tests
             CloseSheet(sheet);
         }
 
+        [Fact]
+        public void Go_to_of_the_measurement_list_selects_the_measurement_in_the_plant_tree()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/1");
+            var tree = (ITreeViewService)client.Window.Host.GetPluginService(typeof(ITreeViewService).FullName);
+            tree.SelectedNode = tree.NodeCollection.Get(new NodeKey(client.Server.ServerName + "/Plant1"));
+            var list = Controls(sheet).OfType<NorsaVex.Compass.Plot.DisplayedMeasurements>().Single();
+            Assert.True(ShellTests.PumpUntil(() => list.ListViewDisplayedMeasurements.Items.Count > 0, ClientSeconds));
+            RightClickFirst(list);
+            list.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == TextRepository.Instance.GetText("TagBrowser.GoTo.Text")).PerformClick();
+            Assert.True(ShellTests.PumpUntil(() => tree.SelectedNode?.Key.ToString() == client.Server.ServerName + "/Plant1/1/8/1", ClientSeconds));
+            CloseSheet(sheet);
+        }
+
         /// <summary>A right click on the first measurement of the window's measurement list, which selects it for the list's menu.</summary>
         private static void RightClickFirst(NorsaVex.Compass.Plot.DisplayedMeasurements list)
         {
