@@ -337,9 +337,14 @@ namespace NorsaVex.Compass.Plot
                                                    Axis.CreateXaxis(xType, Settings.PlotResolution),
                                                    Settings.Smooth);
                     break;
+                default:
+                    disp = driver.AuxDriver is AirGap
+                        ? new AirGapMultiDisplay(driver, firstData, Axis.CreateXaxis(xType, Settings.PlotResolution), Settings.Smooth) { AngularPositions = Settings.EGTAngles, PlotMode = Settings.XYPlotMode }
+                        : new MultiDisplay(driver, firstData, Axis.CreateXaxis(xType, Settings.PlotResolution), Settings.Smooth);
+                    break;
             }
             // The horizontal axis and zoom must be set before overlays are added and the display
-            // is refreshed. An unmatched plot mode leaves disp null.
+            // is refreshed.
             disp.XAxis.YAxisHorizontal = axisHorizontal;
             disp.Zoom(axisHorizontal.Size.Min, axisHorizontal.Size.Max);
             IDictionaryEnumerator et = sumList.GetEnumerator(); //Key is ITreeElement

@@ -323,6 +323,8 @@ namespace NorsaVex.Compass.Plot.Xplorer
             switch (cmd)
             {
                 case PlotModel.plotCommands.toggleDataMode:
+                case PlotModel.plotCommands.vsTime:
+                case PlotModel.plotCommands.vsScalar:
                 case PlotModel.plotCommands.selectionupdated:
                 case PlotModel.plotCommands.dataexport:
                 case PlotModel.plotCommands.dataexportscalar:
