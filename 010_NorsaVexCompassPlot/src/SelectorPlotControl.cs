@@ -673,6 +673,7 @@ namespace NorsaVex.Compass.Plot
                     }
                     break;
                 case ApplicationCommandType.Disabled:
+                case ApplicationCommandType.LiveDisplaySync:
                 case ApplicationCommandType.IsAlive:
                 case ApplicationCommandType.StopServer:
                     // nothing to do;
