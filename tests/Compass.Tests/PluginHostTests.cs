@@ -86,10 +86,11 @@ namespace Compass.Tests
                 .Concat(Enumerable.Range(1, 4).SelectMany(h => new[] { "4/8/1' kind='CMK-RO", "4/8/2' kind='CMK-DI" }.Select(k => XElement.Parse($"<scalar nodeKey='{k}' ts='{now.AddHours(h - 5):s}' val='{1 - h % 2}'/>"))))
                 // The pump's detected machine states (its machine-state measurement 100/0/0): stopped, run-up, running.
                 .Concat(new[] { 0, 2, 3 }.Select((state, h) => XElement.Parse($"<scalar nodeKey='100/0/0' kind='CMK-MS' ts='{now.AddHours(h - 3):s}' val='{state}'/>"))).ToList());
-            // The channel's limit band and the probes' angles, as a setup commit saves them with the backend, which answers the limits and physicals from them.
+            // The limit bands of channels 1 and 3 and the probes' angles, as a setup commit saves them with the backend, which answers the limits and physicals from them.
             Server.Saved.Save("Plant1", "Channel", Server.ServerName + "/Plant1/1",
                 XElement.Parse("<Channel><ChannelSetting><SensorAngle>45</SensorAngle></ChannelSetting><ScalarLimit><LowLow>0.5</LowLow><Low>0.8</Low><Ref>3</Ref><High>4.5</High><HighHigh>5.5</HighHigh></ScalarLimit></Channel>"));
             Server.Saved.Save("Plant1", "Channel", Server.ServerName + "/Plant1/2", XElement.Parse("<Channel><ChannelSetting><SensorAngle>135</SensorAngle></ChannelSetting></Channel>"));
+            Server.Saved.Save("Plant1", "Channel", Server.ServerName + "/Plant1/3", XElement.Parse("<Channel><ScalarLimit><LowLow>1</LowLow><Low>2</Low><Ref>4</Ref><High>6</High><HighHigh>8</HighHigh></ScalarLimit></Channel>"));
             GlobalSettings.ServerName = Server.ServerName;
             Window = new ApplicationWindow { LayoutFile = Path.GetTempFileName() + ".xml" };
             Window.Show();
