@@ -29,6 +29,12 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => Points(centerline, 0).Count > 1, ClientSeconds));
             Assert.All(Points(centerline, 0), p => Assert.Contains(Math.Round(p.Key, 6), new[] { 10.0, 20, 30 }));
             Assert.All(Points(centerline, 0), p => Assert.InRange(Math.Round(p.Value, 6), 1, 6));
+            // Only 1/8/1's channel has limits: the main plot draws its band alone, and 2/8/1's pane spans its values (its
+            // limits, none, were drawn as five lines at 0).
+            var axes = MainPlot(sheet).Panes.Cast<Pane>().SelectMany(p => p.Axes.Cast<Axis>());
+            Assert.True(ShellTests.PumpUntil(() => axes.Any(a => a.Max == 30), ClientSeconds));
+            Assert.Equal(new[] { 5.5, 4.5, 3, 0.8, 0.5 }, axes.SelectMany(a => a.CustomGridLines.Cast<CustomGridLine>()).Select(l => Math.Round(l.Value, 3)));
+            Assert.Equal(10, axes.Single(a => a.Max == 30).Min);
 
             // Shaft centerline properties: the rotation dialog offers the probes' angles of the setup (channel 1 at 45, channel 2
             // at 135 degrees), which the backend serves with their physicals. The probe markers turn onto those angles, and each

@@ -3,8 +3,8 @@
 // from what the CMM imported through cmmServer (ReceivedStore): scalars as points, arrays as spectra,
 // dual time arrays (CMK-DUT) as Duts (the import carries no waveform length: timeSpan 0), digital input
 // states (CMK-DI) as Dis, machine states (CMK-MS) as Msts, segmented measurements as SegData. Limits come
-// from the limit bands of the setup the stand-in holds; a measurement without saved limits has none (all
-// zero; a spectrum's limit arrays empty).
+// from the limit bands of the setup the stand-in holds; a limit not saved is none (the client's marker of a
+// missing value, -1E+37; a spectrum's limit arrays empty).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -208,18 +208,20 @@ namespace CompassServer.Services
         {
             float[] band = LimitBand(key);
             // Without saved limits the arrays are empty: the client then draws no limit lines.
-            int lines = band.All(v => v == 0) ? 0 : Values(key, "array").Select(a => ParseFloats((string)a.Attribute("values")).Length).LastOrDefault();
+            int lines = band.All(v => v == NoLimit) ? 0 : Values(key, "array").Select(a => ParseFloats((string)a.Attribute("values")).Length).LastOrDefault();
             return Struct("Item", Tns + "SpectrumLimits",
                 Floats("highHigh", Enumerable.Repeat(band[4], lines)), Floats("high", Enumerable.Repeat(band[3], lines)),
                 Floats("low", Enumerable.Repeat(band[1], lines)), Floats("lowLow", Enumerable.Repeat(band[0], lines)),
                 Floats("ref", Enumerable.Repeat(band[2], lines)));
         }
 
+        private const float NoLimit = -1E+37f;
+
         /// <summary>lowLow, low, ref, high, highHigh of the first limit element saved under the node's channel setup.</summary>
         private float[] LimitBand(string key)
         {
             Split(key, out _, out string relative);
-            var band = new float[5];
+            float[] band = Enumerable.Repeat(NoLimit, 5).ToArray();
             XElement channel = ChannelSetup(relative);
             XElement limit = channel?.Descendants().FirstOrDefault(e => e.Name.LocalName.IndexOf("Limit", StringComparison.Ordinal) >= 0 &&
                                                                         e.Elements().Any(c => c.Name.LocalName.IndexOf("High", StringComparison.OrdinalIgnoreCase) >= 0));
