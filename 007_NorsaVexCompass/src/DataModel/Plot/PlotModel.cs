@@ -163,7 +163,7 @@ namespace NorsaVex.Compass.DataModel.Plot
             HistoryMinMaxCursor = 1003,
             Normal = 1004,
             OrbitPlot = 1005,
-            Order = vsOrder,
+            Order = vsFreq,
             Q = vsQuef,
             Scalar = vsScalar,
             Speed = vsSpeed,
