@@ -628,6 +628,8 @@ namespace NorsaVex.Compass.Plot
             }
             // The view is refreshed so the selected item is shown in italics.
             UpdateView(false);
+            // A click on a check box checks it on the mouse-down, before any MouseClick.
+            ckeckByClick = true;
             OnMouseDown(e);
         }
 
@@ -999,7 +1001,7 @@ namespace NorsaVex.Compass.Plot
         }
 
         /// <summary>
-        /// Set by a mouse click so that only user clicks change visibility; ItemChecked also fires
+        /// Set by the user's mouse (down or click) so that only user clicks change visibility; ItemChecked also fires
         /// when items are filled in code.
         /// </summary>
         private bool ckeckByClick;

@@ -44,7 +44,7 @@ namespace Compass.Tests
 
     /// <summary>
     /// The client started with the built plug-ins named in App.config against the backend stand-in,
-    /// which holds one machine (Pump) with the DC measurements 1/8/1, 1/8/3 and 2/8/1, the spectrum 1/8/2, the 1/3 octave (CPB) spectrum 1/8/4, the 1X magnitude 3/8/1 and phase 3/8/2, the dual time waveforms (orbit) 3/8/3, the relay output 4/8/1, digital input 4/8/2 and machine state 100/0/0 and their imported values (run under Xvfb).
+    /// which holds one machine (Pump) with the DC measurements 1/8/1, 1/8/3 and 2/8/1, the spectrum 1/8/2, the 1/3 octave (CPB) spectrum 1/8/4, the 1X magnitude 3/8/1 and phase 3/8/2, the dual time waveforms (orbit) 3/8/3 (and 3/8/4, no values), the relay output 4/8/1, digital input 4/8/2 and machine state 100/0/0 and their imported values (run under Xvfb).
     /// </summary>
     public sealed class ClientWithBackend : IDisposable
     {
@@ -58,7 +58,7 @@ namespace Compass.Tests
                 "<CMM><MachineMonitors><MachineMonitor ID='100'><Alias>Pump</Alias><ValueOutputBlock><OutputAddress>1/8/1</OutputAddress>" +
                 "<ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/2</OutputAddress><ValueType>AS</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/3</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>2/8/1</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/4</OutputAddress><ValueType>OCT-3</ValueType></ValueOutputBlock>" +
                 "<ValueOutputBlock><OutputAddress>3/8/1</OutputAddress><ValueType>X1MA</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>3/8/2</OutputAddress><ValueType>X1PH</ValueType></ValueOutputBlock>" +
-                "<ValueOutputBlock><OutputAddress>3/8/3</OutputAddress><ValueType>dut-abs</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>4/8/1</OutputAddress><ValueType>RO</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>4/8/2</OutputAddress><ValueType>DI</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>100/0/0</OutputAddress><ValueType>ms</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
+                "<ValueOutputBlock><OutputAddress>3/8/3</OutputAddress><ValueType>dut-abs</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>3/8/4</OutputAddress><ValueType>dut-abs</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>4/8/1</OutputAddress><ValueType>RO</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>4/8/2</OutputAddress><ValueType>DI</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>100/0/0</OutputAddress><ValueType>ms</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
             // Mono: the first SOAP client installs System.Web's config system, which then reads the
             // test host's config instead of App.config; put the client config system back.
             var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
