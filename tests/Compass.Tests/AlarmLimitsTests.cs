@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using System.Windows.Forms;
 using ChartFX.WinForms;
-using NorsaVex.Compass;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Xplorer;
 using Xunit;
@@ -28,9 +26,7 @@ namespace Compass.Tests
                 RightClickFirst(list);
                 foreach (int shown in new[] { 0, 5 })
                 {
-                    list.ContextMenuStrip.Show(list, System.Drawing.Point.Empty);
-                    list.ContextMenuStrip.Close();
-                    list.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == TextRepository.Instance.GetText("General.AlarmLimit.Text")).PerformClick();
+                    ListMenu(list, "General.AlarmLimit.Text").PerformClick();
                     Assert.True(ShellTests.PumpUntil(() => LimitLines(sheet).Count() == shown, ClientSeconds));
                 }
                 // The vector's toolbar limit cursor reads the band (the window waited for other command names).

@@ -201,9 +201,7 @@ namespace Compass.Tests
             RightClickFirst(list);
             foreach (int shown in new[] { 0, 5 })
             {
-                list.ContextMenuStrip.Show(list, System.Drawing.Point.Empty);
-                list.ContextMenuStrip.Close();
-                list.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == TextRepository.Instance.GetText("General.AlarmLimit.Text")).PerformClick();
+                ListMenu(list, "General.AlarmLimit.Text").PerformClick();
                 Assert.True(ShellTests.PumpUntil(() => MainPlot(sheet).AxesY.Cast<ChartFX.WinForms.Axis>().Sum(a => a.CustomGridLines.Count) == shown, ClientSeconds));
             }
 
@@ -238,11 +236,7 @@ namespace Compass.Tests
             // A right click on the measurement in the list, then Snapshot > Save (named) and Snapshot > Load (picked).
             var list = Controls(sheet).OfType<NorsaVex.Compass.Plot.DisplayedMeasurements>().Single();
             RightClickFirst(list);
-            string name = "trend-" + Guid.NewGuid().ToString("N");
-            using (AnswerDialog(dialog => Controls(dialog).OfType<TextBox>().Single().Text = name))
-                SnapshotMenu(list, "Snapshot.Save.Text").PerformClick();
-            using (AnswerDialog(dialog => Controls(dialog).OfType<ListView>().Single().Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true))
-                SnapshotMenu(list, "Snapshot.Load.Text").PerformClick();
+            string name = SaveAndLoadSnapshot(list);
             // The saved snapshot is loaded and kept with the measurement (saving it serialized the measurement, which needs the shell's ISelectedNodeService).
             Assert.True(sheet.Settings.ShowMeasurements[0].ShowSnapShot);
             Assert.Equal(name, sheet.Settings.ShowMeasurements[0].SnapShotFileName);
@@ -268,7 +262,7 @@ namespace Compass.Tests
             var list = Controls(sheet).OfType<NorsaVex.Compass.Plot.DisplayedMeasurements>().Single();
             Assert.True(ShellTests.PumpUntil(() => list.ListViewDisplayedMeasurements.Items.Count > 0, ClientSeconds));
             RightClickFirst(list);
-            list.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == TextRepository.Instance.GetText("TagBrowser.GoTo.Text")).PerformClick();
+            ListMenu(list, "TagBrowser.GoTo.Text").PerformClick();
             Assert.True(ShellTests.PumpUntil(() => tree.SelectedNode?.Key.ToString() == client.Server.ServerName + "/Plant1/1/8/1", ClientSeconds));
             CloseSheet(sheet);
         }
@@ -281,13 +275,27 @@ namespace Compass.Tests
                 new object[] { new MouseEventArgs(MouseButtons.Right, 1, item.Left + item.Width / 2, item.Top + item.Height / 2, 0) });
         }
 
-        /// <summary>The item of the measurement list's Snapshot sub-menu with the given text, as the menu offers it when it opens.</summary>
-        private static ToolStripItem SnapshotMenu(Control list, string text)
+        /// <summary>The item of the measurement list's menu with the given text, as the menu offers it when it opens.</summary>
+        private static ToolStripItem ListMenu(Control list, string text)
         {
             list.ContextMenuStrip.Show(list, System.Drawing.Point.Empty);
-            var snapshot = (ToolStripMenuItem)list.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == TextRepository.Instance.GetText("General.Snapshot.Text"));
             list.ContextMenuStrip.Close();
-            return snapshot.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == TextRepository.Instance.GetText(text));
+            return list.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == TextRepository.Instance.GetText(text));
+        }
+
+        /// <summary>The item of the measurement list's Snapshot sub-menu with the given text, as the menu offers it when it opens.</summary>
+        private static ToolStripItem SnapshotMenu(Control list, string text) =>
+            ((ToolStripMenuItem)ListMenu(list, "General.Snapshot.Text")).DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == TextRepository.Instance.GetText(text));
+
+        /// <summary>Snapshot > Save (named) and Snapshot > Load (picked) from the measurement list's menu; the snapshot's name.</summary>
+        private static string SaveAndLoadSnapshot(Control list)
+        {
+            string name = "snapshot-" + Guid.NewGuid().ToString("N");
+            using (AnswerDialog(dialog => Controls(dialog).OfType<TextBox>().Single().Text = name))
+                SnapshotMenu(list, "Snapshot.Save.Text").PerformClick();
+            using (AnswerDialog(dialog => Controls(dialog).OfType<ListView>().Single().Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true))
+                SnapshotMenu(list, "Snapshot.Load.Text").PerformClick();
+            return name;
         }
 
         [Fact]

@@ -1,6 +1,4 @@
-using System;
 using System.Linq;
-using System.Windows.Forms;
 using ChartFX.WinForms;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Xplorer;
@@ -24,11 +22,7 @@ namespace Compass.Tests
                 // Snapshot > Save (named), then Snapshot > Load (picked) from the measurement list, as in the trend.
                 var list = Controls(sheet).OfType<NorsaVex.Compass.Plot.DisplayedMeasurements>().Single();
                 RightClickFirst(list);
-                string name = "snapshot-" + Guid.NewGuid().ToString("N");
-                using (AnswerDialog(dialog => Controls(dialog).OfType<TextBox>().Single().Text = name))
-                    SnapshotMenu(list, "Snapshot.Save.Text").PerformClick();
-                using (AnswerDialog(dialog => Controls(dialog).OfType<ListView>().Single().Items.Cast<ListViewItem>().Single(i => i.Text == name).Selected = true))
-                    SnapshotMenu(list, "Snapshot.Load.Text").PerformClick();
+                SaveAndLoadSnapshot(list);
                 Assert.True(sheet.Settings.ShowMeasurements[0].ShowSnapShot);
 
                 // The snapshot, a profile over the selector's values, draws its own curve over the scalar axis, among the live values
