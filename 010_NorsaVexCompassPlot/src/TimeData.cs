@@ -10,9 +10,9 @@ namespace NorsaVex.Compass.Plot
 {
     /// <summary>
     /// The data of a plot versus time: one scalar plot per loaded series of the plot table, put in
-    /// the display the plot mode selects (the air gap's own when the chart has an air gap beside it), zoomed to the
-    /// selected time span. The time counterpart of
-    /// ProfileData (versus a selector) and ConstrainedTimeData (versus time under constraints).
+    /// the display the plot mode selects (the air gap's own when the chart has an air gap beside it),
+    /// zoomed to the selected time span. The time counterpart of ProfileData (versus a selector) and
+    /// ConstrainedTimeData (versus time under constraints).
     /// </summary>
     public class TimeData
     {

@@ -7,18 +7,18 @@ using Xunit;
 
 namespace Compass.Tests
 {
-    /// <summary>The alarm limits of the vector and shaft centreline windows.</summary>
+    /// <summary>The alarm limits of the trend, vector and shaft centreline windows.</summary>
     public partial class PluginHostTests
     {
         /// <summary>
-        /// The vector window (channel 3's band on the 1X magnitudes) and the shaft centreline window (channel 1's band)
+        /// The trend and the shaft centreline window (channel 1's band) and the vector window (channel 3's band on the 1X magnitudes)
         /// draw their measurement's alarm limits as lines at the band; the measurement list's Alarm limit item hides
         /// the lines and shows them again; the vector's limit cursor reads the band.
         /// </summary>
         [Fact]
-        public void Vector_and_shaft_centerline_draw_alarm_limits_the_measurement_list_hides_and_shows()
+        public void Trend_vector_and_shaft_centerline_draw_alarm_limits_the_measurement_list_hides_and_shows()
         {
-            foreach (var window in new[] { Tuple.Create("/Plant1/3/8/1", "Vector Xplorer", new[] { 8, 6, 4, 2, 1.0 }), Tuple.Create("/Plant1/1/8/1", "Shaft centerline Xplorer", new[] { 5.5, 4.5, 3, 0.8, 0.5 }) })
+            foreach (var window in new[] { Tuple.Create("/Plant1/1/8/1", (string)null, new[] { 5.5, 4.5, 3, 0.8, 0.5 }), Tuple.Create("/Plant1/3/8/1", "Vector Xplorer", new[] { 8, 6, 4, 2, 1.0 }), Tuple.Create("/Plant1/1/8/1", "Shaft centerline Xplorer", new[] { 5.5, 4.5, 3, 0.8, 0.5 }) })
             {
                 PlotXplorer sheet = OpenFromTree(window.Item1, window.Item2);
                 Assert.True(ShellTests.PumpUntil(() => LimitLines(sheet).SequenceEqual(window.Item3), ClientSeconds));

@@ -193,17 +193,9 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => Drawn(chart = MainPlot(sheet)).Contains(6), ClientSeconds));
 
             // A trend shows its channel's alarm limits as lines at the band; the toolbar turns the limit cursor on.
-            Assert.Equal(new[] { 5.5, 4.5, 3, 0.8, 0.5 }, chart.AxesY.Cast<ChartFX.WinForms.Axis>().SelectMany(a => a.CustomGridLines).Select(l => Math.Round(l.Value, 3)));
+            Assert.Equal(new[] { 5.5, 4.5, 3, 0.8, 0.5 }, LimitLines(sheet));
             Press(chart, PlotModel.plotCommands.toggleLimitCursorCommand);
             Assert.True(sheet.Settings.LimitCursor);
-            // The measurement list's Alarm limit item hides the lines and shows them again.
-            var list = Controls(sheet).OfType<NorsaVex.Compass.Plot.DisplayedMeasurements>().Single();
-            RightClickFirst(list);
-            foreach (int shown in new[] { 0, 5 })
-            {
-                ListMenu(list, "General.AlarmLimit.Text").PerformClick();
-                Assert.True(ShellTests.PumpUntil(() => MainPlot(sheet).AxesY.Cast<ChartFX.WinForms.Axis>().Sum(a => a.CustomGridLines.Count) == shown, ClientSeconds));
-            }
 
             // The selector's context menu exports the shown trend: the values 1..6 of the last hours.
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
