@@ -1,9 +1,6 @@
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.DataModel;
-using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Xplorer;
 using Xunit;
 
@@ -13,18 +10,18 @@ namespace Compass.Tests
     public partial class PluginHostTests
     {
         /// <summary>
-        /// The orbit window's list of two DUT measurements shows check boxes: a user's click on the measurement's
-        /// box hides it and the next shows it again (the list checks the box on the mouse-down, and no click event follows).
+        /// A second DUT measurement dropped on the orbit window joins it, and the list of the two shows check boxes: a
+        /// user's click on the measurement's box hides it and the next shows it again (the list checks the box on the
+        /// mouse-down, and no click event follows).
         /// </summary>
         [Fact]
         public void Measurement_list_check_box_clicked_hides_and_shows_the_measurement()
         {
             PlotXplorer sheet = OpenFromTree("/Plant1/3/8/3", "Orbit Xplorer");
             Assert.True(ShellTests.PumpUntil(() => Drawn(Charts(sheet).Single(c => c.Name == "orbit")).Contains(7), ClientSeconds));
-            // A second DUT measurement (3/8/4) joins the orbit: the list shows the check boxes of its multiple-DUT view.
-            ITreeElement second = null;
-            Assert.True(ShellTests.PumpUntil(() => (second = TreeElementProvider.GetElementFromCache(new NodeKey(client.Server.ServerName + "/Plant1/3/8/4"))) != null && second.IdValid, ClientSeconds));
-            sheet.Settings.AddShowMeasurement(new ShowMeasurement(second));
+            // A second DUT measurement (3/8/4, no values yet) dropped on the orbit joins it: the list shows the check boxes
+            // of its multiple-DUT view.
+            Drop(MainPlot(sheet), "/Plant1/3/8/4");
             var list = Controls(sheet).OfType<NorsaVex.Compass.Plot.DisplayedMeasurements>().Single().ListViewDisplayedMeasurements;
             Assert.True(ShellTests.PumpUntil(() => list.CheckBoxes && list.Items.Count >= 2 && list.Items[0].SubItems[1].Text == "dut-abs", ClientSeconds));
             var items = (Control)typeof(ListView).GetField("item_control", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list);

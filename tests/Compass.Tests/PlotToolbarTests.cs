@@ -65,7 +65,7 @@ namespace Compass.Tests
             if (!sheet.Settings.LimitCursor)
                 Press(chart, PlotModel.plotCommands.toggleLimitCursorCommand);
             Assert.True(ShellTests.PumpUntil(() => sheet.Controls.Find("limitReadout", true)[0].Visible
-                && new[] { "5.500", "4.500", "3.000", "800.0", "500.0" }.All(v => ReadOut(sheet, "limitReadout").Any(l => l.StartsWith(v))), ClientSeconds));
+                && new[] { "5.500", "4.500", "3.000", "0.800", "0.500" }.All(v => ReadOut(sheet, "limitReadout").Any(l => l.StartsWith(v))), ClientSeconds));
             Press(chart, PlotModel.plotCommands.toggleLimitCursorCommand);
         }
     }

@@ -363,9 +363,9 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "harmoReadout").Any(l => l.StartsWith("2.000")), ClientSeconds));
             Press(chart, PlotModel.plotCommands.toggleSidebandCursorCommand);
             Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "sidebandReadout").Any(l => l.StartsWith("2.000")), ClientSeconds));
-            // The delta cursors' two pins stand beside the peak, on 0.1 (shown as 100.0 m).
+            // The delta cursors' two pins stand beside the peak, on 0.1.
             Press(chart, PlotModel.plotCommands.toggleDeltadiffCursorCommand);
-            Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "deltadiffReadout").Count(l => l.StartsWith("\t100.0\t m")) == 2, ClientSeconds));
+            Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "deltadiffReadout").Count(l => l.StartsWith("\t0.100\t m/s²")) == 2, ClientSeconds));
             Press(chart, PlotModel.plotCommands.vsLog);
             Assert.True(ShellTests.PumpUntil(() => MainPlot(sheet).AxisY.LogBase == 10 && MainPlot(sheet).AxisY.Min > 0, ClientSeconds));
             // Back to linear, the cursors off again, for the windows opened after.

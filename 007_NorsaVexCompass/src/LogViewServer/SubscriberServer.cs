@@ -177,9 +177,6 @@ namespace NorsaVex.Compass.WebServiceDef.LogViewService {
         BK_MKII,
         
         /// <remarks/>
-        COMPUTED,
-        
-        /// <remarks/>
         DIGITAL_BKINTELLI,
         
         /// <remarks/>
@@ -195,9 +192,6 @@ namespace NorsaVex.Compass.WebServiceDef.LogViewService {
         MD6000,
         
         /// <remarks/>
-        MEASUREDDATA,
-        
-        /// <remarks/>
         MEASUREDROUTING,
         
         /// <remarks/>
@@ -205,12 +199,6 @@ namespace NorsaVex.Compass.WebServiceDef.LogViewService {
         
         /// <remarks/>
         None,
-        
-        /// <remarks/>
-        OFFLINE,
-        
-        /// <remarks/>
-        ONLINE,
         
         /// <remarks/>
         P_WAVE,
@@ -253,6 +241,12 @@ namespace NorsaVex.Compass.WebServiceDef.LogViewService {
         
         /// <remarks/>
         nlMM,
+        
+        // The measurement type reads the wire lines under these names.
+        ONLINE = XPONLINE,
+        OFFLINE = XPOFFLINE,
+        COMPUTED = XPCOMPUTED,
+        MEASUREDDATA = XPCMM,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.34234")]

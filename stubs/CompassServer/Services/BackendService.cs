@@ -60,10 +60,22 @@ namespace CompassServer.Services
             return parts.Length < 2 ? null : Backend.Saved.Load(parts[0], "Channel", "_/" + parts[0] + "/" + parts[1]);
         }
 
+        /// <summary>The CMM setup value types whose measurement kinds have other names.</summary>
+        private static readonly Dictionary<string, string> ValueTypeKinds = new Dictionary<string, string>
+        {
+            { "X/2MA", "XH2-MA" }, { "MIN", "MINMEAS" }, { "MAX", "MAXMEAS" }, { "RMS", "RMSMEAS" }, { "RES", "RESIDUAL" },
+            { "AS-ABS", "AS" }, { "AS-TRK", "AS" }, { "SED", "ES" }, { "CPB 6%", "OCT-12" }, { "CPB 23%", "OCT-3" },
+            { "CPB 70%", "OCT-1" }, { "DUT-ABS", "DUT" }, { "DUT-TRK", "DUT" }, { "TF-ABS", "LPT" }, { "TF-TRK", "LPT" }, { "DCGATED", "DC" }
+        };
+
         /// <summary>The LogView measurement name (XP-...) of a CMM kind (CMK-...) or setup value type.</summary>
         protected static string MeasName(string kindOrValueType)
         {
             string name = (kindOrValueType ?? string.Empty).Replace("CMK-", "").ToUpperInvariant();
+            if (ValueTypeKinds.TryGetValue(name, out string kind))
+                name = kind;
+            // The value types write the harmonic kinds without their dash (X1MA for X1-MA).
+            name = MeasNames.FirstOrDefault(n => n.Replace("-", "") == name.Replace("-", "")) ?? name;
             return MeasNames.Contains(name) ? "XP-" + name : "XP-NO-MON";
         }
 
