@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using ChartFX.WinForms;
-using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Xplorer;
 using Xunit;
@@ -19,11 +17,7 @@ namespace Compass.Tests
             Assert.Equal(PlotModel.PlotModes.Vector, sheet.Settings.PlotMode);
             // The main plot draws the imported magnitudes 1..10.
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(10), ClientSeconds));
-            // The phase, once its details are there as the tree shows them, dropped from the tree onto the vector plot.
-            ITreeElement phase = TreeElementProvider.GetElementFromCache(new NodeKey(client.Server.ServerName + "/Plant1/3/8/2"));
-            var physicals = new PhysicalsProvider(phase);
-            physicals.ForceUpdate();
-            Assert.True(ShellTests.PumpUntil(() => physicals.IsLoaded, ClientSeconds));
+            // The phase dropped from the tree onto the vector plot.
             Chart vector = Charts(sheet).Single(c => c.Name == "auxiliary");
             Drop(vector, "/Plant1/3/8/2");
             // The phases 10..100 join the magnitudes; the vector plot draws the newest vector, magnitude 10 at 100 degrees (10 cos 100 = -1.736).

@@ -5,8 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using ChartFX.WinForms;
-using NorsaVex.Compass.CommonDataModel;
-using NorsaVex.Compass.DataModel;
+using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Dialogs;
 using NorsaVex.Compass.Plot.Xplorer;
 using Xunit;
@@ -39,9 +38,6 @@ namespace Compass.Tests
             // The vector window of the 1X magnitudes with their phases dropped on it: the newest vector 10 at 100 degrees.
             sheet = OpenFromTree("/Plant1/3/8/1", "Vector Xplorer");
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(10), ClientSeconds));
-            var physicals = new PhysicalsProvider(TreeElementProvider.GetElementFromCache(new NodeKey(client.Server.ServerName + "/Plant1/3/8/2")));
-            physicals.ForceUpdate();
-            Assert.True(ShellTests.PumpUntil(() => physicals.IsLoaded, ClientSeconds));
             Chart vector = Charts(sheet).Single(c => c.Name == "auxiliary");
             Drop(vector, "/Plant1/3/8/2");
             Assert.True(ShellTests.PumpUntil(() => Drawn(vector).Any(v => Math.Round(v, 3) == -1.736), ClientSeconds));
@@ -54,6 +50,10 @@ namespace Compass.Tests
             Controls(dialog).Single(c => c.Name == "value2TextBox").Text = "10";
             ((Button)dialog.AcceptButton).PerformClick();
             Assert.True(ShellTests.PumpUntil(() => Drawn(vector).Any(v => Math.Round(v, 3) == -2.721) && !Drawn(vector).Any(v => Math.Round(v, 3) == -1.736), ClientSeconds));
+            // Compensated values are not compared with the limits, which are hidden until the toolbar's slow roll button turns the compensation off.
+            Assert.True(ShellTests.PumpUntil(() => sheet.Settings.DisplayedMeasurements.All(m => !m.ShowAlarmLimits), ClientSeconds));
+            Press(chart, PlotModel.plotCommands.toggleSlowRollCommand);
+            Assert.True(ShellTests.PumpUntil(() => Drawn(vector).Any(v => Math.Round(v, 3) == -1.736) && sheet.Settings.DisplayedMeasurements.All(m => m.ShowAlarmLimits), ClientSeconds));
             CloseSheet(sheet);
 
             // The EGT window: a right click onto the probe (at the cursor on the value 6, angle 0) offers its properties; angle 90 turns the probe up.

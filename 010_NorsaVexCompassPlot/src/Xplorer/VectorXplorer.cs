@@ -387,6 +387,8 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 case PlotModel.plotCommands.refreshPlotAfterCylindeNr:
                     RefreshSlowRollCompensation();
                     break;
+                case PlotModel.plotCommands.slowRollOnCommand:
+                case PlotModel.plotCommands.slowRollOffCommand:
                 case PlotModel.plotCommands.changesSlowRollCompensation:
                 case PlotModel.plotCommands.changesShowMeasurement:
                     EnableDisableShowLimit();
