@@ -493,7 +493,7 @@ namespace NorsaVex.Compass.DataModel.Plot
             LimitsDisplay = 115,
             LiveUpdateOff = 116,
             LiveUpdateOn = 117,
-            MeasurementOnDemand = 118,
+            MeasurementOnDemand = toggleSubmitModCommand,
             NEW_ALARM_LIMITS = 119,
             NEW_LIMITS = 120,
             NEW_LIMIT_CURSOR_DISABLED = 121,
