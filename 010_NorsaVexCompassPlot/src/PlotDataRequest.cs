@@ -869,12 +869,7 @@ namespace NorsaVex.Compass.Plot
                 ILimits curLimits = curTarget.Limit;
                 if (key != null)
                 {
-                    // The pending entry is removed only when the plot exists. Otherwise it stays,
-                    // and IsLoadingData keeps reporting a load in progress.
-                    if (plotArray.ContainsKey(key.Node))
-                    {
-                        outStandingLimits.Remove(target);
-                    }
+                    outStandingLimits.Remove(target);
                     curTarget.Unregister();
                     if (curLimits != null)
                     {

@@ -44,7 +44,7 @@ namespace Compass.Tests
 
     /// <summary>
     /// The client started with the built plug-ins named in App.config against the backend stand-in,
-    /// which holds one machine (Pump) with the DC measurements 1/8/1, 1/8/3 and 2/8/1, the spectrum 1/8/2, the 1/3 octave (CPB) spectrum 1/8/4, the 1X magnitude 3/8/1 and phase 3/8/2, the dual time waveforms (orbit) 3/8/3 (and 3/8/4, no values), the relay output 4/8/1, digital input 4/8/2 and machine state 100/0/0 and their imported values (run under Xvfb).
+    /// which holds one machine (Pump) with the DC measurements 1/8/1, 1/8/3 and 2/8/1, the spectrum 1/8/2, the 1/3 octave (CPB) spectrum 1/8/4, the 1X magnitude 3/8/1 and phase 3/8/2, the dual time waveforms (orbits) 3/8/3 and 3/8/4, the relay output 4/8/1, digital input 4/8/2 and machine state 100/0/0 and their imported values (run under Xvfb).
     /// </summary>
     public sealed class ClientWithBackend : IDisposable
     {
@@ -81,7 +81,9 @@ namespace Compass.Tests
                 .Concat(Enumerable.Range(1, 10).SelectMany(d => new[] { XElement.Parse($"<scalar nodeKey='3/8/1' kind='CMK-X1-MA' ts='{now.AddDays(d - 11):s}' val='{d}'/>"),
                     XElement.Parse($"<scalar nodeKey='3/8/2' kind='CMK-X1-PH' ts='{now.AddDays(d - 11):s}' val='{10 * d}'/>") }))
                 .Concat(new[] { new XElement("array", new XAttribute("nodeKey", "3/8/3"), new XAttribute("kind", "CMK-DUT"), new XAttribute("ts", now.AddHours(-1).ToString("s")), new XAttribute("speed", 1500),
-                    new XAttribute("values", Waveform(i => 7 * Math.Sin(Math.PI * i / 64))), new XAttribute("values2", Waveform(i => 5 * Math.Cos(Math.PI * i / 64)))) })
+                    new XAttribute("values", Waveform(i => 7 * Math.Sin(Math.PI * i / 64))), new XAttribute("values2", Waveform(i => 5 * Math.Cos(Math.PI * i / 64)))),
+                    new XElement("array", new XAttribute("nodeKey", "3/8/4"), new XAttribute("kind", "CMK-DUT"), new XAttribute("ts", now.AddHours(-1).ToString("s")), new XAttribute("speed", 1500),
+                    new XAttribute("values", Waveform(i => 3 * Math.Sin(Math.PI * i / 64))), new XAttribute("values2", Waveform(i => 2 * Math.Cos(Math.PI * i / 64)))) })
                 // The relay output and the digital input of channel 4 switching on and off over the last hours (0 1 0 1).
                 .Concat(Enumerable.Range(1, 4).SelectMany(h => new[] { "4/8/1' kind='CMK-RO", "4/8/2' kind='CMK-DI" }.Select(k => XElement.Parse($"<scalar nodeKey='{k}' ts='{now.AddHours(h - 5):s}' val='{1 - h % 2}'/>"))))
                 // The pump's detected machine states (its machine-state measurement 100/0/0): stopped, run-up, running.

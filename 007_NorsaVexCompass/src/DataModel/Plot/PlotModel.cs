@@ -560,7 +560,7 @@ namespace NorsaVex.Compass.DataModel.Plot
             ShowSmax = 181,
             TimeScaleChanged = 182,
             UNIT_CHANGED = 183,
-            Update = 184,
+            Update = showMeasurementsCommand,
             UpdateChartBounds = 185,
             UseSecondaryAlarmSetChanged = 186,
             WATUPDATEUNIT = 187,
