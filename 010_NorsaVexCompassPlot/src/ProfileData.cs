@@ -338,9 +338,7 @@ namespace NorsaVex.Compass.Plot
                                                    Settings.Smooth);
                     break;
                 default:
-                    disp = driver.AuxDriver is AirGap
-                        ? new AirGapMultiDisplay(driver, firstData, Axis.CreateXaxis(xType, Settings.PlotResolution), Settings.Smooth) { AngularPositions = Settings.EGTAngles, PlotMode = Settings.XYPlotMode }
-                        : new MultiDisplay(driver, firstData, Axis.CreateXaxis(xType, Settings.PlotResolution), Settings.Smooth);
+                    disp = TimeData.CreateMultiDisplay(driver, firstData, Axis.CreateXaxis(xType, Settings.PlotResolution), Settings);
                     break;
             }
             // The horizontal axis and zoom must be set before overlays are added and the display

@@ -92,6 +92,14 @@ namespace NorsaVex.Compass.Plot
             return UserDisplayInit(driver, plotData);
         }
 
+        /// <summary>The multi display of a plot, the air gap's own when the chart has an air gap beside it.</summary>
+        internal static Display CreateMultiDisplay(ChartDriver driver, IScalarData data, IXaxis xAxis, PlotModel settings)
+        {
+            return driver.AuxDriver is AirGap
+                ? new AirGapMultiDisplay(driver, data, xAxis, settings.Smooth) { AngularPositions = settings.EGTAngles, PlotMode = settings.XYPlotMode }
+                : new MultiDisplay(driver, data, xAxis, settings.Smooth);
+        }
+
         private Display UserDisplayInit(ChartDriver driver, IScalarData plotData)
         {
             Display disp;
@@ -120,9 +128,7 @@ namespace NorsaVex.Compass.Plot
                     disp = new OnlineVectorDisplay(driver, plotData, xAxis, Settings.Smooth);
                     break;
                 default:
-                    disp = driver.AuxDriver is AirGap
-                        ? new AirGapMultiDisplay(driver, plotData, xAxis, Settings.Smooth) { AngularPositions = Settings.EGTAngles, PlotMode = Settings.XYPlotMode }
-                        : new MultiDisplay(driver, plotData, xAxis, Settings.Smooth);
+                    disp = CreateMultiDisplay(driver, plotData, xAxis, Settings);
                     break;
             }
             disp.Zoom(Settings.DeltaUnixStartTime, Settings.DeltaUnixEndTime);
