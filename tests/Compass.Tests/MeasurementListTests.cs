@@ -29,9 +29,7 @@ namespace Compass.Tests
             foreach (bool shown in new[] { false, true })
             {
                 System.Drawing.Rectangle box = list.Items[0].Bounds;
-                var e = new MouseEventArgs(MouseButtons.Left, 1, box.Left + 8, box.Top + box.Height / 2, 0);
-                foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
-                    typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(items, new object[] { e });
+                ClickAt(items, box.Left + 8, box.Top + box.Height / 2);
                 Assert.True(ShellTests.PumpUntil(() => list.Items[0].Checked == shown && sheet.Settings.ShowMeasurements[0].Visible == shown
                     && Charts(sheet).Single(c => c.Name == "orbit").Series[0].Visible == shown, ClientSeconds));
             }

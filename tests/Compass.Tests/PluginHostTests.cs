@@ -454,12 +454,12 @@ namespace Compass.Tests
             ClickAt(chart, chart.AxisX.ValueToPixel(x), chart.AxisY.ValueToPixel((chart.AxisY.Min + chart.AxisY.Max) / 2));
         }
 
-        /// <summary>A left click on the chart at a pixel, as the mouse gives it.</summary>
-        private static void ClickAt(Chart chart, int x, int y)
+        /// <summary>A left click on the control (a chart) at a pixel, as the mouse gives it.</summary>
+        private static void ClickAt(Control control, int x, int y)
         {
             var e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
             foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
-                typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chart, new object[] { e });
+                typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
             Application.DoEvents();
         }
 
