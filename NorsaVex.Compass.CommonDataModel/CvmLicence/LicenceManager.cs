@@ -26,11 +26,6 @@ namespace NorsaVex.Compass.CvmLicence
         /// <summary>Id of the licensed client; empty while no licence is held.</summary>
         public string ClientID { get; private set; }
 
-        public bool IsLicensed
-        {
-            get { return !string.IsNullOrEmpty(ClientID); }
-        }
-
         public void Init()
         {
             ClientID = string.Empty;

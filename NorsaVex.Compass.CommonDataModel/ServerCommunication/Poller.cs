@@ -78,11 +78,6 @@ namespace NorsaVex.Compass.ServerCommunication
             this.periodicDelay = periodicDelay;
         }
 
-        public bool IsRunning
-        {
-            get { lock (timerLock) { return timer != null; } }
-        }
-
         protected abstract Request CreateRequest();
 
         protected abstract void HandleResult(Request request);

@@ -28,7 +28,7 @@ namespace Compass.Tests
         public void Trend_of_the_machine_state_draws_the_detected_states()
         {
             // The pump's machine-state measurement: its imported states stopped, run-up and running at the state axis' levels 2, 4 and 6 (of 0.8..6.2),
-            // and at no other level (each record's last state drew the level of another state).
+            // and at no other level.
             PlotXplorer sheet = OpenFromTree("/Plant1/100/0/0");
             Assert.IsType<ScalarXplorer>(sheet);
             Chart chart = null;

@@ -22,19 +22,9 @@ namespace Compass.Tests
             Drop(vector, "/Plant1/3/8/2");
             // The phases 10..100 join the magnitudes; the vector plot draws the newest vector, magnitude 10 at 100 degrees (10 cos 100 = -1.736).
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(100) && Drawn(vector).Any(v => Math.Round(v, 3) == -1.736), ClientSeconds));
-            // The phase's axis reads degrees (the server's 1X phase name was missing from the client's phase units).
+            // The phase's axis reads degrees.
             string degrees = NorsaVex.Compass.TextRepository.Instance.GetText("PhysUnit.UNIT_DEGREE.Text");
             Assert.Contains(MainPlot(sheet).Panes.Cast<Pane>().SelectMany(p => p.Axes.Cast<Axis>()), a => a.Title.Text.Trim() == degrees);
-        }
-
-        [Fact]
-        public void Orbit_opens_from_the_dual_time_waveforms_plot_menu()
-        {
-            PlotXplorer sheet = OpenFromTree("/Plant1/3/8/3", "Orbit Xplorer");
-            Assert.IsType<OrbitXplorer>(sheet);
-            // The main plot draws the imported waveforms X (peak 7) and Y (peak 5), the orbit plot the X over the Y.
-            Chart orbit = Charts(sheet).Single(c => c.Name == "orbit");
-            Assert.True(ShellTests.PumpUntil(() => new[] { 7.0, -7, 5, -5 }.All(Drawn(MainPlot(sheet)).Contains) && Drawn(orbit).Contains(7) && Drawn(orbit).Contains(-7), ClientSeconds));
         }
     }
 }

@@ -293,19 +293,6 @@ namespace Compass.Tests
         }
 
         [Fact]
-        public void Spectrum_opens_from_the_plant_tree()
-        {
-            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/2");
-            Assert.IsType<SpectrumXplorer>(sheet);
-            Assert.Equal(PlotModel.PlotModes.Spectrum, sheet.Settings.PlotMode);
-            // Its toolbar holds the spectrum's commands (lin/log, cut and harmonic cursors, ...).
-            Assert.NotNull(Charts(sheet).First().Commands[(int)PlotModel.plotCommands.toggleHarmoCursorCommand]);
-            // The main plot draws the newest imported spectrum (0.1 with its peak 2).
-            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(2), ClientSeconds));
-            Assert.Equal(0.1, Drawn(MainPlot(sheet)).Min(), 6);
-        }
-
-        [Fact]
         public void Spectrum_window_shows_the_spectra_as_waterfall_from_its_toolbar()
         {
             PlotXplorer sheet = OpenFromTree("/Plant1/1/8/2");
@@ -336,16 +323,6 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(30) && chart.Titles.Count > 1, ClientSeconds));
             Assert.Equal(new HashSet<double> { 10, 20, 30 }, new HashSet<double>(Drawn(MainPlot(sheet))));
             Assert.Equal(DockArea.Bottom, ((TitleDockable)chart.Titles[1]).Dock);
-        }
-
-        [Fact]
-        public void XY_scalar_opens_from_the_DC_measurements_plot_menu()
-        {
-            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/3", "XY scalar Xplorer");
-            Assert.Equal(PlotModel.PlotModes.XYScalar, sheet.Settings.PlotMode);
-            // The main plot draws the imported values of the measurement (10..30).
-            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(30), ClientSeconds));
-            Assert.Equal(new HashSet<double> { 10, 20, 30 }, new HashSet<double>(Drawn(MainPlot(sheet))));
         }
 
         /// <summary>

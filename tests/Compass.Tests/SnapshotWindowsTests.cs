@@ -25,8 +25,7 @@ namespace Compass.Tests
                 SaveAndLoadSnapshot(list);
                 Assert.True(sheet.Settings.ShowMeasurements[0].ShowSnapShot);
 
-                // The snapshot, a profile over the selector's values, draws its own curve over the scalar axis, among the live values
-                // (the vector window did not redraw on vs-scalar; the air gap window had no display over the selector's values).
+                // The snapshot, a profile over the selector's values, draws its own curve over the scalar axis, among the live values.
                 Press(chart, PlotModel.plotCommands.vsScalar);
                 Assert.Equal(live + 1, Curves(chart).Count());
                 int snapshot = Curves(chart).Last();

@@ -14,7 +14,7 @@ namespace Compass.Tests
     {
         /// <summary>
         /// The trend's delta cursor: its readout shows the two pins' times, the time between them and the value under a pin
-        /// (the trend also lists its machine, hidden, which has no unit; asking it for one threw and left the readout empty),
+        /// (the trend also lists its machine, hidden, which has no unit),
         /// and over the scalar axis each pin's position.
         /// </summary>
         [Fact]

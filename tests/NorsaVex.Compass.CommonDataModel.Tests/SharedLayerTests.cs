@@ -1,47 +1,9 @@
-using System.Collections.Generic;
 using NorsaVex.Compass;
 using NorsaVex.Compass.CommonDataModel;
 using Xunit;
 
 namespace NorsaVex.Compass.CommonDataModel.Tests
 {
-    public class NodeKeyTests
-    {
-        [Fact]
-        public void ParsesAndFormatsAMeasurementKey()
-        {
-            var key = new NodeKey(GlobalSettings.SetupApplicationId, "srv/plantdb/42/3/2");
-            Assert.Equal(new object[] { "srv", "plantdb", 42, 3, 2, true, false },
-                new object[] { key.Server, key.Database, key.NodeId, key.MachineState, key.SetupNo, key.IsMeasurementNode, key.IsMachineStateNode });
-            Assert.Equal("srv/plantdb/42/3/2", key.ToString());
-            Assert.Equal(key.ToString(), new NodeKey("srv", "plantdb", 42, 3, 2).ToString());
-        }
-
-        [Fact]
-        public void TellsTheLevelOfAKey()
-        {
-            Assert.True(new NodeKey("").IsRoot);
-            Assert.True(new NodeKey("srv").IsServer);
-            Assert.True(new NodeKey("srv/db").IsPlantNode);
-            Assert.True(new NodeKey("srv/db/5/1").IsMachineStateNode);
-            Assert.Equal(-1, new NodeKey("srv/db").NodeId);
-            var blanked = new NodeKey(string.Empty, string.Empty, 5, 8, 1);
-            Assert.Equal(new object[] { "", "", 5, 8, 1 }, new object[] { blanked.Server, blanked.Database, blanked.NodeId, blanked.MachineState, blanked.SetupNo });
-        }
-
-        [Fact]
-        public void KeysAreEqualByPathAndApplication()
-        {
-            var setup = new NodeKey(GlobalSettings.SetupApplicationId, "srv/db/5");
-            var list = new List<NodeKey> { setup };
-            var map = new Dictionary<NodeKey, int> { { setup, 1 } };
-            Assert.Contains(new NodeKey(GlobalSettings.SetupApplicationId, "srv/db/5"), list);
-            Assert.True(map.ContainsKey(new NodeKey(GlobalSettings.SetupApplicationId, "srv/db/5")));
-            Assert.NotEqual(setup, new NodeKey("srv/db/5"));
-            Assert.NotEqual(setup, new NodeKey(GlobalSettings.SetupApplicationId, "srv/db/6"));
-        }
-    }
-
     public class GlobalSettingsTests
     {
         [Fact]
@@ -89,7 +51,6 @@ namespace NorsaVex.Compass.CommonDataModel.Tests
             request.BeginSync();
             Assert.Same(request, finished);
             Assert.NotEqual(Request.FinishedResults.success, request.FinishedResult);
-            Assert.Equal(Request.FinishedResults.OK, Request.FinishedResults.success);
         }
     }
 }

@@ -78,7 +78,7 @@ namespace NorsaVex.Compass.Plot.Tests
             var display = new MultiDisplay(driver, data, PlotAxis.CreateXaxis(Xtype.Time, Points), PlotModel.SmoothType.None);
             Show(display, data);
             SortedList values = display.GetOverlayValues(50);
-            Assert.Contains("50", ((CursorString)values.GetByIndex(0)).text);
+            Assert.StartsWith("50.00\t", ((CursorString)values.GetByIndex(0)).text);
         }
     }
 }

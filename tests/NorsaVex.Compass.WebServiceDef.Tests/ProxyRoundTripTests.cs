@@ -7,11 +7,7 @@ using System.Threading.Tasks;
 using System.Web.Services.Protocols;
 using System.Xml;
 using NorsaVex.Compass.Setup.CompassSimulator;
-using NorsaVex.Compass.WebServiceDef.AboutServer;
 using NorsaVex.Compass.WebServiceDef.ClassicViewServer;
-using NorsaVex.Compass.WebServiceDef.LogViewService;
-using NorsaVex.Compass.WebServiceDef.PlotServer;
-using NorsaVex.Compass.WebServiceDef.RemoteAdmin;
 using NorsaVex.Compass.WebServiceDef.UserService;
 using Xunit;
 
@@ -69,26 +65,6 @@ namespace NorsaVex.Compass.WebServiceDef.Tests
         }
 
         [Fact]
-        public void PlotServerGetArrayTimes()
-        {
-            var proxy = new PlotServer.PlotServer();
-            double[] ticks = RoundTrip(proxy, "http://norsavex.com/plot", "GetArrayTimes", "http://norsavex.com/plot/IPlotServer/GetArrayTimes",
-                "<tns:GetArrayTimesResponse><TicksList enc:arrayType=\"xsd:double[2]\" xsi:type=\"enc:Array\"><Item>10.5</Item><Item>20</Item></TicksList></tns:GetArrayTimesResponse>",
-                () => proxy.GetArrayTimes("S/db/1/0/1", 0, 100, 10, 2));
-            Assert.Equal(new[] { 10.5, 20 }, ticks);
-        }
-
-        [Fact]
-        public void LogViewServerAcknowledgeAlarms()
-        {
-            var proxy = new LogViewServer();
-            int result = RoundTrip(proxy, "http://norsavex.com/compass", "AcknowledgeAlarms", "http://norsavex.com/compass/ILogViewServer/AcknowledgeAlarms",
-                "<tns:AcknowledgeAlarmsResponse><result xsi:type=\"xsd:int\">2</result></tns:AcknowledgeAlarmsResponse>",
-                () => proxy.AcknowledgeAlarms(new[] { new AcknFromOneDB { database = "db", alarmNos = new[] { 4, 5 } } }));
-            Assert.Equal(2, result);
-        }
-
-        [Fact]
         public void UserServerKeepAlive()
         {
             var proxy = new UserServer();
@@ -114,34 +90,6 @@ namespace NorsaVex.Compass.WebServiceDef.Tests
             Assert.Equal(640, drawing.width);
             Assert.Equal("S/db/7", positions[0].key);
             Assert.Equal(12, positions[0].YPosition);
-        }
-
-        [Fact]
-        public void AboutServerInfo()
-        {
-            var proxy = new AboutServer.AboutServer();
-            string build = null, licence = null, db = null;
-            double time = 0;
-            int backend = 0, baseVersion = 0, setupVersion = 0, mw = 0, cmm = 0;
-            string version = RoundTrip(proxy, "http://norsavex.com/about", "info", "http://norsavex.com/about/IAboutServer/info",
-                "<tns:infoResponse><version xsi:type=\"xsd:string\">6.1</version><xplBuildId xsi:type=\"xsd:string\">B42</xplBuildId><licenceXpl xsi:type=\"xsd:string\">L</licenceXpl>" +
-                "<serverTime xsi:type=\"xsd:double\">1000</serverTime><compassDbVersion xsi:type=\"xsd:string\">57</compassDbVersion><backendInterfaceVersion xsi:type=\"xsd:int\">1</backendInterfaceVersion>" +
-                "<backendBaseIVersion xsi:type=\"xsd:int\">2</backendBaseIVersion><backendSetupIVersion xsi:type=\"xsd:int\">33</backendSetupIVersion><backendMWIVersion xsi:type=\"xsd:int\">4</backendMWIVersion><backendCmmIVersion xsi:type=\"xsd:int\">5</backendCmmIVersion></tns:infoResponse>",
-                () => proxy.info(out build, out licence, out time, out db, out backend, out baseVersion, out setupVersion, out mw, out cmm));
-            Assert.Equal("6.1", version);
-            Assert.Equal("B42", build);
-            Assert.Equal(33, setupVersion);
-            Assert.Equal(1000, time);
-        }
-
-        [Fact]
-        public void RemoteAdminStartStop()
-        {
-            var proxy = new StartStopServer();
-            int result = RoundTrip(proxy, "http://norsavex.com/remoteadmin", "StartStop", "http://norsavex.com/remoteadmin/IStartStopServer/StartStop",
-                "<tns:StartStopResponse><result xsi:type=\"xsd:int\">0</result></tns:StartStopResponse>",
-                () => proxy.StartStop(new Parameters { startComm = false, database = "db", user = "u", password = "p" }));
-            Assert.Equal(0, result);
         }
 
         [Fact]

@@ -4,7 +4,6 @@ namespace NorsaVex.Compass.CommonDataModel
 {
     /// <summary>
     /// Raises Blink every interval (milliseconds) with a rising count, on a thread-pool thread.
-    /// (Belongs to the shared ServerCommunication layer; compiled here until it is there.)
     /// </summary>
     public class Blinker
     {

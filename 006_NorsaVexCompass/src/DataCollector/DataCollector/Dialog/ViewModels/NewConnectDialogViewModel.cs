@@ -26,11 +26,5 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Dialog.ViewModels
                 DatabaseList = (s.DatabaseList ?? new List<DbEntry>()).Select(d => new DbEntry { Name = d.Name, Selected = d.Selected }).ToList()
             }).ToList();
         }
-
-        /// <summary>Removes a server from the list (its connection is closed on ReConnect).</summary>
-        public void RemoveServer(CvmServer server)
-        {
-            Servers.Remove(server);
-        }
     }
 }
