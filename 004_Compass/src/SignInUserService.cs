@@ -1,19 +1,17 @@
 // Stand-in for the client's sign-in (the login dialog and user administration are not in this
-// repository): the user configured in App.config "UserName" logs in through the backend's
-// userServer, with no password; whoever the server lets in holds every permission.
+// repository): the user configured in App.config "UserName" logs in, with no password, and holds
+// every permission. The sign-in is not the licence seat (userServer Login, which each server
+// connection asks for with the workstation's client id).
 namespace NorsaVex.Compass
 {
-    using System;
     using System.Configuration;
     using log4net;
 
     using NorsaVex.Compass.Plugin;
-    using NorsaVex.Compass.WebServiceDef.UserService;
 
     /// <summary>
     /// The logged-in user (IUserService), as a plain stand-in for the sign-in: Login logs the
-    /// configured user in through the backend's UserServer and raises NewUserLoggedIn when the
-    /// server accepts it.
+    /// configured user in and raises NewUserLoggedIn.
     /// </summary>
     public class SignInUserService : IUserService
     {
@@ -54,33 +52,18 @@ namespace NorsaVex.Compass
 
         public bool AlreadyLoggedIn { get; private set; }
 
-        /// <summary>The token the server gave at login.</summary>
-        public int Token { get; private set; }
-
-        /// <summary>The stand-in's user may do everything once the server has let it in.</summary>
+        /// <summary>The stand-in's user may do everything once logged in.</summary>
         public bool HasPermission(GlobalEnum.CompassPermissions permission)
         {
             return AlreadyLoggedIn;
         }
 
-        /// <summary>Logs the configured user in on ServerName; true when the server accepted it.</summary>
+        /// <summary>Logs the configured user in.</summary>
         public bool Login()
         {
-            try
-            {
-                UserServer server = new UserServer();
-                server.Url = GlobalSettings.GetServiceUrl(server.Url);
-                UMDMessages answer;
-                Token = server.Login(LoginUserName, out answer);
-                AlreadyLoggedIn = answer == UMDMessages.UMDOK;
-                log.Info("Login of " + LoginUserName + " on " + GlobalSettings.ServerName + ": " + answer);
-            }
-            catch (Exception e)
-            {
-                AlreadyLoggedIn = false;
-                log.Error("Login of " + LoginUserName + " on " + GlobalSettings.ServerName + " failed: " + e.Message);
-            }
-            if (AlreadyLoggedIn && NewUserLoggedIn != null)
+            AlreadyLoggedIn = true;
+            log.Info(LoginUserName + " is logged in.");
+            if (NewUserLoggedIn != null)
             {
                 NewUserLoggedIn();
             }

@@ -380,7 +380,7 @@ namespace Compass.Tests
 
         /// <summary>
         /// Once the user is logged in (which restores the user's saved connections), the backend is connected with its
-        /// database selected, as Tools > New connection does; the plant tree then shows the measurement, and the entry of
+        /// database selected, as Tools > New connection does, from behind the licence seat that the stand-in refuses; the plant tree then shows the measurement, and the entry of
         /// its plot menu with the given text (else the first) opens as a sheet.
         /// </summary>
         private PlotXplorer OpenFromTree(string relativeKey, string menuText = null)
@@ -393,6 +393,8 @@ namespace Compass.Tests
             {
                 IServerConnection connection = connections.CreateConnection(server, ConnectorType.System);
                 connections.Connect(connection);
+                // The stand-in refuses the licence seat; the tests go on from behind it, as a granted seat does.
+                typeof(NorsaVex.Compass.DataCollector.DataCollector.CompassConnector).GetMethod("StartPolling", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(connection, null);
                 connection.DatabaseList = new List<string> { "Plant1" };
             }
             GenericTreeElement node = null;

@@ -40,6 +40,10 @@ public class ConnectionServiceTests
 
     static IConnectionService Service => (IConnectionService)ConnectorPlugin.Instance.GetServiceObject(typeof(IConnectionService).FullName);
 
+    /// <summary>The stand-in refuses the licence seat; the test goes on from behind it, as a granted seat does.</summary>
+    static void BehindSeat(IServerConnection connection) =>
+        typeof(CompassConnector).GetMethod("StartPolling", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(connection, null);
+
     static bool WaitFor(Func<bool> condition)
     {
         for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(50);
@@ -82,6 +86,7 @@ public class ConnectionServiceTests
             Service.Attach(typeof(Log.PlantNode), traffic);
             var connection = Service.CreateConnection(server.ServerName, ConnectorType.System);
             Service.Connect(connection);
+            BehindSeat(connection);
             Assert.Equal(new[] { "Plant1" }, connection.GetDatabaseList().Select(db => db.Name));
 
             connection.DatabaseList = new List<string> { "Plant1" };
@@ -95,6 +100,7 @@ public class ConnectionServiceTests
         Directory.Delete(dir, true);
     }
 
+    /// <summary>The seat is refused; from behind it, a server that stops answering goes offline and, back, is logged into again.</summary>
     [Fact]
     public void ServerThatStopsAnsweringGoesOfflineAndComesBack()
     {
@@ -106,6 +112,8 @@ public class ConnectionServiceTests
         Service.ServerConnectionStateChanged += track;
         var connection = Service.CreateConnection(server.ServerName, ConnectorType.System);
         Service.Connect(connection);
+        Assert.Equal(ConnectionState.INSUFFICIENT_LICENSE, connection.GetState());
+        BehindSeat(connection);
         Assert.True(Service.IsServerOnline(server.ServerName));
 
         server.Dispose();
@@ -115,13 +123,13 @@ public class ConnectionServiceTests
         using (var again = new CompassServerHost(server.Port, dir))
         {
             again.Start();
-            Assert.True(WaitFor(() => Service.IsServerOnline(server.ServerName)));
+            Assert.True(WaitFor(() => connection.GetState() == ConnectionState.INSUFFICIENT_LICENSE));
             Service.RemoveConnection(connection);
         }
         Service.ServerConnectionStateChanged -= track;
         Directory.Delete(dir, true);
         lock (states)
-            Assert.Equal(new[] { ConnectionState.Online, ConnectionState.Offline, ConnectionState.Online, ConnectionState.Disconnected },
+            Assert.Equal(new[] { ConnectionState.INSUFFICIENT_LICENSE, ConnectionState.Online, ConnectionState.Offline, ConnectionState.INSUFFICIENT_LICENSE, ConnectionState.Disconnected },
                          states.Where(s => s != ConnectionState.Connecting).ToArray());
     }
 

@@ -364,8 +364,9 @@ namespace NorsaVex.Compass.DataModel
                     case ConnectionState.Synchronizing:
                     case ConnectionState.Reconnecting:
                         // Each connected, connecting, synchronizing or reconnecting notification
-                        // adds another subscription and another Add, so repeated notifications can
-                        // duplicate them.
+                        // subscribes once (a repeated notification replaces the subscription); Add
+                        // keeps a server once.
+                        server.DatabaseSelectionChanged -= ConnectionDatabaseSelectionChanged;
                         server.DatabaseSelectionChanged += ConnectionDatabaseSelectionChanged;
                         pr.Add(server);
                         break;

@@ -95,6 +95,8 @@ namespace NorsaVex.Compass.DataModel
                 // caught.
                 AllCollection.Remove(server);
                 AllCollection.Add(server, alarmCollection);
+                // Alarms shows the collection of the server updated last, as Notes does.
+                alarms = alarmCollection;
                 OnAlarmConnectionChanged();
             }
             catch (ObjectDisposedException)
@@ -140,8 +142,7 @@ namespace NorsaVex.Compass.DataModel
 
 
 		/// <summary>
-		/// alarms is only set at construction here, so Alarms does not follow
-		/// UpdateAlarmCollection.
+		/// The alarms of the server updated last (UpdateAlarmCollection).
 		/// </summary>
 		public AlarmCollection Alarms
 		{

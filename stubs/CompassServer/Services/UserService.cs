@@ -1,6 +1,6 @@
 // Stand-in for the backend server's SOAP service "userServer" (namespace http://norsavex.com/user,
-// RPC/encoded), which the client's UserServer proxy calls. Sign-in is a plain stand-in that lets the
-// client run (every client id gets a token); measurement-on-demand requests go to the queue the CMM of
+// RPC/encoded), which the client's UserServer proxy calls. Login and KeepAlive are the workstation's
+// licence seat, and this stand-in holds no licence: every client id is refused (UMD-NO-LICENCE); measurement-on-demand requests go to the queue the CMM of
 // the node reads through cmmServer GetMoDList; preferences are kept per user, CMM configurations per
 // database, the user list and the setup log as the client writes them (UserStore).
 using System;
@@ -18,18 +18,17 @@ namespace CompassServer.Services
         public static readonly XNamespace Tns = "http://norsavex.com/user";
 
         private readonly UserStore store;
-        private readonly Dictionary<string, int> tokens = new Dictionary<string, int>();
-        private int lastToken;
+        private readonly object setupLogLock = new object();
         private string setupLogHolder;
 
         public UserService(Backend backend, UserStore store) : base("userServer", backend)
         {
             this.store = store;
-            Operation("Login", r => Token(r, Login(Arg(r, "clientId"))));
-            Operation("KeepAlive", r => Token(r, TokenOf(Arg(r, "clientId"))));
-            Operation("ReleaseAll", r => { lock (tokens) tokens.Remove(Arg(r, "clientId") ?? ""); return Token(r, 0); });
-            Operation("LockUsers", r => Token(r, TokenOf(Arg(r, "clientId"))));
-            Operation("UnlockUsers", r => Token(r, TokenOf(Arg(r, "clientId"))));
+            Operation("Login", r => NoLicence(r, "Login"));
+            Operation("KeepAlive", r => NoLicence(r, "KeepAlive"));
+            Operation("ReleaseAll", r => Token(r, 0));
+            Operation("LockUsers", r => Token(r, -1));
+            Operation("UnlockUsers", r => Token(r, -1));
             Operation("MoDRequest", MoDRequest);
             Operation("GetUsers", r => Rpc(r, String("userInfo", store.Get("users", "list") ?? string.Empty)));
             Operation("SaveUsers", r => { store.Set("users", "list", Arg(r, "userInfo")); return Rpc(r, Int("handle", 0)); });
@@ -63,21 +62,11 @@ namespace CompassServer.Services
 
         private static string Arg(SoapRequest r, string name) => r.Text(r.Operation, name);
 
-        private int Login(string clientId)
+        /// <summary>The licence seat: no licence is held, so no token and UMD-NO-LICENCE.</summary>
+        private SoapResponse NoLicence(SoapRequest r, string operation)
         {
-            lock (tokens)
-            {
-                if (!tokens.TryGetValue(clientId ?? "", out int token))
-                    tokens[clientId ?? ""] = token = ++lastToken;
-                CompassServerHost.Log($"userServer.Login {clientId}: token {token}");
-                return token;
-            }
-        }
-
-        private int TokenOf(string clientId)
-        {
-            lock (tokens)
-                return tokens.TryGetValue(clientId ?? "", out int token) ? token : -1;
+            CompassServerHost.Log($"userServer.{operation} {Arg(r, "clientId")}: no licence");
+            return Rpc(r, Int("token-handle", -1), Enum("UMD-msg", Tns + "UMD-Messages", "UMD-NO-LICENCE"));
         }
 
         /// <summary>The token (or -1) with UMD-OK, or UMD-NO-LOGIN for a client that did not log in.</summary>
@@ -88,7 +77,7 @@ namespace CompassServer.Services
 
         private int LockSetupLog(string clientId, bool lockIt)
         {
-            lock (tokens)
+            lock (setupLogLock)
             {
                 if (lockIt && setupLogHolder != null && setupLogHolder != clientId)
                     return -1;

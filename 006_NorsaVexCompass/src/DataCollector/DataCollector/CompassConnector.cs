@@ -12,6 +12,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
     using NorsaVex.Compass.WebServiceDef.LogViewService;
     using LogViewServer = NorsaVex.Compass.DataCollector.DataCollector.Servers.LogViewServer;
     using NorsaVex.Compass.WebServiceDef.PlotServer;
+    using NorsaVex.Compass.WebServiceDef.UserService;
     using NorsaVex.CompassCore.DataCollectorFacade.Commands;
     using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
     using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
@@ -20,8 +21,8 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
     using NodeKey = NorsaVex.Compass.CommonDataModel.NodeKey;
 
     /// <summary>
-    /// The connection to one backend (CVM) server. It logs in, keeps the licence seat alive, runs
-    /// the pollers and pushers for the tree, traffic lights, machine states, last values, limits,
+    /// The connection to one backend (CVM) server. It logs in (the licence seat: a refused seat
+    /// leaves it INSUFFICIENT_LICENSE and polls nothing), keeps the seat alive, runs the pollers and pushers for the tree, traffic lights, machine states, last values, limits,
     /// log view and plot data, and hands their results to the cache handlers registered per type.
     /// A watch checks the server every WatchInterval: a server that stops answering goes Offline
     /// (the pollers stop), and one that answers again is logged into and polled again.
@@ -451,17 +452,35 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             return request.FinishedResult == Request.FinishedResults.OK;
         }
 
-        /// <summary>Logs in (the licence seat), reads the machine state names and starts polling.</summary>
+        /// <summary>
+        /// Logs in (the licence seat). A seat the server refuses leaves the connection
+        /// INSUFFICIENT_LICENSE, with no pollers; one it grants takes the connection online.
+        /// </summary>
         private void GoOnline()
         {
             var login = new DoLogin(LicenceManager.Instance.ClientID, Server) { RequestService = ConnectorPlugin.WebRequestService };
             login.BeginSync();
-            if (login.FinishedResult == Request.FinishedResults.OK)
+            if (login.FinishedResult != Request.FinishedResults.OK)
             {
-                login.GetResults(out var message);
-                Log.Info(Server + ": login " + message);
+                SetState(ConnectionState.Offline);
+                return;
             }
 
+            login.GetResults(out var message);
+            Log.Info(Server + ": login " + message);
+            if (message != UMDMessages.UMDOK)
+            {
+                Log.Error(Server + ": the server refused the licence seat (" + message + "); no server data is shown.");
+                SetState(ConnectionState.INSUFFICIENT_LICENSE);
+                return;
+            }
+
+            StartPolling();
+        }
+
+        /// <summary>Behind the licence seat: the connection is online, reads the machine state names and polls.</summary>
+        private void StartPolling()
+        {
             SetState(ConnectionState.Online);
             machineStateNames = new MachineState(this);
             foreach (var poller in pollers)
@@ -493,7 +512,8 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                 else if (current == ConnectionState.Offline && answers)
                 {
                     GoOnline();
-                    treeElementServer.Prefetch(new NodeKey(Server));
+                    if (IsOnline)
+                        treeElementServer.Prefetch(new NodeKey(Server));
                 }
             }
             catch (Exception e)

@@ -540,6 +540,11 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             // not connections are ignored.
             if (!(sender is IServerConnection connection)) return;
 
+            // A connection starting to connect is announced, whoever connects it (this service or
+            // the saved connections restored at start), so listeners follow its database selection.
+            if (connection.GetState() == ConnectionState.Connecting)
+                OnConnectionChanged(connection);
+
             ServerConnectionStateChanged?.Invoke(this,
                                                  new ConnectionStateChangedArgs(connection.Server, connection.GetState()));
         }
