@@ -1,7 +1,7 @@
 // Stand-in for the backend server's SOAP service "userServer" (namespace http://norsavex.com/user,
 // RPC/encoded), which the client's UserServer proxy calls. Login and KeepAlive are the workstation's
-// licence seat, and this stand-in holds no licence: every client id is refused (UMD-NO-LICENCE); measurement-on-demand requests go to the queue the CMM of
-// the node reads through cmmServer GetMoDList; preferences are kept per user, CMM configurations per
+// licence seat, and this stand-in holds no licence: every client id is refused (UMD-NO-LICENCE);
+// measurement-on-demand requests go to the queue the CMM of the node reads through cmmServer GetMoDList; preferences are kept per user, CMM configurations per
 // database, the user list and the setup log as the client writes them (UserStore).
 using System;
 using System.Collections.Generic;

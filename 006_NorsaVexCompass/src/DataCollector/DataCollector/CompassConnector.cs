@@ -22,8 +22,9 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
 
     /// <summary>
     /// The connection to one backend (CVM) server. It logs in (the licence seat: a refused seat
-    /// leaves it INSUFFICIENT_LICENSE and polls nothing), keeps the seat alive, runs the pollers and pushers for the tree, traffic lights, machine states, last values, limits,
-    /// log view and plot data, and hands their results to the cache handlers registered per type.
+    /// leaves it INSUFFICIENT_LICENSE and polls nothing), keeps the seat alive, runs the pollers
+    /// and pushers for the tree, traffic lights, machine states, last values, limits, log view and
+    /// plot data, and hands their results to the cache handlers registered per type.
     /// A watch checks the server every WatchInterval: a server that stops answering goes Offline
     /// (the pollers stop), and one that answers again is logged into and polled again.
     /// </summary>
