@@ -165,6 +165,9 @@ namespace NorsaVex.CMM
                             CMM_MeasStateChanged(this, new CmmMeasuringState { CurrentState = MeasStateType.Error, TargetState = MeasStateType.Running });
                         });
                         log.Error("Starting the CMM failed. Target State is " + currentState.TargetState.ToString());
+                        // The failed CMM is stopped (keeping the target state) so that it
+                        // releases its outputs, such as the text file, before the retry.
+                        this.StopCmm(true);
 
                         // The retry loop keeps going as long as the latest requested target is
                         // Running. A later Stopped request ends the retries after the current

@@ -9,9 +9,9 @@ namespace NorsaVex.Compass.OpcXmlClientLib
         Running,
         Stopped,
         ConnectionBroken,
-        Unsubscribed,
-        initial,
-        updated,
-        failed
+        Unsubscribed = Stopped,
+        initial = Init,
+        updated = Running,
+        failed = ConnectionBroken
     }
 }

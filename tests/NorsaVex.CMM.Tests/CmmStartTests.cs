@@ -12,6 +12,7 @@ using NorsaVex.CMM.Output;
 using NorsaVex.CMM.Values;
 using NorsaVex.Common.Util;
 using Xunit;
+using OpcServer = NorsaVex.Stubs.OpcXmlDaServer.OpcXmlDaServer;
 
 // The CMM keeps process-wide state (registry AppData, CmmApplication.Instance, the sample manager).
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -68,6 +69,35 @@ namespace NorsaVex.CMM.Tests
                 .Replace(cmm + "-output.txt", outputFile).Replace("<Server>127.0.0.1</Server>", "<Server>" + backend.ServerName + "</Server>"));
         }
 
+        /// <summary>Publishes CMM1 with two OPC data tags of the device's OPC XML-DA server (registers 20 and 21) beside the speed.</summary>
+        private void PublishWithOpcTags(string outputFile, int opcPort)
+        {
+            Publish("CMM1", outputFile);
+            string setup = Path.Combine(backend.DataDir, "Xplorer", "config", "cmm", "Plant1", "CMM1.cmm");
+            string blocks = string.Concat(new[] { 13, 14 }.Select(id => string.Format("<OPCInputBlock ID=\"{0}\"><Alias>OPC {0}</Alias><ValueType>rpm</ValueType>"
+                + "<DeviceUpdateRate>1000</DeviceUpdateRate><URL>http://127.0.0.1:{1}/OPC/DA/SM1/AI_{0}/Value</URL></OPCInputBlock>", id, opcPort)));
+            File.WriteAllText(setup, File.ReadAllText(setup)
+                .Replace("</SystemInputs>", blocks + "</SystemInputs>")
+                .Replace("</RegisterTable>", "<IDItem BlockID=\"13\" RegisterID=\"20\"/><IDItem BlockID=\"14\" RegisterID=\"21\"/></RegisterTable>"));
+        }
+
+        private static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        private static bool WaitFor(Func<bool> condition, int seconds)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(seconds))
+                Thread.Sleep(200);
+            return condition();
+        }
+
         private static string ReadShared(string file)
         {
             if (!File.Exists(file))
@@ -86,9 +116,9 @@ namespace NorsaVex.CMM.Tests
             try
             {
                 controller.FireChangeMeasuringMode(new CmmMeasuringState { TargetState = MeasStateType.Running, Initiator = StateInitiator.CmmApp });
-                // 1500 rpm from the generator: machine state 3 ("Running"), 1.5 (scaled by 0.001)
+                // 1500 rpm from the generator (with a little noise): machine state 3 ("Running"), 1.5 (scaled by 0.001)
                 // above its alert limit 1.4.
-                string[] expected = { "MS\t.*\t3 .*\tM1/STATE", "SC\t.*\t1.5 .*\tM1/SPEED", "AL\t.*\t\\+AH .*\tM1/SPEED" };
+                string[] expected = { "MS\t.*\t3 .*\tM1/STATE", "SC\t.*\t1\\.[45]\\d* .*\tM1/SPEED", "AL\t.*\t\\+AH .*\tM1/SPEED" };
                 var watch = Stopwatch.StartNew();
                 while (!expected.All(e => System.Text.RegularExpressions.Regex.IsMatch(ReadShared(output), e)) && watch.Elapsed < TimeSpan.FromSeconds(10))
                     Thread.Sleep(200);
@@ -128,6 +158,100 @@ namespace NorsaVex.CMM.Tests
             }
             finally
             {
+                controller.StopCmm();
+                controller.Dispose();
+            }
+        }
+
+        [Fact]
+        public void MachineStateIsDetectedBesideOpcDataTags()
+        {
+            string output = Path.Combine(dir, "out.txt");
+            using (var opc = new OpcServer(FreePort()))
+            {
+                opc.Start();
+                PublishWithOpcTags(output, opc.Port);
+                var controller = new CmmApplicationController(configFile, false);
+                controller.Start();
+                try
+                {
+                    controller.FireChangeMeasuringMode(new CmmMeasuringState { TargetState = MeasStateType.Running, Initiator = StateInitiator.CmmApp });
+                    // The OPC registers fill once the tags are subscribed (after 10 s); the
+                    // detector runs on the next changed speed.
+                    Assert.True(WaitFor(() => System.Text.RegularExpressions.Regex.IsMatch(ReadShared(output), "MS\t.*\t3 .*\tM1/STATE"), 20));
+                }
+                finally
+                {
+                    controller.StopCmm();
+                    controller.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void OpcOutageGivesConnectionLostAndTheTagsComeBackWithTheServer()
+        {
+            string output = Path.Combine(dir, "out.txt");
+            using (var opc = new OpcServer(FreePort()))
+            {
+                opc.Start();
+                PublishWithOpcTags(output, opc.Port);
+                var controller = new CmmApplicationController(configFile, false);
+                controller.Start();
+                try
+                {
+                    controller.FireChangeMeasuringMode(new CmmMeasuringState { TargetState = MeasStateType.Running, Initiator = StateInitiator.CmmApp });
+                    // Register 20 holds the first OPC tag's values once the tags are subscribed (after 10 s).
+                    Func<EErrorCode?> opc1 = () =>
+                    {
+                        CmmApplication cmm = CmmApplication.Instance;
+                        return cmm != null && cmm.Active && cmm.MachineMonitors[0].ValueRegisters.ContainsKey(20)
+                            ? cmm.MachineMonitors[0].ValueRegisters[20].MeasurementValue?.ErrorCode : null;
+                    };
+                    Assert.True(WaitFor(() => opc1() == EErrorCode.OPCGood, 20));
+
+                    opc.Stop();
+                    Assert.True(WaitFor(() => opc1() == EErrorCode.OPCServerConnectionLost, 10));
+
+                    // The reconnect timer (10 s) subscribes the tags again.
+                    opc.Start();
+                    Assert.True(WaitFor(() => opc1() == EErrorCode.OPCGood, 25));
+                }
+                finally
+                {
+                    controller.StopCmm();
+                    controller.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void FailedStartIsStoppedAndEachRetryReachesTheLicenceCheck()
+        {
+            var log = new MemoryAppender();
+            log4net.Config.BasicConfigurator.Configure(log);
+            Publish("CMM2", Path.Combine(dir, "out2.txt"));
+            File.WriteAllText(configFile, File.ReadAllText(configFile).Replace("\"CmmName\" value=\"CMM1\"", "\"CmmName\" value=\"CMM2\""));
+            var controller = new CmmApplicationController(configFile, false);
+            controller.Start();
+            Func<string, int> count = text => log.GetEvents().Count(e => e.RenderedMessage.Contains(text));
+            try
+            {
+                controller.FireChangeMeasuringMode(new CmmMeasuringState { TargetState = MeasStateType.Running, Initiator = StateInitiator.CmmApp });
+                // The first start and the retry five seconds later both stop at the licence check.
+                Assert.True(WaitFor(() => count("No 3160 License") >= 2, 20));
+                Assert.Equal(0, count("Failed to configure CMM"));
+            }
+            finally
+            {
+                // A stop request ends the retries after the attempt under way.
+                controller.FireChangeMeasuringMode(new CmmMeasuringState { TargetState = MeasStateType.Stopped, Initiator = StateInitiator.CmmApp });
+                int attempts;
+                do
+                {
+                    attempts = count("Starting CMM");
+                    Thread.Sleep(7000);
+                } while (count("Starting CMM") != attempts);
                 controller.StopCmm();
                 controller.Dispose();
             }

@@ -174,9 +174,10 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
             if (OpcStateChanged != null)
             {
                 OpcStateChanged(socket, state);
-                // A state of initial starts the reconnect timer, but only when a handler is
+                // A state of initial or a broken connection (the group left polling and must
+                // be subscribed again) starts the reconnect timer, but only when a handler is
                 // attached to OpcStateChanged.
-                if (state == SubscriptionState.initial)
+                if (state == SubscriptionState.initial || state == SubscriptionState.failed)
                     ReconnectTimer.Start();
             }
         }
