@@ -139,8 +139,10 @@ namespace NorsaVex.CMM.ControlPanel
         /// </summary>
         private void FillList()
         {
-            // ToList takes a snapshot of the provider's entries before the rows are built.
-            foreach (PerformanceEntry perf in this._perfDataCollSetProvider.GetDataCollection().ToList())
+            // ToList takes a snapshot of the provider's entries before the rows are built. The
+            // provider answers null when the counter category is missing (it has logged why); the
+            // list then stays empty.
+            foreach (PerformanceEntry perf in (this._perfDataCollSetProvider.GetDataCollection() ?? Enumerable.Empty<PerformanceEntry>()).ToList())
             {
                 //// Create new list view item.
                 var newItem = new ListViewItem();

@@ -168,7 +168,6 @@ namespace NorsaVex.CMM.ControlPanel
 			this.nudTraceLogFileRollbacks.Name = "nudTraceLogFileRollbacks";
 			this.nudTraceLogFileRollbacks.Size = new System.Drawing.Size(72, 20);
 			this.nudTraceLogFileRollbacks.TabIndex = 20;
-			this.nudTraceLogFileRollbacks.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
 			this.nudTraceLogFileRollbacks.Value = new decimal(new int[] {
 																			1000,
 																			0,
@@ -192,7 +191,6 @@ namespace NorsaVex.CMM.ControlPanel
 			this.nudFileSize.Name = "nudFileSize";
 			this.nudFileSize.Size = new System.Drawing.Size(88, 20);
 			this.nudFileSize.TabIndex = 22;
-			this.nudFileSize.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
 			this.nudFileSize.Value = new decimal(new int[] {
 															   1,
 															   0,

@@ -1864,7 +1864,7 @@ namespace NorsaVex.CMM.ControlPanel
             }
             else
             {
-              ShowErrorMessageBox(KResManager.GetResFormatString("LOG_FILE_NOT_EXISTS", sessionLogFile));
+              ShowErrorMessageBox(KResManager.GetResFormatString("LOG_FILE_NOT_EXISTS", logFile));
               return;
             }
           }

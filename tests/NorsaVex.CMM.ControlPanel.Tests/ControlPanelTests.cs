@@ -155,6 +155,72 @@ namespace NorsaVex.CMM.ControlPanel.Tests
       doc.Load(PanelEnvironment.CmmConfig);
       Assert.Equal("512KB", ((XmlElement)doc.SelectSingleNode("//appender[@name='LogFileAppender']/param[@name='MaximumFileSize']")).GetAttribute("value"));
     }
+
+    /// <summary>The trace log options show the rollbacks and the size that the CMM's config holds.</summary>
+    [Fact]
+    public void TraceLogOptionsShowTheConfiguredRollbacksAndSize()
+    {
+      PanelEnvironment.ResetCmmConfig();
+      var ctrl = new KCMMCtrl();
+      Assert.True(ctrl.Init(out string err), err);
+      ctrl.SaveLogFileRollbacksToConfig("5", out err);
+      using(var dialog = new DlgTraceLog { CMMCtrl = ctrl })
+      {
+        dialog.Show();
+        for(int i = 0; i < 10; i++)
+        {
+          Application.DoEvents();
+          Thread.Sleep(50);
+        }
+        foreach(string field in new[] { "nudTraceLogFileRollbacks", "nudFileSize" })
+        {
+          var box = PanelEnvironment.Get<NumericUpDown>(dialog, field);
+          Assert.Equal(field == "nudFileSize" ? 10 : 5, box.Value);
+          // The number is drawn: dark pixels in the text part (left of the spin buttons).
+          var area = box.RectangleToScreen(new System.Drawing.Rectangle(3, 3, box.Width - 24, box.Height - 6));
+          using(var shot = new System.Drawing.Bitmap(area.Width, area.Height))
+          {
+            using(var g = System.Drawing.Graphics.FromImage(shot))
+              g.CopyFromScreen(area.Location, System.Drawing.Point.Empty, area.Size);
+            bool drawn = Enumerable.Range(0, area.Width).Any(x => Enumerable.Range(0, area.Height).Any(y => shot.GetPixel(x, y).GetBrightness() < 0.4f));
+            Assert.True(drawn, field);
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// With the data collector set defined, the performance dialog opens; the counter category
+    /// that lists the runs is not visible to the panel's process under Mono, so the list stays empty.
+    /// </summary>
+    [Fact]
+    public void PerformanceDialogOpensWithTheDataCollectorSet()
+    {
+      string set = System.IO.Path.Combine(PlaLibrary.DataCollectorSetClass.StorePath, "CMM Performance Counter.xml");
+      string runs = System.IO.Path.Combine(PanelEnvironment.Root, "perf");
+      System.IO.Directory.CreateDirectory(System.IO.Path.Combine(runs, "CMM_20260101-000001"));
+      System.IO.Directory.CreateDirectory(PlaLibrary.DataCollectorSetClass.StorePath);
+      string saved = System.IO.File.Exists(set) ? System.IO.File.ReadAllText(set) : null;
+      System.IO.File.WriteAllText(set, "<DataCollectorSet><RootPath>" + runs + "</RootPath><PerformanceCounterDataCollector><FileName>CMM</FileName>"
+        + "</PerformanceCounterDataCollector></DataCollectorSet>");
+      try
+      {
+        using(var dialog = new DlgPerformance())
+        {
+          dialog.Show();
+          Application.DoEvents();
+          Assert.True(dialog.Visible);
+          Assert.Empty(PanelEnvironment.Get<ListView>(dialog, "listViewEx").Items);
+        }
+      }
+      finally
+      {
+        if(saved == null)
+          System.IO.File.Delete(set);
+        else
+          System.IO.File.WriteAllText(set, saved);
+      }
+    }
   }
 
   /// <summary>The control service's answers for the statistics view.</summary>
