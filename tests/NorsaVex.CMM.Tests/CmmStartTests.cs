@@ -118,7 +118,7 @@ namespace NorsaVex.CMM.Tests
                 controller.FireChangeMeasuringMode(new CmmMeasuringState { TargetState = MeasStateType.Running, Initiator = StateInitiator.CmmApp });
                 // 1500 rpm from the generator (with a little noise): machine state 3 ("Running"), 1.5 (scaled by 0.001)
                 // above its alert limit 1.4.
-                string[] expected = { "MS\t.*\t3 .*\tM1/STATE", "SC\t.*\t1\\.[45]\\d* .*\tM1/SPEED", "AL\t.*\t\\+AH .*\tM1/SPEED" };
+                string[] expected = { "MS\t.*\t3 .*\tM1/STATE", "SC\t.*\t1\\.[45]\\d*\\s.*\tM1/SPEED", "AL\t.*\t\\+AH .*\tM1/SPEED" };
                 var watch = Stopwatch.StartNew();
                 while (!expected.All(e => System.Text.RegularExpressions.Regex.IsMatch(ReadShared(output), e)) && watch.Elapsed < TimeSpan.FromSeconds(10))
                     Thread.Sleep(200);
