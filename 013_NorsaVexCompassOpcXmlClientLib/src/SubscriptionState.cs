@@ -9,7 +9,8 @@ namespace NorsaVex.Compass.OpcXmlClientLib
         Running,
         Stopped,
         ConnectionBroken,
-        Unsubscribed = Stopped,
+        Unsubscribed,
+        // Another version's names of the same states, which the CMM reads.
         initial = Init,
         updated = Running,
         failed = ConnectionBroken
