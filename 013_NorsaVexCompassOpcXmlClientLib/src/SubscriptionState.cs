@@ -10,8 +10,9 @@ namespace NorsaVex.Compass.OpcXmlClientLib
         Stopped,
         ConnectionBroken,
         Unsubscribed,
-        initial,
-        updated,
-        failed
+        // Another version's names of the same states, which the CMM reads.
+        initial = Init,
+        updated = Running,
+        failed = ConnectionBroken
     }
 }
