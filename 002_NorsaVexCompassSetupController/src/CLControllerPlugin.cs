@@ -8,9 +8,10 @@ using log4net;
 namespace NorsaVex.Compass.Setup.Controller
 {
 	/// <summary>
-	/// Plugin that provides the host services to the setup controller.
+	/// Plugin that provides the host services to the setup controller, and publishes the
+	/// controller's setup model as ISetupModelService and ISetupModelDbService.
 	/// </summary>
-	public class CLControllerPlugin : IPluginAdaptor, ISubsystem
+	public class CLControllerPlugin : IPluginAdaptor, ISubsystem, ISubSystemServices
 	{
 		/// <summary>
 		/// Set by the constructor; only one plugin instance may exist per process.
@@ -24,6 +25,7 @@ namespace NorsaVex.Compass.Setup.Controller
 		IWindowService _WindowService = null;
 		IStatusBarService _StatusBarService = null;
 		IConnectionService _ConnectionService = null;
+		readonly SetupModelSubsystem _SetupModel = new SetupModelSubsystem();
 
 		internal static readonly ILog log = LogManager.GetLogger("ControllerPlugin");
 
@@ -184,6 +186,7 @@ namespace NorsaVex.Compass.Setup.Controller
 		{
 			log.Debug("Controller Plugin is being started.");
 			CLController.Create();
+			_SetupModel.Attach(CLController.Instance);
 			log.Debug("Controller Plugin has been started.");
 		}
 
@@ -200,6 +203,18 @@ namespace NorsaVex.Compass.Setup.Controller
 
 		#endregion
 
+		#region ISubSystemServices Members
 
+		public System.Collections.ArrayList SubSystemServices
+		{
+			get { return new System.Collections.ArrayList { typeof(NorsaVex.Compass.Setup.ISetupModelService).FullName, typeof(NorsaVex.Compass.Setup.ISetupModelDbService).FullName }; }
+		}
+
+		public IPluginService GetServiceObject(string serviceName)
+		{
+			return SubSystemServices.Contains(serviceName) ? _SetupModel : null;
+		}
+
+		#endregion
 	}
 }

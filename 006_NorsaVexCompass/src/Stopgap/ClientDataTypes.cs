@@ -20,11 +20,12 @@ namespace NorsaVex.Compass
         public double[] Ticks;
     }
 
-    /// <summary>A current value read from an OPC server: unix time and value (-1e37 when the quality is bad).</summary>
-    public class OpcPoint
+    /// <summary>
+    /// A current value read from an OPC server: unix time and value (-1e37 when the quality is bad).
+    /// It is the plot server's last value point, so the last measurement's readers take it.
+    /// </summary>
+    public class OpcPoint : NorsaVex.Compass.WebServiceDef.PlotServer.Point
     {
-        public double pTime;
-        public float pVal;
     }
 
     /// <summary>

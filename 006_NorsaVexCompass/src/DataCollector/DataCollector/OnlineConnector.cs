@@ -224,6 +224,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                 case ConnectionRequestType.OnlineLimits:
                     OnlineLimits.Register(key);
                     break;
+                case ConnectionRequestType.LastMeasurements:
                 case ConnectionRequestType.DirectMeasurement:
                     DirectMeasurement.Register(key);
                     break;
@@ -254,6 +255,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                 case ConnectionRequestType.OnlineLimits:
                     OnlineLimits.Unregister(key);
                     break;
+                case ConnectionRequestType.LastMeasurements:
                 case ConnectionRequestType.DirectMeasurement:
                     DirectMeasurement.Unregister(key);
                     break;
@@ -392,11 +394,13 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                     }
 
                     break;
+                case ConnectionRequestType.SetSetupState:
                 case ConnectionRequestType.Ping:
                     {
                         // The Ping request returns instead of breaking, which has the same effect
-                        // here because nothing follows the switch.
-                        if (command.Command != ServerCommandType.Ping)
+                        // here because nothing follows the switch. A node state the setup model
+                        // set (SetSetupState, Void) is handled as a ping of its keys.
+                        if (command.Command != ServerCommandType.Ping && command.Command != ServerCommandType.Void)
                         {
                             return;
                         }

@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using NorsaVex.Compass;
+using NorsaVex.Compass.CommonDataModel;
+using NorsaVex.Compass.DataCollector.DataCollector;
+using NorsaVex.Compass.DataModel;
+using NorsaVex.Compass.Setup;
+using NorsaVex.Compass.Setup.Controller;
+using NorsaVex.Compass.Setup.Controller.Commander.Commands;
+using NorsaVex.Compass.Setup.DataModel;
+using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
+using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
+using Xunit;
+using OpcServer = NorsaVex.Stubs.OpcXmlDaServer.OpcXmlDaServer;
+
+namespace Compass.Tests
+{
+    /// <summary>
+    /// Online mode: a plant the setup editor opens (through the controller's commands) is served by
+    /// the controller plug-in's setup model, and its System Connection reads the devices' OPC XML-DA
+    /// server (the stand-in, on the code's fixed OPC port 8080).
+    /// </summary>
+    public partial class PluginHostTests
+    {
+        /// <summary>The setup server name of a safety system, whose setups the System Connection serves online.</summary>
+        private const string SafetySystem = "7126 plus System Connection";
+
+        [Fact]
+        public void Plant_opened_by_the_editor_goes_online_with_traffic_and_live_values()
+        {
+            using (var opc = new OpcServer(8080))
+            {
+                opc.Start();
+                CLSMM smm = OpenPlant("127.0.0.1");
+                try
+                {
+                    Assert.Equal(smm.Plant.GetNodeKey(), ConnectorPlugin.Instance.SetupChangedHandler.Plant.Key);
+                    Assert.True(((IConnectionService)client.Window.Host.GetPluginService(typeof(IConnectionService).FullName)).IsServerOnline(GlobalSettings.SetupOnlineServer));
+
+                    // The editor's read of the device sets the module online (the device holds its setup).
+                    smm.ActiveState = true;
+                    // The module's OK relay light comes from the device's traffic tags.
+                    var okLight = new NorsaVex.CompassCore.DataCollectorFacade.DataModel.CacheKey(typeof(TrafficLightInfo), smm.NodeKey + ResourceItem.OKExtension);
+                    Assert.True(ShellTests.PumpUntil(() => DataCache.Get(okLight) != null, ClientSeconds));
+
+                    // Two measurements' last values are the device's data tags, read as they change.
+                    var values = smm.FindElementsByType(typeof(CLPrimaryMeasurement), false).Cast<CLElementBase>().Take(2)
+                        .Select(m => new LastMeasurementProvider(m.NodeKey)).ToList();
+                    values.ForEach(v => v.Register((s, e) => { }));
+                    Assert.True(ShellTests.PumpUntil(() => values.All(v => v.IsLoaded), ClientSeconds));
+                    Assert.All(values, v => Assert.True(v.Value != MeasurementValue.InvalidValue));
+                    values.ForEach(v => v.Unregister());
+                }
+                finally
+                {
+                    ClosePlant();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Opens a plant with an OPC server (at the address given), a rack and an SMM as the editor's
+        /// commands do, with the server name of a safety system; returns the SMM.
+        /// </summary>
+        private CLSMM OpenPlant(string opcAddress)
+        {
+            serverName = GlobalSettings.ServerName;
+            GlobalSettings.ServerName = SafetySystem;
+            var commander = CLController.Instance.Commander;
+            var plant = new CLNewPlantCommand("Online", "OnlineDb");
+            Assert.Equal(0, commander.ExecuteCommand(plant));
+            var opc = new CLCreateOPCServerCommand(plant.CreatedPlant, "OPC 1", opcAddress);
+            commander.ExecuteCommand(opc);
+            var rack = new CLCreateVC6000Command(opc.CreatedOPCServer, "Rack 1", "CI1", "127.0.0.1");
+            commander.ExecuteCommand(rack);
+            CLVC6000 vc = opc.CreatedOPCServer.ElementList.OfType<CLVC6000>().Single();
+            commander.ExecuteCommand(new CLCreateSMMCommand(vc, "SMM 1", 1, "SM-610-A01", "SM1"));
+            return vc.ElementList.OfType<CLSMM>().Single();
+        }
+
+        private string serverName;
+
+        /// <summary>Closes the plant through the setup model service and puts the server name back.</summary>
+        private void ClosePlant()
+        {
+            ((ISetupModelDbService)client.Window.Host.GetPluginService(typeof(ISetupModelDbService).FullName)).CloseDB(NorsaVex.Compass.GlobalEnum.SetupCloseContext.CvmSwitching);
+            GlobalSettings.ServerName = serverName;
+        }
+    }
+}
