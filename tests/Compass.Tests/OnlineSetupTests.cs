@@ -42,6 +42,7 @@ namespace Compass.Tests
                     // The module's OK relay light comes from the device's traffic tags.
                     var okLight = new NorsaVex.CompassCore.DataCollectorFacade.DataModel.CacheKey(typeof(TrafficLightInfo), smm.NodeKey + ResourceItem.OKExtension);
                     Assert.True(ShellTests.PumpUntil(() => DataCache.Get(okLight) != null, ClientSeconds));
+                    Assert.Equal(TrafficLightInfo.LightState.Off, ((TrafficLightInfo)DataCache.Get(okLight)).System);
 
                     // Two measurements' last values are the device's data tags, read as they change.
                     var values = smm.FindElementsByType(typeof(CLPrimaryMeasurement), false).Cast<CLElementBase>().Take(2)
@@ -55,6 +56,25 @@ namespace Compass.Tests
                 {
                     ClosePlant();
                 }
+            }
+        }
+
+        [Fact]
+        public void Wrong_OPC_server_name_shows_the_module_without_connection()
+        {
+            CLSMM smm = OpenPlant("nosuchserver.invalid");
+            try
+            {
+                smm.ActiveState = true;
+                // The server does not answer: the module's lights show the system alarm (blue), where
+                // the device's answer turns it off.
+                var okLight = new NorsaVex.CompassCore.DataCollectorFacade.DataModel.CacheKey(typeof(TrafficLightInfo), smm.NodeKey + ResourceItem.OKExtension);
+                Assert.True(ShellTests.PumpUntil(() => DataCache.Get(okLight) != null, ClientSeconds));
+                Assert.NotEqual(TrafficLightInfo.LightState.Off, ((TrafficLightInfo)DataCache.Get(okLight)).System);
+            }
+            finally
+            {
+                ClosePlant();
             }
         }
 
