@@ -264,10 +264,32 @@ namespace NorsaVex.Compass.Setup.Controller
 			}
 			publishedPlant = plant == null ? null : plant.GetNodeKey();
 
+			ShowInTree(removed, added);
 			if (removed.Length > 0 && SetupChanged != null)
 				SetupChanged(removed, GlobalEnum.SetupChangeType.Delete);
 			if (added.Length > 0 && SetupChanged != null)
 				SetupChanged(added, GlobalEnum.SetupChangeType.Add);
+		}
+
+		/// <summary>The plant's elements are nodes of the shell's plant tree (the editor's selection is the tree's selected node).</summary>
+		static void ShowInTree(ICommonTreeElement[] removed, ICommonTreeElement[] added)
+		{
+			NorsaVex.Compass.Plugin.ITreeViewService tree = CLControllerPlugin.Instance == null ? null : CLControllerPlugin.Instance.TreeViewService;
+			if (tree == null)
+				return;
+			foreach (ICommonTreeElement element in removed)
+			{
+				GenericTreeElement node = tree.NodeCollection.Get(element.Key);
+				if (node != null)
+					node.Remove();
+				tree.NodeCollection.Remove(element.Key);
+			}
+			foreach (SetupElement element in added)
+			{
+				CLElementBase owner = element.Element.Owner as CLElementBase;
+				tree.InsertNode(owner == null || owner is CLDataModel ? null : owner.GetNodeKey(), element.Key, 0);
+				tree.UpdateNode(element.Key, 0, element.DisplayName);
+			}
 		}
 
 		void ModuleActiveStateChanged(object sender, bool state)

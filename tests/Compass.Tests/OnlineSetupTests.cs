@@ -34,6 +34,10 @@ namespace Compass.Tests
                 CLSMM smm = OpenPlant("127.0.0.1");
                 try
                 {
+                    // The controller plug-in's setup model is the one the setup and online plug-ins took at load.
+                    Assert.Same(client.Window.Host.GetPluginService(typeof(ISetupModelService).FullName), NorsaVex.Compass.Setup.DataModel.SetupModel.Instance.SetupModelService);
+                    Assert.Equal(new[] { "Online", "Online>OPC 1", "OPC 1>Rack 1", "Rack 1>SMM 1" }, new[] { smm.Plant, smm.Owner.Owner, smm.Owner, smm }
+                        .Select(e => client.Window.Host.TreeService.NodeCollection.Get(((CLElementBase)e).GetNodeKey())).Select(n => n.Parent == null ? n.Text : n.Parent.Text + ">" + n.Text));
                     Assert.Equal(smm.Plant.GetNodeKey(), ConnectorPlugin.Instance.SetupChangedHandler.Plant.Key);
                     Assert.True(((IConnectionService)client.Window.Host.GetPluginService(typeof(IConnectionService).FullName)).IsServerOnline(GlobalSettings.SetupOnlineServer));
 
