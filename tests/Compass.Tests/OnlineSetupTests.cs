@@ -66,19 +66,23 @@ namespace Compass.Tests
         [Fact]
         public void Wrong_OPC_server_name_shows_the_module_without_connection()
         {
-            CLSMM smm = OpenPlant("nosuchserver.invalid");
-            try
+            using (var opc = new OpcServer(8080))
             {
-                smm.ActiveState = true;
-                // The server does not answer: the module's lights show the system alarm (blue), where
-                // the device's answer turns it off.
-                var okLight = new NorsaVex.CompassCore.DataCollectorFacade.DataModel.CacheKey(typeof(TrafficLightInfo), smm.NodeKey + ResourceItem.OKExtension);
-                Assert.True(ShellTests.PumpUntil(() => DataCache.Get(okLight) != null, ClientSeconds));
-                Assert.NotEqual(TrafficLightInfo.LightState.Off, ((TrafficLightInfo)DataCache.Get(okLight)).System);
-            }
-            finally
-            {
-                ClosePlant();
+                opc.Start();
+                // The setup names 127.0.0.2, where no OPC server answers (the device's is at 127.0.0.1).
+                CLSMM smm = OpenPlant("127.0.0.2");
+                try
+                {
+                    smm.ActiveState = true;
+                    // The module's lights show the system alarm (blue), which the device's answer turns off.
+                    var okLight = new NorsaVex.CompassCore.DataCollectorFacade.DataModel.CacheKey(typeof(TrafficLightInfo), smm.NodeKey + ResourceItem.OKExtension);
+                    Assert.True(ShellTests.PumpUntil(() => DataCache.Get(okLight) != null, ClientSeconds));
+                    Assert.NotEqual(TrafficLightInfo.LightState.Off, ((TrafficLightInfo)DataCache.Get(okLight)).System);
+                }
+                finally
+                {
+                    ClosePlant();
+                }
             }
         }
 
