@@ -95,7 +95,7 @@ namespace Compass.Tests
             serverName = GlobalSettings.ServerName;
             GlobalSettings.ServerName = SafetySystem;
             var commander = CLController.Instance.Commander;
-            var plant = new CLNewPlantCommand("Online", "OnlineDb");
+            var plant = new CLNewPlantCommand("Online", "online");
             Assert.Equal(0, commander.ExecuteCommand(plant));
             var opc = new CLCreateOPCServerCommand(plant.CreatedPlant, "OPC 1", opcAddress);
             commander.ExecuteCommand(opc);
