@@ -317,10 +317,12 @@ namespace Compass.Tests
             // The chart becomes the waterfall's 60 rows over the selector's time window; the row of the imported spectra draws them (0.1 with the peak 2).
             Assert.True(ShellTests.PumpUntil(() => chart.Data.Series == 60 && Drawn(chart).Contains(2), ClientSeconds));
             Assert.Equal(0.1, Drawn(chart).Min(), 6);
-            // 3D vs speed, then Campbell: the lines of the spectra over their speed (1500 rpm).
+            // 3D vs speed, then Campbell: a point for each line (0..3 Hz) of each spectrum at its speed (1500..2500 rpm).
             Press(chart, PlotModel.plotCommands.threeDVsSpeed);
             PickDisplay(chart, 2);
-            Assert.True(ShellTests.PumpUntil(() => sheet.Settings.PlotMode == PlotModel.PlotModes.Campbell && Drawn(chart).Contains(1500), ClientSeconds));
+            var points = new[] { 1500.0, 2000, 2500 }.SelectMany(rpm => new[] { 0.0, 1, 2, 3 }.Select(hz => System.Tuple.Create(rpm, hz)));
+            Assert.True(ShellTests.PumpUntil(() => sheet.Settings.PlotMode == PlotModel.PlotModes.Campbell && chart.Data.Series == 1 &&
+                Enumerable.Range(0, chart.Data.Points).Select(p => System.Tuple.Create(chart.Data.X[0, p], chart.Data.Y[0, p])).OrderBy(t => t).SequenceEqual(points), ClientSeconds));
         }
 
         [Fact]

@@ -133,13 +133,13 @@ namespace NorsaVex.Compass.Plot.Displays
                 }
             }
 
-            // The x list is added before the y list; chartFXData passes this order on to the
-            // chart.
+            // The chart takes each pair as values, then their x values: the frequencies, then
+            // the speeds or times.
             if (xSeries.Count > 0 && ySeries.Count > 0)
             {
                 
-                overlayPoints.Add(xSeries);
                 overlayPoints.Add(ySeries);
+                overlayPoints.Add(xSeries);
             }
             else
             {
