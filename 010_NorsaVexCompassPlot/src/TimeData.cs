@@ -103,7 +103,8 @@ namespace NorsaVex.Compass.Plot
         private Display UserDisplayInit(ChartDriver driver, IScalarData plotData)
         {
             Display disp;
-            IXaxis xAxis = Axis.CreateXaxis(Xtype.Time, Settings.PlotResolution);
+            // Unix times, labelled as date and time; the Time id, under which the cursors read them.
+            IXaxis xAxis = new XaxisDateTime(Settings.PlotResolution) { Id = Xtype.Time };
             switch (Settings.PlotMode)
             {
                 case PlotModel.PlotModes.OVERLAY:

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -45,6 +46,22 @@ namespace Compass.Tests
             }, ClientSeconds));
             Press(chart, PlotModel.plotCommands.vsTime);
             Press(chart, PlotModel.plotCommands.toggleDeltadiffCursorCommand);
+            CloseSheet(sheet);
+        }
+
+        /// <summary>The trend's cursor readout gives the date and time at the cursor: on the value 5, imported two hours ago.</summary>
+        [Fact]
+        public void Trend_cursor_reads_the_date_and_time()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/1");
+            Chart chart = null;
+            Assert.True(ShellTests.PumpUntil(() => Drawn(chart = MainPlot(sheet)).Contains(6), ClientSeconds));
+            Click(chart, Enumerable.Range(0, chart.Data.Points).Where(p => chart.Data.Y[1, p] == 5).Select(p => chart.Data.X[1, p]).First() + 2);
+            Match time = null;
+            Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "readOut").ElementAtOrDefault(1)?.StartsWith("5.000") == true
+                && (time = Regex.Match(ReadOut(sheet, "readOut")[0], @"^Time: (\d{4}-\d\d-\d\d \d\d:\d\d:\d\d)")).Success, ClientSeconds));
+            DateTime at = DateTime.ParseExact(time.Groups[1].Value, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.InRange(at, DateTime.UtcNow.AddHours(-2.5), DateTime.UtcNow.AddHours(-1.5));
             CloseSheet(sheet);
         }
     }
