@@ -46,12 +46,11 @@ namespace NorsaVex.Compass.Plot.Axes
         }
 
         /// <summary>
-        /// Label for one frequency value; zero and negative values give a blank so the origin stays
-        /// unlabelled.
+        /// Label for one frequency value; negative values give a blank.
         /// </summary>
         public override string GetXLabel(double xData)
         {
-			if (xData <= 0)
+			if (xData < 0)
 			{
 				return " ";
 			}

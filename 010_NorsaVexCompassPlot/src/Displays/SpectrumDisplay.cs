@@ -175,11 +175,13 @@ namespace NorsaVex.Compass.Plot.Displays
             // An eighth of a step of tolerance, so a line lying just past a bin edge still counts
             // in that bin.
             xAcceptanceRange = step / 8.0;
-            // Start X is chosen so that the last plot point lands on toIndex.
-            double rStep = toIndex - step * (xAxis.PlotPoints - 1);
             // A pin is the plot points one line spans, so the pins are the lines the plot can hold:
             // the line count when the lines fill it, more when a few lines span 32 points each.
             xAxis.SpectrumPins = data.XResolution != 0.0 ? (int)Math.Round(step * xAxis.PlotPoints / data.XResolution) : data.Count;
+            // Start X is chosen so that the last plot point lands on toIndex, but not before the
+            // first line, at fromIndex, ends the first bin (with the pin offset below: lies on the
+            // first plot point), so a window wider than the lines starts at its first line.
+            double rStep = Math.Max(toIndex - step * (xAxis.PlotPoints - 1), fromIndex - Math.Max(step, (xAxis.PointsPerSpectrumPin - 2) * step / 2.0));
             // Lines before the first bin are skipped and never reach the output.
             while (index < data.Count && data[index].X < rStep + xAcceptanceRange)
             {
