@@ -111,7 +111,8 @@ namespace ChartFX.WinForms
             return r;
         }
 
-        /// <summary>Takes the provider's list: a first entry of strings gives the point labels.
+        /// <summary>Takes the provider's list: a first entry of strings gives the point labels, in
+        /// place of the X axis' own labels (those of an earlier plot).
         /// When the value and X fields match the remaining entries one to one, a value field starts
         /// a series and an X field gives the X values of the value field just before it, or of the
         /// value fields after it; otherwise every entry is one series of Y values.</summary>
@@ -125,6 +126,7 @@ namespace ChartFX.WinForms
                 labels = new string[first.Count];
                 first.CopyTo(labels, 0);
                 entries.RemoveAt(0);
+                chart.AxisX.Labels.Clear();
             }
             var numeric = new List<FieldMap>();
             foreach (FieldMap f in fields) if (f.Usage != FieldUsage.Label) numeric.Add(f);

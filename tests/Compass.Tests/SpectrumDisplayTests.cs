@@ -24,9 +24,10 @@ namespace Compass.Tests
             {
                 PickDisplay(chart, display.Item1);
                 Assert.True(ShellTests.PumpUntil(display.Item2, ClientSeconds));
-                // Single: the newest spectrum again (0.1 with its peak 2).
+                // Single: the newest spectrum again (0.1 with its peak 2), its axis labelled by its frequencies, not by Campbell's times.
                 PickDisplay(chart, 0);
                 Assert.True(ShellTests.PumpUntil(() => sheet.Settings.PlotMode == PlotModel.PlotModes.Spectrum && chart.Data.Series < 60 && Drawn(chart).Contains(2), ClientSeconds));
+                Assert.DoesNotContain(chart.AxisX.Labels, l => l != null && l.Contains(":"));
             }
             CloseSheet(sheet);
         }
