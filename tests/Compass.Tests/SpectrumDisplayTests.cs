@@ -32,14 +32,14 @@ namespace Compass.Tests
             CloseSheet(sheet);
         }
 
-        /// <summary>The spectrum is drawn from its first line (0 Hz) on, and its CSV export gives every line's frequency, 0 Hz too.</summary>
+        /// <summary>The spectrum is drawn from its first line (0 Hz) on, and its CSV export gives every line's frequency, 0 Hz too; the waterfall also starts at the first line.</summary>
         [Fact]
         public void Spectrum_starts_at_its_first_line_and_exports_every_frequency()
         {
             PlotXplorer sheet = OpenFromTree("/Plant1/1/8/2");
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(2), ClientSeconds));
-            var display = (NorsaVex.Compass.Plot.Displays.DisplayBase)typeof(PlotXplorer).GetField("userDisplay", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sheet);
-            Assert.Equal(0, display.GetXvalue(0), 6);
+            FieldInfo display = typeof(PlotXplorer).GetField("userDisplay", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.Equal(0, ((NorsaVex.Compass.Plot.Displays.DisplayBase)display.GetValue(sheet)).GetXvalue(0), 6);
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
             ContextMenuStrip menu = Controls(sheet).Select(c => c.ContextMenuStrip).First(m => m != null && m.Items.ContainsKey("spectrumDataExportMenu"));
             using (AnswerDialog(dialog => Controls(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path))
@@ -48,6 +48,11 @@ namespace Compass.Tests
             File.Delete(path);
             string sep = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator;
             Assert.Equal(new[] { "0", "1", "2", "3" }, lines.SkipWhile(l => !l.Contains("Freq")).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split(new[] { sep }, StringSplitOptions.None)[1]));
+            Chart chart = MainPlot(sheet);
+            PickDisplay(chart, 1);
+            Assert.True(ShellTests.PumpUntil(() => display.GetValue(sheet) is NorsaVex.Compass.Plot.Displays.WaterfallDisplay && chart.Data.Series == 60, ClientSeconds));
+            Assert.Equal(0, ((NorsaVex.Compass.Plot.Displays.DisplayBase)display.GetValue(sheet)).GetXvalue(0), 6);
+            PickDisplay(chart, 0);
             CloseSheet(sheet);
         }
     }

@@ -175,13 +175,6 @@ namespace NorsaVex.Compass.Plot.Displays
                     requestedresolution *= 2;
                 }
                 int index = 0;
-                // Window is anchored on toIndex and extends backwards, so the newest data stays at
-                // the right edge.
-                double from = toIndex - (requestedresolution*(xAxis.PlotPoints - 1));
-                while (index < data.Count && data[index].X < from)
-                {
-                    index++;
-                }
                 double xpoffset = 0;
                 // A pin is the plot points one line spans: the physicals' pins when the lines fill
                 // the plot, fewer when a few lines span 32 points each (as in SpectrumDisplay).
@@ -191,6 +184,14 @@ namespace NorsaVex.Compass.Plot.Displays
                 if (pointsPerPin > 2 && data.Count > 2)
                 {
                     xpoffset = (pointsPerPin - 2)*requestedresolution/2;
+                }
+                // Window is anchored on toIndex and extends backwards, but not before the first
+                // line, at fromIndex, ends the first step (with the offset: lies on the first
+                // point), so a window wider than the lines starts at its first line.
+                double from = Math.Max(toIndex - (requestedresolution*(xAxis.PlotPoints - 1)), fromIndex - Math.Max(requestedresolution, xpoffset));
+                while (index < data.Count && data[index].X < from)
+                {
+                    index++;
                 }
                 for (int i = 0; i < xAxis.PlotPoints; i++)
                 {
