@@ -1836,7 +1836,7 @@ namespace NorsaVex.CMM.ControlPanel
     {
       string errMessage = string.Empty;
       // The trace viewer SimpList.exe is expected next to this assembly.
-      string filePath = System.IO.Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) ?? "", "SimpList.exe");
+      string filePath = System.IO.Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) ?? "", "SimpList.exe");
       string fileToOpen = string.Empty;
 
       try

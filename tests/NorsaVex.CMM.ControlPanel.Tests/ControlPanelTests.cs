@@ -156,6 +156,39 @@ namespace NorsaVex.CMM.ControlPanel.Tests
       Assert.Equal("512KB", ((XmlElement)doc.SelectSingleNode("//appender[@name='LogFileAppender']/param[@name='MaximumFileSize']")).GetAttribute("value"));
     }
 
+    /// <summary>Show trace log starts the trace viewer beside the panel on the CMM's log file.</summary>
+    [Fact]
+    public void ShowTraceLogStartsTheViewerOnTheLogFile()
+    {
+      PanelEnvironment.ResetCmmConfig();
+      PanelEnvironment.StartCmmProcess();
+      string log = System.IO.Path.Combine(PanelEnvironment.Root, "cmm.log");
+      System.IO.File.WriteAllText(log, "INFO started");
+      var panel = (frmCMMPanel)Activator.CreateInstance(typeof(frmCMMPanel), true);
+      try
+      {
+        // The panel's own CMM handling, as its Load initialises it.
+        var ctrl = PanelEnvironment.Get<KCMMCtrl>(panel, "CMMCtrl");
+        Assert.True(ctrl.Init(out string err), err);
+        ctrl.SaveLogFileToConfig(log, out err);
+        PanelEnvironment.Call(panel, "ShowTraceLogFile");
+        // The viewer's process, found by its command line (mono runs it under Mono).
+        System.Diagnostics.Process viewer = null;
+        for(int i = 0; i < 100 && viewer == null; i++, Thread.Sleep(100))
+          viewer = System.Diagnostics.Process.GetProcesses().FirstOrDefault(p =>
+          {
+            try { string line = System.IO.File.ReadAllText("/proc/" + p.Id + "/cmdline"); return line.Contains("SimpList.exe") && line.Contains(log); }
+            catch(Exception) { return false; }
+          });
+        Assert.NotNull(viewer);
+        viewer.Kill();
+      }
+      finally
+      {
+        panel.Dispose();
+      }
+    }
+
     /// <summary>The trace log options show the rollbacks and the size that the CMM's config holds.</summary>
     [Fact]
     public void TraceLogOptionsShowTheConfiguredRollbacksAndSize()
