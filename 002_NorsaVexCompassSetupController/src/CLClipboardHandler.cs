@@ -232,6 +232,14 @@ namespace NorsaVex.Compass.Setup.Controller
 			{
 				category = AdaptedMeasurementClipboardFormat.Name;
 			}
+			else if (typ == typeof(DataModel.CLMachine))
+			{
+				category = MachineClipboardFormat.Name;
+			}
+			else if (typ == typeof(DataModel.CLMachineGroup))
+			{
+				category = MachineGroupClipboardFormat.Name;
+			}
 
 
 			return category;
@@ -340,6 +348,8 @@ namespace NorsaVex.Compass.Setup.Controller
 		readonly DataFormats.Format PrimaryMeasurementContentsClipboardFormat = DataFormats.GetFormat ("NorsaVex.Compass.Setup.PrimaryMeasurementContents");
 		readonly DataFormats.Format MachineStateClipboardFormat = DataFormats.GetFormat ("NorsaVex.Compass.Setup.MachineState");
 		readonly DataFormats.Format AdaptedMeasurementClipboardFormat = DataFormats.GetFormat("NorsaVex.Compass.Setup.AdaptedMeasurement");
+		readonly DataFormats.Format MachineClipboardFormat = DataFormats.GetFormat("NorsaVex.Compass.Setup.Machine");
+		readonly DataFormats.Format MachineGroupClipboardFormat = DataFormats.GetFormat("NorsaVex.Compass.Setup.MachineGroup");
 		readonly DataFormats.Format StringClipboardFormat = DataFormats.GetFormat (DataFormats.UnicodeText);
 	}
 }

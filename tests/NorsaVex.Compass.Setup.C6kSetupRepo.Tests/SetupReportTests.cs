@@ -64,8 +64,8 @@ public class SetupReportTests
 		object dataSet = data.CreateDataSet("Resource report");
 		RptElement[] rows = ((RptElementList)dataSet).Cast<RptElement>().ToArray();
 
-		Assert.Equal(new[] { "Plant 1", "OPCServer", "Rack 1", "Rack 1/SMM", "Rack 1/SMM/Channel 1A", "Rack 1/SMM/Channel 1A/1 Dynamic",
-			"Rack 1/SMM/Channel 1B", "Rack 1/SMM/Channel 1B/1 Temperature" }, rows.Select(r => r.ElementPath));
+		Assert.Equal(new[] { "Plant 1", "OPCServer", "Rack 1", "Rack 1/SMM", "Rack 1/SMM/Channel 1A", "Rack 1/SMM/Channel 1A/1 RMS",
+			"Rack 1/SMM/Channel 1B", "Rack 1/SMM/Channel 1B/1 DC" }, rows.Select(r => r.ElementPath));
 		RptParameterLine limits = rows[5].Parameters.Lines.Single();
 		Assert.Equal(RptParameterFormat.Line2Values, limits.Format);
 		Assert.Equal(new[] { "7 mm/s", "9 mm/s" }, new[] { limits.Value1.Value, limits.Value2.Value });
@@ -83,7 +83,7 @@ public class SetupReportTests
 			File.Delete(csv);
 
 			Assert.Contains("Channel,Rack 1/SMM/Channel 1A,True,SM-610-A01,", lines);
-			Assert.Contains("Rack 1/SMM/Channel 1A/1 Dynamic,,9 mm/s", lines);
+			Assert.Contains("Rack 1/SMM/Channel 1A/1 RMS,,9 mm/s", lines);
 		}
 	}
 }

@@ -306,6 +306,14 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 		{
 			switch (amType)
 			{
+				case EAdaptedMeasurementType.Autospectrum:
+					{
+						return MeasName.AUTO_SPEC;
+					}
+				case EAdaptedMeasurementType.RotationalSpeed:
+					{
+						return MeasName.RPM;
+					}
 				case EAdaptedMeasurementType.timeLeft:
 					{
 						return MeasName.timeLeft;
@@ -432,6 +440,14 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
         {
             switch (mn)
             {
+                case MeasName.AUTO_SPEC:
+                    {
+                        return EAdaptedMeasurementType.Autospectrum;
+                    }
+                case MeasName.RPM:
+                    {
+                        return EAdaptedMeasurementType.RotationalSpeed;
+                    }
                 case MeasName.timeLeft:
                     {
                         return EAdaptedMeasurementType.timeLeft;

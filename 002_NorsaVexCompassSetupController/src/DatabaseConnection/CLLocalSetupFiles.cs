@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text.RegularExpressions;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.Setup.DataModel;
 
@@ -67,7 +68,33 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 			ZipFile.ExtractToDirectory(fileName, temp);
 			Directory.Move(Path.Combine(temp, database), target);
 			Directory.Delete(temp, true);
+			RenameDatabase(target, GlobalSettings.ServerName, newDatabase);
 			return new NodeKey(GlobalSettings.SetupApplicationId, String.Format("{0}/{1}/0", GlobalSettings.ServerName, newDatabase));
+		}
+
+		/// <summary>
+		/// Moves the node keys of a database's files (their names and the keys they hold) from the server and database
+		/// they were saved under to server/database: the plant tree's file is named after the old "server/database".
+		/// </summary>
+		private static void RenameDatabase(string folder, string server, string database)
+		{
+			string tree = Directory.GetFiles(folder, "*.xml", SearchOption.AllDirectories)
+				.Select(f => Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(f))).FirstOrDefault(k => new NodeKey(k).IsPlantNode);
+			if (tree == null)
+				return;
+			NodeKey old = new NodeKey(tree);
+			string from = "(" + Regex.Escape(old.Server) + ")(/" + Regex.Escape(old.Database) + ")?";
+			MatchEvaluator moved = m => server + (m.Groups[2].Success ? "/" + database : "");
+			Regex key = new Regex("^" + from + "(?=/|$)");
+			Regex text = new Regex("(?<=>)" + from + "(?=[/<])");
+			foreach (string file in Directory.GetFiles(folder, "*.xml", SearchOption.AllDirectories))
+			{
+				File.WriteAllText(file, text.Replace(File.ReadAllText(file), moved));
+				string name = key.Replace(Uri.UnescapeDataString(Path.GetFileNameWithoutExtension(file)), moved);
+				string renamed = Path.Combine(Path.GetDirectoryName(file), Uri.EscapeDataString(name) + ".xml");
+				if (renamed != file)
+					File.Move(file, renamed);
+			}
 		}
 	}
 }

@@ -29,7 +29,8 @@ namespace NorsaVex.Compass.Setup.DataModel
 			// connection to the server.
 			if (!SetupModel.Instance.ConnectionService.IsSafetySystem)
 			{
-				NodeKey plantKey = key;
+				// The editor hands the plant element's key (server/database/id); the commit runs on the plant (server/database).
+				NodeKey plantKey = key.IsPlantNode ? key : new NodeKey(key.ApplicationId, key.Server + NodeKey.Separator + key.Database);
 				DatabaseCommitWrapper wrapper = new DatabaseCommitWrapper(plantKey);
 				switch (wrapper.State)
 				{

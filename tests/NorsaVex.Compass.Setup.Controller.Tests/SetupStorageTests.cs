@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using CompassServer;
+using Moq;
+using NorsaVex.Compass;
+using NorsaVex.Compass.CommonDataModel;
+using NorsaVex.Compass.Plugin;
+using NorsaVex.Compass.Setup;
+using NorsaVex.Compass.Setup.CompassSimulator;
+using NorsaVex.Compass.Setup.Controller;
+using NorsaVex.Compass.Setup.Controller.Commander.Commands;
+using NorsaVex.Compass.Setup.Controller.DatabaseConnection;
+using NorsaVex.Compass.Setup.DataModel;
+using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
+using Xunit;
+
+/// <summary>The backend stand-in and the setup service of this PC, which the setup editor's saves go to.</summary>
+public sealed class StorageFixture : IDisposable
+{
+	public readonly CompassServerHost Server;
+	public readonly InternalAspServer Local;
+	public readonly string Dir = Path.Combine(Path.GetTempPath(), "setup002-" + Guid.NewGuid().ToString("N"));
+
+	public StorageFixture()
+	{
+		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ControllerTests).TypeHandle);
+		// Mono's first SOAP client installs System.Web's configuration system, which does not read the test's App.config.
+		FieldInfo system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+		object client = ConfigurationManager.AppSettings[GlobalSettings.BackendSubdirKey] != null && system != null ? system.GetValue(null) : null;
+		new SetupServer();
+		if (client != null) system.SetValue(null, client);
+		Server = new CompassServerHost(0, Path.Combine(Dir, "server"));
+		Server.Start();
+		GlobalSettings.ServerName = Server.ServerName;
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		string port = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();
+		probe.Stop();
+		Local = new InternalAspServer(Path.Combine(Dir, "local"), port, SetupMainPlugin.VirtualSetupService);
+		GlobalSettings.SetupServicePortString = Local.Start();
+		SetupModel.Instance.FileHandler.StorageDirectory = Local.DataDirectory;
+		SetupModel.Instance.ConnectionService = Mock.Of<IConnectionService>(c => c.IsSafetySystem == false);
+		SetupModel.Instance.WindowService = Mock.Of<IWindowService>();
+		SetupModel.Instance.StatusBarService = Mock.Of<IStatusBarService>();
+		SetupModel.Instance.NodeService = Mock.Of<INodeService>(n => n.GetMachineStateDefinitions(It.IsAny<string>()) == new MachineStateDefinition[0]);
+		SetupModel.Instance.CompassSetupServiceInstance = new CompassSetupService();
+	}
+
+	public void Dispose()
+	{
+		Local.Stop();
+		Server.Dispose();
+		try { Directory.Delete(Dir, true); } catch (IOException) { }
+	}
+}
+
+// The setup editor's saves: to this PC, to a packet file and to the server; and the paste of a machine.
+public class SetupStorageTests : IClassFixture<StorageFixture>
+{
+	private readonly StorageFixture f;
+
+	public SetupStorageTests(StorageFixture fixture)
+	{
+		f = fixture;
+	}
+
+	private static CLController Ctrl { get { return CLController.Instance; } }
+
+	/// <summary>Runs action on an STA thread, closing each message box it shows; returns their texts.</summary>
+	private static List<string> Sta(Action action)
+	{
+		List<string> texts = new List<string>();
+		Exception error = null;
+		Thread thread = new Thread(() =>
+		{
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+			timer.Tick += (s, e) =>
+			{
+				foreach (Form form in Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToList())
+				{
+					FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+					texts.Add(text != null ? (string)text.GetValue(form) : form.Text);
+					form.Close();
+				}
+			};
+			timer.Start();
+			try { action(); } catch (Exception ex) { error = ex; }
+			finally { timer.Dispose(); }
+		});
+		thread.SetApartmentState(ApartmentState.STA);
+		thread.Start();
+		thread.Join();
+		if (error != null)
+			throw new Exception("STA", error);
+		return texts;
+	}
+
+	/// <summary>A plant with a rack, an SMM with two channels on a machine, a speed and a spectrum.</summary>
+	private static CLPlant MonitoredPlant(string database)
+	{
+		// The editor holds one plant at a time: the model's other plants (their element names) are closed.
+		foreach (CLPlant open in Ctrl.DataModel.ElementList.OfType<CLPlant>().ToList())
+			Ctrl.DataModel.Remove(open);
+		CLNewPlantCommand plantCmd = new CLNewPlantCommand(database, database);
+		Ctrl.Commander.ExecuteCommand(plantCmd);
+		CLPlant plant = plantCmd.CreatedPlant;
+		CLCreateOPCServerCommand opc = new CLCreateOPCServerCommand(plant, "OPC 1", "127.0.0.1");
+		Ctrl.Commander.ExecuteCommand(opc);
+		Ctrl.Commander.ExecuteCommand(new CLCreateVC6000Command(opc.CreatedOPCServer, "Rack 1", "CI1", "127.0.0.1"));
+		CLVC6000 rack = opc.CreatedOPCServer.ElementList.OfType<CLVC6000>().Single();
+		Ctrl.Commander.ExecuteCommand(new CLCreateSMMCommand(rack, "SMM 1", 1, "SM-610-A01", "SM1"));
+		CLCreateMachineCommand machine = new CLCreateMachineCommand(plant, "Pump");
+		Ctrl.Commander.ExecuteCommand(machine);
+		CLChannel[] channels = rack.ElementList.OfType<CLSMM>().Single().ElementList.OfType<CLChannel>().ToArray();
+		foreach (CLChannel channel in channels)
+			Ctrl.Commander.ExecuteCommand(new CLMoveElementCommand(channel, machine.CreatedMachine, true, true));
+		Ctrl.Commander.ExecuteCommand(new CLCreateAdaptedMeasurementCommand(channels[0], 0, "Autospectrum", 1));
+		Ctrl.Commander.ExecuteCommand(new CLCreateAdaptedMeasurementCommand(channels[0], 0, "RotationalSpeed", 2));
+		return plant;
+	}
+
+	private static string[] Describe(CLElementBase element)
+	{
+		return element.FindElementsByType(typeof(CLElementBase), false).Cast<CLElementBase>()
+			.Select(e => e.GetType().Name + " " + e.NodeName).OrderBy(s => s).ToArray();
+	}
+
+	private static CLPlant Reload(NodeKey key)
+	{
+		new CLDatabaseConnection().LoadPlant(key, false);
+		return Ctrl.DataModel.ElementList.OfType<CLPlant>().Single(p => p.GetNodeKey().Database == key.Database);
+	}
+
+	[Fact]
+	public void PlantSavedLocallyLoadsBack()
+	{
+		List<string> shown = Sta(() =>
+		{
+			CLPlant plant = MonitoredPlant("locplant");
+			string[] saved = Describe(plant);
+			Assert.Contains("CLAdaptedMeasurement 2 RotationalSpeed", saved);
+			Assert.True(new CLDatabaseConnection().SavePlantLocally(plant));
+			Ctrl.DataModel.Remove(plant);
+
+			Assert.Equal(saved, Describe(Reload(plant.GetNodeKey())));
+		});
+		Assert.Empty(shown);
+	}
+
+	[Fact]
+	public void PacketFileReloadsUnderAnotherName()
+	{
+		Sta(() =>
+		{
+			CLPlant plant = MonitoredPlant("pktplant");
+			string file = Path.Combine(f.Dir, "pktplant.zip");
+			CLDatabaseConnection db = new CLDatabaseConnection();
+			Assert.True(db.SavePlantLocally(plant, file));
+
+			NodeKey copy = db.UnpackSetupFile(file, "pktcopy");
+			PlantTreeProvider tree = new PlantTreeProvider(copy);
+			tree.DoSRequest(false);
+			Assert.Equal(new PlantTreeProvider(plant.GetNodeKey()).Plant.Select(n => n.NodeKey.Replace("/pktplant", "/pktcopy")), tree.Plant.Select(n => n.NodeKey));
+		});
+	}
+
+	[Fact]
+	public void MachinePastedIntoAPlantIsAdded()
+	{
+		Sta(() =>
+		{
+			CLNewPlantCommand plantCmd = new CLNewPlantCommand("Paste", "pasteplant");
+			Ctrl.Commander.ExecuteCommand(plantCmd);
+			CLPlant plant = plantCmd.CreatedPlant;
+			Ctrl.Commander.ExecuteCommand(new CLCreateMachineCommand(plant, "Fan"));
+
+			Ctrl.Commander.ExecuteCommand(new CLCopyCommand(plant.ElementList.OfType<CLMachine>().Single()));
+			Assert.Equal(0, Ctrl.Commander.ExecuteCommand(new CLPasteCommand(plant, typeof(CLMachine))));
+			Assert.Equal(2, plant.ElementList.OfType<CLMachine>().Count());
+		});
+	}
+
+	[Fact]
+	public void CommitReachesTheServersLicenceRefusal()
+	{
+		bool committed = true;
+		string[] progress = null;
+		Sta(() =>
+		{
+			CLPlant plant = MonitoredPlant("srvplant");
+			committed = new CLDatabaseConnection().SavePlantToServer(plant);
+			CommitProgress window = Application.OpenForms.OfType<CommitProgress>().Last();
+			progress = window.Message.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+			window.Close();
+		});
+		Assert.False(committed);
+		Assert.Contains(SetupTextRepository.Instance.GetText("Setup.InvalidLicense.Text"), progress);
+	}
+}
