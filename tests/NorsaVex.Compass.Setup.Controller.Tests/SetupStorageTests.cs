@@ -16,6 +16,7 @@ using NorsaVex.Compass.Plugin;
 using NorsaVex.Compass.Setup;
 using NorsaVex.Compass.Setup.CompassSimulator;
 using NorsaVex.Compass.Setup.Controller;
+using NorsaVex.Compass.Setup.Controller.CMMConnection;
 using NorsaVex.Compass.Setup.Controller.Commander.Commands;
 using NorsaVex.Compass.Setup.Controller.DatabaseConnection;
 using NorsaVex.Compass.Setup.DataModel;
@@ -203,5 +204,29 @@ public class SetupStorageTests : IClassFixture<StorageFixture>
 		});
 		Assert.False(committed);
 		Assert.Contains(SetupTextRepository.Instance.GetText("Setup.InvalidLicense.Text"), progress);
+	}
+
+	[Fact]
+	public void CmmConfigurationDescribesTheSmmItReads()
+	{
+		string file = Path.Combine(f.Dir, "CMM1.cmm");
+		Sta(() =>
+		{
+			CLPlant plant = MonitoredPlant("cmmplant");
+			Ctrl.Commander.ExecuteCommand(new CLCreateCMMCommand(plant, "CMM 1"));
+			CLCMM cmm = plant.ElementList.OfType<CLCMM>().Single();
+			plant.ElementList.OfType<CLMachine>().Single().CMM = cmm;
+			CLCMMConnection connection = new CLCMMConnection();
+			connection.OutputCMMConfig(cmm, file);
+			Assert.Null(connection.ErrorList);
+		});
+
+		System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+		doc.Load(file);
+		NorsaVex.CMM.Input.Devices.SmDescriptor smm = (NorsaVex.CMM.Input.Devices.SmDescriptor)new System.Xml.Serialization.XmlSerializer(typeof(NorsaVex.CMM.Input.Devices.SmDescriptor))
+			.Deserialize(new System.Xml.XmlNodeReader(doc.GetElementsByTagName("SMDescriptor")[0]));
+		Assert.Equal("http://127.0.0.1:8080/OPC/DA", smm.OpcServerUrl);
+		Assert.Equal(1, smm.SmmSlot);
+		Assert.Equal("CI1", smm.CI_EquipmentID);
 	}
 }
