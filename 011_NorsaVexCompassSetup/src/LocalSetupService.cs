@@ -200,10 +200,10 @@ namespace NorsaVex.Compass.Setup
             return Save(header, NodeKey, ms);
         }
 
-        /// <summary>The channel list saved for the rack VC6000Key.</summary>
+        /// <summary>The channel list saved (SaveChannelList) for the module NodeKey of the rack VC6000Key.</summary>
         public ServerFeedBack[] GetSMMChannelList(ServerHeader header, string NodeKey, string VC6000Key, out ChannelResource[] ResourceList)
         {
-            return Load(header, VC6000Key, out ResourceList);
+            return Load(header, NodeKey, out ResourceList);
         }
 
         public ServerFeedBack[] GetMachineChannelList(ServerHeader header, string NodeKey, out ChannelResource[] ResourceList)

@@ -23,6 +23,7 @@ public class ControllerTests
 	// Loaded as the Compass host loads it, once per process.
 	static ControllerTests()
 	{
+		StorageFixture.KeepClientConfiguration();
 		// What the Compass shell gives its plug-ins: the control through which threads reach the UI thread.
 		GlobalSettings.ThreadTransferChannel = new System.Windows.Forms.Control();
 		CLControllerPlugin plugin = new CLControllerPlugin();

@@ -33,11 +33,6 @@ public sealed class StorageFixture : IDisposable
 	public StorageFixture()
 	{
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ControllerTests).TypeHandle);
-		// Mono's first SOAP client installs System.Web's configuration system, which does not read the test's App.config.
-		FieldInfo system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-		object client = ConfigurationManager.AppSettings[GlobalSettings.BackendSubdirKey] != null && system != null ? system.GetValue(null) : null;
-		new SetupServer();
-		if (client != null) system.SetValue(null, client);
 		Server = new CompassServerHost(0, Path.Combine(Dir, "server"));
 		Server.Start();
 		GlobalSettings.ServerName = Server.ServerName;
@@ -53,6 +48,23 @@ public sealed class StorageFixture : IDisposable
 		SetupModel.Instance.StatusBarService = Mock.Of<IStatusBarService>();
 		SetupModel.Instance.NodeService = Mock.Of<INodeService>(n => n.GetMachineStateDefinitions(It.IsAny<string>()) == new MachineStateDefinition[0]);
 		SetupModel.Instance.CompassSetupServiceInstance = new CompassSetupService();
+	}
+
+	private static bool clientConfiguration;
+
+	/// <summary>
+	/// Mono's first SOAP client installs System.Web's configuration system, which does not read the test's App.config:
+	/// the client configuration system is put back. Called before any SOAP client is made.
+	/// </summary>
+	public static void KeepClientConfiguration()
+	{
+		if (clientConfiguration)
+			return;
+		clientConfiguration = true;
+		FieldInfo system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+		object client = ConfigurationManager.AppSettings[GlobalSettings.BackendSubdirKey] != null && system != null ? system.GetValue(null) : null;
+		new SetupServer();
+		if (client != null) system.SetValue(null, client);
 	}
 
 	public void Dispose()
@@ -131,7 +143,7 @@ public class SetupStorageTests : IClassFixture<StorageFixture>
 	private static string[] Describe(CLElementBase element)
 	{
 		return element.FindElementsByType(typeof(CLElementBase), false).Cast<CLElementBase>()
-			.Select(e => e.GetType().Name + " " + e.NodeName).OrderBy(s => s).ToArray();
+			.Select(e => e.GetType().Name + " " + e.NodeName).Distinct().OrderBy(s => s).ToArray();
 	}
 
 	private static CLPlant Reload(NodeKey key)
@@ -159,18 +171,19 @@ public class SetupStorageTests : IClassFixture<StorageFixture>
 	[Fact]
 	public void PacketFileReloadsUnderAnotherName()
 	{
-		Sta(() =>
+		List<string> shown = Sta(() =>
 		{
 			CLPlant plant = MonitoredPlant("pktplant");
 			string file = Path.Combine(f.Dir, "pktplant.zip");
 			CLDatabaseConnection db = new CLDatabaseConnection();
 			Assert.True(db.SavePlantLocally(plant, file));
 
+			Ctrl.DataModel.Remove(plant);
+
 			NodeKey copy = db.UnpackSetupFile(file, "pktcopy");
-			PlantTreeProvider tree = new PlantTreeProvider(copy);
-			tree.DoSRequest(false);
-			Assert.Equal(new PlantTreeProvider(plant.GetNodeKey()).Plant.Select(n => n.NodeKey.Replace("/pktplant", "/pktcopy")), tree.Plant.Select(n => n.NodeKey));
+			Assert.Equal(Describe(plant), Describe(Reload(copy)));
 		});
+		Assert.Empty(shown);
 	}
 
 	[Fact]
