@@ -20,6 +20,7 @@ using NorsaVex.Compass.Setup.Controller.CMMConnection;
 using NorsaVex.Compass.Setup.Controller.Commander.Commands;
 using NorsaVex.Compass.Setup.Controller.DatabaseConnection;
 using NorsaVex.Compass.Setup.DataModel;
+using NorsaVex.Compass.Setup.XmlTransmitter;
 using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
 using Xunit;
 
@@ -158,6 +159,12 @@ public class SetupStorageTests : IClassFixture<StorageFixture>
 		List<string> shown = Sta(() =>
 		{
 			CLPlant plant = MonitoredPlant("locplant");
+			CLCreateResourceGroupCommand group = new CLCreateResourceGroupCommand(plant, "Group 1");
+			Ctrl.Commander.ExecuteCommand(group);
+			CLCreateVimCommand vim = new CLCreateVimCommand(group.CreatedResourceGroup, "VIM 1", "127.0.0.1");
+			Ctrl.Commander.ExecuteCommand(vim);
+			foreach (CLChannel input in vim.CreatedVim.ElementList.OfType<CLChannel>().ToArray())
+				Ctrl.Commander.ExecuteCommand(new CLMoveElementCommand(input, plant.ElementList.OfType<CLMachine>().Single(), true, true));
 			string[] saved = Describe(plant);
 			Assert.Contains("CLAdaptedMeasurement 2 RotationalSpeed", saved);
 			Assert.True(new CLDatabaseConnection().SavePlantLocally(plant));
@@ -184,6 +191,22 @@ public class SetupStorageTests : IClassFixture<StorageFixture>
 			Assert.Equal(Describe(plant), Describe(Reload(copy)));
 		});
 		Assert.Empty(shown);
+	}
+
+	[Fact]
+	public void VimIsMadeWithAVibrationAndASpeedInput()
+	{
+		Sta(() =>
+		{
+			CLCreateResourceGroupCommand group = new CLCreateResourceGroupCommand(MonitoredPlant("vimplant"), "Group 1");
+			Ctrl.Commander.ExecuteCommand(group);
+			CLCreateVimCommand vim = new CLCreateVimCommand(group.CreatedResourceGroup, "VIM 1", "127.0.0.1");
+			Ctrl.Commander.ExecuteCommand(vim);
+
+			CLChannel[] inputs = vim.CreatedVim.ElementList.OfType<CLChannel>().ToArray();
+			Assert.Equal(new[] { false, true }, inputs.Select(c => c.ChannelFlags(EChannelFlags.TachoTask)));
+			Assert.Equal(EPrimaryMeasurementType.RPM, inputs[1].ElementList.OfType<CLPrimaryMeasurement>().Single().MeasurementType);
+		});
 	}
 
 	[Fact]
