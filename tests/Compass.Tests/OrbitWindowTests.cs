@@ -14,7 +14,7 @@ namespace Compass.Tests
         /// <summary>
         /// The orbit window's toolbar (the orbit's mode had no toolbar of its own): its peak and S-max readouts, its delta
         /// cursor readout and the orbit plot's grid show and hide as soon as their buttons are pressed, without waiting for
-        /// a redraw; multi and overlay redraw the waveforms in the multi and the overlay display.
+        /// a redraw; multi and overlay redraw the waveforms in the multi and the overlay display, over the waveforms' time.
         /// </summary>
         [Fact]
         public void Orbit_window_shows_peak_smax_delta_readouts_and_grid_when_switched()
@@ -22,6 +22,9 @@ namespace Compass.Tests
             PlotXplorer sheet = OpenFromTree("/Plant1/3/8/3", "Orbit Xplorer");
             Chart orbit = Charts(sheet).Single(c => c.Name == "orbit");
             Assert.True(ShellTests.PumpUntil(() => Drawn(orbit).Contains(7), ClientSeconds));
+            // The waveforms' time axis reads their time (1024 samples at 2.56 times the setup's 200 Hz span: 0 to 2 s), not 0 at every sample.
+            string[] Times() => (string[])typeof(ChartData).GetField("labels", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainPlot(sheet).Data);
+            Assert.True(ShellTests.PumpUntil(() => Times()?.Length == 1024 && Times()[0] == "0" && Times()[512] == "1" && Times()[1023] == "2", ClientSeconds));
             Control peak = sheet.Controls.Find("readOutPeak", true)[0], smax = sheet.Controls.Find("readOutSMax", true)[0], delta = sheet.Controls.Find("deltadiffReadout", true)[0];
             foreach (bool on in new[] { true, false })
             {

@@ -44,7 +44,7 @@ namespace Compass.Tests
 
     /// <summary>
     /// The client started with the built plug-ins named in App.config against the backend stand-in,
-    /// which holds one machine (Pump) with the DC measurements 1/8/1, 1/8/3 and 2/8/1, the spectrum 1/8/2, the 1/3 octave (CPB) spectrum 1/8/4, the 1X magnitude 3/8/1 and phase 3/8/2, the dual time waveforms (orbits) 3/8/3 and 3/8/4, the relay output 4/8/1, digital input 4/8/2 and machine state 100/0/0 and their imported values (run under Xvfb).
+    /// which holds one machine (Pump) with the DC measurements 1/8/1, 1/8/3 and 2/8/1, the spectrum 1/8/2, the 1/3 octave (CPB) spectrum 1/8/4, the 1X magnitude 3/8/1 and phase 3/8/2, the dual time waveforms (orbits) 3/8/3 and 3/8/4 (1024 samples at a 200 Hz span: 2 s), the relay output 4/8/1, digital input 4/8/2 and machine state 100/0/0 and their imported values (run under Xvfb).
     /// </summary>
     public sealed class ClientWithBackend : IDisposable
     {
@@ -55,10 +55,12 @@ namespace Compass.Tests
             string plant = Path.Combine(dataDir, "Xplorer", "config", "cmm", "Plant1");
             Directory.CreateDirectory(plant);
             File.WriteAllText(Path.Combine(plant, "Cmm1.cmm"),
-                "<CMM><MachineMonitors><MachineMonitor ID='100'><Alias>Pump</Alias><ValueOutputBlock><OutputAddress>1/8/1</OutputAddress>" +
+                "<CMM><DeviceDescriptors><SMDescriptor ID='10'><SystemInputs><SampleInputBlock ID='33'><ValueType>dut-abs</ValueType><DutAbsValueParameter><TimeSpan>200</TimeSpan><NumberOfTimesamples>1024</NumberOfTimesamples></DutAbsValueParameter></SampleInputBlock>" +
+                "<SampleInputBlock ID='34'><ValueType>dut-abs</ValueType><DutAbsValueParameter><TimeSpan>200</TimeSpan><NumberOfTimesamples>1024</NumberOfTimesamples></DutAbsValueParameter></SampleInputBlock></SystemInputs></SMDescriptor></DeviceDescriptors>" +
+                "<MachineMonitors><MachineMonitor ID='100'><Alias>Pump</Alias><RegisterTable><IDItem BlockID='33' RegisterID='33'/><IDItem BlockID='34' RegisterID='34'/></RegisterTable><ValueOutputBlock><OutputAddress>1/8/1</OutputAddress>" +
                 "<ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/2</OutputAddress><ValueType>AS</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/3</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>2/8/1</OutputAddress><ValueType>DC</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>1/8/4</OutputAddress><ValueType>OCT-3</ValueType></ValueOutputBlock>" +
                 "<ValueOutputBlock><OutputAddress>3/8/1</OutputAddress><ValueType>X1MA</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>3/8/2</OutputAddress><ValueType>X1PH</ValueType></ValueOutputBlock>" +
-                "<ValueOutputBlock><OutputAddress>3/8/3</OutputAddress><ValueType>dut-abs</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>3/8/4</OutputAddress><ValueType>dut-abs</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>4/8/1</OutputAddress><ValueType>RO</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>4/8/2</OutputAddress><ValueType>DI</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>100/0/0</OutputAddress><ValueType>ms</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
+                "<ValueOutputBlock><Inputs><Port RegisterID='33'/></Inputs><OutputAddress>3/8/3</OutputAddress><ValueType>dut-abs</ValueType></ValueOutputBlock><ValueOutputBlock><Inputs><Port RegisterID='34'/></Inputs><OutputAddress>3/8/4</OutputAddress><ValueType>dut-abs</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>4/8/1</OutputAddress><ValueType>RO</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>4/8/2</OutputAddress><ValueType>DI</ValueType></ValueOutputBlock><ValueOutputBlock><OutputAddress>100/0/0</OutputAddress><ValueType>ms</ValueType></ValueOutputBlock></MachineMonitor></MachineMonitors><CompassOutput><RequesterID>7</RequesterID></CompassOutput></CMM>");
             // Mono: the first SOAP client installs System.Web's config system, which then reads the
             // test host's config instead of App.config; put the client config system back.
             var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);

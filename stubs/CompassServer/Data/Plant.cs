@@ -1,7 +1,8 @@
 // Stand-in for the backend server's plant database (the backend is not in this repository): the
 // monitoring tree of each database, built from the setup the stand-in holds: the plant tree the setup
 // service saved (SavePlantTree) and the CMM setup files it serves (machines, machine states and the
-// output addresses "node/machineState/setupNo" of the measurements). Keys are relative: "Db", "Db/5",
+// output addresses "node/machineState/setupNo" of the measurements, with the parameters of the input
+// blocks they read). Keys are relative: "Db", "Db/5",
 // "Db/5/3", "Db/5/3/1"; callers put their server name in front.
 using System;
 using System.Collections.Generic;
@@ -25,6 +26,8 @@ namespace CompassServer.Data
         public string Measurement;
         /// <summary>RequesterID of the CMM that measures the node, or -1.</summary>
         public int RequesterId = -1;
+        /// <summary>The value parameters of the CMM setup's input block that the measurement's output reads (through its register), or null.</summary>
+        public XElement Input;
     }
 
     public sealed class Plant
@@ -91,9 +94,13 @@ namespace CompassServer.Data
                             continue;
                         string channel = db + "/" + parts[0], state = channel + "/" + parts[1], meas = state + "/" + parts[2];
                         string valueType = (string)output.Element("ValueType");
+                        string register = output.Elements("Inputs").Elements("Port").Select(p => (string)p.Attribute("RegisterID")).FirstOrDefault();
+                        string block = monitor.Descendants("IDItem").Where(i => (string)i.Attribute("RegisterID") == register).Select(i => (string)i.Attribute("BlockID")).FirstOrDefault();
+                        XElement input = cmm.Descendants().FirstOrDefault(b => block != null && b.Name.LocalName.EndsWith("InputBlock") && (string)b.Attribute("ID") == block);
                         add(new PlantNode { Db = db, Key = channel, Parent = channel == machine ? db : machine, Name = "Channel " + parts[0], Kind = "Channel", RequesterId = requester });
                         add(new PlantNode { Db = db, Key = state, Parent = channel, Name = "Machine state " + parts[1], Kind = "MachineStateMeasurements", RequesterId = requester });
-                        add(new PlantNode { Db = db, Key = meas, Parent = state, Name = valueType ?? parts[2], Kind = "Measurement", Measurement = valueType, RequesterId = requester });
+                        add(new PlantNode { Db = db, Key = meas, Parent = state, Name = valueType ?? parts[2], Kind = "Measurement", Measurement = valueType, RequesterId = requester,
+                            Input = input?.Elements().FirstOrDefault(e => e.Name.LocalName.EndsWith("ValueParameter")) });
                     }
                 }
             }

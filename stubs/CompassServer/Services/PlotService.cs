@@ -1,8 +1,9 @@
 // Stand-in for the backend server's SOAP service "plotServer" (namespace http://norsavex.com/plot,
 // RPC/encoded), which the client's PlotServer proxy calls: plot data, events, last values and times
 // from what the CMM imported through cmmServer (ReceivedStore): scalars as points, arrays as spectra,
-// dual time arrays (CMK-DUT) as Duts (the import carries no waveform length: timeSpan 0), digital input
-// states (CMK-DI) as Dis, machine states (CMK-MS) as Msts, segmented measurements as SegData. Limits come
+// dual time arrays (CMK-DUT) as Duts (their timeSpan from their samples and the span of the CMM setup the
+// stand-in holds, 0 without one), digital input states (CMK-DI) as Dis, machine states (CMK-MS) as Msts,
+// segmented measurements as SegData. Limits come
 // from the limit bands of the setup the stand-in holds; a limit not saved is none (the client's marker of a
 // missing value, -1E+37; a spectrum's limit arrays empty).
 using System;
@@ -111,6 +112,14 @@ namespace CompassServer.Services
                 Int("Delta-column", 0),
                 Floats("Value", ParseFloats((string)a.Attribute("values"))))).ToList();
             Split(key, out _, out string relative);
+            // A waveform lasts its samples over the sample rate, 2.56 times the span its setup measures with (the dut parameters'
+            // TimeSpan: Hz, or orders of the speed when tracking); 0 when the setup has none.
+            XElement dut = relative.Length == 0 ? null : Backend.Plant.Find(DbOf(relative), relative)?.Input;
+            Func<XElement, float> timeSpan = d =>
+            {
+                double hz = ((double?)dut?.Element("TimeSpan") ?? 0) * (dut?.Name.LocalName.Contains("Trk") == true ? Speed(d) / 60 : 1);
+                return hz > 0 ? (float)(ParseFloats((string)d.Attribute("values")).Length / (2.56 * hz)) : 0;
+            };
             return new[]
             {
                 Array("points", Tns + "Point", points.Select(s => Point("Item", Time(s), Val(s)))),
@@ -122,7 +131,7 @@ namespace CompassServer.Services
                     Double("Time", Time(d)),
                     Float("Speed", Speed(d)),
                     Bool("Tracking", false),
-                    Float("timeSpan", 0),
+                    Float("timeSpan", timeSpan(d)),
                     Enum("triggerValue", Tns + "analyzerTriggerEnum", "XP-FREE-RUN"),
                     Float("triggerDelay", 0),
                     Floats("X", ParseFloats((string)d.Attribute("values"))),
