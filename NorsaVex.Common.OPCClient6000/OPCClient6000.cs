@@ -1,8 +1,10 @@
 // NorsaVex.Common.OPCClient6000: the rack OPC client of the setup controller (002), written from its callers.
-// Reads and the server check go over OPC XML-DA through 013's DAClient; 013 offers no Write or Browse, so those
-// calls raise OPCClient6000Exception. The DCOM form ("opcda://host") is Windows-only and is refused.
+// Reads and the server check go over OPC XML-DA through 013's DAClient, writes and browsing through 013's
+// XMLService proxy (the OPC XML-DA Write and Browse operations). The DCOM form ("opcda://host") is Windows-only
+// and is refused.
 using System;
 using System.Collections;
+using System.Net;
 using System.Threading;
 using NorsaVex.Compass.OpcXmlClientLib;
 using NorsaVex.Compass.OpcXmlClientLib.XMLService;
@@ -145,12 +147,16 @@ namespace NorsaVex.Common.OPCClient6000
         private const string XmlService = "/OPC/DA";
         private const int DeviceWaitTimeout = 10000;
         private readonly DAClient m_Client;
+        private readonly Service m_Service;
 
         public OPCClient6000(string hostName)
         {
             HostName = hostName;
             if (hostName.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
+            {
                 m_Client = DAClient.CreateInstance(hostName + XmlService);
+                m_Service = new Service { Url = hostName + XmlService };
+            }
         }
 
         public string HostName { get; private set; }
@@ -236,30 +242,121 @@ namespace NorsaVex.Common.OPCClient6000
             return false;
         }
 
+        /// <summary>Walks the server's whole namespace from the root, branch by branch.</summary>
         public void ScanNamespace()
         {
             if (!IsServerRunning())
                 throw new OPCClient6000Exception(EnumOPCClientException.ServerNotAvailable, HostName);
+            ScanBranch(GetRoot());
         }
 
+        private void ScanBranch(OPCItem6000 branch)
+        {
+            OPCItem6000Collection children;
+            BrowseBranch(branch, null, out children);
+            foreach (OPCItem6000 child in children)
+            {
+                if ((bool)child.UserTag)
+                    ScanBranch(child);
+            }
+        }
+
+        /// <summary>The root branch of the namespace (the empty item name), once the server answers.</summary>
         public OPCItem6000 GetRoot()
         {
+            if (!IsServerRunning())
+                throw new OPCClient6000Exception(EnumOPCClientException.ServerNotAvailable, HostName);
             return new OPCItem6000(string.Empty);
         }
 
+        /// <summary>
+        /// Lists the elements below the branch whose names match the filter ('*' and '?' wildcards, null for all).
+        /// Each element's ItemUrl is its full item name; its UserTag tells whether it has children.
+        /// </summary>
         public void BrowseBranch(OPCItem6000 branch, string filter, out OPCItem6000Collection items)
         {
-            throw new OPCClient6000Exception(EnumOPCClientException.NotSupported, "Browse is not offered by the OPC XML-DA client (013)");
+            items = new OPCItem6000Collection();
+            string continuation = null;
+            bool more = false;
+            do
+            {
+                BrowseElement[] elements = null;
+                OPCError[] errors = null;
+                ReplyBase reply = Call(() => Service.Browse("en-US", null, null, branch.ItemUrl, ref continuation, 0, browseFilter.all,
+                    filter, null, false, false, true, out elements, out errors, out more));
+                CheckReply(reply, errors, branch.ItemUrl);
+                if (elements != null)
+                {
+                    foreach (BrowseElement e in elements)
+                        items.Add(new OPCItem6000(e.ItemName) { UserTag = e.HasChildren });
+                }
+            }
+            while (more && !string.IsNullOrEmpty(continuation));
         }
 
+        /// <summary>Writes each item's WriteValue; an item the server refuses raises OPCClient6000Exception.</summary>
+        /// <param name="timeout">the device's time for the write in ms; OPC XML-DA carries none, so it is not sent</param>
         public void WriteItemlistSync(OPCItem6000Collection items, string timeout)
         {
-            throw new OPCClient6000Exception(EnumOPCClientException.NotSupported, "Write is not offered by the OPC XML-DA client (013)");
+            if (items.Count == 0)
+                return;
+            WriteRequestItemList list = new WriteRequestItemList { Items = new ItemValue[items.Count] };
+            for (int i = 0; i < items.Count; i++)
+                list.Items[i] = new ItemValue { ItemName = items[i].ItemUrl, ClientItemHandle = i.ToString(), Value = items[i].WriteValue };
+            ReplyItemList results = null;
+            OPCError[] errors = null;
+            ReplyBase reply = Call(() => Service.Write(new RequestOptions { ReturnItemName = true }, list, false, out results, out errors));
+            CheckReply(reply, errors, null);
+            for (int i = 0; results != null && results.Items != null && i < results.Items.Length; i++)
+            {
+                ItemValue v = results.Items[i];
+                if (v.ResultID == null)
+                    continue;
+                // The controller knows an unknown item by "ResultId: E_UNKNOWN_ITEM_NAME" (E_UNKNOWNITEMNAME in OPC XML-DA).
+                bool unknown = v.ResultID.Name == "E_UNKNOWNITEMNAME";
+                throw new OPCClient6000Exception(unknown ? EnumOPCClientException.ItemNotFound : EnumOPCClientException.UnknownError,
+                    string.Format("{0}: ResultId: {1}", v.ItemName, unknown ? "E_UNKNOWN_ITEM_NAME" : v.ResultID.Name));
+            }
         }
 
+        /// <summary>Writes one device-control item. OPC XML-DA has no password, so the item is written as any other.</summary>
         public void WriteDeviceControlItemSync(OPCItem6000 item, string password)
         {
-            throw new OPCClient6000Exception(EnumOPCClientException.NotSupported, "Write is not offered by the OPC XML-DA client (013)");
+            OPCItem6000Collection items = new OPCItem6000Collection();
+            items.Add(item);
+            WriteItemlistSync(items, null);
+        }
+
+        private Service Service
+        {
+            get
+            {
+                if (m_Service == null)
+                    throw new OPCClient6000Exception(EnumOPCClientException.NotSupported, "OPC DA over DCOM is not available: " + HostName);
+                return m_Service;
+            }
+        }
+
+        /// <summary>Runs one call to the server; a server that cannot be reached gives ServerNotAvailable.</summary>
+        private ReplyBase Call(Func<ReplyBase> call)
+        {
+            try
+            {
+                return call();
+            }
+            catch (WebException e)
+            {
+                throw new OPCClient6000Exception(EnumOPCClientException.ServerNotAvailable, HostName + ": " + e.Message);
+            }
+        }
+
+        private void CheckReply(ReplyBase reply, OPCError[] errors, string itemName)
+        {
+            if (reply.ServerState != serverState.running)
+                throw new OPCClient6000Exception(EnumOPCClientException.ServerNotAvailable, HostName + ": " + reply.ServerState);
+            if (errors != null && errors.Length > 0)
+                throw new OPCClient6000Exception(itemName != null ? EnumOPCClientException.ItemNotFound : EnumOPCClientException.UnknownError,
+                    string.Format("{0}: ResultId: {1} {2}", itemName ?? HostName, errors[0].ID == null ? null : errors[0].ID.Name, errors[0].Text));
         }
 
         /// <summary>Reads each item back and marks it valid when the read value equals the value to write.</summary>

@@ -1,14 +1,18 @@
 // Stand-in for the OPC XML-DA 1.0 server of a measuring device (SOAP 1.1 over HTTP at /OPC/DA).
-// It answers GetStatus, Read, Subscribe, SubscriptionPolledRefresh and SubscriptionCancel on
-// 127.0.0.1 only. The device's system tags (setup version, logbook count, date, time, NTP tally
-// codes) get their device meaning; every other item name is a data tag whose value is a sine of
-// the time since start (period 10 s).
+// It answers GetStatus, Read, Write, Browse, Subscribe, SubscriptionPolledRefresh and
+// SubscriptionCancel on 127.0.0.1 only. It holds the items of an optional list loaded at its start
+// (LoadItems: one "item name=value" a line, a number as a double, anything else as a string) and
+// every value written to it; Reads return those. The device's system tags (setup version, logbook
+// count, date and time with their units, NTP tally codes) get their device meaning (a written date
+// or time sets the device clock); every other item name is a data tag whose value is a sine of
+// the time since start (period 10 s). Browse lists the held items and each device's system tags.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 
@@ -32,8 +36,12 @@ namespace NorsaVex.Stubs.OpcXmlDaServer
             public Dictionary<Item, object> LastSent = new Dictionary<Item, object>();
         }
 
+        static readonly string[] SystemTags = { "DEVICE INFO/Setup version", "LOGBOOK/Number entries", "DATE & TIME/Set date", "DATE & TIME/Set time" };
+
         readonly Dictionary<string, Subscription> m_Subscriptions = new Dictionary<string, Subscription>();
+        readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
         readonly DateTime m_StartTime = DateTime.Now;
+        TimeSpan m_ClockOffset;
         HttpListener m_Listener;
         int m_NextHandle;
 
@@ -53,6 +61,20 @@ namespace NorsaVex.Stubs.OpcXmlDaServer
         public int NtpTallyCode { get; set; } = 1;
         /// <summary>Number of subscriptions not cancelled.</summary>
         public int SubscriptionCount { get { lock (m_Subscriptions) return m_Subscriptions.Count; } }
+
+        /// <summary>Holds the items of a list file: one "item name=value" a line.</summary>
+        public void LoadItems(string path)
+        {
+            foreach (string line in File.ReadAllLines(path))
+            {
+                int i = line.IndexOf('=');
+                if (i <= 0) continue;
+                string text = line.Substring(i + 1).Trim();
+                double number;
+                object value = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? (object)number : text;
+                lock (m_Values) m_Values[line.Substring(0, i).Trim()] = value;
+            }
+        }
 
         public void Start()
         {
@@ -117,6 +139,8 @@ namespace NorsaVex.Stubs.OpcXmlDaServer
                 {
                     case "GetStatus": reply = GetStatus(call, rcv); break;
                     case "Read": reply = Read(call, rcv); break;
+                    case "Write": reply = Write(call, rcv); break;
+                    case "Browse": reply = Browse(call, rcv); break;
                     case "Subscribe": reply = Subscribe(call, rcv); break;
                     case "SubscriptionPolledRefresh": reply = PolledRefresh(call, rcv); break;
                     case "SubscriptionCancel": reply = Cancel(call); break;
@@ -177,6 +201,109 @@ namespace NorsaVex.Stubs.OpcXmlDaServer
                 foreach (Item item in items)
                     WriteItemValue(w, "Items", item, ValueOf(item.Name, rcv), rcv, options);
                 w.WriteEndElement();
+                w.WriteEndElement();
+            });
+        }
+
+        string Write(XmlElement call, DateTime rcv)
+        {
+            XmlElement options = FirstChild(call, "Options");
+            bool returnValues = call.GetAttribute("ReturnValuesOnReply") == "true";
+            XmlElement list = FirstChild(call, "ItemList");
+            List<Item> items = ParseItems(list);
+            int n = 0;
+            foreach (XmlElement e in Children(list, "Items"))
+            {
+                XmlElement value = FirstChild(e, "Value");
+                if (value != null)
+                    Store(items[n].Name, ParseValue(value));
+                n++;
+            }
+            return Envelope(w =>
+            {
+                w.WriteStartElement("WriteResponse", Ns);
+                WriteReplyBase(w, "WriteResult", rcv, options == null ? null : options.GetAttribute("ClientRequestHandle"));
+                w.WriteStartElement("RItemList", Ns);
+                foreach (Item item in items)
+                    WriteItemValue(w, "Items", item, returnValues ? ValueOf(item.Name, rcv) : null, rcv, options);
+                w.WriteEndElement();
+                w.WriteEndElement();
+            });
+        }
+
+        /// <summary>A written date (YYMMDD) or time (HHMMSS) sets the device clock; any other value is held.</summary>
+        void Store(string name, object value)
+        {
+            DateTime device = DateTime.UtcNow + m_ClockOffset;
+            if (name.EndsWith("/DATE & TIME/Set date"))
+            {
+                int d = Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                m_ClockOffset = new DateTime(2000 + d / 10000, d / 100 % 100, d % 100) + device.TimeOfDay - DateTime.UtcNow;
+            }
+            else if (name.EndsWith("/DATE & TIME/Set time"))
+            {
+                int t = Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                m_ClockOffset = device.Date + new TimeSpan(t / 10000, t / 100 % 100, t % 100) - DateTime.UtcNow;
+            }
+            else
+            {
+                lock (m_Values) m_Values[name] = value;
+            }
+        }
+
+        /// <summary>
+        /// The elements one level below ItemName ("" is the root) that match ElementNameFilter ('*' and '?'),
+        /// from the held items and each device's system tags. Sub-items ("item#property") are not elements.
+        /// </summary>
+        string Browse(XmlElement call, DateTime rcv)
+        {
+            string branch = call.GetAttribute("ItemName");
+            string prefix = branch.Length == 0 ? "" : branch + "/";
+            string filter = call.GetAttribute("BrowseFilter");
+            string nameFilter = call.GetAttribute("ElementNameFilter");
+            Regex match = new Regex("^" + Regex.Escape(nameFilter.Length == 0 ? "*" : nameFilter).Replace("\\*", ".*").Replace("\\?", ".") + "$");
+            SortedSet<string> names = new SortedSet<string>(StringComparer.Ordinal);
+            lock (m_Values)
+            {
+                foreach (string name in m_Values.Keys)
+                {
+                    names.Add(name);
+                    foreach (string tag in SystemTags)
+                        names.Add(name.Split('/')[0] + "/" + tag);
+                }
+            }
+            SortedDictionary<string, bool> elements = new SortedDictionary<string, bool>(StringComparer.Ordinal);
+            foreach (string name in names)
+            {
+                if (!name.StartsWith(prefix) || name.Length == prefix.Length || name.Contains("#"))
+                    continue;
+                string[] rest = name.Substring(prefix.Length).Split(new[] { '/' }, 2);
+                bool hasChildren = rest.Length > 1 || (elements.ContainsKey(rest[0]) && elements[rest[0]]);
+                elements[rest[0]] = hasChildren;
+            }
+            bool known = branch.Length == 0 || elements.Count > 0;
+            return Envelope(w =>
+            {
+                w.WriteStartElement("BrowseResponse", Ns);
+                WriteReplyBase(w, "BrowseResult", rcv, call.GetAttribute("ClientRequestHandle"));
+                foreach (KeyValuePair<string, bool> e in elements)
+                {
+                    if (!match.IsMatch(e.Key) || (filter == "branch" && !e.Value) || (filter == "item" && e.Value))
+                        continue;
+                    w.WriteStartElement("Elements", Ns);
+                    w.WriteAttributeString("Name", e.Key);
+                    w.WriteAttributeString("ItemName", prefix + e.Key);
+                    w.WriteAttributeString("IsItem", e.Value ? "false" : "true");
+                    w.WriteAttributeString("HasChildren", e.Value ? "true" : "false");
+                    w.WriteEndElement();
+                }
+                if (!known)
+                {
+                    w.WriteStartElement("Errors", Ns);
+                    w.WriteAttributeString("ID", "E_UNKNOWNITEMNAME");
+                    w.WriteElementString("Text", Ns, "The item name is not known: " + branch);
+                    w.WriteEndElement();
+                }
                 w.WriteEndElement();
             });
         }
@@ -296,11 +423,18 @@ namespace NorsaVex.Stubs.OpcXmlDaServer
         /// </summary>
         object ValueOf(string name, DateTime now)
         {
-            DateTime utc = now.ToUniversalTime();
-            if (name.EndsWith("/DEVICE INFO/Setup version")) return SetupVersion;
+            lock (m_Values)
+            {
+                object held;
+                if (m_Values.TryGetValue(name, out held)) return held;
+            }
+            DateTime utc = now.ToUniversalTime() + m_ClockOffset;
+            if (name.EndsWith("/DEVICE INFO/Setup version")) return (double)SetupVersion;
             if (name.EndsWith("/LOGBOOK/Number entries")) return LogbookEntries;
             if (name.EndsWith("/DATE & TIME/Set date")) return (utc.Year - 2000) * 10000 + utc.Month * 100 + utc.Day;
             if (name.EndsWith("/DATE & TIME/Set time")) return utc.Hour * 10000 + utc.Minute * 100 + utc.Second;
+            if (name.EndsWith("/DATE & TIME/Set date#Unit")) return "YYMMDD";
+            if (name.EndsWith("/DATE & TIME/Set time#Unit")) return "HHMMSS";
             if (name.Contains("/TIME_MONITOR_") && name.EndsWith("/Tallycode")) return NtpTallyCode;
             return Math.Round(Math.Sin(2 * Math.PI * (now - m_StartTime).TotalSeconds / 10.0), 4);
         }
@@ -345,14 +479,57 @@ namespace NorsaVex.Stubs.OpcXmlDaServer
                 if (options != null && options.GetAttribute("ReturnItemTime") == "true")
                     w.WriteAttributeString("Timestamp", XmlConvert.ToString(time, XmlDateTimeSerializationMode.Local));
                 w.WriteStartElement("Value", Ns);
-                w.WriteAttributeString("type", XsiNs, value is int ? "xsd:int" : "xsd:double");
-                w.WriteString(value is int ? XmlConvert.ToString((int)value) : XmlConvert.ToString((double)value));
+                w.WriteAttributeString("type", XsiNs, "xsd:" + XsdType(value));
+                w.WriteString(value is byte[] ? Convert.ToBase64String((byte[])value) : value is DateTime ? XmlConvert.ToString((DateTime)value, XmlDateTimeSerializationMode.RoundtripKind)
+                    : value is bool ? XmlConvert.ToString((bool)value) : Convert.ToString(value, CultureInfo.InvariantCulture));
                 w.WriteEndElement();
                 w.WriteStartElement("Quality", Ns);
                 w.WriteAttributeString("QualityField", "good");
                 w.WriteEndElement();
             }
             w.WriteEndElement();
+        }
+
+        static string XsdType(object value)
+        {
+            switch (Type.GetTypeCode(value.GetType()))
+            {
+                case TypeCode.Int32: return "int";
+                case TypeCode.Int16: return "short";
+                case TypeCode.Int64: return "long";
+                case TypeCode.UInt32: return "unsignedInt";
+                case TypeCode.UInt16: return "unsignedShort";
+                case TypeCode.Byte: return "unsignedByte";
+                case TypeCode.SByte: return "byte";
+                case TypeCode.Single: return "float";
+                case TypeCode.Double: return "double";
+                case TypeCode.Boolean: return "boolean";
+                case TypeCode.DateTime: return "dateTime";
+                default: return value is byte[] ? "base64Binary" : "string";
+            }
+        }
+
+        /// <summary>A written value as the type its xsi:type names (a string when it names none of the simple types).</summary>
+        static object ParseValue(XmlElement value)
+        {
+            string type = value.GetAttribute("type", XsiNs);
+            string text = value.InnerText;
+            switch (type.Substring(type.IndexOf(':') + 1))
+            {
+                case "int": return XmlConvert.ToInt32(text);
+                case "short": return XmlConvert.ToInt16(text);
+                case "long": return XmlConvert.ToInt64(text);
+                case "unsignedInt": return XmlConvert.ToUInt32(text);
+                case "unsignedShort": return XmlConvert.ToUInt16(text);
+                case "unsignedByte": return XmlConvert.ToByte(text);
+                case "byte": return XmlConvert.ToSByte(text);
+                case "float": return XmlConvert.ToSingle(text);
+                case "double": return XmlConvert.ToDouble(text);
+                case "boolean": return XmlConvert.ToBoolean(text);
+                case "dateTime": return XmlConvert.ToDateTime(text, XmlDateTimeSerializationMode.RoundtripKind);
+                case "base64Binary": return Convert.FromBase64String(text);
+                default: return text;
+            }
         }
 
         static string Envelope(Action<XmlWriter> body)

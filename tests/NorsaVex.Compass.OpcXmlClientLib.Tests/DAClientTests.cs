@@ -47,7 +47,7 @@ public class DAClientTests
             Assert.True(client.SubscribeGroup(group, true));
             Assert.Equal(SubscriptionState.Running, states.Last());
             ItemValue setup = updates[0].Single(v => v.ItemName == "SM1/DEVICE INFO/Setup version");
-            Assert.Equal(7, setup.Value);
+            Assert.Equal(7.0, setup.Value);
             Assert.Equal(qualityBits.good, setup.Quality.QualityField);
 
             // The data tag changes over time, so a polled refresh delivers it again.

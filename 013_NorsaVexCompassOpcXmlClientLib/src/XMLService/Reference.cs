@@ -3,7 +3,8 @@
 //     Web service proxy for the OPC XML-DA 1.0 service
 //     (namespace http://opcfoundation.org/webservices/XMLDA/1.0/), written in the
 //     style of wsdl.exe output. Only the operations and members this library and its
-//     users call are present; wire names follow the OPC XML-DA 1.0 schema.
+//     users call are present (Browse without item properties); wire names follow the
+//     OPC XML-DA 1.0 schema.
 //     WaitTime and ReturnAllItems of SubscriptionPolledRefresh carry no DefaultValue:
 //     Mono's XmlSerializer emits invalid IL for DefaultValue on a method parameter.
 // </auto-generated>
@@ -54,6 +55,45 @@ namespace NorsaVex.Compass.OpcXmlClientLib.XMLService
                         ItemList});
             RItemList = ((ReplyItemList)(results[1]));
             Errors = ((OPCError[])(results[2]));
+            return ((ReplyBase)(results[0]));
+        }
+
+        /// <remarks/>
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://opcfoundation.org/webservices/XMLDA/1.0/Write", RequestNamespace = "http://opcfoundation.org/webservices/XMLDA/1.0/", ResponseNamespace = "http://opcfoundation.org/webservices/XMLDA/1.0/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [return: System.Xml.Serialization.XmlElementAttribute("WriteResult")]
+        public ReplyBase Write(RequestOptions Options, WriteRequestItemList ItemList, [System.Xml.Serialization.XmlAttributeAttribute()] bool ReturnValuesOnReply, out ReplyItemList RItemList, [System.Xml.Serialization.XmlElementAttribute("Errors")] out OPCError[] Errors)
+        {
+            object[] results = this.Invoke("Write", new object[] {
+                        Options,
+                        ItemList,
+                        ReturnValuesOnReply});
+            RItemList = ((ReplyItemList)(results[1]));
+            Errors = ((OPCError[])(results[2]));
+            return ((ReplyBase)(results[0]));
+        }
+
+        /// <remarks/>
+        [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://opcfoundation.org/webservices/XMLDA/1.0/Browse", RequestNamespace = "http://opcfoundation.org/webservices/XMLDA/1.0/", ResponseNamespace = "http://opcfoundation.org/webservices/XMLDA/1.0/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+        [return: System.Xml.Serialization.XmlElementAttribute("BrowseResult")]
+        public ReplyBase Browse([System.Xml.Serialization.XmlAttributeAttribute()] string LocaleID, [System.Xml.Serialization.XmlAttributeAttribute()] string ClientRequestHandle, [System.Xml.Serialization.XmlAttributeAttribute()] string ItemPath, [System.Xml.Serialization.XmlAttributeAttribute()] string ItemName, [System.Xml.Serialization.XmlAttributeAttribute()] ref string ContinuationPoint, [System.Xml.Serialization.XmlAttributeAttribute()] int MaxElementsReturned, [System.Xml.Serialization.XmlAttributeAttribute()] browseFilter BrowseFilter, [System.Xml.Serialization.XmlAttributeAttribute()] string ElementNameFilter, [System.Xml.Serialization.XmlAttributeAttribute()] string VendorFilter, [System.Xml.Serialization.XmlAttributeAttribute()] bool ReturnAllProperties, [System.Xml.Serialization.XmlAttributeAttribute()] bool ReturnPropertyValues, [System.Xml.Serialization.XmlAttributeAttribute()] bool ReturnErrorText, [System.Xml.Serialization.XmlElementAttribute("Elements")] out BrowseElement[] Elements, [System.Xml.Serialization.XmlElementAttribute("Errors")] out OPCError[] Errors, [System.Xml.Serialization.XmlAttributeAttribute()] out bool MoreElements)
+        {
+            object[] results = this.Invoke("Browse", new object[] {
+                        LocaleID,
+                        ClientRequestHandle,
+                        ItemPath,
+                        ItemName,
+                        ContinuationPoint,
+                        MaxElementsReturned,
+                        BrowseFilter,
+                        ElementNameFilter,
+                        VendorFilter,
+                        ReturnAllProperties,
+                        ReturnPropertyValues,
+                        ReturnErrorText});
+            ContinuationPoint = ((string)(results[1]));
+            Elements = ((BrowseElement[])(results[2]));
+            Errors = ((OPCError[])(results[3]));
+            MoreElements = ((bool)(results[4]));
             return ((ReplyBase)(results[0]));
         }
 
@@ -808,6 +848,110 @@ namespace NorsaVex.Compass.OpcXmlClientLib.XMLService
         {
             get { return this.subscriptionHandleField; }
             set { this.subscriptionHandleField = value; }
+        }
+    }
+
+    /// <remarks/>
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://opcfoundation.org/webservices/XMLDA/1.0/")]
+    public partial class WriteRequestItemList
+    {
+
+        private ItemValue[] itemsField;
+
+        private string itemPathField;
+
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("Items")]
+        public ItemValue[] Items
+        {
+            get { return this.itemsField; }
+            set { this.itemsField = value; }
+        }
+
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string ItemPath
+        {
+            get { return this.itemPathField; }
+            set { this.itemPathField = value; }
+        }
+    }
+
+    /// <remarks/>
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://opcfoundation.org/webservices/XMLDA/1.0/")]
+    public enum browseFilter
+    {
+
+        /// <remarks/>
+        all,
+
+        /// <remarks/>
+        branch,
+
+        /// <remarks/>
+        item,
+    }
+
+    /// <remarks/>
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://opcfoundation.org/webservices/XMLDA/1.0/")]
+    public partial class BrowseElement
+    {
+
+        private string nameField;
+
+        private string itemPathField;
+
+        private string itemNameField;
+
+        private bool isItemField;
+
+        private bool hasChildrenField;
+
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string Name
+        {
+            get { return this.nameField; }
+            set { this.nameField = value; }
+        }
+
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string ItemPath
+        {
+            get { return this.itemPathField; }
+            set { this.itemPathField = value; }
+        }
+
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string ItemName
+        {
+            get { return this.itemNameField; }
+            set { this.itemNameField = value; }
+        }
+
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public bool IsItem
+        {
+            get { return this.isItemField; }
+            set { this.isItemField = value; }
+        }
+
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public bool HasChildren
+        {
+            get { return this.hasChildrenField; }
+            set { this.hasChildrenField = value; }
         }
     }
 }
