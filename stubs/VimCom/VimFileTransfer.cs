@@ -1,5 +1,6 @@
 // Stand-in for NorsaVex.Common.VimCom: the VIM device's setup file transfer, which cannot be had (no device).
-// No VIM answers this stand-in: every transfer throws the IOException a missing device gives.
+// No VIM answers this stand-in: a read or write gets no answer document (null, which the VIM connector reports
+// as no connection); activating throws the IOException a missing device gives.
 using System.IO;
 
 namespace NorsaVex.Common.VimCom
@@ -14,10 +15,10 @@ namespace NorsaVex.Common.VimCom
             m_Address = address;
         }
 
-        /// <summary>Writes a setup document; returns the device's answer document.</summary>
+        /// <summary>Writes a setup document; returns the device's answer document (null: no device answered).</summary>
         public MemoryStream WriteSetup(MemoryStream setup)
         {
-            throw new IOException("No VIM device at " + m_Address);
+            return null;
         }
 
         /// <summary>Starts activating the written setup.</summary>
@@ -26,10 +27,10 @@ namespace NorsaVex.Common.VimCom
             throw new IOException("No VIM device at " + m_Address);
         }
 
-        /// <summary>Reads the setup the device runs.</summary>
+        /// <summary>Reads the setup the device runs (null: no device answered).</summary>
         public MemoryStream GetActivatedSetup()
         {
-            throw new IOException("No VIM device at " + m_Address);
+            return null;
         }
     }
 }
