@@ -53,6 +53,7 @@ public class DeviceOperationsTests
 		string list = Path.GetTempFileName();
 		File.WriteAllText(list, Rack);
 		server.LoadItems(list);
+		File.Delete(list);
 		server.Start();
 		typeof(CLController).GetProperty("OPCPort").SetValue(Ctrl, port);
 		return server;
@@ -95,6 +96,8 @@ public class DeviceOperationsTests
 	{
 		List<string> texts = null;
 		Exception error = null;
+		// The editor's window is the channel to its UI thread while it runs; the other tests keep theirs.
+		Control channel = GlobalSettings.ThreadTransferChannel;
 		Thread thread = new Thread(() =>
 		{
 			try
@@ -112,6 +115,10 @@ public class DeviceOperationsTests
 			catch (Exception ex)
 			{
 				error = ex;
+			}
+			finally
+			{
+				GlobalSettings.ThreadTransferChannel = channel;
 			}
 		});
 		thread.SetApartmentState(ApartmentState.STA);
@@ -138,6 +145,19 @@ public class DeviceOperationsTests
 			Assert.Equal("SM-610-A01", smm.ApplicationId);
 			Assert.Equal(string.Format(CLTextRepository.Instance.GetTextDelegated("Update.SMMSetupVersion"), smm.NodeName), texts[0]);
 		}
+	}
+
+	[Fact]
+	public void ScanOfAnOpcServerThatIsNotThereIsReportedToTheUser()
+	{
+		OpcServer server = StartServer();
+		server.Stop();
+		CLOPCServer opc = NewOpcServer("Gone");
+		List<string> texts = InEditor(c => c.ScanElement(opc), t => t.Count == 1);
+
+		Assert.Empty(opc.ElementList.OfType<CLVC6000>());
+		Assert.Equal(CLTextRepository.Instance.GetText("ErrorDialog.Title.Read"), texts.Single().Split('|')[0].Trim());
+		Assert.Contains(CLTextRepository.Instance.GetEnumText(EnumOPCClientException.ServerNotAvailable), texts.Single());
 	}
 
 	[Fact]
