@@ -210,19 +210,27 @@ public class SetupStorageTests : IClassFixture<StorageFixture>
 	}
 
 	[Fact]
-	public void MachinePastedIntoAPlantIsAdded()
+	public void MachinePastedIntoAPlantIsAddedAndCommitted()
 	{
+		bool committed = true;
+		string[] progress = null;
 		Sta(() =>
 		{
-			CLNewPlantCommand plantCmd = new CLNewPlantCommand("Paste", "pasteplant");
-			Ctrl.Commander.ExecuteCommand(plantCmd);
-			CLPlant plant = plantCmd.CreatedPlant;
-			Ctrl.Commander.ExecuteCommand(new CLCreateMachineCommand(plant, "Fan"));
+			CLPlant plant = MonitoredPlant("pasteplant");
+			CLMachine pump = plant.ElementList.OfType<CLMachine>().Single();
 
-			Ctrl.Commander.ExecuteCommand(new CLCopyCommand(plant.ElementList.OfType<CLMachine>().Single()));
+			Ctrl.Commander.ExecuteCommand(new CLCopyCommand(pump));
 			Assert.Equal(0, Ctrl.Commander.ExecuteCommand(new CLPasteCommand(plant, typeof(CLMachine))));
-			Assert.Equal(2, plant.ElementList.OfType<CLMachine>().Count());
+			// The SMM's two channels stay with the machine they were copied from.
+			Assert.Equal(new[] { 2, 0 }, plant.ElementList.OfType<CLMachine>().Select(m => m.ElementList.OfType<CLChannel>().Count()));
+
+			committed = new CLDatabaseConnection().SavePlantToServer(plant);
+			CommitProgress window = Application.OpenForms.OfType<CommitProgress>().Last();
+			progress = window.Message.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+			window.Close();
 		});
+		Assert.False(committed);
+		Assert.Contains(SetupTextRepository.Instance.GetText("Setup.InvalidLicense.Text"), progress);
 	}
 
 	[Fact]

@@ -55,6 +55,14 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
             }
                 
 
+            // A pasted machine's channels go the way of a pasted channel (below): a module's
+            // channel stays with its module and the machine it was copied from, only an
+            // import/export channel is placed, under the module named in it, for the new machine.
+            CLChannel[] machineChannels = elemFromClipboard.ElementList.OfType<CLChannel>().ToArray();
+            if (elemFromClipboard is CLMachine)
+                foreach (CLChannel channel in machineChannels)
+                    elemFromClipboard.ElementList.Remove(channel);
+
             // insert element (VC6000 and VIM are to be treated later)
             if (!(elemFromClipboard is CLChannel))
             {
@@ -64,9 +72,9 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
                 SetHierarchyLoaded(elemFromClipboard);
             }
 
-            if (elemFromClipboard is CLChannel && (elemFromClipboard as CLChannel).IsImexChannel)
+            CLChannel[] pastedChannels = elemFromClipboard is CLMachine ? machineChannels : new[] { elemFromClipboard as CLChannel };
+            foreach (CLChannel importChannel in pastedChannels.Where(c => c != null && c.IsImexChannel))
             {
-                CLChannel importChannel = elemFromClipboard as CLChannel;
                 CLElementBase ModuleToAdd = null;
                 if (!String.IsNullOrEmpty(importChannel.SavedModuleName))
                 {
@@ -80,8 +88,8 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
                     ModuleToAdd.Add(importChannel);
                     // The channel lives under its module but keeps its machine through the Machine
                     // reference.
-                    importChannel.Machine = OwnerElement as CLMachine;
-                    SetHierarchyLoaded(elemFromClipboard);
+                    importChannel.Machine = (elemFromClipboard as CLMachine) ?? OwnerElement as CLMachine;
+                    SetHierarchyLoaded(importChannel);
                 }
             }
 
