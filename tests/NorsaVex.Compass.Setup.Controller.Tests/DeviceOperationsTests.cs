@@ -171,13 +171,21 @@ public class DeviceOperationsTests
 			Ctrl.Commander.ExecuteCommand(new CLSetParameterS(rack.ParameterList["HardwareVersion"], "RB010_00_01"));
 			Ctrl.Commander.ExecuteCommand(new CLSetParameterS(rack.ParameterList["CIAPPID"], "VC6000"));
 			Ctrl.Commander.ExecuteCommand(new CLSetParameterS(rack.ParameterList["CISerial"], "1001"));
+			// The rack's address and binary port: the binary protocol's stand-in refuses its binary mode, so the
+			// parameters go through the OPC server, and the Modbus step there finds no gateway at that address.
+			Ctrl.Commander.ExecuteCommand(new CLSetParameterS(rack.ParameterList["ci_ip_address"], "127.0.0.1"));
+			Ctrl.Commander.ExecuteCommand(new CLSetParameterS(rack.ParameterList["ci_portB"], "5001"));
 			Ctrl.Commander.ExecuteCommand(new CLSetParameterS(smm.ParameterList["SMSlot"], "SM1"));
 			CLParameterBase alert = smm.ElementList.OfType<CLChannel>().First().ElementList.OfType<CLPrimaryMeasurement>().First().ParameterList["AH_LimitValue"];
 			Ctrl.Commander.ExecuteCommand(new CLSetParameterS(alert, "5"));
 
-			string written = CLTextRepository.Instance.GetTextFormatString("OPCConnection.WriteSuccess", rack.FullName);
-			List<string> texts = InEditor(c => c.WriteElement(rack), t => t.Contains(written));
-			Assert.Equal(written, texts.Last());
+			// The user confirms the write, then gets its result.
+			List<string> texts = InEditor(c => c.WriteElement(rack), t => t.Count == 2);
+			string[] result = texts.Last().Split('|');
+			Assert.Equal(CLTextRepository.Instance.GetText("ErrorDialog.Title.Write"), result[0].Trim());
+			Assert.Equal(2, result.Length);
+			Assert.Contains(";" + smm.NodeName + ";", result[1]);
+			Assert.EndsWith(CLTextRepository.Instance.GetEnumText(EOPCXMLError.DeviceForModbusNotAvailable), result[1]);
 			Assert.Equal(5.0, DeviceValue(server, "SM1/Channel1A/Meas1/AlertHigh"));
 			Assert.Equal(2.0, DeviceValue(server, "SM1/DEVICE INFO/Setup version"));
 
