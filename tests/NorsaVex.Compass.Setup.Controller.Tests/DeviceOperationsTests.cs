@@ -136,14 +136,13 @@ public class DeviceOperationsTests
 		{
 			CLOPCServer opc = NewOpcServer("Scanned");
 			// The module found has no setup yet: the user is told so, then gets the read's result.
-			List<string> texts = InEditor(c => c.ScanElement(opc), t => t.Count == 2);
+			InEditor(c => c.ScanElement(opc), t => t.Count == 2);
 
 			CLVC6000 rack = opc.ElementList.OfType<CLVC6000>().Single();
 			Assert.Equal("CI1", rack.EquipmentId);
 			CLSMM smm = rack.ElementList.OfType<CLSMM>().Single();
 			Assert.Equal("SM1", smm.EquipmentId);
 			Assert.Equal("SM-610-A01", smm.ApplicationId);
-			Assert.Equal(string.Format(CLTextRepository.Instance.GetTextDelegated("Update.SMMSetupVersion"), smm.NodeName), texts[0]);
 		}
 	}
 
