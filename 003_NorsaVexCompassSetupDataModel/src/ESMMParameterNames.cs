@@ -66,7 +66,6 @@ namespace NorsaVex.Compass.Setup.DataModel
     Measurement,
     MinVersion,
     SMMSetupVersion,
-    SMSlot,
     SWITCHMATRIX_SELECTION,
 	}
   #endregion

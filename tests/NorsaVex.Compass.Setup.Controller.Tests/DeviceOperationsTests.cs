@@ -174,7 +174,6 @@ public class DeviceOperationsTests
 			// parameters go through the OPC server, and the Modbus step there finds no gateway at that address.
 			Ctrl.Commander.ExecuteCommand(new CLSetParameterS(rack.ParameterList["ci_ip_address"], "127.0.0.1"));
 			Ctrl.Commander.ExecuteCommand(new CLSetParameterS(rack.ParameterList["ci_portB"], "5001"));
-			Ctrl.Commander.ExecuteCommand(new CLSetParameterS(smm.ParameterList["SMSlot"], "SM1"));
 			CLParameterBase alert = smm.ElementList.OfType<CLChannel>().First().ElementList.OfType<CLPrimaryMeasurement>().First().ParameterList["AH_LimitValue"];
 			Ctrl.Commander.ExecuteCommand(new CLSetParameterS(alert, "5"));
 

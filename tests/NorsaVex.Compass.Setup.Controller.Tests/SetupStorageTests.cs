@@ -272,5 +272,7 @@ public class SetupStorageTests : IClassFixture<StorageFixture>
 		Assert.Equal("http://127.0.0.1:8080/OPC/DA", smm.OpcServerUrl);
 		Assert.Equal(1, smm.SmmSlot);
 		Assert.Equal("CI1", smm.CI_EquipmentID);
+		// The module's equipment id, under which the CMM reads its setup version and logbook tags.
+		Assert.Equal("SM1", smm.SM_EquipmentID);
 	}
 }

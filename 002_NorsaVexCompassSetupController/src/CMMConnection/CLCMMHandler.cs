@@ -159,7 +159,7 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
             // The NTP count depends on settings of the VC6000 that holds the SMM, not on settings
             // of the SMM itself.
             int ntpServerCount   = CountNtpServers(vc6000, smm);
-            string slot          = smm.ParameterList.Contents(ESMMParameterNames.SMSlot, null);
+            string slot          = smm.ParameterList.Contents(ESMMParameterNames.EquipmentId, null);
             string smmSlot       = smm.ParameterList.Contents(ESMMParameterNames.LinRackSlot, null);
             string equipID       = vc6000.ParameterList.Contents(EVC6000ParameterNames.DeviceNumber, null);
             // Fast primaries are used only when enhanced sampling is shown and enabled and both
