@@ -245,8 +245,7 @@ namespace NorsaVex.Common.OPCClient6000
         /// <summary>Walks the server's whole namespace from the root, branch by branch.</summary>
         public void ScanNamespace()
         {
-            if (!IsServerRunning())
-                throw new OPCClient6000Exception(EnumOPCClientException.ServerNotAvailable, HostName);
+            // GetRoot checks that the server answers.
             ScanBranch(GetRoot());
         }
 
