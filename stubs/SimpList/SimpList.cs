@@ -23,7 +23,11 @@ namespace SimpList
             {
                 text = e.Message;
             }
-            var box = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill, Text = text };
+            // One item a line, added at once: a TextBox with a log of some minutes (a megabyte) takes minutes under Mono.
+            var box = new ListBox { Dock = DockStyle.Fill, HorizontalScrollbar = true, IntegralHeight = false };
+            box.BeginUpdate();
+            box.Items.AddRange(text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None));
+            box.EndUpdate();
             var form = new Form { Text = Path.GetFileName(file) + " - SimpList", Width = 900, Height = 600 };
             form.Controls.Add(box);
             Application.Run(form);

@@ -156,14 +156,16 @@ namespace NorsaVex.CMM.ControlPanel.Tests
       Assert.Equal("512KB", ((XmlElement)doc.SelectSingleNode("//appender[@name='LogFileAppender']/param[@name='MaximumFileSize']")).GetAttribute("value"));
     }
 
-    /// <summary>Show trace log starts the trace viewer beside the panel on the CMM's log file.</summary>
+    /// <summary>Show trace log starts the trace viewer beside the panel on the CMM's log file, which it shows within seconds.</summary>
     [Fact]
-    public void ShowTraceLogStartsTheViewerOnTheLogFile()
+    public void ShowTraceLogShowsTheLogFileInTheViewerWithinSeconds()
     {
       PanelEnvironment.ResetCmmConfig();
       PanelEnvironment.StartCmmProcess();
       string log = System.IO.Path.Combine(PanelEnvironment.Root, "cmm.log");
-      System.IO.File.WriteAllText(log, "INFO started");
+      // Six minutes of the CMM's trace lines (about 1 MB).
+      System.IO.File.WriteAllLines(log, Enumerable.Range(0, 10000).Select(i => DateTime.Today.AddMilliseconds(36 * i).ToString("yyyy-MM-dd HH:mm:ss,fff")
+        + " INFO  [" + (4 + i % 9) + "] NorsaVex.CMM.CmmApplication - Measurement 'Pump " + i % 12 + " DE' value " + i % 97 / 10.0 + " mm/s sent to server"));
       var panel = (frmCMMPanel)Activator.CreateInstance(typeof(frmCMMPanel), true);
       try
       {
@@ -181,7 +183,12 @@ namespace NorsaVex.CMM.ControlPanel.Tests
             catch(Exception) { return false; }
           });
         Assert.NotNull(viewer);
+        // Its window, named after the log, is on the screen within seconds.
+        bool shown = false;
+        for(int i = 0; i < 100 && !shown; i++, Thread.Sleep(100))
+          shown = PanelEnvironment.IsWindowShown("cmm.log - SimpList");
         viewer.Kill();
+        Assert.True(shown, "The viewer did not show the log within 10 s.");
       }
       finally
       {

@@ -3,6 +3,7 @@ using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using NorsaVex.CMM.ControlPanel;
 using NorsaVex.Common.Util;
@@ -80,5 +81,47 @@ namespace NorsaVex.CMM.ControlPanel.Tests
     {
       return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
     }
+
+    /// <summary>Whether a top-level window of this title is shown on the X display (where Mono's Windows Forms draw).</summary>
+    public static bool IsWindowShown(string title)
+    {
+      IntPtr display = XOpenDisplay(null);
+      try
+      {
+        XQueryTree(display, XDefaultRootWindow(display), out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+        for(int i = 0; i < count; i++)
+        {
+          IntPtr window = Marshal.ReadIntPtr(children, i * IntPtr.Size);
+          var attributes = new byte[256];
+          // map_state of XWindowAttributes (at 92 on 64 bits) is IsViewable (2).
+          if(XFetchName(display, window, out IntPtr name) != 0 && Marshal.PtrToStringAnsi(name) == title
+            && XGetWindowAttributes(display, window, attributes) != 0 && BitConverter.ToInt32(attributes, 92) == 2)
+            return true;
+        }
+        return false;
+      }
+      finally
+      {
+        XCloseDisplay(display);
+      }
+    }
+
+    [DllImport("libX11.so.6")]
+    private static extern IntPtr XOpenDisplay(string name);
+
+    [DllImport("libX11.so.6")]
+    private static extern int XCloseDisplay(IntPtr display);
+
+    [DllImport("libX11.so.6")]
+    private static extern IntPtr XDefaultRootWindow(IntPtr display);
+
+    [DllImport("libX11.so.6")]
+    private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+
+    [DllImport("libX11.so.6")]
+    private static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
+
+    [DllImport("libX11.so.6")]
+    private static extern int XGetWindowAttributes(IntPtr display, IntPtr window, byte[] attributes);
   }
 }
