@@ -159,11 +159,26 @@ namespace NorsaVex.Compass.Setup.Controller
 			foreach (GenParameter parameter in genericViewParameters.OfType<GenParameter>())
 			{
 				SetupLimitSet set;
-				if (parameter.Name == EMeasurementParameterNames.UpperDangerValue.ToString()) set = limits.DangerHigh;
-				else if (parameter.Name == EMeasurementParameterNames.UpperAlarmValue.ToString()) set = limits.AlarmHigh;
-				else if (parameter.Name == EMeasurementParameterNames.LowerDangerValue.ToString()) set = limits.DangerLow;
-				else if (parameter.Name == EMeasurementParameterNames.LowerAlarmValue.ToString()) set = limits.AlarmLow;
-				else continue;
+				if (parameter.Name == EMeasurementParameterNames.UpperDangerValue.ToString())
+				{
+					set = limits.DangerHigh;
+				}
+				else if (parameter.Name == EMeasurementParameterNames.UpperAlarmValue.ToString())
+				{
+					set = limits.AlarmHigh;
+				}
+				else if (parameter.Name == EMeasurementParameterNames.LowerDangerValue.ToString())
+				{
+					set = limits.DangerLow;
+				}
+				else if (parameter.Name == EMeasurementParameterNames.LowerAlarmValue.ToString())
+				{
+					set = limits.AlarmLow;
+				}
+				else
+				{
+					continue;
+				}
 
 				float value;
 				if (float.TryParse(parameter.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
@@ -348,13 +363,34 @@ namespace NorsaVex.Compass.Setup.Controller
 
 		static NodeType TypeOf(CLElementBase element)
 		{
-			if (element is CLPlant) return NodeType.Plant;
-			if (element is CLOPCServer) return NodeType.TAMOpcServer;
-			if (element is CLVC6000) return NodeType.Rack;
-			if (element is CLModule) return NodeType.Module;
-			if (element is CLChannel) return NodeType.Channel;
-			if (element is CLPrimaryMeasurement) return NodeType.SMMMeasurement;
-			if (element is CLMachine) return NodeType.Machine;
+			if (element is CLPlant)
+			{
+				return NodeType.Plant;
+			}
+			if (element is CLOPCServer)
+			{
+				return NodeType.TAMOpcServer;
+			}
+			if (element is CLVC6000)
+			{
+				return NodeType.Rack;
+			}
+			if (element is CLModule)
+			{
+				return NodeType.Module;
+			}
+			if (element is CLChannel)
+			{
+				return NodeType.Channel;
+			}
+			if (element is CLPrimaryMeasurement)
+			{
+				return NodeType.SMMMeasurement;
+			}
+			if (element is CLMachine)
+			{
+				return NodeType.Machine;
+			}
 			return NodeType.Node;
 		}
 

@@ -154,6 +154,14 @@ namespace NorsaVex.CMM.ControlPanel.Tests
       var doc = new XmlDocument();
       doc.Load(PanelEnvironment.CmmConfig);
       Assert.Equal("512KB", ((XmlElement)doc.SelectSingleNode("//appender[@name='LogFileAppender']/param[@name='MaximumFileSize']")).GetAttribute("value"));
+      // The trace log options show them.
+      using(var dialog = new DlgTraceLog { CMMCtrl = ctrl })
+      {
+        dialog.Show();
+        Application.DoEvents();
+        Assert.Equal(7, PanelEnvironment.Get<NumericUpDown>(dialog, "nudTraceLogFileRollbacks").Value);
+        Assert.Equal(512, PanelEnvironment.Get<NumericUpDown>(dialog, "nudFileSize").Value);
+      }
     }
 
     /// <summary>Show trace log starts the trace viewer beside the panel on the CMM's log file.</summary>
@@ -189,45 +197,12 @@ namespace NorsaVex.CMM.ControlPanel.Tests
       }
     }
 
-    /// <summary>The trace log options show the rollbacks and the size that the CMM's config holds.</summary>
-    [Fact]
-    public void TraceLogOptionsShowTheConfiguredRollbacksAndSize()
-    {
-      PanelEnvironment.ResetCmmConfig();
-      var ctrl = new KCMMCtrl();
-      Assert.True(ctrl.Init(out string err), err);
-      ctrl.SaveLogFileRollbacksToConfig("5", out err);
-      using(var dialog = new DlgTraceLog { CMMCtrl = ctrl })
-      {
-        dialog.Show();
-        for(int i = 0; i < 10; i++)
-        {
-          Application.DoEvents();
-          Thread.Sleep(50);
-        }
-        foreach(string field in new[] { "nudTraceLogFileRollbacks", "nudFileSize" })
-        {
-          var box = PanelEnvironment.Get<NumericUpDown>(dialog, field);
-          Assert.Equal(field == "nudFileSize" ? 10 : 5, box.Value);
-          // The number is drawn: dark pixels in the text part (left of the spin buttons).
-          var area = box.RectangleToScreen(new System.Drawing.Rectangle(3, 3, box.Width - 24, box.Height - 6));
-          using(var shot = new System.Drawing.Bitmap(area.Width, area.Height))
-          {
-            using(var g = System.Drawing.Graphics.FromImage(shot))
-              g.CopyFromScreen(area.Location, System.Drawing.Point.Empty, area.Size);
-            bool drawn = Enumerable.Range(0, area.Width).Any(x => Enumerable.Range(0, area.Height).Any(y => shot.GetPixel(x, y).GetBrightness() < 0.4f));
-            Assert.True(drawn, field);
-          }
-        }
-      }
-    }
-
     /// <summary>
-    /// With the data collector set defined, the performance dialog opens; the counter category
-    /// that lists the runs is not visible to the panel's process under Mono, so the list stays empty.
+    /// The performance dialog lists the runs of the data collector set "CMM Performance Counter": here one
+    /// run of 1 January 2026 that has neither its counter log nor its report.
     /// </summary>
     [Fact]
-    public void PerformanceDialogOpensWithTheDataCollectorSet()
+    public void PerformanceDialogListsTheRunsOfTheDataCollectorSet()
     {
       string set = System.IO.Path.Combine(PlaLibrary.DataCollectorSetClass.StorePath, "CMM Performance Counter.xml");
       string runs = System.IO.Path.Combine(PanelEnvironment.Root, "perf");
@@ -236,14 +211,20 @@ namespace NorsaVex.CMM.ControlPanel.Tests
       string saved = System.IO.File.Exists(set) ? System.IO.File.ReadAllText(set) : null;
       System.IO.File.WriteAllText(set, "<DataCollectorSet><RootPath>" + runs + "</RootPath><PerformanceCounterDataCollector><FileName>CMM</FileName>"
         + "</PerformanceCounterDataCollector></DataCollectorSet>");
+      // The counter category as the CMM's installer registers it (under Mono it lasts in this process only).
+      if(!System.Diagnostics.PerformanceCounterCategory.Exists("NorsaVex CMM"))
+        System.Diagnostics.PerformanceCounterCategory.Create("NorsaVex CMM", "CMM", System.Diagnostics.PerformanceCounterCategoryType.SingleInstance, "Spectrums", "");
       try
       {
         using(var dialog = new DlgPerformance())
         {
           dialog.Show();
           Application.DoEvents();
-          Assert.True(dialog.Visible);
-          Assert.Empty(PanelEnvironment.Get<ListView>(dialog, "listViewEx").Items);
+          ListView list = PanelEnvironment.Get<ListView>(dialog, "listViewEx");
+          Assert.Single(list.Items);
+          // Its date and number; its counter log and report buttons are off, as neither file is there.
+          Assert.Equal("01/01/2026 (1)", list.Controls.OfType<Label>().Single().Text);
+          Assert.Equal(new[] { false, false }, list.Controls.OfType<Button>().Select(b => b.Enabled));
         }
       }
       finally

@@ -164,31 +164,6 @@ namespace NorsaVex.CMM.Tests
         }
 
         [Fact]
-        public void MachineStateIsDetectedBesideOpcDataTags()
-        {
-            string output = Path.Combine(dir, "out.txt");
-            using (var opc = new OpcServer(FreePort()))
-            {
-                opc.Start();
-                PublishWithOpcTags(output, opc.Port);
-                var controller = new CmmApplicationController(configFile, false);
-                controller.Start();
-                try
-                {
-                    controller.FireChangeMeasuringMode(new CmmMeasuringState { TargetState = MeasStateType.Running, Initiator = StateInitiator.CmmApp });
-                    // The OPC registers fill once the tags are subscribed (after 10 s); the
-                    // detector runs on the next changed speed.
-                    Assert.True(WaitFor(() => System.Text.RegularExpressions.Regex.IsMatch(ReadShared(output), "MS\t.*\t3 .*\tM1/STATE"), 20));
-                }
-                finally
-                {
-                    controller.StopCmm();
-                    controller.Dispose();
-                }
-            }
-        }
-
-        [Fact]
         public void OpcOutageGivesConnectionLostAndTheTagsComeBackWithTheServer()
         {
             string output = Path.Combine(dir, "out.txt");
@@ -209,6 +184,8 @@ namespace NorsaVex.CMM.Tests
                             ? cmm.MachineMonitors[0].ValueRegisters[20].MeasurementValue?.ErrorCode : null;
                     };
                     Assert.True(WaitFor(() => opc1() == EErrorCode.OPCGood, 20));
+                    // Beside the OPC data tags the machine state is detected on the next changed speed.
+                    Assert.True(WaitFor(() => System.Text.RegularExpressions.Regex.IsMatch(ReadShared(output), "MS\t.*\t3 .*\tM1/STATE"), 10));
 
                     opc.Stop();
                     Assert.True(WaitFor(() => opc1() == EErrorCode.OPCServerConnectionLost, 10));

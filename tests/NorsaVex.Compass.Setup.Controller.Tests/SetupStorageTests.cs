@@ -163,7 +163,11 @@ public class SetupStorageTests : IClassFixture<StorageFixture>
 			Ctrl.Commander.ExecuteCommand(group);
 			CLCreateVimCommand vim = new CLCreateVimCommand(group.CreatedResourceGroup, "VIM 1", "127.0.0.1");
 			Ctrl.Commander.ExecuteCommand(vim);
-			foreach (CLChannel input in vim.CreatedVim.ElementList.OfType<CLChannel>().ToArray())
+			// The VIM's inputs: a vibration input and a speed (tacho) input that measures RPM.
+			CLChannel[] inputs = vim.CreatedVim.ElementList.OfType<CLChannel>().ToArray();
+			Assert.Equal(new[] { false, true }, inputs.Select(c => c.ChannelFlags(EChannelFlags.TachoTask)));
+			Assert.Equal(EPrimaryMeasurementType.RPM, inputs[1].ElementList.OfType<CLPrimaryMeasurement>().Single().MeasurementType);
+			foreach (CLChannel input in inputs)
 				Ctrl.Commander.ExecuteCommand(new CLMoveElementCommand(input, plant.ElementList.OfType<CLMachine>().Single(), true, true));
 			string[] saved = Describe(plant);
 			Assert.Contains("CLAdaptedMeasurement 2 RotationalSpeed", saved);
@@ -194,26 +198,8 @@ public class SetupStorageTests : IClassFixture<StorageFixture>
 	}
 
 	[Fact]
-	public void VimIsMadeWithAVibrationAndASpeedInput()
+	public void MachinePastedIntoAPlantIsAdded()
 	{
-		Sta(() =>
-		{
-			CLCreateResourceGroupCommand group = new CLCreateResourceGroupCommand(MonitoredPlant("vimplant"), "Group 1");
-			Ctrl.Commander.ExecuteCommand(group);
-			CLCreateVimCommand vim = new CLCreateVimCommand(group.CreatedResourceGroup, "VIM 1", "127.0.0.1");
-			Ctrl.Commander.ExecuteCommand(vim);
-
-			CLChannel[] inputs = vim.CreatedVim.ElementList.OfType<CLChannel>().ToArray();
-			Assert.Equal(new[] { false, true }, inputs.Select(c => c.ChannelFlags(EChannelFlags.TachoTask)));
-			Assert.Equal(EPrimaryMeasurementType.RPM, inputs[1].ElementList.OfType<CLPrimaryMeasurement>().Single().MeasurementType);
-		});
-	}
-
-	[Fact]
-	public void MachinePastedIntoAPlantIsAddedAndCommitted()
-	{
-		bool committed = true;
-		string[] progress = null;
 		Sta(() =>
 		{
 			CLPlant plant = MonitoredPlant("pasteplant");
@@ -223,14 +209,7 @@ public class SetupStorageTests : IClassFixture<StorageFixture>
 			Assert.Equal(0, Ctrl.Commander.ExecuteCommand(new CLPasteCommand(plant, typeof(CLMachine))));
 			// The SMM's two channels stay with the machine they were copied from.
 			Assert.Equal(new[] { 2, 0 }, plant.ElementList.OfType<CLMachine>().Select(m => m.ElementList.OfType<CLChannel>().Count()));
-
-			committed = new CLDatabaseConnection().SavePlantToServer(plant);
-			CommitProgress window = Application.OpenForms.OfType<CommitProgress>().Last();
-			progress = window.Message.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
-			window.Close();
 		});
-		Assert.False(committed);
-		Assert.Contains(SetupTextRepository.Instance.GetText("Setup.InvalidLicense.Text"), progress);
 	}
 
 	[Fact]

@@ -60,8 +60,12 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
             // import/export channel is placed, under the module named in it, for the new machine.
             CLChannel[] machineChannels = elemFromClipboard.ElementList.OfType<CLChannel>().ToArray();
             if (elemFromClipboard is CLMachine)
+            {
                 foreach (CLChannel channel in machineChannels)
+                {
                     elemFromClipboard.ElementList.Remove(channel);
+                }
+            }
 
             // insert element (VC6000 and VIM are to be treated later)
             if (!(elemFromClipboard is CLChannel))
@@ -73,8 +77,13 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
             }
 
             CLChannel[] pastedChannels = elemFromClipboard is CLMachine ? machineChannels : new[] { elemFromClipboard as CLChannel };
-            foreach (CLChannel importChannel in pastedChannels.Where(c => c != null && c.IsImexChannel))
+            foreach (CLChannel importChannel in pastedChannels)
             {
+                if (importChannel == null || !importChannel.IsImexChannel)
+                {
+                    continue;
+                }
+
                 CLElementBase ModuleToAdd = null;
                 if (!String.IsNullOrEmpty(importChannel.SavedModuleName))
                 {
