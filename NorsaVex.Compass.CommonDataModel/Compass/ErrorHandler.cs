@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using log4net;
+using log4net.Appender;
+using log4net.Core;
 
 namespace NorsaVex.Compass
 {
@@ -27,8 +29,8 @@ namespace NorsaVex.Compass
     }
 
     /// <summary>
-    /// Collects the errors of the client (the "black box"): each is logged and kept, and ShowView
-    /// shows those kept.
+    /// Collects the errors of the client (the "black box"): what the client logs at ERROR and above
+    /// reaches it through BlackBoxAppender (registered in Log4Net.config), and ShowView shows those kept.
     /// </summary>
     public class ErrorHandler
     {
@@ -65,16 +67,14 @@ namespace NorsaVex.Compass
         public void Error(string message, Exception ex)
         {
             log.Error(message, ex);
-            Keep("Error", message, ex);
         }
 
         public void FatalError(string message, Exception ex)
         {
             log.Fatal(message, ex);
-            Keep("Fatal", message, ex);
         }
 
-        private void Keep(string level, string message, Exception ex)
+        internal void Keep(string level, string message, Exception ex)
         {
             lock (entries)
             {
@@ -91,6 +91,15 @@ namespace NorsaVex.Compass
         {
             var text = Entries.Length == 0 ? "No errors." : string.Join(Environment.NewLine, Entries.Reverse().Take(30));
             MessageBox.Show(text, "Compass", MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+    }
+
+    /// <summary>Hands the events logged through log4net to the black box.</summary>
+    public class BlackBoxAppender : AppenderSkeleton
+    {
+        protected override void Append(LoggingEvent loggingEvent)
+        {
+            NorsaVex.Compass.ErrorHandler.GetInstance().Keep(loggingEvent.Level.Name, loggingEvent.RenderedMessage, loggingEvent.ExceptionObject);
         }
     }
 

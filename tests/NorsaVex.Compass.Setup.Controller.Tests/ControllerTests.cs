@@ -24,6 +24,8 @@ public class ControllerTests
 	static ControllerTests()
 	{
 		StorageFixture.KeepClientConfiguration();
+		// The Compass exe's log4net settings (its assembly names Log4Net.config beside it).
+		log4net.Config.XmlConfigurator.Configure(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log4Net.config")));
 		// What the Compass shell gives its plug-ins: the control through which threads reach the UI thread.
 		GlobalSettings.ThreadTransferChannel = new System.Windows.Forms.Control();
 		CLControllerPlugin plugin = new CLControllerPlugin();

@@ -238,7 +238,7 @@ public class SetupStorageTests : IClassFixture<StorageFixture>
 	{
 		bool committed = true;
 		string[] progress = null;
-		Sta(() =>
+		List<string> shown = Sta(() =>
 		{
 			CLPlant plant = MonitoredPlant("srvplant");
 			committed = new CLDatabaseConnection().SavePlantToServer(plant);
@@ -248,6 +248,8 @@ public class SetupStorageTests : IClassFixture<StorageFixture>
 		});
 		Assert.False(committed);
 		Assert.Contains(SetupTextRepository.Instance.GetText("Setup.InvalidLicense.Text"), progress);
+		// The black box that the refusal opens shows the error logged for it.
+		Assert.Contains(shown, text => text.Contains("ERROR: Commit failed: CVM License is insufficient or exceeded."));
 	}
 
 	[Fact]
@@ -274,5 +276,18 @@ public class SetupStorageTests : IClassFixture<StorageFixture>
 		Assert.Equal("CI1", smm.CI_EquipmentID);
 		// The module's equipment id, under which the CMM reads its setup version and logbook tags.
 		Assert.Equal("SM1", smm.SM_EquipmentID);
+	}
+
+	[Fact]
+	public void MeasurementInAMachineStateWithoutLimitsIsValidatedWithItsText()
+	{
+		string[] messages = null;
+		Sta(() =>
+		{
+			CLAdaptedMeasurement spectrum = MonitoredPlant("stateplant").FindElementsByType(typeof(CLAdaptedMeasurement), false).Cast<CLAdaptedMeasurement>().First();
+			messages = spectrum.Verify().Select(m => m.MessageString).ToArray();
+		});
+		// The machine has no controlling measurement, so the state of its measurements is empty (and unnamed: the node service names none).
+		Assert.Contains("Machine state ??? is empty: no controlling measurement sets its limits.", messages);
 	}
 }
