@@ -175,6 +175,7 @@ namespace CompassServer
                     throw new SoapException($"No SOAP service '{serviceName}' here.");
                 SoapRequest soap = SoapRequest.Parse(serviceName, request.Headers["SOAPAction"] ?? ActionOf(request.ContentType), request.InputStream);
                 soap12 = soap.IsSoap12;
+                soap.Host = request.UserHostName;
                 service.Invoke(soap).Write(body);
                 context.Response.StatusCode = 200;
             }

@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using NorsaVex.Compass;
 using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataCollector.DataCollector;
+using NorsaVex.Compass.DataCollector.DataCollector.Servers;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.Setup;
 using NorsaVex.Compass.Setup.Controller;
@@ -43,6 +46,11 @@ namespace Compass.Tests
 
                     // The editor's read of the device sets the module online (the device holds its setup).
                     smm.ActiveState = true;
+                    // Each 5 s the light timer hands the device's traffic tags to the online connection, which updates the lights on the
+                    // timer's thread; a handler behind it counts the ticks gone through (an exception there ends the ticks, and the client).
+                    var traffic = (LiveTrafficServer)typeof(OnlineConnector).GetField("LiveTraffic", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .GetValue(((IConnectionService)client.Window.Host.GetPluginService(typeof(IConnectionService).FullName)).GetConnection(GlobalSettings.SetupOnlineServer));
+                    traffic.ServerUpdate += CountTick;
                     // The module's OK relay light comes from the device's traffic tags.
                     var okLight = new NorsaVex.CompassCore.DataCollectorFacade.DataModel.CacheKey(typeof(TrafficLightInfo), smm.NodeKey + ResourceItem.OKExtension);
                     Assert.True(ShellTests.PumpUntil(() => DataCache.Get(okLight) != null, ClientSeconds));
@@ -55,12 +63,32 @@ namespace Compass.Tests
                     Assert.True(ShellTests.PumpUntil(() => values.All(v => v.IsLoaded), ClientSeconds));
                     Assert.All(values, v => Assert.True(v.Value != MeasurementValue.InvalidValue));
                     values.ForEach(v => v.Unregister());
+
+                    // The lights roll up to the rack, and the module stays online through the next light updates.
+                    var rackLight = new NorsaVex.CompassCore.DataCollectorFacade.DataModel.CacheKey(typeof(TrafficLightInfo), ((CLElementBase)smm.Owner).NodeKey);
+                    Assert.True(ShellTests.PumpUntil(() => DataCache.Get(rackLight) != null, ClientSeconds));
+                    int seen = ticks;
+                    Assert.True(ShellTests.PumpUntil(() => ticks > seen + 1, ClientSeconds));
+                    traffic.ServerUpdate -= CountTick;
+
+                    // Closing the plant takes it out of the tree.
+                    NodeKey plantKey = smm.Plant.GetNodeKey();
+                    ClosePlant();
+                    Assert.True(ShellTests.PumpUntil(() => client.Window.Host.TreeService.NodeCollection.Get(plantKey) == null, ClientSeconds));
                 }
                 finally
                 {
                     ClosePlant();
                 }
             }
+        }
+
+        private int ticks;
+
+        private void CountTick(Type type, object requests, object found)
+        {
+            if (Thread.CurrentThread.IsThreadPoolThread)
+                ticks++;
         }
 
         [Fact]

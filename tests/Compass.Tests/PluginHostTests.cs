@@ -263,6 +263,25 @@ namespace Compass.Tests
             CloseSheet(sheet);
         }
 
+        [Fact]
+        public void Find_gives_the_plant_tree_node_of_the_backend_as_the_client_names_it()
+        {
+            // The client names the backend by another name than the stand-in's own (localhost for 127.0.0.1); its tree's keys begin with that name.
+            string server = "localhost:" + client.Server.Port;
+            var connections = (IConnectionService)client.Window.Host.GetPluginService(typeof(IConnectionService).FullName);
+            try
+            {
+                GenericTreeElement node = TreeNode(server, "/Plant1/100");
+                var finder = new TreeNodeFinder();
+                finder.Search("Pump");
+                Assert.Contains(node.Key.ToString(), finder.Result.Select(n => n.CacheKeyObj.NodeKey));
+            }
+            finally
+            {
+                connections.RemoveConnection(connections.GetConnection(server));
+            }
+        }
+
         /// <summary>A right click on the first measurement of the window's measurement list, which selects it for the list's menu.</summary>
         private static void RightClickFirst(NorsaVex.Compass.Plot.DisplayedMeasurements list)
         {
@@ -359,15 +378,10 @@ namespace Compass.Tests
             CloseSheet(sheet);
         }
 
-        /// <summary>
-        /// Once the user is logged in (which restores the user's saved connections), the backend is connected with its
-        /// database selected, as Tools > New connection does, from behind the licence seat that the stand-in refuses; the plant tree then shows the measurement, and the entry of
-        /// its plot menu with the given text (else the first) opens as a sheet.
-        /// </summary>
-        private PlotXplorer OpenFromTree(string relativeKey, string menuText = null)
+        /// <summary>The plant tree's node of the backend's node (its key below the server), once the client, logged in, has the backend connected under the server name given.</summary>
+        private GenericTreeElement TreeNode(string server, string relativeKey)
         {
             IPluginHost host = client.Window.Host;
-            string server = client.Server.ServerName;
             Assert.True(ShellTests.PumpUntil(() => ((IUserService)host.GetPluginService(typeof(IUserService).FullName)).AlreadyLoggedIn, ClientSeconds));
             var connections = (IConnectionService)host.GetPluginService(typeof(IConnectionService).FullName);
             if (connections.GetConnection(server) == null)
@@ -380,6 +394,18 @@ namespace Compass.Tests
             }
             GenericTreeElement node = null;
             Assert.True(ShellTests.PumpUntil(() => (node = client.Window.Host.TreeService.NodeCollection.Get(new NodeKey(server + relativeKey))) != null, ClientSeconds));
+            return node;
+        }
+
+        /// <summary>
+        /// Once the user is logged in (which restores the user's saved connections), the backend is connected with its
+        /// database selected, as Tools > New connection does, from behind the licence seat that the stand-in refuses; the plant tree then shows the measurement, and the entry of
+        /// its plot menu with the given text (else the first) opens as a sheet.
+        /// </summary>
+        private PlotXplorer OpenFromTree(string relativeKey, string menuText = null)
+        {
+            IPluginHost host = client.Window.Host;
+            GenericTreeElement node = TreeNode(client.Server.ServerName, relativeKey);
             var contextMenu = (TreeNodeContextMenuService)host.GetPluginService(typeof(ITreeNodeContextMenuService).FullName);
             client.Window.Host.TreeService.SelectedNode = node;
             // The menu offers the plots once the measurement's details have come.

@@ -180,7 +180,7 @@ namespace CompassServer.Services
             var found = new List<Found>();
             foreach (string name in request.Strings(request.Part("databases")))
             {
-                string server = name != null && name.Contains("/") ? name.Split('/')[0] : CompassServerHost.CurrentServerName;
+                string server = name != null && name.Contains("/") ? name.Split('/')[0] : request.Host;
                 found.AddRange(Backend.Plant.Nodes(DatabaseName(name))
                     .Where(n => n.Name.IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0)
                     .Select(n => new Found { Server = server, Node = n }));

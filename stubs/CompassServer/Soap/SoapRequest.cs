@@ -41,6 +41,9 @@ namespace CompassServer.Soap
 
         public bool IsSoap12 { get; }
 
+        /// <summary>The server name the client asked by: the Host of its URL (host, and port unless the default), as its tree's keys begin.</summary>
+        public string Host { get; set; }
+
         /// <summary>The call element, e.g. {http://norsavex.com/compass}scalarimport.</summary>
         public XElement Operation { get; }
 

@@ -480,6 +480,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             switch (query.QueryType)
             {
                 case ConnectionQueryType.NodeSource:
+                case ConnectionQueryType.FullTree:
                     if (query.QueryAction == ServerQueryAction.Get)
                     {
                         return ConnectorPlugin.Instance.Setup.GetChilds(((List<object>)query.ArgList)[0] as NodeKey) as TReturn;
@@ -497,6 +498,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
 
                 case ConnectionQueryType.GetOnline:
                 case ConnectionQueryType.NodeDetailSource:
+                case ConnectionQueryType.ChannelDetails:
                     switch (query.QueryAction)
                     {
                         case ServerQueryAction.Get:
