@@ -83,9 +83,6 @@ namespace CompassServer
 
         public RemoteAdminService RemoteAdmin { get; }
 
-        /// <summary>ServerName of the host started last: answers that name no server of the caller's use it.</summary>
-        public static string CurrentServerName { get; private set; } = "127.0.0.1:" + Program.DefaultPort;
-
         public void AddService(SoapService service) => services[service.Name] = service;
 
         /// <summary>Serves GET/HEAD/PUT requests whose path starts with the prefix; the handler gets the rest of the path.</summary>
@@ -97,7 +94,6 @@ namespace CompassServer
         public void Start()
         {
             listener.Start();
-            CurrentServerName = ServerName;
             acceptThread = new Thread(Accept) { IsBackground = true, Name = "CompassServer" };
             acceptThread.Start();
             Log($"Compass server stand-in on http://{ServerName}/ (data {DataDir})");

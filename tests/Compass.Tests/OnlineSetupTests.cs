@@ -44,6 +44,13 @@ namespace Compass.Tests
                     Assert.Equal(smm.Plant.GetNodeKey(), ConnectorPlugin.Instance.SetupChangedHandler.Plant.Key);
                     Assert.True(((IConnectionService)client.Window.Host.GetPluginService(typeof(IConnectionService).FullName)).IsServerOnline(GlobalSettings.SetupOnlineServer));
 
+                    // A measurement's state in the setup model, left from before, which the light update replaces.
+                    var measurement = smm.FindElementsByType(typeof(CLPrimaryMeasurement), false).Cast<CLElementBase>().First();
+                    ISetupModelService setupModel = SetupModel.Instance.SetupModelService;
+                    setupModel.UpdateTraficState(measurement.GetNodeKey(), NodeState.Danger);
+                    Func<NodeState> measurementState = () => setupModel.GetChilds(((CLElementBase)measurement.Owner).GetNodeKey()).Single(e => e.Key.Equals(measurement.GetNodeKey())).ElementState;
+                    Assert.Equal(NodeState.Danger, measurementState());
+
                     // The editor's read of the device sets the module online (the device holds its setup).
                     smm.ActiveState = true;
                     // Each 5 s the light timer hands the device's traffic tags to the online connection, which updates the lights on the
@@ -70,6 +77,7 @@ namespace Compass.Tests
                     int seen = ticks;
                     Assert.True(ShellTests.PumpUntil(() => ticks > seen + 1, ClientSeconds));
                     traffic.ServerUpdate -= CountTick;
+                    Assert.Equal(NodeState.Ok, measurementState());
 
                     // Closing the plant takes it out of the tree.
                     NodeKey plantKey = smm.Plant.GetNodeKey();

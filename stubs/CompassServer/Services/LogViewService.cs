@@ -129,7 +129,7 @@ namespace CompassServer.Services
             {
                 string name = request.Text(status, "database");
                 string db = DatabaseName(name);
-                string server = name != null && name.Contains("/") ? name.Split('/')[0] : CompassServerHost.CurrentServerName;
+                string server = name != null && name.Contains("/") ? name.Split('/')[0] : request.Host;
                 IList<Alarm> alarms = Backend.LogBook.Alarms(db);
                 var active = alarms.Where(a => a.Active).ToList();
                 int maxNo = alarms.Count == 0 ? 0 : alarms.Max(a => a.No);
@@ -266,7 +266,7 @@ namespace CompassServer.Services
             double lower = request.Double(time, "lowerSearchTime"), upper = request.Double(time, "upperSearchTime");
             bool unackOrActive = request.Bool(filters, "unackOrActive");
             Func<double, bool> inTime = t => t >= lower && (upper <= 0 || t <= upper);
-            string server = CompassServerHost.CurrentServerName;
+            string server = request.Host;
 
             var alarms = new List<XElement>();
             var notes = new List<XElement>();

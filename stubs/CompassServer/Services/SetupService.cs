@@ -188,7 +188,7 @@ namespace CompassServer.Services
         /// <summary>One plant node per database: the saved plant node, else one made from the database name.</summary>
         private SoapResponse GetDatabaseList(SoapRequest r)
         {
-            string server = CompassServerHost.CurrentServerName;
+            string server = r.Host;
             var plants = new List<XElement>();
             foreach (string db in Backend.Plant.Databases())
             {

@@ -335,6 +335,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                     break;
 
                 case ConnectionRequestType.AmplitudePhaseConnector:
+                case ConnectionRequestType.ChannelState:
                     switch (command.Command)
                     {
                         case ServerCommandType.Initialize:
@@ -344,6 +345,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                         case ServerCommandType.Reload:
                             break;
                         case ServerCommandType.Ping:
+                        case ServerCommandType.SendToServer:
                             // The second argument is cast directly to NodeState, so a missing or
                             // differently typed value throws here rather than being ignored.
                             ConnectorPlugin.Instance.Setup.UpdateTrafficState(((List<object>)command.ArgList)[0] as NodeKey, (NodeState)((List<object>)command.ArgList)[1]);
