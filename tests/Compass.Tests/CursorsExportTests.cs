@@ -18,7 +18,8 @@ namespace Compass.Tests
             PlotXplorer sheet = OpenFromTree("/Plant1/1/8/1", "Shaft centerline Xplorer");
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(5), ClientSeconds));
             Drop(MainPlot(sheet), "/Plant1/2/8/1");
-            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(30), ClientSeconds));
+            // The drop reloads the window's measurements: the cursor is clicked once the values of both are drawn.
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(30) && Drawn(MainPlot(sheet)).Contains(5), ClientSeconds));
             // The cursor clicked onto the value 5 of 1/8/1: the readout shows both probes' values there (2/8/1: 20).
             Chart main = MainPlot(sheet);
             Click(main, FirstX(main, 5));
