@@ -18,13 +18,12 @@ namespace Compass.Tests
             PlotXplorer sheet = OpenFromTree("/Plant1/1/8/1", "Shaft centerline Xplorer");
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(5), ClientSeconds));
             Drop(MainPlot(sheet), "/Plant1/2/8/1");
-            // The drop reloads the window's measurements: the cursor is clicked once the values of both are drawn.
-            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(30) && Drawn(MainPlot(sheet)).Contains(5), ClientSeconds));
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(30), ClientSeconds));
             // The cursor clicked onto the value 5 of 1/8/1: the readout shows both probes' values there (2/8/1: 20).
             Chart main = MainPlot(sheet);
             Click(main, FirstX(main, 5));
-            Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "readOut").Count > 2, ClientSeconds));
-            Assert.Contains("5.000", ReadOut(sheet, "readOut")[1]);
+            // The drop's model changes may reload the window once more after the click; its next drawing reads the cursor again.
+            Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "readOut").Count > 2 && ReadOut(sheet, "readOut")[1].Contains("5.000"), ClientSeconds));
             Assert.Contains("20.00", ReadOut(sheet, "readOut")[2]);
 
             // The selector's context menu exports what the main plot draws: over the selector's values, the gap values
