@@ -43,6 +43,10 @@ namespace CompassServer.Services
             return n.Contains("/") ? n.Split('/')[1] : n;
         }
 
+        /// <summary>The server named by "server/Db"; for "Db", the name the client asked the request by.</summary>
+        protected static string ServerName(string name, SoapRequest request) =>
+            name != null && name.Contains("/") ? name.Split('/')[0] : request.Host;
+
         protected static string Full(string server, string relative) => string.IsNullOrEmpty(relative) ? server : server + "/" + relative;
 
         /// <summary>The received records of the node at the relative key ("Db/5/3/1"), oldest first.</summary>

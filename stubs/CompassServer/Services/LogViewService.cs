@@ -129,7 +129,7 @@ namespace CompassServer.Services
             {
                 string name = request.Text(status, "database");
                 string db = DatabaseName(name);
-                string server = name != null && name.Contains("/") ? name.Split('/')[0] : request.Host;
+                string server = ServerName(name, request);
                 IList<Alarm> alarms = Backend.LogBook.Alarms(db);
                 var active = alarms.Where(a => a.Active).ToList();
                 int maxNo = alarms.Count == 0 ? 0 : alarms.Max(a => a.No);
@@ -180,7 +180,7 @@ namespace CompassServer.Services
             var found = new List<Found>();
             foreach (string name in request.Strings(request.Part("databases")))
             {
-                string server = name != null && name.Contains("/") ? name.Split('/')[0] : request.Host;
+                string server = ServerName(name, request);
                 found.AddRange(Backend.Plant.Nodes(DatabaseName(name))
                     .Where(n => n.Name.IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0)
                     .Select(n => new Found { Server = server, Node = n }));
