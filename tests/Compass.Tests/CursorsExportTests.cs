@@ -39,7 +39,6 @@ namespace Compass.Tests
             Assert.Equal(new[] { "1", "2", "3", "4", "5", "6" }, rows.Select(r => r[3]).Where(v => v != "-").Distinct());
             Assert.Equal(new[] { "10", "20", "30" }, rows.Select(r => r[8]).Where(v => v != "-").Distinct());
             Assert.Subset(new HashSet<double>(Drawn(MainPlot(sheet))), new HashSet<double>(rows.SelectMany(r => new[] { r[3], r[8] }).Where(v => v != "-").Select(double.Parse)));
-            CloseSheet(sheet);
         }
     }
 }

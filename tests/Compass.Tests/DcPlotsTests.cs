@@ -56,7 +56,6 @@ namespace Compass.Tests
             Assert.Equal(y, centerline.AxisY.CustomGridLines[0].Value, 5);
             Assert.Contains($"{y:G4}", centerline.Titles.Single(t => t.Text?.StartsWith("Vertical: ") == true).Text.Split('\t', ' '));
             Assert.Contains($"{x:G4}", centerline.Titles.Single(t => t.Text?.StartsWith("Horizontal: ") == true).Text.Split('\t', ' '));
-            CloseSheet(sheet);
         }
 
         [Fact]
@@ -74,7 +73,6 @@ namespace Compass.Tests
             Chart probes = Charts(sheet).Single(c => c.Name == "auxiliary");
             Assert.True(ShellTests.PumpUntil(() => Points(probes, 0).Any(p => Math.Abs(Math.Sqrt(p.Key * p.Key + p.Value * p.Value) - 6) < 1e-6), ClientSeconds));
             Assert.Equal(new[] { 5.5, 4.5, 3, 0.8, 0.5 }, Enumerable.Range(1, 5).Select(s => Points(probes, s)[0]).Select(p => Math.Round(Math.Sqrt(p.Key * p.Key + p.Value * p.Value), 3)));
-            CloseSheet(sheet);
         }
 
         /// <summary>Drops the plant tree's measurement onto the control, as a drag from the tree brings it.</summary>

@@ -33,7 +33,6 @@ namespace Compass.Tests
                 Assert.True(ShellTests.PumpUntil(() => list.Items[0].Checked == shown && sheet.Settings.ShowMeasurements[0].Visible == shown
                     && Charts(sheet).Single(c => c.Name == "orbit").Series[0].Visible == shown, ClientSeconds));
             }
-            CloseSheet(sheet);
         }
     }
 }

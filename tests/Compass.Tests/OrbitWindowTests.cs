@@ -42,7 +42,6 @@ namespace Compass.Tests
             Press(chart, PlotModel.plotCommands.showOverlayCommand);
             Assert.IsType<DualTimeDisplay>(display.GetValue(sheet));
             Assert.True(Drawn(chart).Contains(7) && Drawn(chart).Contains(-5));
-            CloseSheet(sheet);
         }
     }
 }

@@ -68,7 +68,6 @@ namespace Compass.Tests
             using (AnswerDialog(d => Controls(d).OfType<TextBox>().First().Text = "90"))
                 RightClickAt(sheet, probes, probe).Single(i => i.Text == "EGT properties" && i.Enabled).PerformClick();
             Assert.True(ShellTests.PumpUntil(() => Points(probes, 0).Any(p => Math.Round(p.Key, 6) == 0 && Math.Round(p.Value, 6) == 6), ClientSeconds));
-            CloseSheet(sheet);
         }
 
         /// <summary>A right click on the chart at a point: the mouse moves there and the window's context menu opens (its offered items).</summary>

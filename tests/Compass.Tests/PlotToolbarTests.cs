@@ -49,8 +49,6 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => !Drawn(MainPlot(sheet)).Contains(6), ClientSeconds));
             Press(chart, PlotModel.plotCommands.toggleShowLastValidDataCommand);
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(6), ClientSeconds));
-            CloseSheet(sheet);
-            CloseSheet(spectrum);
         }
 
         /// <summary>The grid button shows and hides the grid; the limit cursor's readout reads the channel's limit band.</summary>

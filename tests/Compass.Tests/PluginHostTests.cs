@@ -117,7 +117,7 @@ namespace Compass.Tests
         }
     }
 
-    public partial class PluginHostTests : IClassFixture<ClientWithBackend>
+    public partial class PluginHostTests : IClassFixture<ClientWithBackend>, IDisposable
     {
         /// <summary>How long the client may take to log in, fill its tree or load a plot.</summary>
         private const int ClientSeconds = 30;
@@ -128,6 +128,10 @@ namespace Compass.Tests
         {
             this.client = client;
         }
+
+        /// <summary>Closes the plot windows that the test opened, so that no later test's connection change reaches them.</summary>
+        public void Dispose() =>
+            ((IWorkSheetService)client.Window.Host.GetPluginService(typeof(IWorkSheetService).FullName)).RemoveAllSheets();
 
         [Fact]
         public void Built_plugins_are_loaded_started_and_serve_through_the_host()
@@ -246,7 +250,6 @@ namespace Compass.Tests
                 Assert.InRange(At(chart, snapshot, v) - At(chart, values, v), -0.05, 0.05);
             Press(chart, PlotModel.plotCommands.vsTime);
             Assert.True(At(chart, values, 1) > 0.5);
-            CloseSheet(sheet);
         }
 
         [Fact]
@@ -260,7 +263,6 @@ namespace Compass.Tests
             RightClickFirst(list);
             ListMenu(list, "TagBrowser.GoTo.Text").PerformClick();
             Assert.True(ShellTests.PumpUntil(() => tree.SelectedNode?.Key.ToString() == client.Server.ServerName + "/Plant1/1/8/1", ClientSeconds));
-            CloseSheet(sheet);
         }
 
         [Fact]
@@ -280,6 +282,19 @@ namespace Compass.Tests
             {
                 connections.RemoveConnection(connections.GetConnection(server));
             }
+        }
+
+        [Fact]
+        public void Trend_keeps_drawing_its_values_while_another_connection_is_added_and_removed()
+        {
+            PlotXplorer sheet = OpenFromTree("/Plant1/1/8/1");
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(6), ClientSeconds));
+            // Each open window takes the state changes of the other connection (connecting, online, disconnected) and reloads.
+            string server = "localhost:" + client.Server.Port;
+            var connections = (IConnectionService)client.Window.Host.GetPluginService(typeof(IConnectionService).FullName);
+            TreeNode(server, "/Plant1/100");
+            connections.RemoveConnection(connections.GetConnection(server));
+            Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(6) && Drawn(MainPlot(sheet)).Min() == 1, ClientSeconds));
         }
 
         /// <summary>A right click on the first measurement of the window's measurement list, which selects it for the list's menu.</summary>
@@ -375,7 +390,6 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => MainPlot(sheet).AxisY.LogBase == 0, ClientSeconds));
             foreach (var cursor in new[] { PlotModel.plotCommands.toggleHarmoCursorCommand, PlotModel.plotCommands.toggleSidebandCursorCommand, PlotModel.plotCommands.toggleDeltadiffCursorCommand })
                 Press(chart, cursor);
-            CloseSheet(sheet);
         }
 
         /// <summary>The plant tree's node of the backend's node (its key below the server), once the client, logged in, has the backend connected under the server name given.</summary>

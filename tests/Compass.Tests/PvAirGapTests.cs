@@ -24,7 +24,6 @@ namespace Compass.Tests
             Chart chart = MainPlot(sheet), airGap = Charts(sheet).Single(c => c.Name == "auxiliary");
             Click(chart, Enumerable.Range(0, chart.Data.Points).Where(p => chart.Data.Y[1, p] == 4).Select(p => chart.Data.X[1, p]).First() + 2);
             Assert.True(ShellTests.PumpUntil(() => airGap.Data.X[0, 0] == 8 && airGap.Data.Y[0, 0] == 0, ClientSeconds));
-            CloseSheet(sheet);
         }
     }
 }

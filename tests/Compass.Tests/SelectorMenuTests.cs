@@ -44,8 +44,6 @@ namespace Compass.Tests
             }
             Assert.InRange(trend.Settings.DeltaUnixEndTime - trend.Settings.DeltaUnixStartTime, 86400, 86400 * 1.2);
             Assert.Equal(spectrumStart, spectrum.Settings.SelectorStartTime);
-            CloseSheet(spectrum);
-            CloseSheet(trend);
         }
 
         /// <summary>The item of the selector's context menu, opened with the mouse on the selector.</summary>

@@ -46,7 +46,6 @@ namespace Compass.Tests
             ((Button)offsets.AcceptButton).PerformClick();
             Assert.True(ShellTests.PumpUntil(() => Points(centerline, 0).Select(p => $"{p.Key:F6} {p.Value:F6}").SequenceEqual(readings.Select(r => $"{r.Key - 2:F6} {r.Value - 3:F6}")), ClientSeconds));
             Assert.True(sheet.Settings.UseOffset);
-            CloseSheet(sheet);
         }
     }
 }

@@ -29,7 +29,6 @@ namespace Compass.Tests
                 Assert.True(ShellTests.PumpUntil(() => sheet.Settings.PlotMode == PlotModel.PlotModes.Spectrum && chart.Data.Series < 60 && Drawn(chart).Contains(2), ClientSeconds));
                 Assert.DoesNotContain(chart.AxisX.Labels, l => l != null && l.Contains(":"));
             }
-            CloseSheet(sheet);
         }
 
         /// <summary>The spectrum is drawn from its first line (0 Hz) on, and its CSV export gives every line's frequency, 0 Hz too; the waterfall also starts at the first line.</summary>
@@ -53,7 +52,6 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => display.GetValue(sheet) is NorsaVex.Compass.Plot.Displays.WaterfallDisplay && chart.Data.Series == 60, ClientSeconds));
             Assert.Equal(0, ((NorsaVex.Compass.Plot.Displays.DisplayBase)display.GetValue(sheet)).GetXvalue(0), 6);
             PickDisplay(chart, 0);
-            CloseSheet(sheet);
         }
     }
 }

@@ -35,7 +35,6 @@ namespace Compass.Tests
                 Click(chart, Bar(chart, 2));
                 Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "readOut").FirstOrDefault() == (unit == "CPM" ? "Freq: 61.875 CPM" : "Freq: 1.03125 Hz"), ClientSeconds));
             }
-            CloseSheet(sheet);
         }
     }
 }

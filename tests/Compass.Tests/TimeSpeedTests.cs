@@ -34,7 +34,6 @@ namespace Compass.Tests
             Press(chart, PlotModel.plotCommands.vsTime);
             Assert.True(At(chart, values, 1) > 0.5);
             Assert.Contains(6, Drawn(chart));
-            CloseSheet(sheet);
         }
 
         [Fact]
@@ -61,7 +60,6 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "readOut").ElementAtOrDefault(1)?.StartsWith("5.000") == true, ClientSeconds));
             Press(chart, PlotModel.plotCommands.showOverlayInstantCommand);
             Assert.True(ShellTests.PumpUntil(() => Drawn(chart).Count == overlay, ClientSeconds));
-            CloseSheet(sheet);
         }
 
         [Fact]
@@ -89,7 +87,6 @@ namespace Compass.Tests
 
             Press(chart, PlotModel.plotCommands.threeDVsTime);
             Assert.Matches(marked, RowLabels(chart).Single());
-            CloseSheet(sheet);
         }
 
         /// <summary>The series of the chart that draw a point.</summary>

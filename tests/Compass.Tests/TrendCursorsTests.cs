@@ -46,7 +46,6 @@ namespace Compass.Tests
             }, ClientSeconds));
             Press(chart, PlotModel.plotCommands.vsTime);
             Press(chart, PlotModel.plotCommands.toggleDeltadiffCursorCommand);
-            CloseSheet(sheet);
         }
 
         /// <summary>The trend's cursor readout gives the date and time at the cursor: on the value 5, imported two hours ago.</summary>
@@ -62,7 +61,6 @@ namespace Compass.Tests
                 && (time = Regex.Match(ReadOut(sheet, "readOut")[0], @"^Time: (\d{4}-\d\d-\d\d \d\d:\d\d:\d\d)")).Success, ClientSeconds));
             DateTime at = DateTime.ParseExact(time.Groups[1].Value, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
             Assert.InRange(at, DateTime.UtcNow.AddHours(-2.5), DateTime.UtcNow.AddHours(-1.5));
-            CloseSheet(sheet);
         }
     }
 }

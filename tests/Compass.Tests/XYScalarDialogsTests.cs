@@ -76,7 +76,6 @@ namespace Compass.Tests
             Assert.NotEqual(Color.FromArgb(255, 109, 0, 0).ToArgb(), background.GetPixel(xy.AxisX.ValueToPixel(20), xy.AxisY.ValueToPixel(25)).ToArgb());
             File.Delete(curves);
             File.Delete(areas);
-            CloseSheet(sheet);
         }
 
         /// <summary>
@@ -103,7 +102,6 @@ namespace Compass.Tests
                 menu.Items.Cast<ToolStripItem>().Single(i => i.Text == resolution && i.Available).PerformClick();
                 Assert.True(ShellTests.PumpUntil(() => chart.Titles[1].Text.EndsWith(resolution), ClientSeconds));
             }
-            CloseSheet(sheet);
         }
 
         private static Button DialogButton(Form dialog, string name) => (Button)Controls(dialog).Single(c => c.Name == name);

@@ -2370,10 +2370,13 @@ namespace NorsaVex.Compass.Plot.Xplorer
             foreach (var measurement in plotArray.Keys.OfType<ITreeElement>().ToList())
             {
                 if (measurement.PlotKey.Server != e.ServerName && !selectorIsOn) continue;
-                ((IScalarPlot)plotArray[measurement]).Data = new  EmptyCollection();
-                // Requests data for all shown measurements on online servers. It does nothing
-                // while the selector's server is offline.
-                RequestDataFromModel();
+                RunOnUiThread(() =>
+                {
+                    ((IScalarPlot)plotArray[measurement]).Data = new  EmptyCollection();
+                    // Requests data for all shown measurements on online servers. It does nothing
+                    // while the selector's server is offline.
+                    RequestDataFromModel();
+                });
             }
 
             // Offline selector data is rebuilt once the selector measurement reports a change,
@@ -2404,6 +2407,18 @@ namespace NorsaVex.Compass.Plot.Xplorer
                     DataRequest_DataReload(this, EventArgs.Empty);
                 }));
             }               
+        }
+
+        /// <summary>
+        /// Runs a selector or plot update on the UI thread, through Invoke when called off it, so
+        /// that it never runs beside a reload on the UI thread.
+        /// </summary>
+        private void RunOnUiThread(MethodInvoker update)
+        {
+            if (InvokeRequired)
+                Invoke(update);
+            else
+                update();
         }
 
         private void SetSelectorTitleToNotAvailable()
@@ -3330,27 +3345,34 @@ namespace NorsaVex.Compass.Plot.Xplorer
 
         /// <summary>
         /// The request time is taken from the new selector data before the full reload, so the
-        /// main-plot requests made in DataRequest_DataReload use it.
+        /// main-plot requests made in DataRequest_DataReload use it. The selector data comes on
+        /// the thread of its answer; the reload runs on the UI thread.
         /// </summary>
         private void selectorRequest_DataReload(object sender, EventArgs e)
         {
             selectorRequest.DataChanged -= selectorRequest_DataReload;
             selectorRequest.TimeDataChanged -= selectorRequest_TimeDataUpdated;
-            dataRequest.UpdateRequestTimefromData(GetSelectorPlotData());
-            DataRequest_DataReload(sender, e);
+            RunOnUiThread(() =>
+            {
+                dataRequest.UpdateRequestTimefromData(GetSelectorPlotData());
+                DataRequest_DataReload(sender, e);
+            });
         }
 
         /// <summary>
         /// The selector is redrawn from the new data first, and the main plot is then reloaded
-        /// through the same path as a full data change.
+        /// through the same path as a full data change, on the UI thread.
         /// </summary>
         private void selectorRequest_TimeDataUpdated(object sender, EventArgs e)
         {
             selectorRequest.TimeDataChanged -= selectorRequest_TimeDataUpdated;
             selectorRequest.DataChanged -= selectorRequest_DataReload;
-            selectorPlot.UpdateSelectorPlot(selectorRequest.GetSelectorPlotData(), dataRequest.TimeOfLastRequest);
-            selectorPlot.Display.DeltaChanged += Select_Changed;
-            DataRequest_DataReload(sender, e);
+            RunOnUiThread(() =>
+            {
+                selectorPlot.UpdateSelectorPlot(selectorRequest.GetSelectorPlotData(), dataRequest.TimeOfLastRequest);
+                selectorPlot.Display.DeltaChanged += Select_Changed;
+                DataRequest_DataReload(sender, e);
+            });
         }
 
         internal IScalarData GetSelectorPlotData()
