@@ -2356,28 +2356,26 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 // Invoke needs a live handle, so nothing is drawn once the control is being
                 // disposed or has no handle.
                 if (Disposing || IsDisposed || !IsHandleCreated) return;
-                if (InvokeRequired)
-                    Invoke(new MethodInvoker(() => selectorPlot.UpdateSelectorPlot(dummySelectorData, dataRequest.TimeOfLastRequest)));
-                else
-                    selectorPlot.UpdateSelectorPlot(dummySelectorData, dataRequest.TimeOfLastRequest);
+                RunOnUiThread(() => selectorPlot.UpdateSelectorPlot(dummySelectorData, dataRequest.TimeOfLastRequest));
                 
             }
 
             var selectorIsOn = Settings.SelectorMeasurement != null && Settings.SelectorMeasurement.Measurement != null && Settings.SelectorMeasurement.Measurement.PlotKey.Server == e.ServerName;
             // The keys are copied first so the loop does not enumerate the Hashtable while
             // requests run. When the selector's own server changed, every plot is emptied, not
-            // only that server's plots.
-            foreach (var measurement in plotArray.Keys.OfType<ITreeElement>().ToList())
+            // only that server's plots. The keys are read on the UI thread too, so that no reload
+            // there clears them between the copy and the loop.
+            RunOnUiThread(() =>
             {
-                if (measurement.PlotKey.Server != e.ServerName && !selectorIsOn) continue;
-                RunOnUiThread(() =>
+                foreach (var measurement in plotArray.Keys.OfType<ITreeElement>().ToList())
                 {
+                    if (measurement.PlotKey.Server != e.ServerName && !selectorIsOn) continue;
                     ((IScalarPlot)plotArray[measurement]).Data = new  EmptyCollection();
                     // Requests data for all shown measurements on online servers. It does nothing
                     // while the selector's server is offline.
                     RequestDataFromModel();
-                });
-            }
+                }
+            });
 
             // Offline selector data is rebuilt once the selector measurement reports a change,
             // through firstelement_Changed.
