@@ -122,6 +122,29 @@ namespace NorsaVex.Compass
             });
         }
 
+        public void RemoveNode(NodeKey key)
+        {
+            OnTreeThread(delegate
+            {
+                GenericTreeElement node = nodeCollection.Get(key);
+                if (node != null)
+                {
+                    node.Remove();
+                    Forget(node);
+                }
+            });
+        }
+
+        /// <summary>Drops a node and the nodes under it from the collection, so that they are inserted anew when shown again.</summary>
+        private void Forget(GenericTreeElement node)
+        {
+            nodeCollection.Remove(node.Key);
+            foreach (GenericTreeElement child in node.Nodes)
+            {
+                Forget(child);
+            }
+        }
+
         #endregion
 
         #region ISelectedNodeService

@@ -158,7 +158,8 @@ namespace NorsaVex.Compass.Plot
 			switch(settings.PlotMode)
 			{
 				case PlotModel.PlotModes.CampbellDiagram: case PlotModel.PlotModes.PolarDiagram:
-					userDisplay = new XYDisplay(driver, new EmptyCollection(), Axis.CreateXaxis(Xtype.Time, settings.PlotResolution));
+					// Unix times, labelled as date and time; the Time id, under which the cursors read them.
+					userDisplay = new XYDisplay(driver, new EmptyCollection(), new XaxisDateTime(settings.PlotResolution) { Id = Xtype.Time });
 					break;
 			}
 

@@ -15,6 +15,9 @@ namespace NorsaVex.Compass.Plugin
         void InsertNode(NodeKey parent, NodeKey key, int imageIndex);
 
         void UpdateNode(NodeKey key, int imageIndex, string text);
+
+        /// <summary>Takes the node of key, with the nodes under it, out of the tree.</summary>
+        void RemoveNode(NodeKey key);
     }
 
     /// <summary>The context menu of the tree view: plug-ins add items to its sub-menus when it opens.</summary>

@@ -297,6 +297,24 @@ namespace Compass.Tests
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(6) && Drawn(MainPlot(sheet)).Min() == 1, ClientSeconds));
         }
 
+        /// <summary>A connection removed from the list leaves the plant tree with its plants; added again, it shows them anew.</summary>
+        [Fact]
+        public void A_removed_connection_leaves_the_plant_tree_and_shows_its_plants_when_added_again()
+        {
+            string server = "localhost:" + client.Server.Port;
+            var connections = (IConnectionService)client.Window.Host.GetPluginService(typeof(IConnectionService).FullName);
+            TreeNodeCollection top = client.Window.Host.TreeService.TreeView.Nodes;
+            for (int round = 0; round < 2; round++)
+            {
+                TreeNode node = TreeNode(server, "/Plant1/100");
+                while (node.Parent != null) node = node.Parent;
+                Assert.Contains(node, top.Cast<TreeNode>());
+                connections.RemoveConnection(connections.GetConnection(server));
+                Assert.DoesNotContain(server, top.Cast<GenericTreeElement>().Select(n => n.Key.ToString()));
+                Assert.Null(client.Window.Host.TreeService.NodeCollection.Get(new NodeKey(server + "/Plant1/100")));
+            }
+        }
+
         /// <summary>A right click on the first measurement of the window's measurement list, which selects it for the list's menu.</summary>
         private static void RightClickFirst(NorsaVex.Compass.Plot.DisplayedMeasurements list)
         {

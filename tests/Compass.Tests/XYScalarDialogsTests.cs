@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using ChartFX.WinForms;
 using NorsaVex.Compass;
@@ -23,6 +24,10 @@ namespace Compass.Tests
         {
             PlotXplorer sheet = OpenFromTree("/Plant1/1/8/3", "XY scalar Xplorer");
             Assert.True(ShellTests.PumpUntil(() => Drawn(MainPlot(sheet)).Contains(30), ClientSeconds));
+            // The main plot's cursor, clicked onto the value 30, reads the date and time.
+            Chart main = MainPlot(sheet);
+            Click(main, Enumerable.Range(0, main.Data.Series).SelectMany(s => Enumerable.Range(0, main.Data.Points).Where(p => main.Data.Y[s, p] == 30).Select(p => main.Data.X[s, p])).First());
+            Assert.True(ShellTests.PumpUntil(() => Regex.IsMatch(ReadOut(sheet, "readOut")[0], @"^Time: \d{4}-\d\d-\d\d \d\d:\d\d:\d\d"), ClientSeconds));
             // 2/8/1 dropped onto the XY plot, which then draws the pairs of the two measurements (10..30 each).
             Chart xy = Charts(sheet).Single(c => c.Name == "auxiliary");
             Drop(xy, "/Plant1/2/8/1");

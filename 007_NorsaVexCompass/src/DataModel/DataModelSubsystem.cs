@@ -378,6 +378,8 @@ namespace NorsaVex.Compass.DataModel
                     // so that the provider will remove the server object from its .selectedservers list
                     server.DatabaseSelectionChanged -= ConnectionDatabaseSelectionChanged;
                     pr.Remove(server);
+                    // and its node leaves the plant tree, with its plants
+                    TreeService.RemoveNode(new NodeKey(server.Server));
                 }
                 // when a user logs in/out trigger the event
                 if (NewUserLoggedIn != null)
