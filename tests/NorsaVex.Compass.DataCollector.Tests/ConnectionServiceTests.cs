@@ -133,6 +133,25 @@ public class ConnectionServiceTests
                          states.Where(s => s != ConnectionState.Connecting).ToArray());
     }
 
+    /// <summary>
+    /// Every subscriber of an item hears of its insert, also when one before it fails (as a plot window closed while its
+    /// answer came in does), so that another window of the same measurement still gets its data.
+    /// </summary>
+    [Fact]
+    public void SubscriberThatFailsDoesNotKeepTheOthersFromHearingOfTheItem()
+    {
+        var key = new CacheKey(typeof(ConnectionServiceTests), Guid.NewGuid().ToString());
+        var told = new List<CacheKey>();
+        DelegateForCacheKey failing = k => throw new InvalidOperationException("window closed");
+        DelegateForCacheKey listening = told.Add;
+        DataCache.Subscribe(key, failing);
+        DataCache.Subscribe(key, listening);
+        DataCache.Insert(key, "data");
+        DataCache.Unsubscribe(key, failing);
+        DataCache.Unsubscribe(key, listening);
+        Assert.Equal(new[] { key }, told);
+    }
+
     /// <summary>A cache handler keeping what the connections hand it.</summary>
     class Recorder : ICacheHandler
     {

@@ -331,21 +331,20 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                 // Counts nesting depth; a handler that inserts or notifies re-enters here with a
                 // higher count.
                 runawayHazard++;
-                try
+                // Invoking from an array copy keeps the loop valid if a handler changes this
+                // list. A handler that fails is logged, and the handlers after it are still told.
+                foreach (var hand in handlers.ToArray())
                 {
-                    // Invoking from an array copy keeps the loop valid if a handler changes this
-                    // list.
-                    foreach (var hand in handlers.ToArray())
+                    try
                     {
                         (hand as DelegateForCacheKey)?.Invoke(cacheKey);
                     }
+                    catch (Exception exc)
+                    {
+                        LogMessage(LogLevel.Warn, "************" + exc.Message);
+                    }
                 }
-                catch (Exception exc)
-                {
-                    
-                    LogMessage(LogLevel.Warn, "************" + exc.Message);
-                }
-                // The count is lowered after the catch, so it returns to its old value whether a
+                // The count is lowered after the loop, so it returns to its old value whether a
                 // handler fails or not.
                 runawayHazard--;
             }
