@@ -64,7 +64,7 @@ namespace NorsaVex.Compass.DataModel
             // UpdateAlarmCollection is called for it.
             if (!e.Added)
             {
-                AllCollection.Remove(e.Connection.Server);
+                lock (AllCollection) AllCollection.Remove(e.Connection.Server);
                 OnAlarmConnectionChanged();
             }
 		}
@@ -92,9 +92,13 @@ namespace NorsaVex.Compass.DataModel
             {
                 // Remove runs first so that Add never meets a duplicate key. Remove on a missing
                 // key just returns false. A null server throws ArgumentNullException, which is not
-                // caught.
-                AllCollection.Remove(server);
-                AllCollection.Add(server, alarmCollection);
+                // caught. The answers of several requests come at once on their own threads, so
+                // the dictionary is changed under its lock.
+                lock (AllCollection)
+                {
+                    AllCollection.Remove(server);
+                    AllCollection.Add(server, alarmCollection);
+                }
                 // Alarms shows the collection of the server updated last, as Notes does.
                 alarms = alarmCollection;
                 OnAlarmConnectionChanged();
@@ -107,7 +111,7 @@ namespace NorsaVex.Compass.DataModel
         {
             try
             {
-                AllCollection.Remove(server);
+                lock (AllCollection) AllCollection.Remove(server);
                 OnAlarmConnectionChanged();
             }
             catch (ObjectDisposedException)
@@ -118,7 +122,7 @@ namespace NorsaVex.Compass.DataModel
         {
             try
             {
-                AllNotes.Remove(server); AllNotes.Add(server, noteCollection);
+                lock (AllNotes) { AllNotes.Remove(server); AllNotes.Add(server, noteCollection); }
                 // Notes switches to the collection of the server updated last, so it shows one
                 // server's notes, not a merge.
                 notes = AllNotes[server]; if (NoteCollectionChanged != null) NoteCollectionChanged(this, EventArgs.Empty);
@@ -131,7 +135,7 @@ namespace NorsaVex.Compass.DataModel
 		{
             try
             {
-                AllNotes.Remove(server);
+                lock (AllNotes) AllNotes.Remove(server);
                 if (NoteCollectionChanged != null) NoteCollectionChanged(this, EventArgs.Empty);
 
             }
