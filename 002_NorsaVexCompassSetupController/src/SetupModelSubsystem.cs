@@ -294,10 +294,7 @@ namespace NorsaVex.Compass.Setup.Controller
 				return;
 			foreach (ICommonTreeElement element in removed)
 			{
-				GenericTreeElement node = tree.NodeCollection.Get(element.Key);
-				if (node != null)
-					node.Remove();
-				tree.NodeCollection.Remove(element.Key);
+				tree.RemoveNode(element.Key);
 			}
 			foreach (SetupElement element in added)
 			{
