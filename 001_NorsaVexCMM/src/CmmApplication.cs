@@ -702,6 +702,7 @@ namespace NorsaVex.CMM
             // to retrieve this measurement from the outside world.
             // The gathering of all inputblocks gives us the CMM's input interface and
             // the information, which are monitored by this application.
+            SystemInputs = new InputBlockList();
             foreach (DeviceDescriptor device in DeviceDescriptors)
             {
                 foreach (BaseInputBlock inputBasic in device.InputBlocks)
