@@ -178,7 +178,8 @@ namespace NorsaVex.CMM
                             {
                             this.log.ShowMessage("Trying to start again in 5 seconds.");
                             Thread.Sleep(5000);
-                            this.StartMeasuring(measTarget);
+                            if (currentState.TargetState == MeasStateType.Running)
+                                this.StartMeasuring(measTarget);
                         });}
                     }
                 }
@@ -310,6 +311,7 @@ namespace NorsaVex.CMM
 
                     // The new CMM replaces the current one only after it was created and
                     // configured. On failure the previous reference stays untouched.
+                    this.StopCmm(true);
                     this.CMM = newCMM;
                     this.controlService.CMM = this.CMM;
 
@@ -427,6 +429,7 @@ namespace NorsaVex.CMM
                 {
                     using (log4net.ThreadContext.Stacks[KLogger.Method].Push("RestartTask"))
                     {
+                        bool acquired = false;
                         try
                         {
                             log.Debug("New Restart Task started");
@@ -441,6 +444,7 @@ namespace NorsaVex.CMM
                                     return;
 
                                 this.onlyOneAtATime = true;
+                                acquired = true;
 
                                 // restart session
                                 int newVersion = this.CMM.SetupVersion;
@@ -453,11 +457,11 @@ namespace NorsaVex.CMM
 
                                 // choose "next" setup version or where has it gone?
                                 int count = 0;
-                                // The loop ends only when the setup file on the server reports a
-                                // SetupVersion greater than the one the stopped CMM was running,
-                                // or when CancelRestart is set. For example, with version 7 in
-                                // use, the loop keeps going while the file still says 7 and ends
-                                // once it says 8.
+                                // The loop ends when a start succeeds, when the setup file on the
+                                // server reports a SetupVersion greater than the one the stopped
+                                // CMM was running, or when CancelRestart is set. For example, with
+                                // version 7 in use and failing starts, the loop keeps going while
+                                // the file still says 7 and ends once it says 8.
                                 while ((setupVersion <= newVersion) && !this.CancelRestart)
                                 {
                                     log.DebugFormat("Loading new setup from {0}", SetupConfigFilePath);
@@ -487,7 +491,7 @@ namespace NorsaVex.CMM
                                     // seconds, on top of the five-second wait after a failed
                                     // start.
                                     if (count > 0)
-                                        Thread.Sleep(5000);
+                                        Monitor.Wait(this.lockObject, 5000);
 
                                     count += 1;
                                     log.DebugFormat("Attempt #{0} to start CMM", count);
@@ -502,8 +506,9 @@ namespace NorsaVex.CMM
 
                                         count += 1; 
                                         log.Debug("Sleep 5 seconds.");
-                                        Thread.Sleep(5000);
+                                        Monitor.Wait(this.lockObject, 5000);
                                     }
+                                    else break;
                                 }
                             }
                         }
@@ -513,9 +518,10 @@ namespace NorsaVex.CMM
                         }
                         finally
                         {
-                            // This runs on every exit path, including the early return, so the
-                            // flag is always cleared when the task ends.
-                            this.onlyOneAtATime = false;
+                            // This runs on every exit path, including the early return, and
+                            // clears the flag only when this task set it.
+                            if (acquired)
+                                this.onlyOneAtATime = false;
                             log.Debug("Restart Task completed");
                             this.restartTask = null;
                         }
@@ -828,11 +834,12 @@ namespace NorsaVex.CMM
                 {
                     log.Error("HostClosed failed", ex);
                     Thread.Sleep(5000);
-                    // Once the direct reopen has failed, a timer retries. A due time of infinite
+                    // Once the direct reopen has failed, a timer retries. A due time of five seconds
                     // with a five-second period means the first try fires after five seconds and
                     // then again every five seconds until HostOpened disposes the timer.
+                    HostStarter?.Dispose();
                     HostStarter = new Timer(StartServiceHost);
-                    this.HostStarter.Change(Timeout.InfiniteTimeSpan, TimeSpan.FromSeconds(5));
+                    this.HostStarter.Change(TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(5));
                 }
             }
         }
@@ -843,11 +850,21 @@ namespace NorsaVex.CMM
             {
                 // Each retry builds a fresh host, because a host whose open failed cannot be
                 // opened again.
+                if (this.stopService)
+                    return;
                 log.Debug("Starting Host");
                 UnRegisterControlHostEvents();
                 this.controlHost = new ServiceHost(this.controlService);
                 RegisterControlHostEvents();
-                controlHost.Open();
+                try
+                {
+                    controlHost.Open();
+                }
+                catch (Exception ex)
+                {
+                    // A failed open is left to the next tick of the timer.
+                    log.Error("StartServiceHost failed", ex);
+                }
             }
         }
 
@@ -863,6 +880,7 @@ namespace NorsaVex.CMM
                 // This is set first, so the Closed event raised by closing the host below does not
                 // reopen it.
                 stopService = true;
+                HostStarter?.Dispose();
 
                 if (controlHost != null)
                 {
