@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Xml.Serialization;
 
@@ -9,6 +10,22 @@ namespace NorsaVex.CMM.Common
     /// </summary>
     internal static class Extensions
     {
+        private static readonly ConcurrentDictionary<string, XmlSerializer> Serializers =
+            new ConcurrentDictionary<string, XmlSerializer>();
+
+        private static XmlSerializer GetSerializer(Type type, Type[] knownTypes)
+        {
+            string key = type.AssemblyQualifiedName;
+            if (knownTypes != null)
+            {
+                foreach (Type t in knownTypes)
+                {
+                    key += "|" + (t == null ? string.Empty : t.AssemblyQualifiedName);
+                }
+            }
+
+            return Serializers.GetOrAdd(key, k => new XmlSerializer(type, knownTypes));
+        }
         /// <summary>
         /// Serializes any object to byte array in a given format.
         /// </summary>
@@ -23,7 +40,7 @@ namespace NorsaVex.CMM.Common
             {
                 // The runtime type of graph is used, so a null graph throws here; derived members
                 // still need knownTypes.
-                XmlSerializer serializer = new XmlSerializer(graph.GetType(), knownTypes);
+                XmlSerializer serializer = GetSerializer(graph.GetType(), knownTypes);
                 serializer.Serialize(stream, graph);
                 stream.Flush();
 
@@ -46,7 +63,7 @@ namespace NorsaVex.CMM.Common
             {
                 // knownTypes must match those passed to ToBytes, or derived elements fail to
                 // deserialize.
-                XmlSerializer serializer = new XmlSerializer(typeof(T), knownTypes);
+                XmlSerializer serializer = GetSerializer(typeof(T), knownTypes);
                 return (T)serializer.Deserialize(stream);
             }
         }
