@@ -288,7 +288,9 @@ namespace NorsaVex.CMM.Common
 		{
 			// Handlers run on the thread pool; EndInvoke in the callback rethrows any handler
 			// exception there.
-			LimitWarning.BeginInvoke(this, count, LimitWarningDone,null);
+			var handler = LimitWarning;
+			if (handler != null)
+				handler.BeginInvoke(this, count, LimitWarningDone,null);
 		}
 
 		private void LimitWarningDone(IAsyncResult ar)
@@ -300,7 +302,7 @@ namespace NorsaVex.CMM.Common
 
         private void OnLimitWarningOff()
 		{
-			LimitWarningOff.BeginInvoke(this, EventArgs.Empty, LimitWarningOffDone, null);
+			LimitWarningOff?.BeginInvoke(this, EventArgs.Empty, LimitWarningOffDone, null);
 		}
 
         private void LimitWarningOffDone(IAsyncResult ar)
@@ -328,12 +330,16 @@ namespace NorsaVex.CMM.Common
 
 		private void OnLimitError()
 		{
-			LimitError.BeginInvoke(this,EventArgs.Empty, LimitErrorDone, null);
+			var handler = LimitError;
+			if (handler == null)
+				return;
+			EventHandler raise = (s, e) => handler(s, e);
+			raise.BeginInvoke(this,EventArgs.Empty, LimitErrorDone, raise);
 		}
 
 		private void LimitErrorDone(IAsyncResult ar)
 		{
-		    LimitError.EndInvoke(ar);
+		    ((EventHandler)ar.AsyncState).EndInvoke(ar);
 		    // Send error message in Output
 		    var val = new KScalarValue
 		                  {
@@ -349,7 +355,7 @@ namespace NorsaVex.CMM.Common
 
 		private void OnLimitErrorOff()
 		{
-			LimitErrorOff.BeginInvoke(this, EventArgs.Empty, LimitErrorOffDone, null);
+			LimitErrorOff?.BeginInvoke(this, EventArgs.Empty, LimitErrorOffDone, null);
 		}
 
 		private void LimitErrorOffDone(IAsyncResult ar)
