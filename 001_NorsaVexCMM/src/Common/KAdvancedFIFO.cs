@@ -314,12 +314,13 @@ namespace NorsaVex.CMM.Common
 
         private void OnNewMeasurementValue()
         {
-            NewMeasurementValue.BeginInvoke(this, EventArgs.Empty, NewMeasurementValue_Done, null);
+            foreach (EventHandler handler in NewMeasurementValue.GetInvocationList())
+                handler.BeginInvoke(this, EventArgs.Empty, NewMeasurementValue_Done, handler);
         }
 
         private void NewMeasurementValue_Done(IAsyncResult ar)
         {
-            NewMeasurementValue.EndInvoke(ar);
+            ((EventHandler)ar.AsyncState).EndInvoke(ar);
         }
 
 		#endregion

@@ -194,9 +194,12 @@ namespace NorsaVex.CMM.Common
         {
             if (Overflow != null)
             {
-                // BeginInvoke on a delegate works only with a single subscriber; with several
-                // handlers it throws ArgumentException.
-                Overflow.BeginInvoke(this, count, new AsyncCallback(Overflow_Done), null);
+                // BeginInvoke works only on a single-target delegate, so each subscriber is
+                // invoked separately.
+                foreach (FIFOOverflowEventHandler handler in Overflow.GetInvocationList())
+                {
+                    handler.BeginInvoke(this, count, new AsyncCallback(Overflow_Done), handler);
+                }
             }
         }
         private void Overflow_Done(IAsyncResult ar)
@@ -205,7 +208,7 @@ namespace NorsaVex.CMM.Common
             {
                 // EndInvoke rethrows any exception from the handler on the callback thread; it is
                 // not caught here.
-                Overflow.EndInvoke(ar);
+                ((FIFOOverflowEventHandler)ar.AsyncState).EndInvoke(ar);
             }
         }
 
@@ -214,14 +217,17 @@ namespace NorsaVex.CMM.Common
         {
             if (OverflowOff != null)
             {
-                OverflowOff.BeginInvoke(this, EventArgs.Empty, new AsyncCallback(OverflowOff_Done), null);
+                foreach (EventHandler handler in OverflowOff.GetInvocationList())
+                {
+                    handler.BeginInvoke(this, EventArgs.Empty, new AsyncCallback(OverflowOff_Done), handler);
+                }
             }
         }
         private void OverflowOff_Done(IAsyncResult ar)
         {
             if (OverflowOff != null)
             {
-                OverflowOff.EndInvoke(ar);
+                ((EventHandler)ar.AsyncState).EndInvoke(ar);
             }
         }
 
@@ -230,14 +236,17 @@ namespace NorsaVex.CMM.Common
         {
             if (NewMeasurementValue != null)
             {
-                NewMeasurementValue.BeginInvoke(this, EventArgs.Empty, new AsyncCallback(NewMeasurementValue_Done), null);
+                foreach (EventHandler handler in NewMeasurementValue.GetInvocationList())
+                {
+                    handler.BeginInvoke(this, EventArgs.Empty, new AsyncCallback(NewMeasurementValue_Done), handler);
+                }
             }
         }
         private void NewMeasurementValue_Done(IAsyncResult ar)
         {
             if (NewMeasurementValue != null)
             {
-                NewMeasurementValue.EndInvoke(ar);
+                ((EventHandler)ar.AsyncState).EndInvoke(ar);
             }
         }
 
@@ -246,14 +255,17 @@ namespace NorsaVex.CMM.Common
         {
             if (MaxCountReached != null)
             {
-                MaxCountReached.BeginInvoke(this, EventArgs.Empty, new AsyncCallback(MaxCountReached_Done), null);
+                foreach (EventHandler handler in MaxCountReached.GetInvocationList())
+                {
+                    handler.BeginInvoke(this, EventArgs.Empty, new AsyncCallback(MaxCountReached_Done), handler);
+                }
             }
         }
         private void MaxCountReached_Done(IAsyncResult ar)
         {
             if (MaxCountReached != null)
             {
-                MaxCountReached.EndInvoke(ar);
+                ((EventHandler)ar.AsyncState).EndInvoke(ar);
             }
         }
 
@@ -262,14 +274,17 @@ namespace NorsaVex.CMM.Common
         {
             if (MaxCountReachedOff != null)
             {
-                MaxCountReachedOff.BeginInvoke(this, EventArgs.Empty, new AsyncCallback(MaxCountReachedOff_Done), null);
+                foreach (EventHandler handler in MaxCountReachedOff.GetInvocationList())
+                {
+                    handler.BeginInvoke(this, EventArgs.Empty, new AsyncCallback(MaxCountReachedOff_Done), handler);
+                }
             }
         }
         private void MaxCountReachedOff_Done(IAsyncResult ar)
         {
             if (MaxCountReachedOff != null)
             {
-                MaxCountReachedOff.EndInvoke(ar);
+                ((EventHandler)ar.AsyncState).EndInvoke(ar);
             }
         }
 
