@@ -210,7 +210,7 @@ namespace NorsaVex.CMM.Common
         public static KLogger GetLogger(ILoggable element)
         {
             if (element == null)
-                return defaultLogger;
+                return DefaultLogger;
             else
                 return new KLogger(element);
         }
