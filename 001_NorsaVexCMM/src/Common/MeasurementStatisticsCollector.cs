@@ -86,6 +86,7 @@ namespace NorsaVex.CMM.Common
             if (!StatisticsActive)
                 return;
 
+            lock (lockObject)
             try
             {
                 if (!machineStateTracking.ContainsKey(machine))
@@ -281,10 +282,13 @@ namespace NorsaVex.CMM.Common
 
         public void Stop()
         {
-            WriteToFile();
-            // WriteToFile runs first so the counters are saved before they are cleared; machine
-            // states are kept in memory.
-            data.Clear();
+            lock (lockObject)
+            {
+                WriteToFile();
+                // WriteToFile runs first so the counters are saved before they are cleared; machine
+                // states are kept in memory.
+                data.Clear();
+            }
         }
 
         private bool IsLocalFile(string path)
@@ -294,6 +298,7 @@ namespace NorsaVex.CMM.Common
 
         public void WriteToFile()
         {
+            lock (lockObject)
             if (!string.IsNullOrEmpty(plant))
                 WriteToFile(plant);
         }
