@@ -169,6 +169,12 @@ namespace NorsaVex.CMM.Common
             }
 
             ulong ticks = TicksFromBytes(array, offset);
+            if (ticks > (ulong)((DateTime.MaxValue - DeviceEpoch).Ticks / 10000L))
+            {
+                Logger.Warn("FromVimBytes(): Time value out of range");
+                invalidTimestamp = true;
+                return DateTime.UtcNow;
+            }
 			
 			// For these devices a count unit is 1 ms (10,000 ticks), with no range check.
 			ticks *= 10000ul; // Limit to ms resolution to limit messaging load.
@@ -191,6 +197,12 @@ namespace NorsaVex.CMM.Common
             }
 
             ulong ticks = TicksFromWords(array, offset);
+            if (ticks > (ulong)((DateTime.MaxValue - DeviceEpoch).Ticks / 10000L))
+            {
+                Logger.Warn("FromVimWords(): Time value out of range");
+                invalidTimestamp = true;
+                return DateTime.UtcNow;
+            }
 
             ticks *= 10000ul; // Limit to ms resolution to limit messaging load.
             return DeviceEpoch.Add(new TimeSpan((long)ticks));
