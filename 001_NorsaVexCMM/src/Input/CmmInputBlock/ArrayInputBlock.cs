@@ -286,6 +286,8 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
         void StartRequestCallBack(object state)
         {
             Thread.Sleep(requestDelay);
+            if (!Processing)
+                return;
             InternalStartRequest();
         }
 
