@@ -60,8 +60,10 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
             {
 	            foreach (NodeKeyItem item in this.NodeKeyItem)
 		            {
-		            item.NodeKey = StripServerName(item.NodeKey);
-		            item.MachineKey = StripServerName(item.MachineKey);
+		            if (item.NodeKey != null)
+		                item.NodeKey = StripServerName(item.NodeKey);
+		            if (item.MachineKey != null)
+		                item.MachineKey = StripServerName(item.MachineKey);
 		            }
             }
             Logger.DebugFormat("Successfully configured");
