@@ -79,8 +79,8 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
                     return string.Empty;
                 }
                 // The computer part already begins with the protocol when it came from parsing, so
-                // the protocol appears twice in the rebuilt URL.
-                string url = OPC_PROTOCOL + _Computer;
+                // the protocol is only added when it is missing.
+                string url = _Computer.StartsWith(OPC_PROTOCOL, StringComparison.Ordinal) ? _Computer : OPC_PROTOCOL + _Computer;
                 if (_OpcServer != string.Empty)
                 {
                     url += "" + NS_SEPARATOR + _OpcServer;
@@ -169,7 +169,11 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
             if (OPC_PROTOCOL == OpcDaParser.OPC_XML_PROTOCOL)
             {
                 // For http URLs the server spans two path segments. With fewer than three
-                // segments, urlsplit[2] throws IndexOutOfRangeException.
+                // segments, the URL cannot be parsed.
+                if (urlsplit.Length < 3)
+                {
+                    return false;
+                }
                 _OpcServer = urlsplit[1] + NS_SEPARATOR + urlsplit[2];
             }
             else
