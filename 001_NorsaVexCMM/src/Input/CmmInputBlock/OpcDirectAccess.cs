@@ -262,8 +262,12 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
             {
                 Logger.Warn("ConnectToOpcServer() Exception: ", ex);
             }
-            // If CreateInstance threw and Server was null before, GetStatus throws a
-            // NullReferenceException.
+            // If CreateInstance threw and Server was null before, there is no client to query.
+            if (Server == null)
+            {
+                Connected = false;
+                return false;
+            }
             result = Server.GetStatus(out status);
             if (!result && status == null)
             {
