@@ -101,6 +101,8 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
         }
 
         private int retryCounter = 0;
+        private readonly object retrySync = new object();
+        private int requestGeneration = 0;
         private int maxRetryCount = 0;
         private int requestDelay = 400;
         #endregion
@@ -358,7 +360,7 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
 
                 try
                 {
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(StartRequestCallBack));
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(StartRequestCallBack), requestGeneration);
 
                 }
                 catch (Exception ex)
@@ -389,7 +391,14 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
         private void StartRequestCallBack(object state)
         {
             Thread.Sleep(requestDelay);
-            InternalStartRequest(LastTriggerSource);
+            lock (retrySync)
+            {
+                if ((int)state != requestGeneration)
+                {
+                    return;
+                }
+                InternalStartRequest(LastTriggerSource);
+            }
 
         }
 
@@ -424,10 +433,14 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
 
             Logger.DebugFormat("CancelRequest() was called.");
             // Clearing Processing lets a new StartRequest run at once; a retry already queued on
-            // the thread pool still calls InternalStartRequest once more.
-            SampleManager.CancelRequest(this);
-            Processing = false;
-            retryCounter = 0;
+            // the thread pool sees the changed generation and does not start again.
+            lock (retrySync)
+            {
+                requestGeneration++;
+                SampleManager.CancelRequest(this);
+                Processing = false;
+                retryCounter = 0;
+            }
         }
 
         private KMeasurementValue ConvertToScalar(KMeasurementValue measVal)
