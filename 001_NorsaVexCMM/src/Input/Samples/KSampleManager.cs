@@ -362,6 +362,7 @@ namespace NorsaVex.CMM.Input.Samples
                 Logger.InfoFormat("StartRequest() called, but SampleManager is not active.{0}", DumpString(inputBlock));
                 return RequestResult.Ignored;
             }
+            bool dutMarked = false;
             try
             {
                 if (!Configured)
@@ -401,6 +402,7 @@ namespace NorsaVex.CMM.Input.Samples
                             Logger.InfoFormat("StartRequest(): Dut measurement started.{0}", DumpString(inputBlock));
                             // The entry stores a deadline of 50 s from now, not a start time.
                             busyDutAddresses.Add(inputBlock.IPAddress, DateTime.UtcNow + TimeSpan.FromSeconds(50));
+                            dutMarked = true;
                         }
                     }
                 }
@@ -417,12 +419,16 @@ namespace NorsaVex.CMM.Input.Samples
                 {
                     // check if the cpu is overloaded
                     if (CpuOverloaded())
+                    {
+                        ReleaseDutAddress(inputBlock, dutMarked);
                         return RequestResult.TooBusy;
+                    }
                 }
             }
             catch (Exception ex)
             {
                 Logger.Fatal("Exception in SampleManager.StartRequest():", ex);
+                ReleaseDutAddress(inputBlock, dutMarked);
                 return RequestResult.Failed;
             }
 
@@ -432,6 +438,7 @@ namespace NorsaVex.CMM.Input.Samples
                 if (MaxRequestsReached())
                 {
                     Logger.Warn("SampleProcessor MaxRequestsReached!");
+                    ReleaseDutAddress(inputBlock, dutMarked);
                     return RequestResult.TooBusy;
                 }
 
@@ -500,6 +507,7 @@ namespace NorsaVex.CMM.Input.Samples
                             // finds the item already in the queue.
                             Interlocked.Exchange(ref DataAvailableForProcessing, (long)1);
 
+                            ReleaseDutAddress(inputBlock, dutMarked);
                             return RequestResult.Failed;
                         }
 
@@ -523,7 +531,18 @@ namespace NorsaVex.CMM.Input.Samples
             catch (Exception ex)
             {
                 Logger.Error("Error in SampleManager.Request. Exception=", ex);
+                ReleaseDutAddress(inputBlock, dutMarked);
                 return RequestResult.Failed;
+            }
+        }
+
+        private void ReleaseDutAddress(SampleInputBlock inputBlock, bool dutMarked)
+        {
+            if (!dutMarked)
+                return;
+            lock (busyDutAddresses)
+            {
+                busyDutAddresses.Remove(inputBlock.IPAddress);
             }
         }
 
@@ -1055,6 +1074,15 @@ namespace NorsaVex.CMM.Input.Samples
                             catch (Exception ex)
                             {
                                 Logger.Error(string.Format("Failed to cancel for InputBlock {0}.", inputBlock.ID), ex);
+                            }
+                            if (xRequests.ContainsKey(inputBlock))
+                            {
+                                Logger.ErrorFormat("RemoveAllRequests: InputBlock {0} could not be cancelled, entry dropped.", inputBlock.ID);
+                                lock (requests.SyncRoot)
+                                {
+                                    requests.Remove(((IntPtr)xRequests[inputBlock]).ToInt64());
+                                }
+                                xRequests.Remove(inputBlock);
                             }
                         }
                     }
