@@ -270,8 +270,7 @@ namespace NorsaVex.CMM.MachineStateDetector
         private KMeasurementValue GetNewestValue()
         {
             // Returns the value with the latest timestamp across all registers of the monitor, or
-            // null when there are none; a register holding a null value after the first would
-            // throw here.
+            // null when there are none; registers holding a null value are skipped.
             KMeasurementValue src_value = null;
             KValueRegister mreg = null;
             for (int i = 0; i < MachineMonitor.ValueRegisters.Count; i++)
@@ -283,7 +282,7 @@ namespace NorsaVex.CMM.MachineStateDetector
                 }
                 else
                 {
-                    if (src_value.Timestamp < mreg.MeasurementValue.Timestamp)
+                    if (null != mreg.MeasurementValue && src_value.Timestamp < mreg.MeasurementValue.Timestamp)
                     {
                         src_value = mreg.MeasurementValue;
                     }
