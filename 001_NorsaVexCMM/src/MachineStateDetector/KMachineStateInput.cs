@@ -34,10 +34,11 @@ namespace NorsaVex.CMM.MachineStateDetector
 
             Configured = true;
 
-            // Configured is cleared here, but the next line still dereferences MachineMonitor.
+            // Configured is cleared here and configuration stops when MachineMonitor is missing.
             if (null == MachineMonitor)
             {
                 Configured = false;
+                return false;
             }
 
             InputRegister = MachineMonitor.ValueRegisters[InputRegisterID];
