@@ -251,8 +251,8 @@ namespace NorsaVex.CMM.Output
                 ErrReturn[] errs = this.WebService.keepalive(ServerID);
                 LogMsgRequestFinished("KeepAlive");
 
-                // A null or empty error array counts as success, and only then is reconnection
-                // handled. Only errs[0] is looked at.
+                // A null or empty error array counts as success, as does CECALLOK in errs[0];
+                // on success reconnection is handled. Only errs[0] is looked at.
                 if (errs != null && errs.Length > 0)
                 {
                     errEnum e = errs[0].err;
@@ -278,6 +278,7 @@ namespace NorsaVex.CMM.Output
                     else
                     {
                         isDbAlive = true;
+                        UpdateConnectionLostFlag();
                     }
                 }
                 else
@@ -1003,8 +1004,8 @@ namespace NorsaVex.CMM.Output
                 ErrReturn[] errors = this.WebService.scalarimport(ServerID, scalars);
                 sw.Stop();
 
-                // Counters go up if any returned entry is CECALLOK.
-                if (errors.Any(errRet => errRet.err == errEnum.CECALLOK))
+                // Counters go up if no error array came back or any returned entry is CECALLOK.
+                if (errors == null || errors.Any(errRet => errRet.err == errEnum.CECALLOK))
                 {
                     this.cmmPerfmon.IncrementBy(CmmMeasurementCounterTypes.TotalOutputScalar, scalars.Count());
                     this.cmmPerfmon.IncrementBy(CmmMeasurementCounterTypes.TotalServerCalls, scalars.Count());
@@ -1112,8 +1113,8 @@ namespace NorsaVex.CMM.Output
                             Logger.ErrorFormat("{0}: Got error message with invalid index {1}. Error: {2}.", currentOperation, errors[i].inx, errors[i].err);
                         }
 
-                        // The cast reads valueItems[inx] again, outside the range check above it.
-                        ValueItem ov = (ValueItem)valueItems[errors[i].inx];
+                        // The cast reads valueItems[inx] again, with its own range check.
+                        ValueItem ov = errors[i].inx < valueItems.Count ? (ValueItem)valueItems[errors[i].inx] : null;
                         if (ov != null)
                         {
                             ov.Handled = true;
@@ -1222,7 +1223,7 @@ namespace NorsaVex.CMM.Output
                 ErrReturn[] errors = this.WebService.SegImport(ServerID, tmpSegmented.ToArray());
                 sw.Stop();
 
-                if (errors.Any(errRet => errRet.err == errEnum.CECALLOK))
+                if (errors == null || errors.Any(errRet => errRet.err == errEnum.CECALLOK))
                 {
                     this.cmmPerfmon.IncrementBy(CmmMeasurementCounterTypes.TotalOutputArrays, tmpSegmented.Count());
                     this.cmmPerfmon.IncrementBy(CmmMeasurementCounterTypes.TotalServerCalls, tmpSegmented.Count());
@@ -1345,7 +1346,7 @@ namespace NorsaVex.CMM.Output
                 ErrReturn[] errors = this.WebService.arrayimport(ServerID, arrayData);
                 sw.Stop();
 
-                if (errors.Any(errRet => errRet.err == errEnum.CECALLOK))
+                if (errors == null || errors.Any(errRet => errRet.err == errEnum.CECALLOK))
                 {
                     this.cmmPerfmon.IncrementBy(CmmMeasurementCounterTypes.TotalOutputArrays, arrayData.Count());
                     this.cmmPerfmon.IncrementBy(CmmMeasurementCounterTypes.TotalServerCalls, arrayData.Count());
@@ -1439,7 +1440,7 @@ namespace NorsaVex.CMM.Output
                 errors = WebService.alarmimport(ServerID, alarms);
                 sw.Stop();
 
-                if (errors.Any(errRet => errRet.err == errEnum.CECALLOK))
+                if (errors == null || errors.Any(errRet => errRet.err == errEnum.CECALLOK))
                 {
                     this.cmmPerfmon.IncrementBy(CmmMeasurementCounterTypes.TotalOutputAlarms, alarms.Count());
                     this.cmmPerfmon.IncrementBy(CmmMeasurementCounterTypes.TotalServerCalls, alarms.Count());
@@ -1718,8 +1719,8 @@ namespace NorsaVex.CMM.Output
             BackendInfo bInfo;
             cvmAboutService.AboutServer asa = new cvmAboutService.AboutServer();
             asa.Url = ServerURL + "/aboutServer";
-            // Unlike the main proxy, this one always uses WebServiceTimeout, even when it is 0.
-            asa.Timeout = WebServiceTimeout;
+            // Like the main proxy, a timeout of 0 keeps the proxy's default timeout.
+            if (WebServiceTimeout != 0) asa.Timeout = WebServiceTimeout;
 
             try
             {
