@@ -340,7 +340,9 @@ namespace NorsaVex.Compass.Setup.Controller
             if (_ModbusNeededForUpdate == null || _SMMNeededForUpdate == null)
 				return;
 
-		    // Throws if no tree node is selected, since SelectedNode is used without a check.
+		    // The refresh is skipped if no tree node is selected.
+		    if (TreeViewService.SelectedNode == null)
+				return;
 		    CLElementBase selectedNode = CLController.Instance.DataModel.FindNodeByKey(TreeViewService.SelectedNode.Key);
             // The stored editor is dropped once the selection is no longer an SMM, so later calls
             // do nothing until SetCurrentModbus is called again.
