@@ -88,7 +88,7 @@ namespace NorsaVex.Compass.Setup.Controller
         public Type GetFirstChildType(XmlDocument xmlDoc)
         {
             CLXmlElement firstChild = this.GetFirstChild(xmlDoc);
-            if (firstChild == null)
+            if ((firstChild == null) || (firstChild.XmlElement == null))
             {
                 return null;
             }
