@@ -101,7 +101,7 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
       if (Measurement.MeasurementKind == EMeasurementKind.mkSegment)
       {
         CLReferenceParameter refParam = Measurement.ParameterList[EAdaptedMeasurementParameterNames.Reference_Trigger_Channel] as CLReferenceParameter;
-        if (refParam != null)
+        if (refParam != null && refParam.Reference is CLChannel)
           refChannel = refParam.Reference as CLChannel;
       }
       // Only the first active, visible mkPrimary measurement is linked as Primary.
@@ -1545,7 +1545,8 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
           length = -1;
           return;
         }
-        length = array.Limits.Length;
+        if (array.Limits.Length != 0)
+          length = array.Limits.Length;
       }
     }
 
