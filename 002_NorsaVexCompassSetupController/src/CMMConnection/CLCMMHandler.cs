@@ -122,12 +122,13 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
                 if (machine != null)
                 {
                     CLReferenceParameter reference = machine.ParameterList[EOtherParameterNames.SM] as CLReferenceParameter;
-                    if (reference != null && reference.Reference is CLModule)
+                    if (reference != null && reference.Reference is CLModule && !list.Contains(reference.Reference))
                     {
                         list.Add(reference.Reference as CLModule);
                     }
-                    foreach (CLChannel channel in machine.ElementList)
+                    foreach (CLElementBase element in machine.ElementList)
                     {
+                        CLChannel channel = element as CLChannel;
                         if (channel != null)
                         {
                             CLModule device = channel.Owner as CLModule;
