@@ -258,7 +258,7 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
                     Hashtable attributes = new Hashtable(2);
                     attributes.Add("Measurement", CLEnumTextAttribute.GetText(live_elem.MeasurementType));
                     attributes.Add("ValueRegisterID", input_id.ToString());
-                    attributes.Add("Reference", reference.ToString());
+                    attributes.Add("Reference", CLNumberFormatter.ToCMMString(reference));
                     stream.AddTag("VectorPort", attributes);
                 }
             }
