@@ -485,7 +485,7 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
 			if (!Measurement.Active || !Measurement.ResVisible || !Measurement.HierVisible)
 				return;
 			stream.StartTag("ProcessingSequence", "ID", stream.FindIdOfObject(null).ToString());
-			stream.AddTag("Alias", string.Format("Measurement '{0}\\{1}'", (Measurement.Owner as CLChannel).Machine.NodeName, Measurement.FullName));
+			stream.AddTag("Alias", string.Format("Measurement '{0}\\{1}'", (Measurement.Owner as CLChannel)?.Machine?.NodeName ?? "...", Measurement.FullName));
 
 			switch (Measurement.MeasurementKind)
 			{
