@@ -62,16 +62,18 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
 
         public override int Undo()
         {
-            // Undo and Redo work through the machine and not the import/export node.
+            // Undo and Redo work through the import/export node that owns the channel and the machine link.
             Index = Channel.Index;
-            Machine.Remove(Channel);
+            Channel.Machine = null;
+            ImexNode.Remove(Channel);
 
             return 0;
         }
 
         public override int Redo()
         {
-            Machine.Insert(Index, Channel);
+            ImexNode.Insert(Index, Channel);
+            Channel.Machine = Machine;
 
             return 0;
         }
