@@ -17,6 +17,8 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
         private CLElementBase ElementToMove = null;
         private CLElementBase ElementTarget = null;
         private IOwner ElementToMoveOwner = null;
+        private CLMachine PreviousMachine = null;
+        private bool machineReassigned = false;
 
         /// <summary>
         /// Constructor.
@@ -39,6 +41,7 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
             // save element to be moved related information (may it has to be restored later if user undos the move
             ElementToMoveOwner = ElementToMove.Owner;
             ElementToMoveIndex = ElementToMove.Index;
+            machineReassigned = false;
 
             // calculate new move position
             int newIndexToMove = -1;
@@ -83,6 +86,8 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
             // but we have to reconnect to this now
             if (ElementToMove is CLChannel && OwnerToMoveIn is CLMachine)
             {
+                PreviousMachine = (ElementToMove as CLChannel).Machine;
+                machineReassigned = true;
                 (ElementToMove as CLChannel).Machine = OwnerToMoveIn as CLMachine;
             }
             else
@@ -144,9 +149,12 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
 
         public override int Undo()
         {
-            // The channel path only reassigns Machine and never moves the element, so Undo moves
-            // it back to its old owner and index without restoring the Machine reference.
-            ElementToMoveOwner.Move(ElementToMove, ElementToMoveIndex);
+            // The channel path only reassigns Machine and never moves the element, so Undo restores
+            // the previous Machine reference there; otherwise it moves it back to its old owner and index.
+            if (machineReassigned)
+                (ElementToMove as CLChannel).Machine = PreviousMachine;
+            else
+                ElementToMoveOwner.Move(ElementToMove, ElementToMoveIndex);
 
             return 0;
         }
