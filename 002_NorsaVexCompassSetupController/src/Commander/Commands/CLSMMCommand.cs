@@ -116,7 +116,7 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
                     return -1;
                 }
                 // Build the module from its layout; if the cast fails, the next line throws and
-                // the catch block logs the error, but execute still returns 0.
+                // the catch block logs the error and execute returns -1.
                 _SMM = DM.CLXmlSetup.CreateElement(xlSMM) as DM.CLSMM;
 
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
@@ -140,16 +140,23 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
                 // Marking the Modbus data as changed makes its registers show up for deployment
                 // from the moment the module is created.
                 _SMM.ModbusData.HasChanged = true; //Test to display registers to deploy from start
-                // The insert is wrapped in StartUpdate/EndUpdate to batch change notifications; an
-                // exception between them skips EndUpdate.
+                // The insert is wrapped in StartUpdate/EndUpdate to batch change notifications;
+                // EndUpdate runs even if the insert throws.
                 Ctrl.StartUpdate();
-                // Slots are numbered from 1 and indexes from 0, so slot 3 goes to index 2.
-                VC6000.Insert(Slot - 1, _SMM);
-                Ctrl.EndUpdate();
+                try
+                {
+                    // Slots are numbered from 1 and indexes from 0, so slot 3 goes to index 2.
+                    VC6000.Insert(Slot - 1, _SMM);
+                }
+                finally
+                {
+                    Ctrl.EndUpdate();
+                }
             }
             catch (Exception exc)
             {
                 ErrorHandler.GetInstance().Error("CreateSMMCommand", exc);
+                return -1;
             }
             finally
             {
