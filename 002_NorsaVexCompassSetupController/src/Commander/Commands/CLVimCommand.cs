@@ -83,7 +83,7 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
                     return -1;
                 }
                 // If the created element is not a CLVim, the next line throws and the catch block
-                // logs it while execute still returns 0.
+                // logs it and execute returns -1.
                 _Vim = DM.CLXmlSetup.CreateElement(xlvim) as DM.CLVim;
 
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
@@ -111,6 +111,7 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
             catch (Exception exc)
             {
                 ErrorHandler.GetInstance().Error("CreateVimCommand", exc);
+                return -1;
             }
             finally
             {
