@@ -636,8 +636,8 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
                 // Only the position part of PacketID is replaced, and the packet type is kept. A
                 // new CLPacketID is built each time rather than the existing one being changed.
                 case What.PacketPosition:
-                    // OldInt is not recorded for PacketPosition here. Undo then builds the ID with
-                    // whatever OldInt holds, which is 0 unless set elsewhere.
+                    // The current position is kept in OldInt so that Undo can build the ID with it.
+                    this.OldInt = Parameter.OPCTag.PacketID.PacketPosition;
                     Parameter.OPCTag.PacketID = new PacketFiles.CLPacketID(Parameter.OPCTag.PacketID.PacketType, NewInt);
                     break;
             }
