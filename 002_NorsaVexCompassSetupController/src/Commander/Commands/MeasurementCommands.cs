@@ -335,8 +335,11 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
         {
             // The 1-based setup number is saved again from the current position, so Redo puts the
             // measurement back where it was at Undo time.
-            SetupNumber = _AdaptedMeasurement.Index + 1;
-            MachineStateRef.Remove(_AdaptedMeasurement);
+            if (_AdaptedMeasurement != null)
+            {
+                SetupNumber = _AdaptedMeasurement.Index + 1;
+                MachineStateRef.Remove(_AdaptedMeasurement);
+            }
 
             // The machine state is removed only if this command created it; a state that existed
             // before is left alone.
@@ -358,7 +361,10 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
                 Channel.Insert(MachineStateRefIndex, MachineStateRef);
             }
 
-            MachineStateRef.Insert(SetupNumber - 1, _AdaptedMeasurement);
+            if (_AdaptedMeasurement != null)
+            {
+                MachineStateRef.Insert(SetupNumber - 1, _AdaptedMeasurement);
+            }
 
             return 0;
         }
