@@ -263,6 +263,7 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.DesCommands
         private const String PropertyName = "Caption";
         object NewValue;
         object OldValue;
+        List<KeyValuePair<CLLayoutBase, object>> OldValues = new List<KeyValuePair<CLLayoutBase, object>>();
         ILayouts Layouts;
 
         public CLCaptionLayoutCommand(object val, ILayouts lays)
@@ -274,14 +275,15 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.DesCommands
         public override int Execute()
         {
             // Only non-empty layouts get the caption.
+            OldValues.Clear();
             foreach (CLLayoutBase lay in Layouts.Layouts)
             {
                 if (!lay.IsEmpty)
                 {
                     System.Reflection.PropertyInfo p = lay.GetType().GetProperty(PropertyName);
-                    // One OldValue covers all layouts; if they had different captions, Undo gives
-                    // them all the caption of the last non-empty layout.
+                    // Each layout's old caption is kept with it, so Undo restores each one.
                     OldValue = p.GetValue(lay, null);
+                    OldValues.Add(new KeyValuePair<CLLayoutBase, object>(lay, OldValue));
                     p.SetValue(lay, NewValue, null);
                 }
             }
@@ -290,13 +292,10 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.DesCommands
 
         public override int Undo()
         {
-            foreach (CLLayoutBase lay in Layouts.Layouts)
+            foreach (KeyValuePair<CLLayoutBase, object> entry in OldValues)
             {
-                if (!lay.IsEmpty)
-                {
-                    System.Reflection.PropertyInfo p = lay.GetType().GetProperty(PropertyName);
-                    p.SetValue(lay, OldValue, null);
-                }
+                System.Reflection.PropertyInfo p = entry.Key.GetType().GetProperty(PropertyName);
+                p.SetValue(entry.Key, entry.Value, null);
             }
             return 0;
         }
