@@ -846,6 +846,10 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 						{
 							keys.Add((mp.Reference as CLChannel).LocalKey);
 						}
+						else
+						{
+							keys.Add(string.Empty);
+						}
 					}
 					return keys.ToArray();
 				}
@@ -1122,9 +1126,9 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 			switch(_AM.MeasurementType)
 			{
 				case EAdaptedMeasurementType.SegmentedCableEndOverallValue:
-					return MeasName.SCABLE_END_W_MOTOR;
-				case EAdaptedMeasurementType.SegmentedCableEndWithMotorValue:
 					return MeasName.SCABLE_END_OVERALL;
+				case EAdaptedMeasurementType.SegmentedCableEndWithMotorValue:
+					return MeasName.SCABLE_END_W_MOTOR;
 				case EAdaptedMeasurementType.SegmentedCableToPedestalValue:
 					return MeasName.SCABLE_TO_PEDEST;
 				case EAdaptedMeasurementType.SegmentedCableOverallValue:
