@@ -613,10 +613,12 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
             {
                 _Log.Error("Error loading Hierarchy: " + e.Message);
                 ErrorHandler.GetInstance().Debug("LoadPlant", e);
+                throw;
             }
             catch (Exception e)
             {
                 ErrorHandler.GetInstance().Error("Error Loading plant tree", e);
+                throw;
             }
             finally
             {
