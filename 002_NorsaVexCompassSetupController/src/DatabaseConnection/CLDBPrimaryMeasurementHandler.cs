@@ -970,16 +970,16 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
                         EMeasurementParameterNames.UpperAlarmThreshold, EMeasurementParameterNames.UpperAlarmDetector, direction);
                     setup.Limits.HighLimitSetup = TransferLimitSettingDetails(setup.Limits.HighLimitSetup, EMeasurementParameterNames.HighGainCounter, EMeasurementParameterNames.HighGainSelect, EMeasurementParameterNames.HighGain, direction);
                 }
-                else if ((direction == Direction.Save && measurement.MeasurementFlags(EMeasurementFlags.LOWER_RED_ALARM_EN | EMeasurementFlags.LOWER_AMBER_ALARM_EN))
+                if ((direction == Direction.Save && measurement.MeasurementFlags(EMeasurementFlags.LOWER_RED_ALARM_EN | EMeasurementFlags.LOWER_AMBER_ALARM_EN))
                     || (direction == Direction.Load && setup.Limits.DangerLow != null))
                 {
                     // Lower limits i.e. low limits
-                    setup.Limits.DangerLow = TransferLimitValueDetails(setup.Limits.DangerLow, EMeasurementParameterNames.UpperDangerValue, EMeasurementParameterNames.UpperDangerDetectifyAlarmSource,
-                        EMeasurementParameterNames.UpperDangerThreshold,
-                        EMeasurementParameterNames.UpperDangerDetector, direction);
-                    setup.Limits.AlertLow = TransferLimitValueDetails(setup.Limits.AlertLow, EMeasurementParameterNames.UpperAlarmValue, EMeasurementParameterNames.UpperAlarmDetectifyAlarmSource,
-                        EMeasurementParameterNames.UpperAlarmThreshold, EMeasurementParameterNames.UpperAlarmDetector, direction);
-                    setup.Limits.LowLimitSetup = TransferLimitSettingDetails(setup.Limits.LowLimitSetup, EMeasurementParameterNames.HighGainCounter, EMeasurementParameterNames.HighGainSelect, EMeasurementParameterNames.HighGain, direction);
+                    setup.Limits.DangerLow = TransferLimitValueDetails(setup.Limits.DangerLow, EMeasurementParameterNames.LowerDangerValue, EMeasurementParameterNames.LowerDangerDetectifyAlarmSource,
+                        EMeasurementParameterNames.LowerDangerThreshold,
+                        EMeasurementParameterNames.LowerDangerDetector, direction);
+                    setup.Limits.AlertLow = TransferLimitValueDetails(setup.Limits.AlertLow, EMeasurementParameterNames.LowerAlarmValue, EMeasurementParameterNames.LowerAlarmDetectifyAlarmSource,
+                        EMeasurementParameterNames.LowerAlarmThreshold, EMeasurementParameterNames.LowerAlarmDetector, direction);
+                    setup.Limits.LowLimitSetup = TransferLimitSettingDetails(setup.Limits.LowLimitSetup, EMeasurementParameterNames.LowGainCounter, EMeasurementParameterNames.LowGainSelect, EMeasurementParameterNames.LowGain, direction);
                 }
             }
             else
