@@ -97,8 +97,9 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
             // files are written.
             SetupModel.Instance.FileHandler.CleanupFiles(plant.GetNodeKey());
 
-            // The result of this save is ignored; the return value reflects only the file write.
-            CLDBHandler.SavePlant(plant);
+            // If this save fails, no setup files are written and false is returned.
+            if (!CLDBHandler.SavePlant(plant))
+                return false;
 
             if (fileName == null)
             {
