@@ -470,7 +470,7 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
                     }
                 case MeasName.tachoRpm:
                     {
-                        return EAdaptedMeasurementType.timeLeft;
+                        return EAdaptedMeasurementType.none;
                     }
                 case MeasName.mon1Block4:
                     {
