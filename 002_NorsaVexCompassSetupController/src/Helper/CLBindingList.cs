@@ -84,10 +84,10 @@ namespace NorsaVex.Compass.Setup.Controller.Helper
 						int index, object oldValue, object newValue)
 				{
 						// This compares references, so an equal but distinct object still raises
-						// the event; a replacement is reported as ItemAdded.
+						// the event; a replacement is reported as ItemChanged.
 						if (oldValue != newValue)
 								OnListChanged(new ListChangedEventArgs(
-										ListChangedType.ItemAdded, index));
+										ListChangedType.ItemChanged, index));
 				}
 
 				#endregion
