@@ -152,10 +152,17 @@ namespace NorsaVex.Compass.Setup.Controller.Helper
                 CLChannel connectedChannel = CLTaskHandler.GetConnectedChannel(newAuxTask);
                 if (connectedChannel != null)
                 {
-                    // An auxiliary task is only ever released through the task itself, so there is
-                    // no main-task check here.
-                    CLRemoveTaskCommand removeTaskCmd = new CLRemoveTaskCommand(newAuxTask);
-                    CLController.Instance.Commander.ExecuteCommand(removeTaskCmd);
+                    // An auxiliary task is released the same way as the main and secondary tasks.
+                    if (CLTaskHandler.GetMainChannelTask(connectedChannel) == newAuxTask)
+                    {
+                        CLRemoveMainTaskCommand removeTaskCmd = new CLRemoveMainTaskCommand(connectedChannel);
+                        CLController.Instance.Commander.ExecuteCommand(removeTaskCmd);
+                    }
+                    else
+                    {
+                        CLRemoveTaskCommand removeTaskCmd = new CLRemoveTaskCommand(newAuxTask);
+                        CLController.Instance.Commander.ExecuteCommand(removeTaskCmd);
+                    }
                 }
             }
 
