@@ -917,7 +917,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
                 CLOPCElementReader opcReader = new CLOPCElementReader(element, true);
                 opcReader.Completed += ReadElement_Completed;
                 opcReader.Canceled += OnAskForCancel;
-                _OperationCounter++;
+                Interlocked.Increment(ref _OperationCounter);
                 CompassDebugger.Debug("OPCConnector", "start read {0}     {1}", element.FullName, _OperationCounter);
                 opcReader.CorrectRackbench = true;
                 opcReader.Execute();
@@ -987,11 +987,11 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
             }
             finally
             {
-                _OperationCounter--;
+                int remaining = Interlocked.Decrement(ref _OperationCounter);
 
                 // This is the same double condition as the scan completion. A read started from a
                 // scan must not finish the batch while the scan is still running.
-                if (0 == _OperationCounter && 0 == _ScanOperationCounter)
+                if (0 == remaining && 0 == _ScanOperationCounter)
                 {
                     ReadElement_Finished();
                 }
@@ -1190,6 +1190,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
                     MessageBoxDefaultButton.Button1) == DialogResult.No)
                 {
                     UpdateStatusText(string.Empty);
+                    CLController.Instance.EndUpdate();
                     return;
                 }
             }
@@ -1199,9 +1200,15 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
             _WriteOperationCounter = 0;
             CLOPCElementWriter.Reset();
             WriteElement_Start(element);
-            // Unlike the other operations, the dialog is shown without checking the counter. If no
-            // VC-6000 or SMM lies under the element, no operation is started.
-            ShowWaitDialog();
+            // If no VC-6000 or SMM lies under the element, no operation is started.
+            if (_OperationCounter > 0)
+            {
+                ShowWaitDialog();
+            }
+            else
+            {
+                CLController.Instance.EndUpdate();
+            }
         }
 
         private void WriteElement_Start(CLElementBase element)
