@@ -292,7 +292,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 
                 // Skips the write when the device already holds the value; only string values are
                 // compared, so other types are always written.
-                if ((item.ReadValue as string) == (item.WriteValue as string))
+                if (item.ReadValue is string && item.WriteValue is string && (string)item.ReadValue == (string)item.WriteValue)
                     return; // READ == WRITE, no need to write !
 
                 _OPCClient.WriteDeviceControlItemSync(item, CLOPCFunctionHelper.PASSWORD);
