@@ -223,9 +223,9 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
         {
             if (pb != null)
             {
-                // A null ReadValue from a failed read throws here; that exception is not caught in
-                // this method.
-                pb.SetOPCValue(pb.OPCUrl, 0, source.ReadValue.ToString(), source.QualityBits);
+                // A null ReadValue from a failed read is passed on as an empty string with its
+                // quality bits.
+                pb.SetOPCValue(pb.OPCUrl, 0, Convert.ToString(source.ReadValue), source.QualityBits);
                 pb.TransferOPCValue(true);
             }
         }
