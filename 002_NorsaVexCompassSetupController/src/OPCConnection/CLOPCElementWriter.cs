@@ -427,10 +427,12 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
             // The static _OperationCounter is raised once per writer by StartOperation and lowered
             // here. The loop below works as a barrier: no writer moves on to the Modbus step until
             // StartOperation was called and every started writer has reached this point.
-            _OperationCounter--;
+            System.Threading.Interlocked.Increment(ref _ModbusOperationCounter);
+            System.Threading.Interlocked.Decrement(ref _OperationCounter);
 
             if (IsCanceled)
             {
+                System.Threading.Interlocked.Decrement(ref _ModbusOperationCounter);
                 return;
             }
 
@@ -441,6 +443,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
                 System.Threading.Thread.Sleep(50);
                 if (IsCanceled)
                 {
+                    System.Threading.Interlocked.Decrement(ref _ModbusOperationCounter);
                     return;
                 }
             }
@@ -449,11 +452,9 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 
             // This is a second barrier of the same kind around the Modbus step. Every writer
             // finishes its Modbus uploads before any writer starts the parameter writes.
-            _ModbusOperationCounter++;
-
             WriteModbus(opcServer);
 
-            _ModbusOperationCounter--;
+            System.Threading.Interlocked.Decrement(ref _ModbusOperationCounter);
 
             if (IsCanceled)
             {
@@ -1028,8 +1029,8 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
         /// <summary>
         /// Direct binary write for one server: check the devices, pass the shared barrier, read the
         /// device trees, build the write data, then log in to all devices, write to all, log out of
-        /// all, and finally run a long rescan. Exceptions are only logged, not recorded as element
-        /// errors.
+        /// all, and finally run a long rescan. Exceptions are logged and recorded as an error on
+        /// the root element.
         /// </summary>
         private void WriteVC6000Data(OpcServerInfo opcServer)
         {
@@ -1054,7 +1055,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 
                 // This is the same barrier as in WriteOPCServerData, shared through the static
                 // _OperationCounter.
-                _OperationCounter--;
+                System.Threading.Interlocked.Decrement(ref _OperationCounter);
 
                 if (IsCanceled)
                 {
@@ -1267,6 +1268,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
             {
                 _log.Error(new StackFrame().GetMethod().Name + ": " + opcServer.OPCAddress + "/" + deviceName
                     + " exception during write operation " + exc.Message);
+                AddError(_Element, EOPCXMLError.UnknownError);
             }
 
             _log.Debug(new StackFrame().GetMethod().Name + ": finished direct write operation for " + opcServer.OPCAddress + "/" + deviceName
@@ -1846,7 +1848,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
         /// </summary>
         public void StartOperation()
         {
-            _OperationCounter++;
+            System.Threading.Interlocked.Increment(ref _OperationCounter);
             _OperationStarted = true;
         }
     }
