@@ -561,6 +561,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 			{
 				btnRead.Enabled = false;
 			}));
+			bool listFrozen = false;
 			try
 			{
 				ArrayList logBookItems = new ArrayList();
@@ -570,6 +571,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 				{
 					entriesList.BeginUpdate();
 				});
+				listFrozen = true;
 				GlobalDelegates.InvokeCall(delegate()
 				{
 					entriesList.Items.Clear();
@@ -603,11 +605,6 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 					}
 				);
 
-				GlobalDelegates.InvokeCall(delegate()
-				{
-					entriesList.EndUpdate();
-				});
-				entriesList.ResumeLayout(true);
 			}
 			catch (BaseException ex)
 			{
@@ -619,7 +616,24 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 			}
 			finally
 			{
-				this.Invoke(new GlobalDelegates.SimpleDelegate(HideWaitPanel));
+				if (listFrozen)
+				{
+					GlobalDelegates.InvokeCall(delegate()
+					{
+						entriesList.EndUpdate();
+					});
+					entriesList.ResumeLayout(true);
+				}
+				try
+				{
+					this.Invoke(new GlobalDelegates.SimpleDelegate(HideWaitPanel));
+				}
+				catch (ObjectDisposedException)
+				{
+				}
+				catch (InvalidOperationException)
+				{
+				}
 				Cursor.Current = Cursors.Default;
 				GlobalDelegates.InvokeCall(delegate()
 					{
