@@ -770,6 +770,12 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
 							{
 								AddElementError(item.Vim, CLTextRepository.Instance.GetText("VimConnection.Error.NoConnection"));
 								item.Status = VimItem.ItemStatus.Error;
+								result = false;
+								CLParameterBase parameterI = item.Vim.ParameterList[EVimParameterNames.Version];
+								if (parameterI != null && item.OldVersion > 0)
+								{
+									parameterI.I = item.OldVersion;
+								}
 								continue;
 							}
 
@@ -967,8 +973,8 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
 					{
 						AddElementError(item.Vim, CLTextRepository.Instance.GetText("VimConnection.Error.WriteXml"));
 						item.Status = VimItem.ItemStatus.Error;
-						// This skip does not set the result to false. It is caught after
-						// activation, where any item that is not Current makes the result false.
+						// This skip sets the result to false, so no device is activated.
+						result = false;
 						continue;
 					}
 					DumpStream(outputStream, item.Vim.FullName + "_write.xml");
@@ -979,6 +985,7 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
 					{
 						AddElementError(item.Vim, CLTextRepository.Instance.GetText("VimConnection.Error.NoConnection"));
 						item.Status = VimItem.ItemStatus.Error; 
+						result = false;
 						continue;
 					}
 					DumpStream(inputStream, item.Vim.FullName + "_corr.xml");
@@ -1061,6 +1068,7 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
 										// Takes the address and header values the device now
 										// reports into the model.
 										AcceptLANSettings(item);
+										item.AcceptAddress();
 									}
 								}
 							}
