@@ -21,10 +21,10 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
         /// </summary>
         public override void ReadXmlElement( Filter xml )
         {
-            // The lower cutoff is stored as LowpassFilter and the upper cutoff as HighpassFilter;
+            // The lower cutoff is stored as HighpassFilter and the upper cutoff as LowpassFilter;
             // WriteXmlElement uses the same pairing, so both directions must change together.
-            SetParameterFreq( xml.lowerCutoff, EPrimaryMeasurementParameterNames.LowpassFilter );
-            SetParameterFreq( xml.upperCutoff, EPrimaryMeasurementParameterNames.HighpassFilter );
+            SetParameterFreq( xml.lowerCutoff, EPrimaryMeasurementParameterNames.HighpassFilter );
+            SetParameterFreq( xml.upperCutoff, EPrimaryMeasurementParameterNames.LowpassFilter );
         }
 
         /// <summary>
@@ -32,8 +32,8 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
         /// </summary>
         public override void WriteXmlElement( Filter xml )
         {
-            xml.lowerCutoff = GetParameterFreq( EPrimaryMeasurementParameterNames.LowpassFilter, 0.0d );
-            xml.upperCutoff = GetParameterFreq( EPrimaryMeasurementParameterNames.HighpassFilter, 0.0d );
+            xml.lowerCutoff = GetParameterFreq( EPrimaryMeasurementParameterNames.HighpassFilter, 0.0d );
+            xml.upperCutoff = GetParameterFreq( EPrimaryMeasurementParameterNames.LowpassFilter, 0.0d );
         }
 
         /// <summary>
