@@ -1806,7 +1806,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         public override void CreateReferences()
         {
             base.CreateReferences();
-            Machine = FindMachine(_SavedMachineName);
+            Machine = FindMachine(_SavedMachineName ?? SavedMachineName);
             _MachineStateList.CreateReferences();
             _MachineStateList.ActivateRules();
         }
