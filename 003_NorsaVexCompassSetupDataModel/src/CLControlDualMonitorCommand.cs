@@ -207,19 +207,19 @@ namespace NorsaVex.Compass.Setup.DataModel
                 CLRemoveMonitorLowCommand remNEC = new CLRemoveMonitorLowCommand(RealMeas);
                 remNEC.Execute();
 
-                // The block is kept if a low enable is still on after removal or other referrers
+                // The block is kept if a high enable is still on after removal or other referrers
                 // remain.
                 if ((isRda) && (rdaBlock != null))
                 {
                     bool hasDual = false;
 
-                    CLParameterBase cl_act = CLDualMonitorHandler.GetMoving_DL_Enable(this.RealMeas);
+                    CLParameterBase cl_act = CLDualMonitorHandler.GetMoving_DH_Enable(this.RealMeas);
                     if ((cl_act != null) && (cl_act.B))
                     {
                         hasDual = true;
                     }
 
-                    cl_act = CLDualMonitorHandler.GetMoving_AL_Enable(this.RealMeas);
+                    cl_act = CLDualMonitorHandler.GetMoving_AH_Enable(this.RealMeas);
                     if ((cl_act != null) && (cl_act.B))
                     {
                         hasDual = true;
