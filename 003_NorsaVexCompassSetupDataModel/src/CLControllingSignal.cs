@@ -23,7 +23,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         public static CLControllingSignal Create(ICoderInput coderInput)
         {
             // Copies the coder input's limits onto the state limit elements in order. The index
-            // only advances when an element takes a limit, so elements without a LogicState lookup
+            // advances past every element looked at, so elements without a LogicState lookup
             // are skipped without using one up. Extra limits beyond the element count are dropped.
             var controllingSignal = Create(coderInput.ReferencedParameter);
             var i = 0;
@@ -36,15 +36,19 @@ namespace NorsaVex.Compass.Setup.DataModel
                     break;
                 }
 
-                var machineStateLimit = controllingSignal.ElementList[i] as CLMachineStateLimit;
-                if (machineStateLimit != null)
+                while (i < controllingSignal.ElementList.Count)
                 {
-                    var clLookupParameter =
-                        machineStateLimit.ParameterList[EMachineStateSetupNames.LogicState] as CLLookupParameter;
-                    if (clLookupParameter != null)
+                    var machineStateLimit = controllingSignal.ElementList[i] as CLMachineStateLimit;
+                    i++;
+                    if (machineStateLimit != null)
                     {
-                        clLookupParameter.LookupId = ToStringLimit(stateLimit);
-                        i++;
+                        var clLookupParameter =
+                            machineStateLimit.ParameterList[EMachineStateSetupNames.LogicState] as CLLookupParameter;
+                        if (clLookupParameter != null)
+                        {
+                            clLookupParameter.LookupId = ToStringLimit(stateLimit);
+                            break;
+                        }
                     }
                 }
             }
