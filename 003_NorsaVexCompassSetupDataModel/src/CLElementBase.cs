@@ -1112,7 +1112,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
 			// Rejects a generated name that still starts with the initial name while the current
 			// name does too, for example initial "Pump", current "Pump 2", candidate "Pump 3".
-			if (name.StartsWith (_InitialNodeName) && NodeName.StartsWith (_InitialNodeName)) {
+			if (name.StartsWith (_InitialNodeName) && NodeName != null && NodeName.StartsWith (_InitialNodeName)) {
 				return false;
 			}
 
@@ -1436,7 +1436,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 					this._supportsVersion = new Hashtable ();
 					foreach (string sVersion in SupportedVersions.Split (new char[]{ ',' })) {
 						string use = sVersion.Trim ();
-						match = regEx.Match (sVersion);
+						match = regEx.Match (use);
 						if (match.Success && match.Groups.Count >= 3) {
 							use = match.Groups [1].ToString ();
 						}
