@@ -192,6 +192,18 @@ namespace NorsaVex.Compass.Setup.DataModel
             {
                 if (ebx != null && eby != null && ebx != eby)
                 {
+                    int dx = Depth(ebx), dy = Depth(eby);
+                    if (dx != dy)
+                    {
+                        // Lift the deeper element to the other's depth; an ancestor sorts before its descendants.
+                        bool xDeeper = dx > dy;
+                        CLElementBase ax = ebx, ay = eby;
+                        for (; dx > dy; dx--) ax = ax.Owner as CLElementBase;
+                        for (; dy > dx; dy--) ay = ay.Owner as CLElementBase;
+                        int a = CompareElement(ax, ay);
+                        return a != 0 ? a : (xDeeper ? 1 : -1);
+                    }
+
                     // Compares the owners first, recursing upward; two elements only compare by
                     // their own Index when their owner chains compare equal.
                     int c = CompareElement(ebx.Owner as CLElementBase, eby.Owner as CLElementBase);
@@ -206,6 +218,14 @@ namespace NorsaVex.Compass.Setup.DataModel
                 // Null or identical elements compare equal, which also ends the owner recursion at
                 // the root.
                 return 0;
+            }
+
+            private static int Depth(CLElementBase e)
+            {
+                int d = 0;
+                while ((e = e.Owner as CLElementBase) != null)
+                    d++;
+                return d;
             }
             #endregion
         }
