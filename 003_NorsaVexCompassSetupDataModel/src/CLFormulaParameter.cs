@@ -69,7 +69,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 			get { return Expression.ToString(); }
 			set
 			{
-				if (String.IsNullOrEmpty(value))
+				if (!String.IsNullOrEmpty(value))
 				{
 					Expression.TokenString = value;
 				}
