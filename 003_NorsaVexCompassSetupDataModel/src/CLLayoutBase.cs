@@ -63,8 +63,8 @@ namespace NorsaVex.Compass.Setup.DataModel
 			if (source == null)
 				return;
 			_Caption = source.Caption;
-			_GridLocation = source.GridLocation;
-			_GridSize = source.GridSize;
+			_GridLocation = source._GridLocation;
+			_GridSize = source._GridSize;
 			_CaptionForeColor = source.CaptionForeColor;
 			_CaptionBackColor = source.CaptionBackColor;
 			_CaptionVisible = source.CaptionVisible;
