@@ -510,8 +510,8 @@ namespace NorsaVex.Compass.Setup.DataModel
 		public override void SetGenValue(string value)
 		{
 			// Setup files store item IDs for list values and plain text for free entries, so an
-			// unknown ID is treated like a database value. This call needs a list to be assigned.
-			if (LookupList.GetItem(value) != null)
+			// unknown ID is treated like a database value. Without a list the value is stored as is.
+			if ((_LookupList != null) && (_LookupList.GetItem(value) != null))
 			{
 				LookupId = value;
 			}
