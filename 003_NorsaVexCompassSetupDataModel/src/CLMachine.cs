@@ -622,9 +622,8 @@ namespace NorsaVex.Compass.Setup.DataModel
                             {
                                 bool hasVirtualMeasurement = false;
 
-                                // Here the machine state is looked up by list position, whereas
-                                // elsewhere it is found by matching Index.
-                                var machineState = channel.MachineStateList[index] as CLMachineState;
+                                // The machine state is found by matching Index, as elsewhere.
+                                var machineState = GetMachineState(channel, index);
                                 if (machineState != null)
                                 {
                                     foreach (var measurementEntry in machineState.ElementList)
