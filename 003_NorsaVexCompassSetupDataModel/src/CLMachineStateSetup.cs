@@ -296,8 +296,8 @@ namespace NorsaVex.Compass.Setup.DataModel
       public override void CreateReferences()
       {
          base.CreateReferences();
-         // Names are loaded only on the first CreateReferences; after ReleaseReferences the flag
-         // stays set, so they are not reloaded.
+         // Names are loaded on the first CreateReferences; ReleaseReferences clears the flag, so
+         // they are loaded again on the next CreateReferences.
          if (!_IsMSInit)
          {
             InitMachineStateNameList();
@@ -316,6 +316,7 @@ namespace NorsaVex.Compass.Setup.DataModel
             _MachineStateNameList.Clear();
             _MachineStateNameList = null;
          }
+         _IsMSInit = false;
          base.ReleaseReferences();
       }
 
