@@ -326,7 +326,9 @@ namespace NorsaVex.Compass.Setup.DataModel
 			}
 			if (xmlElement.RackbenchRange != null)
 			{
+				bool oldTransferred = RackbenchRange.IsTransferred;
 				RackbenchRange.ReadFromXmlClass(xmlElement.RackbenchRange);
+				EvalRackbenchFlags(oldTransferred);
 			}
 			if (xmlElement.PacketID != null)
 			{
