@@ -99,7 +99,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
 		public override Int32 IndexOf(IMember member)
 		{
-			if (member == null)
+			if ((member == null) || (Sorted == null))
 			{
 				return (-1);
 			}
@@ -164,7 +164,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
 			// Names must be unique within the list; a second parameter with the same name is
 			// rejected rather than replacing the first.
-			if (Htable.ContainsKey(pb.Name))
+			if ((pb.Name != null) && Htable.ContainsKey(pb.Name))
 			{
 				throw new ArgumentException("Element is already a member of this list");
 			}
@@ -318,8 +318,11 @@ namespace NorsaVex.Compass.Setup.DataModel
 				{
 					if (de.Value == sender)
 					{
-						Htable.Remove(de.Key);
-						Htable.Add(pb.Name, pb);
+						if (!Equals(de.Key, pb.Name))
+						{
+							Htable.Add(pb.Name, pb);
+							Htable.Remove(de.Key);
+						}
 						break;
 					}
 				}
@@ -573,9 +576,9 @@ namespace NorsaVex.Compass.Setup.DataModel
 						var src = parameterList.IndexOf(pb);
 						var dst = parameterList.IndexOf(fb);
 
-						// Only items placed at or after their dependency are moved; a dependency
-						// cycle keeps moving items and the loop never ends.
-						if (src >= dst)
+						// Only items placed at or after their dependency are moved; items whose
+						// dependency leads back to themselves stay where they are.
+						if ((src >= dst) && !_ReachesByDependsOn(pb, fb))
 						{
 							parameterList.RemoveAt(dst); // Remove from dst pos: src is right from dst so one shift left ..
 
@@ -598,6 +601,31 @@ namespace NorsaVex.Compass.Setup.DataModel
 					}
 				}
 			}
+		}
+
+		private static Boolean _ReachesByDependsOn(CLParameterBase from, CLParameterBase to)
+		{
+			var visited = new ArrayList();
+			var current = from;
+			while ((current != null) && !visited.Contains(current))
+			{
+				if (current == to)
+				{
+					return (true);
+				}
+				visited.Add(current);
+				if ((current.DependsOn == null) || (current.DependsOn.Length == 0))
+				{
+					return (false);
+				}
+				var owner = current.Owner as CLElementBase;
+				if (owner == null)
+				{
+					return (false);
+				}
+				current = owner.ParameterList[current.DependsOn];
+			}
+			return (false);
 		}
 
 		#endregion Sorting
