@@ -243,10 +243,10 @@ namespace NorsaVex.Compass.Setup.DataModel
 				type.GetField (memberName, BindingFlags.Instance|BindingFlags.Public|BindingFlags.NonPublic);
 			if (field != null)
 			{
-				// Unlike the property branch, fields are written unconditionally and get no index
-				// offset.
+				// Unlike the property branch, fields are written unconditionally; int fields get
+				// the same index offset.
 				if (field.FieldType == typeof(int))
-					parameter.I = (int)field.GetValue(owner);
+					parameter.I = (int)field.GetValue(owner) + (HasIndexOffset(owner, memberName) ? 1 : 0);
 				else if (field.FieldType == typeof(double))
 					parameter.D = (double)field.GetValue(owner);
 				else if (field.FieldType == typeof(bool))
