@@ -329,8 +329,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 				{
 					if (string.IsNullOrEmpty(poolparam.MovableTarget))
 					{
-						throw new BaseException(string.Format("{0}: Parameter {1}\\{2} is not allocated!",
-								"removeOPCTags", PoolMeas.FullName, poolparam.Name));
+						continue;	// not moved on assign, so nothing to move back
 					}
 					string target = poolparam.MovableTarget;
 					bool hasOpcTag = (poolparam.OPCUrl != null && poolparam.OPCUrl.Length > 0);
