@@ -337,8 +337,8 @@ namespace NorsaVex.Compass.Setup.DataModel
 					{
 						var measChTaskRef = ParameterList[EPrimaryMeasurementParameterNames.OriginalChannelTask] as CLChannelTaskReferenceParameter;
 						CLChannelTaskReferenceParameter chTaskReference;
-						// If no task reference matches, chTaskString stays empty and Enum.Parse
-						// throws. The task LookupId must be a name defined in EChannelType.
+						// If no task reference matches, chTaskString stays empty and the owning
+						// channel's type is returned. The task LookupId must be a name defined in EChannelType.
 						if (measChTaskRef != null && measChTaskRef.Reference is CLChannel)
 						{
 							// compare shaft pos channel ref with main, sec and in compare aux and return the name of the corresponding channel 
@@ -365,7 +365,8 @@ namespace NorsaVex.Compass.Setup.DataModel
 								}
 							}
 
-							return (EChannelType)Enum.Parse(typeof(EChannelType), chTaskString);
+							if (chTaskString.Length > 0)
+								return (EChannelType)Enum.Parse(typeof(EChannelType), chTaskString);
 						}
 					}
 					return owningChannel.ChannelType;
