@@ -71,8 +71,8 @@ namespace NorsaVex.Compass.Setup.DataModel
                 SetParameterD(channel.ParameterList[EChannelParameterNames.Sensitivity], sens);
                 SetParameterD(meas.ParameterList[EChannelParameterNames.Offset], offset);
                 // A second element sharing the channel gets the same offset, so both stay on one
-                // line. ElementList must hold at least two entries here.
-                if (channel.ElementList[1] is CLElementBase
+                // line. With a single element in ElementList nothing is copied.
+                if (channel.ElementList.Count > 1 && channel.ElementList[1] is CLElementBase
                     && (channel.ElementList[1] as CLElementBase).ParameterList[EChannelParameterNames.Offset] != null)
                 {
                     SetParameterD((channel.ElementList[1] as CLElementBase).ParameterList[EChannelParameterNames.Offset], offset);
@@ -85,7 +85,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                 calculateY2(sens, offset, x1, x2, y1, out y2);
                 SetParameterD(channel.ParameterList[EChannelParameterNames.Transfer_Output1], y1);
                 SetParameterD(channel.ParameterList[EChannelParameterNames.Transfer_Output2], y2);
-                if (channel.ElementList[1] is CLElementBase
+                if (channel.ElementList.Count > 1 && channel.ElementList[1] is CLElementBase
                     && (channel.ElementList[1] as CLElementBase).ParameterList[EChannelParameterNames.Offset] != null)
                 {
                     // The offset is copied to whichever of the two elements did not change, so the
