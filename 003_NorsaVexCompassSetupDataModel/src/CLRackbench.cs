@@ -47,8 +47,8 @@ namespace NorsaVex.Compass.Setup.DataModel
 
             set 
             {
-                // Parsing runs only on a real change; a null value would reach regex.Match, which
-                // throws.
+                // Parsing runs only on a real change; a null value is matched as an empty string
+                // and leaves the version invalid.
                 if (value != _Value)
                 {
                     // Fields are reset first, so a string that fails to match leaves 0.0 and
@@ -58,7 +58,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                     _Valid = false;
                     _Value = value;
 
-                    Match m = regex.Match(value);
+                    Match m = regex.Match(value ?? string.Empty);
 
                     if (m.Success && (m.Groups.Count >= 3))
                     {
