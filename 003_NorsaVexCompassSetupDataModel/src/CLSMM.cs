@@ -264,6 +264,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                _MachineStateSetup.Owner = null;
             }
             RemoveFollowingMachines();  
+            stateList = null;
          }
          #endregion
 
@@ -646,7 +647,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                               break;
                            case EChannelType.ectVibrationVelocity:
                            case EChannelType.ectVibrationCircular:
-                              VariableLoadRecord[(int)(SMMLoadTypes.Position)]++;
+                              VariableLoadRecord[(int)(SMMLoadTypes.VibrationISO)]++;
                               break;
                            case EChannelType.ectProcessAnalog:
                            case EChannelType.ectProcessDigital:
