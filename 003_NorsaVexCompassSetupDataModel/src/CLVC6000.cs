@@ -465,9 +465,9 @@ namespace NorsaVex.Compass.Setup.DataModel
                 string netmask = ParameterList[EVC6000ParameterNames.LanANetmask].Val;
                 // Accepts only contiguous masks: one octet from the set 0, 128, 192, 224, 240,
                 // 248, 252, 254, 255, with 255 before it and 0 after it, for example
-                // 255.255.240.0. The pattern is not anchored, so a valid mask inside longer text
-                // also matches.
-                string expr = @"((0|1(28|92)|2(24|4(0|8)|5(2|4|5)))\.0\.0\.0|255\.(0|1(28|92)|2(24|4(0|8)|5(2|4|5)))\.0\.0|255\.255\.(0|1(28|92)|2(24|4(0|8)|5(2|4|5)))\.0|255\.255\.255\.(0|1(28|92)|2(24|4(0|8)|5(2|4|5))))";
+                // 255.255.240.0. The pattern is anchored, so a valid mask inside longer text
+                // does not match.
+                string expr = @"^((0|1(28|92)|2(24|4(0|8)|5(2|4|5)))\.0\.0\.0|255\.(0|1(28|92)|2(24|4(0|8)|5(2|4|5)))\.0\.0|255\.255\.(0|1(28|92)|2(24|4(0|8)|5(2|4|5)))\.0|255\.255\.255\.(0|1(28|92)|2(24|4(0|8)|5(2|4|5))))$";
                 if (!Regex.IsMatch(netmask, expr, RegexOptions.Compiled))
                 {
                     msgs.Add(new XLMessage(

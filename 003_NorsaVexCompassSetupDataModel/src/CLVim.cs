@@ -142,10 +142,10 @@ namespace NorsaVex.Compass.Setup.DataModel
       {
         string val = netmask.Val;
         string pattern =
-          @"((0|1(28|92)|2(24|4(0|8)|5(2|4|5)))\.0\.0\.0|"  +
+          @"^((0|1(28|92)|2(24|4(0|8)|5(2|4|5)))\.0\.0\.0|"  +
           @"255\.(0|1(28|92)|2(24|4(0|8)|5(2|4|5)))\.0\.0|" +
           @"255\.255\.(0|1(28|92)|2(24|4(0|8)|5(2|4|5)))\.0|" +
-          @"255\.255\.255\.(0|1(28|92)|2(24|4(0|8)|5(2|4|5))))";
+          @"255\.255\.255\.(0|1(28|92)|2(24|4(0|8)|5(2|4|5))))$";
         if (! Regex.IsMatch(val, pattern, RegexOptions.Compiled))        
           messages.Add(new XLMessage(XTMessageType.Error , CLTextRepository.Instance.GetTextFormatString("Validate.VC6000.Netmask")));    
       }
