@@ -224,6 +224,8 @@ namespace NorsaVex.Compass.Setup.DataModel
       if (x.Length != y.Length)
         return;
 
+      this.ClearPoints();
+
       for (int i = 0; i < x.Length; ++i)
       {
         double px, py;
@@ -463,9 +465,8 @@ namespace NorsaVex.Compass.Setup.DataModel
         _Points.Clear();
         for (int i = 0, ie = p.Points.Count; i < ie; ++i)
         {
-          // The pair objects are shared with the source, not copied, so later changes to one pair
-          // are seen in both parameters.
-          _Points.Add(p.Points[i]);
+          // Each pair is copied, so later changes to one parameter never reach the other.
+          _Points.Add(new CLValuePair(p.Points[i] as CLValuePair));
         }
       }
       base.CopyFrom(source);
