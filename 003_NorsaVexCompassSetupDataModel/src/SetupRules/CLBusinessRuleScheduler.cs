@@ -45,6 +45,7 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules {
 			_IsExecuting = true;
 			// The queue is drained in FIFO order; rules scheduled by a running rule are appended
 			// and picked up by this same loop.
+			try {
 			while (_BusinessRuleQueue.Count > 0)  {
 				QueueItem qi = _BusinessRuleQueue[0] as QueueItem;
 				// The item is removed before it runs, so a rule that schedules itself again is
@@ -52,9 +53,11 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules {
 				_BusinessRuleQueue.RemoveAt(0);
 				(qi.Rule as XLBusinessRule).ExecuteRule(qi.Sender, qi.Args);
 			}
-			// If a rule throws, this line is skipped and the flag stays true, so later calls only
-			// enqueue.
+			} finally {
+			// If a rule throws, the flag is still reset here, so later calls drain the queue
+			// again.
 			_IsExecuting = false;
+			}
 		}
 
 		private class QueueItem {
