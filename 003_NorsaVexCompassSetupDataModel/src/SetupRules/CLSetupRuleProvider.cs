@@ -281,6 +281,9 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
     /// </summary>
     public static string SaveSetupRuleSet(XLSetupRuleSet xRuleSet, string name)
     {
+      if (IsInitialized == false)
+        Initialize();
+
       // The version is stamped here so that GetSetupRuleSet accepts the file when it is read back.
       xRuleSet.RuleVersion = RuleSetVersion;
 

@@ -327,6 +327,8 @@ namespace NorsaVex.Compass.Setup.DataModel.Validation
       xValidationSet.ValidationVersion = ValidationSetVersion;
       // An existing set with the same name is overwritten (FileMode.Create).
       string destination = Path.Combine(AllUsersValidationsPath, name + "." + ValidationExt);
+      // Save may be the first call, before Initialize has created the folder.
+      CreateDirectory(AllUsersValidationsPath);
       try
       {
         FileStream stream = new FileStream(destination, FileMode.Create, FileAccess.Write, FileShare.None);
