@@ -40,7 +40,7 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
       DH_Enable = GetLookupParameter("DH_Enable");
       AH_Enable = GetLookupParameter("AH_Enable");
 
-      // Activation needs only one of the two, but ExecuteRule below stops whenever DH_Enable is
+      // Activation needs only one of the two, and ExecuteRule below stops only when both are
       // missing.
       if (DH_Enable == null && AH_Enable == null)
       {
@@ -84,7 +84,7 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
     {
       if (!base.ExecuteRule(sender, args)) return false;
 
-      if (DH_Enable == null)
+      if (DH_Enable == null && AH_Enable == null)
       {
         ShowCallbackTerminated("Parameter 'DH_Enable' missing");
         return false;
@@ -92,18 +92,18 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
 
       // An event from DH updates the danger fields; the initial run (null sender) updates both
       // groups only when both parameters exist.
-      if (sender == (object)DH_Enable || sender == null && DH_Enable != null && AH_Enable != null)
+      if (DH_Enable != null && sender == (object)DH_Enable || sender == null && DH_Enable != null && AH_Enable != null)
       {
         setDangerHighParameters(DH_Enable.B);
         // Hysteresis and trip override stay enabled while either the high danger or the high alert
         // limit is on.
-        setHighParameters(DH_Enable.B || AH_Enable.B);
+        setHighParameters(DH_Enable.B || (AH_Enable != null && AH_Enable.B));
       }
 
-      if (sender == (object)AH_Enable || sender == null && DH_Enable != null && AH_Enable != null)
+      if (AH_Enable != null && sender == (object)AH_Enable || sender == null && DH_Enable != null && AH_Enable != null)
       {
         setAlertHighParameters(AH_Enable.B);
-        setHighParameters(DH_Enable.B || AH_Enable.B);
+        setHighParameters((DH_Enable != null && DH_Enable.B) || AH_Enable.B);
       }
 
       ShowCallbackEnded();
