@@ -40,7 +40,7 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
       DL_Enable = GetLookupParameter("DL_Enable");
       AL_Enable = GetLookupParameter("AL_Enable");
 
-      // Either parameter is enough to activate, but ExecuteRule requires DL_Enable.
+      // Either parameter is enough to activate, and ExecuteRule stops only when both are missing.
       if (DL_Enable == null && AL_Enable == null)
       {
         _IsActive = false;
@@ -83,7 +83,7 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
     {
       if (!base.ExecuteRule(sender, args)) return false;
 
-      if (DL_Enable == null)
+      if (DL_Enable == null && AL_Enable == null)
       {
         ShowCallbackTerminated("Parameter 'DL_Enable' missing");
         return false;
@@ -91,18 +91,18 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
 
       // A null sender comes from the initial run in ActivateRule and refreshes both groups when
       // both enables exist.
-      if (sender == (object)DL_Enable || sender == null && DL_Enable != null && AL_Enable != null)
+      if (DL_Enable != null && sender == (object)DL_Enable || sender == null && DL_Enable != null && AL_Enable != null)
       {
         setDangerLowParameters(DL_Enable.B);
         // The shared low fields follow the OR of both enables; for example DL off and AL on keeps
         // them enabled.
-        setLowParameters(DL_Enable.B || AL_Enable.B);
+        setLowParameters(DL_Enable.B || (AL_Enable != null && AL_Enable.B));
       }
 
-      if (sender == (object)AL_Enable || sender == null && DL_Enable != null && AL_Enable != null)
+      if (AL_Enable != null && sender == (object)AL_Enable || sender == null && DL_Enable != null && AL_Enable != null)
       {
         setAlertLowParameters(AL_Enable.B);
-        setLowParameters(DL_Enable.B || AL_Enable.B);
+        setLowParameters((DL_Enable != null && DL_Enable.B) || AL_Enable.B);
       }
 
       ShowCallbackEnded();
