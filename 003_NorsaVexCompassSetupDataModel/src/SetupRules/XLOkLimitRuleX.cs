@@ -177,10 +177,14 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
 		protected class ZeroOffset : OkLimit {
 			public ZeroOffset(EMode mode)
 				: base("Offset", mode) 
-			{}
+			{
+				LimitType = ELimitType.Zero;
+			}
 			public ZeroOffset(EMode mode, double value )
 				: base("Offset", mode, value) 
-			{}
+			{
+				LimitType = ELimitType.Zero;
+			}
 		}
 
 		/// <summary>
