@@ -127,14 +127,14 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules {
         public override String CurrentValue() {
             // Special case exists
             if ( PropertyName == XTParameterProperty.Exists ) {
-                // Exists resolves the path from the owner element itself, while the fallback
-                // lookup below resolves it from the owner's owner.
+                // Exists resolves the path from the owner element itself, as does the fallback
+                // lookup below.
                 return _Owner.Navigate(CLNavigationPath.Parse(_Owner, ParameterName)) as CLParameterBase != null ? "True" : "False";
             }
 
             // Look for linkage, again
             if ( _Parameter == null ) {
-                _Parameter = _Owner.Navigate(CLNavigationPath.Parse(_Owner.Owner, ParameterName)) as CLParameterBase;
+                _Parameter = _Owner.Navigate(CLNavigationPath.Parse(_Owner, ParameterName)) as CLParameterBase;
             }
             if ( _Parameter == null ) {
                 // A null result lets a copy rule skip its write instead of copying an empty value.
