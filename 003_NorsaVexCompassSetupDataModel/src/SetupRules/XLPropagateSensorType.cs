@@ -88,6 +88,7 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
 			 */
 			SetParameterDisplayed(SensitivityUnit, true);
 			SetParameterDisplayed(Sensitivity, true);
+			SetParameterEnabled(Sensitivity, true);
 			SetParameterDisplayed("Unit", true);
 
 			switch(SensorType.LookupId) {
