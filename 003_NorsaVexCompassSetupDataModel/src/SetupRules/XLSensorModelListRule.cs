@@ -41,7 +41,7 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
             SensorType = GetLookupParameter("SensorType");
 
             // Rackbench is not part of this check, so a missing HardwareVersion still activates
-            // the rule; the subscription below then dereferences it.
+            // the rule; it is only subscribed below when present.
             if ((MainChannelTask == null) || (SensorModel == null) || (SensorType == null) || (Rackbench_10_01 == null))
             {
                 _IsActive = false;
@@ -51,7 +51,8 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
             // Runs once with a null sender so the list is correct before any change event fires.
             ExecuteRule(null, new EventArgs());
 
-            Rackbench.ValueChanged += TriggerRule;
+            if (Rackbench != null)
+                Rackbench.ValueChanged += TriggerRule;
             MainChannelTask.ValueChanged += TriggerRule;
             SensorModel.ValueChanged += TriggerRule;
             // Both ValueChanged and Changed are subscribed on SensorModel, so one edit can run the
