@@ -48,8 +48,9 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
                 return;
             }
 
-            // This line dereferences SensorModel even though the check above allows it to be null.
-            OldSensorModel = SensorModel.LookupId;
+            // SensorModel may be missing even when the check above lets activation continue.
+            if (SensorModel != null)
+                OldSensorModel = SensorModel.LookupId;
 
             // The initial run has a null sender, so the sensor type is set and the sensitivity
             // defaults are written without comparing against OldSensorModel.
@@ -275,9 +276,9 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
                 switch (SensorModelGroup)
                 {
                     case ("Generic"):
-                       // SensorModel is not null-checked here, so this relies on the earlier
-                       // ExecuteRule path having found it.
-                       if(SensorModel.LookupName=="SensorModel CCS")
+                       // SensorModel can be missing here, since a missing model also falls
+                       // into the Generic group.
+                       if((SensorModel != null) && (SensorModel.LookupName=="SensorModel CCS"))
                            SensitivityUnit.LookupName = "SensitivityUnit Acceleration";
                        else if (SensorType.LookupId== "ACSensor")
                             SensitivityUnit.LookupName = "SensitivityUnit Acc-Vel";
@@ -310,11 +311,12 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
                 return;
             // Returns early when a SensorModel event did not change the model id, which keeps a
             // sensitivity the user entered. Events from other senders always rewrite the defaults.
-            if ((sender == SensorModel) && (OldSensorModel == SensorModel.LookupId))
+            if ((SensorModel != null) && (sender == SensorModel) && (OldSensorModel == SensorModel.LookupId))
                 return;
 
             // Recorded before the switch, so a second Changed event for the same model is skipped.
-            OldSensorModel = SensorModel.LookupId;
+            if (SensorModel != null)
+                OldSensorModel = SensorModel.LookupId;
             // The unit is copied before the value so the number below is read in the newly
             // selected unit.
             Sensitivity.Unit = SensitivityUnit.Val;
