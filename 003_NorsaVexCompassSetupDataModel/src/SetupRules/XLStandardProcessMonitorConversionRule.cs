@@ -45,16 +45,19 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
             if (!base.ExecuteRule(sender, args))
                 return false;
 
-            // If Offset is absent, None is read here, so a ProcessSensor always looks unchanged
-            // and nothing is written.
+            // If Offset is absent, None is read here; every parameter is compared below.
             EConversionType current = GetParameterConversion(ParameterList[0]);
             EConversionType newType = EConversionType.Rounded;
 
             if (SensorType.LookupId == "ProcessSensor")
                 newType = EConversionType.None;
 
-            // Skips writes and notification when the mode already matches.
-            if (current == newType) // no change
+            // Skips writes and notification when every parameter's mode already matches.
+            bool changed = current != newType;
+            foreach (string a in ParameterList)
+                if (GetParameterConversion(a) != newType)
+                    changed = true;
+            if (!changed) // no change
                 return true;
 
             foreach (string a in ParameterList)
