@@ -23,14 +23,14 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
                 this.ShowCallbackTerminated("No relevant change, ignored");
                 return false;
             }
-            switch (this.ChannelTask.LookupId)
+            switch (this.ChannelTask?.LookupId)
             {
                 case "AxialPosition":
                     this.SetLimitDefaults("M01:AxialPosition");
                     break;
                 case "ProcessInput":
-                    // Throws if SensorType was not found on the channel.
-                    switch (this.SensorType.LookupId)
+                    // Uses the process input defaults if SensorType was not found on the channel.
+                    switch (this.SensorType?.LookupId)
                     {
                         case "AirGapSensor":
                             this.SetLimitDefaults("M01:AirGapSensor");

@@ -22,8 +22,8 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
                 this.ShowCallbackTerminated("No ChannelTask change, ignored");
                 return false;
             }
-            // Throws if the channel has no ChannelTask, because the base leaves the field null.
-            switch (this.ChannelTask.LookupId)
+            // Without a ChannelTask, which the base allows, the default limits are used.
+            switch (this.ChannelTask?.LookupId)
             {
                 case "Single_Case":
                     this.SetLimitDefaults("M01:Vib:Single_Case");
