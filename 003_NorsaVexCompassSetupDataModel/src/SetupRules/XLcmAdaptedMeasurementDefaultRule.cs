@@ -63,10 +63,10 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
             if (!_IsActive)
                 return;
 
-            // Channel unit changes are not watched; a new unit takes effect only on the next
-            // subtype or sensor type change.
+            // Subtype, sensor type and channel unit changes all re-run the rule.
             MeasurementSubtype.ValueChanged += new EventHandler(this.TriggerRule);
             SensorType.ValueChanged += new EventHandler(this.TriggerRule);
+            ChannelUnit.ValueChanged += new EventHandler(this.TriggerRule);
             // First run so a new measurement gets its limits and description at once.
             ExecuteRule(null, EventArgs.Empty);
         }
@@ -81,6 +81,8 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
                 MeasurementSubtype.ValueChanged -= new EventHandler(this.TriggerRule);
             if (SensorType != null)
                 SensorType.ValueChanged -= new EventHandler(this.TriggerRule);
+            if (ChannelUnit != null)
+                ChannelUnit.ValueChanged -= new EventHandler(this.TriggerRule);
         }
 
         public override bool ExecuteRule(object sender, EventArgs args)
