@@ -286,7 +286,7 @@ namespace NorsaVex.Compass.Setup.DataModel.Validation
         {
           // Only the first text for a repeated message ID is written. A null MessageID passes this
           // test and would make Add throw.
-          if (condition.Message.MessageID != string.Empty &&  hashTable.Contains(condition.Message.MessageID) == false)
+          if (condition.Message.MessageID != string.Empty && condition.Message.MessageString != null && hashTable.Contains(condition.Message.MessageID) == false)
             hashTable.Add(condition.Message.MessageID, condition.Message.MessageString);
         }
       }
