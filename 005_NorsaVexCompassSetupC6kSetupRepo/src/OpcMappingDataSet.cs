@@ -89,9 +89,8 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
                             string.Format("{0}/Curve {1}: {2}{3}", opcUrl, index, loopIndex, sample);
 
                         offset.Offset(0, 1);
-                        // This sets the location of the parent, not of the clone, so every clone
-                        // keeps the parent's starting location.
-                        rptParameter.Location = offset;
+                        // Each clone is placed one row below the previous one.
+                        rptSubParameter.Location = offset;
                         parameters.Add(rptSubParameter);
                     }
                 }
