@@ -523,9 +523,9 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport {
 		/// </summary>
 		void MiToolsPopup(object sender, EventArgs args) {
 			// Only the first top-level element of the data model is checked. The report entry is
-			// enabled only when that element is a plant, and an empty element list would throw
-			// here.
-			if (Controller.CLController.Instance.DataModel.ElementList[0] is CLPlant) {
+			// enabled only when that element is a plant, and an empty element list disables it.
+			if (Controller.CLController.Instance.DataModel.ElementList.Count > 0 &&
+				Controller.CLController.Instance.DataModel.ElementList[0] is CLPlant) {
 				reportToolsMenu.Enabled = true;
 			} else {
 				reportToolsMenu.Enabled = false;
