@@ -507,17 +507,13 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
         /// <param name="key">The key of the Object to unsubscribe</param>
         public void UnSubscribe(ConnectionRequestType request, NodeKey key)
         {
-            // Unlike Subscribe, this does not test IsSafetySystem. Whenever a setup connection
-            // exists for the key, the method returns here, even if the database or server does not
-            // match, so the fallback connector is never reached.
+            // As in Subscribe, matching safety-system setups are handled by the setup connection.
+            // All other keys fall back to the connector registered under key.Server.
             var setupConnection = ConnectorPlugin.Instance.SetupConnection(key);
-            if (setupConnection != null)
+            if ((setupConnection != null) && setupConnection.IsSafetySystem &&
+                setupConnection.DatabaseList.Contains(key.Database) && (GlobalSettings.SetupServerName == key.Server))
             {
-                if (setupConnection.DatabaseList.Contains(key.Database) &&
-                    (GlobalSettings.SetupServerName == key.Server))
-                {
-                    setupConnection.UnSubscribe(request, key);
-                }
+                setupConnection.UnSubscribe(request, key);
                 return;
             }
 
