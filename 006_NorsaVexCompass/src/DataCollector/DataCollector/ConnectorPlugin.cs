@@ -428,7 +428,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
 
         private void Connect1(object sender, EventArgs e)
         {      
-            if (setupChangedHandler.Plant != null)
+            if (SetupChangedHandler.Plant != null)
             {
                 Console.WriteLine("Setup Loaded");
             }
