@@ -524,8 +524,10 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.OPCXml
             if (values == null || values.Length <= 0) return;
 
             // The group name is the part of the first item name before '/'; an item name without
-            // '/' makes Substring throw here.
-            string groupName = values[0].ItemName.Substring(0, values[0].ItemName.IndexOf('/'));
+            // '/' is used whole.
+            string groupName = values[0].ItemName.IndexOf('/') < 0
+                ? values[0].ItemName
+                : values[0].ItemName.Substring(0, values[0].ItemName.IndexOf('/'));
 
             ItemValue value;
 
