@@ -493,6 +493,8 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             // Only the Minutes component is inspected. For example, a difference of 2:50 gives
             // 3:00, 2:20 gives 2:30, and 2:10 gives 2:00.
             var timeDiff = DateTime.Now - UnixTime.ToDateTime(unixTime);
+            var serverAhead = timeDiff < TimeSpan.Zero;
+            timeDiff = timeDiff.Duration();
 
             if (timeDiff.Minutes > 45)
             {
@@ -505,6 +507,11 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             else
             {
                 GlobalSettings.ServerTimeOffset = new TimeSpan(timeDiff.Hours, 0, 0);
+            }
+
+            if (serverAhead)
+            {
+                GlobalSettings.ServerTimeOffset = GlobalSettings.ServerTimeOffset.Negate();
             }
         }
         #endregion
