@@ -325,9 +325,9 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
                     bool found = false;
                     foreach (object alarmTag in alarmTags)
                     {
-                        // Matches on NodeKey only, so a point still listed under any server keeps
-                        // every cached entry for it.
-                        if (((OPCAlarmTag) alarmTag).NodeKey == cachedTag.NodeKey)
+                        // Matches on NodeKey and server name, so a cached entry is kept only while
+                        // the point is still listed under that server.
+                        if (((OPCAlarmTag) alarmTag).NodeKey == cachedTag.NodeKey && ((OPCAlarmTag) alarmTag).Servername == cachedTag.Servername)
                         {
                             found = true;
                         }
@@ -419,21 +419,26 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
             // running.
             opctraffic.Blink -= opctraffic_Blink;
 
-            //
-            // start update
-            //
-            if (data.Count != onlineTags)
+            try
             {
-                ForceUpdate(string.Empty);
+                //
+                // start update
+                //
+                if (data.Count != onlineTags)
+                {
+                    ForceUpdate(string.Empty);
+                }
+
+                // Copying into an array gives a stable snapshot for the dictionary and the listeners.
+                OPCAlarmTag[] result = new OPCAlarmTag[data.Values.Count];
+                data.Values.CopyTo(result, 0);
+                var d = result.ToDictionary(opcAlarmTag => opcAlarmTag, opcAlarmTag => trafficClient.GetAlarmValueEx(opcAlarmTag));
+                OnServerUpdate(typeof(OPCAlarmTag), result, d);
             }
-
-            // Copying into an array gives a stable snapshot for the dictionary and the listeners.
-            OPCAlarmTag[] result = new OPCAlarmTag[data.Values.Count];
-            data.Values.CopyTo(result, 0);
-            var d = result.ToDictionary(opcAlarmTag => opcAlarmTag, opcAlarmTag => trafficClient.GetAlarmValueEx(opcAlarmTag));
-            OnServerUpdate(typeof(OPCAlarmTag), result, d);
-
-            opctraffic.Blink += opctraffic_Blink;
+            finally
+            {
+                opctraffic.Blink += opctraffic_Blink;
+            }
         }
         class KeyContainer
         {
@@ -472,6 +477,18 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
                         }
                         // The whole group is removed after its tags are dropped from the cache.
                         trafficClient.RemoveGroup(serv, groupnumber);
+                        var remaining = new ArrayList();
+                        foreach (OPCAlarmTag cachedTag in data.Values)
+                        {
+                            if (cachedTag.Servername == serv.Name && Equals(cachedTag.Serial, groupnumber))
+                            {
+                                remaining.Add(cachedTag);
+                            }
+                        }
+                        if (remaining.Count > 0)
+                        {
+                            trafficClient.AddGroup(serv, remaining);
+                        }
                     }
                 }
             }
