@@ -38,10 +38,15 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
       var request = (RequestMod)req;
       // Detached on completion, so each request reports to this handler once.
       request.FinishedEvent -= this.RequestFinished;
-      // The result is fetched twice, once for logging and once for the update; both calls see the
-      // same finished request.
-      this.LogRequest(server, request.Requests.ToList(), request.GetResult());
-      OnServerUpdate(typeof(MoDResponse), request.Requests.ToList(), request.GetResult());
+      // A failed request holds no answer (its result is the enum's default), so nothing is pushed.
+      if (request.FinishedResult != Request.FinishedResults.OK)
+      {
+        log.Warn("MoD Request returned no result from Server: " + server);
+        return;
+      }
+      var result = request.GetResult();
+      this.LogRequest(server, request.Requests.ToList(), result);
+      OnServerUpdate(typeof(MoDResponse), request.Requests.ToList(), result);
     }
 
     protected virtual void OnServerUpdate(Type type, object requests, object e)
