@@ -171,10 +171,12 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
         {
             GetTree r = request as GetTree;
             string[] requestedServerKeys = r.Keys;
-            // On failure the keys stay pending, so later prefetches of them are skipped.
+            // On failure the requested keys are no longer pending, so later prefetches can ask for them again.
             if (r.FinishedResult != Request.FinishedResults.Ok)
             {
                 log.Error("GetTree request failed");
+                foreach (string key in requestedServerKeys)
+                    pendingKeys.Remove(new NodeKey(key));
                 return;
             }
             s.PlantTreeNode[] serverElements = r.GetResults();
