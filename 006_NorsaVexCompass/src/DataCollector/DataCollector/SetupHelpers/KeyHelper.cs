@@ -65,7 +65,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
             }
             nkcq = new NodeKeyContainerQuery(measkey, ConnectionQueryType.GetOnline, ServerQueryAction.Get);
             var details = ConnectorPlugin.Instance.ConnectionService.SendQuery<SetupBaseDetails>(measkey.Server, nkcq);
-            return details.IsOnline;
+            return details != null && details.IsOnline;
         }
 
         /// <summary>
