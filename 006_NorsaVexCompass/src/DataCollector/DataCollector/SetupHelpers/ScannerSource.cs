@@ -170,9 +170,13 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
                             // The measurement's OPCTag is read as slash-separated parts: server,
                             // serial, then two path parts. For example, "Srv/S1/Ch1/Level" gives
                             // server "Srv", serial "S1" and OPC item "S1/Ch1/Level". The server
-                            // and serial fall back to empty when parts are absent, but the tag
-                            // builders below always read parts 2 and 3.
+                            // and serial fall back to empty when parts are absent. A tag with fewer
+                            // than four parts is skipped, as the tag builders below read parts 2 and 3.
                             var subStrings = nodeDetails.Details.OPCTag.Split('/');
+                            if (subStrings.Length < 4)
+                            {
+                                continue;
+                            }
                             var server = subStrings.Length > 0 ? subStrings[0] : string.Empty;
                             var deviceSerial = subStrings.Length > 1 ? subStrings[1] : string.Empty;
                             bool isEnabled = nodeDetails.Details.Enable;
@@ -290,14 +294,20 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
 
         /// <summary>
         /// The offline flag picks which modules are included. true keeps modules that are not
-        /// online, and false keeps modules that are online. Unlike AlarmTags, this loop walks the
-        /// live module collection without taking its lock.
+        /// online, and false keeps modules that are online. Like AlarmTags, this loop works on a
+        /// snapshot of the module collection taken while its lock is held.
         /// </summary>
         private ArrayList GetOtherTags(bool offline)
         {
             var result = new ArrayList();
 
-            foreach (ICommonTreeElement setupChild in ConnectorPlugin.Instance.SetupChangedHandler.Modules.Values)
+            ICommonTreeElement[] modules;
+            lock (ConnectorPlugin.Instance.SetupChangedHandler.Modules.Values.SyncRoot)
+            {
+                modules = ConnectorPlugin.Instance.SetupChangedHandler.Modules.Values.Cast<ICommonTreeElement>().ToArray();
+            }
+
+            foreach (ICommonTreeElement setupChild in modules)
             {
                 ICommonTreeElement upperElement = ConnectorPlugin.Instance.Setup.GetParent(setupChild.Key);
                 ICommonTreeElement opcServerElement = ConnectorPlugin.Instance.Setup.GetParent(upperElement.Key);
@@ -307,7 +317,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
 
                 // The double negation amounts to keeping a module exactly when its IsOnline
                 // differs from offline.
-                if (!(offline ? details.IsOnline : (!details.IsOnline)))
+                if (details != null && opcServer != null && !(offline ? details.IsOnline : (!details.IsOnline)))
                 {
                     var server = opcServer.ServerName;
                     var channels = Channels(setupChild.Key);
@@ -369,9 +379,14 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
             {
                 var result = new ArrayList();
 
-                // This loop and the measurement loop below take no lock. The measurement loop
-                // still copies its collection with ToList first.
-                foreach (ICommonTreeElement setupChild in ConnectorPlugin.Instance.SetupChangedHandler.Modules.Values)
+                // This loop and the measurement loop below work on snapshots copied while the
+                // collection's SyncRoot is held.
+                ICommonTreeElement[] modules;
+                lock (ConnectorPlugin.Instance.SetupChangedHandler.Modules.Values.SyncRoot)
+                {
+                    modules = ConnectorPlugin.Instance.SetupChangedHandler.Modules.Values.Cast<ICommonTreeElement>().ToArray();
+                }
+                foreach (ICommonTreeElement setupChild in modules)
                 {
                     ICommonTreeElement upperElement = ConnectorPlugin.Instance.Setup.GetParent(setupChild.Key);
                     ICommonTreeElement opcServerElement = ConnectorPlugin.Instance.Setup.GetParent(upperElement.Key);
@@ -379,7 +394,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
                     var details = ConnectorPlugin.Instance.Setup.GetDetails(setupChild.Key) as SetupSMMDetails;
                     var opcServer = ConnectorPlugin.Instance.Setup.GetDetails(opcServerElement.Key) as SetupOpcServerDetails;
 
-                    if (!details.IsOnline)
+                    if (details != null && opcServer != null && !details.IsOnline)
                     {
                         var server = opcServer.ServerName;
                         var deviceSerial = details.SerialNumber;
@@ -446,7 +461,12 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
                     }
                 }
 
-                foreach (ICommonTreeElement setupChild in ConnectorPlugin.Instance.SetupChangedHandler.PrimaryMeasurements.Values.Cast<ICommonTreeElement>().ToList())
+                ICommonTreeElement[] measurements;
+                lock (ConnectorPlugin.Instance.SetupChangedHandler.PrimaryMeasurements.Values.SyncRoot)
+                {
+                    measurements = ConnectorPlugin.Instance.SetupChangedHandler.PrimaryMeasurements.Values.Cast<ICommonTreeElement>().ToArray();
+                }
+                foreach (ICommonTreeElement setupChild in measurements)
                 {
                     // OPCTag may be null for offline measurements. The split is then skipped, and
                     // server and serial fall back to empty strings.
