@@ -185,8 +185,8 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
 		#region Setuplive
 
 		/// <summary>
-		/// Nodes in the Undefined state are left out. A node without a parent makes fatherKey
-		/// throw.
+		/// Nodes in the Undefined state are left out. A node without a parent gets a null
+		/// fatherKey.
 		/// </summary>
 		public IEnumerable<NorsaVex.Compass.WebServiceDef.LogViewService.PlantTreeNode> FindNode(String searchString)
 		{
@@ -194,11 +194,12 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
 		    var list = new List<NorsaVex.Compass.WebServiceDef.LogViewService.PlantTreeNode>();
 		    foreach (var element in allElements)
 		    {
+		        var parent = GetParent(element.Key);
 		        var node = new NorsaVex.Compass.WebServiceDef.LogViewService.PlantTreeNode
 		        {
 		            nodeName = element.ElementName,
 		            nodeKey = element.Key.ToString(),
-		            fatherKey = GetParent(element.Key).Key.ToString(),
+		            fatherKey = parent != null ? parent.Key.ToString() : null,
 		            kind = WebServiceDef.LogViewService.NodeType.Singelnode
 		        };
 		        list.Add(node);
