@@ -310,6 +310,8 @@ namespace NorsaVex.Compass.DataModel
 		private void opcdata_Blink(int blinkIndex)
 		{
             opcdata.Blink -= this.opcdata_Blink;
+			try
+			{
 			#region Create Subscription
 			// Cerate new subscriptions if a new Plant is loaded
             if (ConnectorPlugin.Instance.SetupChangedHandler.Plant != null && this.data.Count == 0)
@@ -345,7 +347,11 @@ namespace NorsaVex.Compass.DataModel
 				}
 			}
 			#endregion
+			}
+			finally
+			{
             opcdata.Blink += new Blinker.BlinkDelegate(this.opcdata_Blink);
+			}
 		}
 
 		#region Helpers
