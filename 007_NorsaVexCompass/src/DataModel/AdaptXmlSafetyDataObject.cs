@@ -91,7 +91,7 @@ namespace NorsaVex.Compass.DataModel
             xmlViewObjectsDocument.LoadXml(this.serializedViewObjects);
 
             // extract xsi namespace for later use
-            foreach (XmlAttribute att in xmlViewObjectsDocument.FirstChild.Attributes)
+            foreach (XmlAttribute att in xmlViewObjectsDocument.DocumentElement.Attributes)
             {
                 if( att.Name == this.xsiAttributeName )
                 {
