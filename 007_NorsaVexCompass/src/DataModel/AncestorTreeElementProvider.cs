@@ -204,6 +204,7 @@ namespace NorsaVex.Compass.DataModel
         {
             foreach (CacheKey cacheKey in cKeys)
             {
+                waitingForElements[cacheKey] = Updated;
                 DataCache.Subscribe(cacheKey, Updated);
             }
         }
