@@ -54,7 +54,7 @@ namespace NorsaVex.Compass.DataModel
 
         internal string KeyAsString
         {
-            get { return ItemTypeString.ToString() + dividers[0].ToString() + arg1; }
+            get { return ItemTypeString + dividers[0].ToString() + arg1; }
         }
 
         public string NodeKey
