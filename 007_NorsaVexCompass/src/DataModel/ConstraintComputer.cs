@@ -105,7 +105,7 @@ namespace NorsaVex.Compass.DataModel
 
             foreach (DictionaryEntry entry in scalarDataTable)
             {
-                ScalarDataWrapper wrapper = new ScalarDataWrapper(entry.Value as IScalarData);
+                ScalarDataWrapper wrapper = new ScalarDataWrapper((entry.Value as TimeDiffComputer).Data);
                 wrapper.List = new ArrayList();
                 wrapperTable.Add(entry.Key as PlotExtension, wrapper);
             }
@@ -280,6 +280,17 @@ namespace NorsaVex.Compass.DataModel
                 get
                 {
                     return data[indexer];
+                }
+            }
+
+            /// <summary>
+            /// Gets the series this computer walks over.
+            /// </summary>
+            public IScalarData Data
+            {
+                get
+                {
+                    return data;
                 }
             }
 
