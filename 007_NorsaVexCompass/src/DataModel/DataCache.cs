@@ -131,13 +131,26 @@ namespace NorsaVex.Compass.DataModel
         }
 
         /// <summary>
-        /// Type subscriptions skip the queue and change the list at once, even during a
-        /// notification.
+        /// Type subscriptions are queued like key subscriptions while a notification is
+        /// running.
         /// </summary>
         public static void Subscribe(Type type, DelegateForCacheKey handler)
         {
             string key = type.ToString();
-            subscribe(key, handler, eventHandlers);
+
+            if (runawayHazard < 1)
+            {
+                subscribe(key, handler, eventHandlers);
+            }
+
+            // Breaks infinite loops
+            else
+            {
+                if (pendingsubscriberHandlers.Contains(handler) == false)
+                {
+                    pendingsubscriberHandlers.Add(handler, key);
+                }
+            }
         }
 
         public static void Unsubscribe(CacheKey cacheKey, DelegateForCacheKey removeThisHandler)
@@ -152,10 +165,13 @@ namespace NorsaVex.Compass.DataModel
             // Breaks infinite loops
             else
             {
-                if (pendingUnsubscription.Contains(removeThisHandler) == false)
+                ArrayList keys = pendingUnsubscription[removeThisHandler] as ArrayList;
+                if (keys == null)
                 {
-                    pendingUnsubscription.Add(removeThisHandler, key);
+                    keys = new ArrayList();
+                    pendingUnsubscription.Add(removeThisHandler, keys);
                 }
+                keys.Add(key);
                 
             }
         }
@@ -172,10 +188,13 @@ namespace NorsaVex.Compass.DataModel
             // Breaks infinite loops
             else
             {
-                if (pendingUnsubscription.Contains(removeThisHandler) == false)
+                ArrayList keys = pendingUnsubscription[removeThisHandler] as ArrayList;
+                if (keys == null)
                 {
-                    pendingUnsubscription.Add(removeThisHandler, key);
+                    keys = new ArrayList();
+                    pendingUnsubscription.Add(removeThisHandler, keys);
                 }
+                keys.Add(key);
                 
             }
         }
@@ -194,8 +213,7 @@ namespace NorsaVex.Compass.DataModel
         }
 
         /// <summary>
-        /// When just one handler is left the whole list is dropped, whichever handler was asked
-        /// for.
+        /// When the handler asked for is the last one left, the whole list is dropped.
         /// </summary>
         private static void unsubscribe(string key, DelegateForCacheKey removeThisHandler, Hashtable handlerTable)
         {
@@ -203,7 +221,7 @@ namespace NorsaVex.Compass.DataModel
             if (handlerlist != null)
             {
                 // Remove the last one
-                if (handlerlist.Count == 1)
+                if (handlerlist.Count == 1 && handlerlist.Contains(removeThisHandler))
                 {
                     handlerlist.Clear();
                     handlerTable.Remove(key);
@@ -268,7 +286,10 @@ namespace NorsaVex.Compass.DataModel
             {
                 foreach (DelegateForCacheKey handler in pendingUnsubscription.Keys)
                 {
-                    DataCache.unsubscribe(pendingUnsubscription[handler] as string, handler, eventHandlers);
+                    foreach (string pendingKey in (ArrayList)pendingUnsubscription[handler])
+                    {
+                        DataCache.unsubscribe(pendingKey, handler, eventHandlers);
+                    }
                 }
 
                 pendingUnsubscription.Clear();

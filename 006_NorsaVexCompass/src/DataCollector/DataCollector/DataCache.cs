@@ -231,10 +231,13 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             else
             {
                 // Parked like subscriptions; applied after the outermost notification ends.
-                if (!PendingUnsubscriptions.Contains(handler))
+                var keys = PendingUnsubscriptions[handler] as ArrayList;
+                if (keys == null)
                 {
-                    PendingUnsubscriptions.Add(handler, key);
+                    keys = new ArrayList();
+                    PendingUnsubscriptions.Add(handler, keys);
                 }
+                keys.Add(key);
             }
         }
         /// <summary>
@@ -251,10 +254,13 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             }
             else
             {
-                if (!PendingUnsubscriptions.Contains(handler))
+                var keys = PendingUnsubscriptions[handler] as ArrayList;
+                if (keys == null)
                 {
-                    PendingUnsubscriptions.Add(handler, key);
+                    keys = new ArrayList();
+                    PendingUnsubscriptions.Add(handler, keys);
                 }
+                keys.Add(key);
             }
         }
         #endregion
@@ -289,9 +295,8 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             var handlers = handlerTable[key] as ArrayList;
             if (handlers != null)
             {
-                // When only one handler is left, the whole list is dropped whatever handler was
-                // passed, even one that was never subscribed.
-                if (handlers.Count == 1)
+                // When the handler passed is the only one left, the whole list is dropped.
+                if (handlers.Count == 1 && handlers.Contains(removeThisHandler))
                 {
                     handlers.Clear(); // the ArrayList
                     handlerTable.Remove(key); 
@@ -373,7 +378,10 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                 {
                     foreach (var pendingHandler in PendingUnsubscriptions.Keys.Cast<DelegateForCacheKey>().ToList())
                     {
-                        Unsubscribe(PendingUnsubscriptions[pendingHandler] as string, pendingHandler, EventHandlers);
+                        foreach (string pendingKey in (ArrayList)PendingUnsubscriptions[pendingHandler])
+                        {
+                            Unsubscribe(pendingKey, pendingHandler, EventHandlers);
+                        }
                     }
                     PendingUnsubscriptions.Clear();
                 }
