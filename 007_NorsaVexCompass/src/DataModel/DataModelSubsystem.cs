@@ -520,7 +520,8 @@ namespace NorsaVex.Compass.DataModel
                 Command = ServerCommandType.Void,
                 ArgList = new System.Collections.Generic.List<object> { new[] { key } }
             };
-            connection.Invoke(command);
+            if (connection != null)
+                connection.Invoke(command);
 
             // Update here, because updateChildNodes in CompassData is not getting the already changed state
             // because of asyncronous online service connection
@@ -565,7 +566,9 @@ namespace NorsaVex.Compass.DataModel
             // This is necessary to remove events atached from ConnectionService (IConnectionService) to the
             // atached events in the SetupModelSubsystem client
             // Part of the workaround for defect #1718: remove events that are still attached to the event manager in setup db service
-            ConnectionService.GetConnection(GlobalSettings.SetupOnlineServer).Disconnect();
+            var connection = ConnectionService.GetConnection(GlobalSettings.SetupOnlineServer);
+            if (connection != null)
+                connection.Disconnect();
         }
     }
 }
