@@ -46,7 +46,19 @@ namespace NorsaVex.Compass.DataModel
                     tag.dataType = typeof(double);
                     tag.Deadband = 0.0f;
                     tag.NodeKey = queryKey;
-                    tag.OpcTag = (p.Physicals.details as NodeDetailEx).OPCTag;
+                    NodeDetailEx details = p.Physicals.details as NodeDetailEx;
+                    if (details == null)
+                    {
+                        return;
+                    }
+                    string[] strarr = details.OPCTag.Split(new char[] { '/' });
+                    if (strarr.Length < 4)
+                    {
+                        throw new BaseException(string.Format("Invalid OPC address '{0}' in DirectMeasurementServer!", details.OPCTag));
+                    }
+                    tag.Servername = strarr[0];
+                    tag.Serial = strarr[1];
+                    tag.OpcTag = strarr[1] + "/" + strarr[2] + "/" + strarr[3];
                     tag.OpdateRate = 1000;
 
                     // Only online points are added to the poll set, and a key already present
@@ -312,8 +324,10 @@ namespace NorsaVex.Compass.DataModel
         private void opcdata_Blink(int blinkIndex)
         {
             // The handler unsubscribes while it runs and subscribes again at the end, so a slow
-            // poll does not overlap the next tick; an exception here leaves polling off.
+            // poll does not overlap the next tick, also after an exception.
             opcdata.Blink -= new NorsaVex.Compass.OPC.XMLServer.Blinker.BlinkDelegate(opcdata_Blink);
+            try
+            {
             // In safety system mode with a plant loaded, an empty poll set is rebuilt from the
             // registered keys.
             if (CompassData.SafetySystem && CompassSetup.Plant != null && data.Count == 0)
@@ -353,7 +367,11 @@ namespace NorsaVex.Compass.DataModel
                     }
                 }
             }
-            opcdata.Blink += new NorsaVex.Compass.OPC.XMLServer.Blinker.BlinkDelegate(opcdata_Blink);
+            }
+            finally
+            {
+                opcdata.Blink += new NorsaVex.Compass.OPC.XMLServer.Blinker.BlinkDelegate(opcdata_Blink);
+            }
 
         }
 
