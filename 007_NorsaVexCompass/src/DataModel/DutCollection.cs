@@ -380,9 +380,10 @@ namespace NorsaVex.Compass.DataModel
                 if(dualTime.triggerDelay < 0.0)
                 {
                     // IEEERemainder rounds to the nearest integer, so the remainder lies between
-                    // -0.5 and 0.5. For example, a delay of 0.7 gives -0.3, which makes the first
-                    // point dt*1.3.
+                    // -0.5 and 0.5. For example, a delay of 0.7 gives -0.3, which is shifted up by
+                    // one, so the first point is dt*0.7.
                     double reminder = System.Math.IEEERemainder((double)-dualTime.triggerDelay, 1.0f);
+                    if (reminder < 0.0) reminder += 1.0;
                     /* Caluculate the postion of the point in the x-data-array */ 
                     timepoint = dt * reminder;
                     timepoint = dt * reminder;
