@@ -20,16 +20,16 @@ namespace NorsaVex.Compass.DataModel
         public LimitComputer(ILimits limits, int resolution, double xMin, double xMax)
         {
             this.limits = limits;
-            // With 11 limits over 0..1000 the step is 100; a single limit divides by zero and
-            // gives a NaN or infinite step.
-            double stepSize = (xMax - xMin) / (limits.Count - 1);
+            // With 11 limits over 0..1000 the step is 100; a single limit uses the full range
+            // as its step and sits at xMin.
+            double stepSize = limits.Count > 1 ? (xMax - xMin) / (limits.Count - 1) : xMax - xMin;
+            xResolution = stepSize;
             x = new double[limits.Count];
             for (int i = 0; i < limits.Count; i++)
             {
                 x[i] = i * stepSize + xMin;
             }
-            // Every curve method reuses this single wrapper, so the data returned by an earlier
-            // call is replaced by the next one.
+            // Template settings; every curve method returns its own wrapper with these settings.
             wrapper = new ScalarDataWrapper(null);
             wrapper.CPBOffset = 0;
             wrapper.Rpm = 0;
@@ -42,8 +42,7 @@ namespace NorsaVex.Compass.DataModel
             for (int i = 0; i < limits.Count; i++) plotPoints.Add(new DefaultScalarPoint(
                 x[i], limits[i].HighHigh, limits[i].HighHigh, limits[i].HighHigh));
             ((DefaultScalarPoint)plotPoints[limits.Count - 1]).YLast = new MeasurementValue((float)MeasurementValue.InvalidValue);
-            wrapper.List = plotPoints;
-            return wrapper;
+            return NewCurve(plotPoints);
         }
 
         public IScalarData AlertHighPoints()
@@ -52,8 +51,7 @@ namespace NorsaVex.Compass.DataModel
             for (int i = 0; i < limits.Count; i++) plotPoints.Add(new DefaultScalarPoint(
                 x[i], limits[i].High, limits[i].High, limits[i].High));
             ((DefaultScalarPoint)plotPoints[limits.Count - 1]).YLast = new MeasurementValue((float)MeasurementValue.InvalidValue);
-            wrapper.List = plotPoints;
-            return wrapper;
+            return NewCurve(plotPoints);
         }
 
         public IScalarData ReferencePoints()
@@ -62,8 +60,7 @@ namespace NorsaVex.Compass.DataModel
             for (int i = 0; i < limits.Count; i++) plotPoints.Add(new DefaultScalarPoint(
                 x[i], limits[i].RefValue, limits[i].RefValue, limits[i].RefValue));
             ((DefaultScalarPoint)plotPoints[limits.Count - 1]).YLast = new MeasurementValue((float)MeasurementValue.InvalidValue);
-            wrapper.List = plotPoints;
-            return wrapper;
+            return NewCurve(plotPoints);
         }
 
         public IScalarData AlertLowPoints()
@@ -72,8 +69,7 @@ namespace NorsaVex.Compass.DataModel
             for (int i = 0; i < limits.Count; i++) plotPoints.Add(new DefaultScalarPoint(
                 x[i], limits[i].Low, limits[i].Low, limits[i].Low));
             ((DefaultScalarPoint)plotPoints[limits.Count - 1]).YLast = new MeasurementValue((float)MeasurementValue.InvalidValue);
-            wrapper.List = plotPoints;
-            return wrapper;
+            return NewCurve(plotPoints);
         }
 
         public IScalarData DangerLowPoints()
@@ -82,10 +78,20 @@ namespace NorsaVex.Compass.DataModel
             for (int i = 0; i < limits.Count; i++) plotPoints.Add(new DefaultScalarPoint(
                 x[i], limits[i].LowLow, limits[i].LowLow, limits[i].LowLow));
             ((DefaultScalarPoint)plotPoints[limits.Count - 1]).YLast = new MeasurementValue((float)MeasurementValue.InvalidValue);
-            wrapper.List = plotPoints;
-            return wrapper;
+            return NewCurve(plotPoints);
         }
 
+        private IScalarData NewCurve(ArrayList plotPoints)
+        {
+            ScalarDataWrapper curve = new ScalarDataWrapper(null);
+            curve.CPBOffset = 0;
+            curve.Rpm = 0;
+            curve.XResolution = xResolution;
+            curve.List = plotPoints;
+            return curve;
+        }
+
+        private double xResolution;
         private ScalarDataWrapper wrapper;
         private ILimits limits;
         private double[] x;
