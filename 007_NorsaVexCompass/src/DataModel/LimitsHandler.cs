@@ -66,9 +66,9 @@ namespace NorsaVex.Compass.DataModel
 		{
 			get
 			{
-				// Array limits are returned only for Count above 1. A spectrum with one line falls
-				// through to the scalar branch.
-				if (Count > 1 && index >=0 && index < maxCount)
+				// Array limits are returned whenever spectrum limits are present, including a
+				// spectrum with one line.
+				if (ArrayLimitsAvailable && index >=0 && index < maxCount)
 				{
 					// A missing level is filled with the invalid marker, so every point still has
 					// all five values.
