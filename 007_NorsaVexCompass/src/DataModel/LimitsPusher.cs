@@ -263,11 +263,13 @@ namespace NorsaVex.Compass.DataModel
             RequestScalarLimits reqSc = request as RequestScalarLimits;
             ScalarLimits []limitsA=null;
 
-            // Only the result value 1 counts as success; any other outcome leaves these keys in
-            // pendingKeys, so a later Push() skips them as already requested.
+            // Only the result value 1 counts as success; any other outcome takes these keys out of
+            // pendingKeys, so a later Push() requests them again.
             if(reqSc.FinishedResult != (Request.FinishedResults) 1)
             {
                 log.Warn("No linits recieved");
+                foreach (string key in reqSc.Keys)
+                    pendingKeys.Remove(key);
                 return;
             }
             limitsA = reqSc.GetResults();
@@ -292,6 +294,8 @@ namespace NorsaVex.Compass.DataModel
             if(reqSc.FinishedResult != (Request.FinishedResults) 1)
             {
                 log.Warn("No linits recieved");
+                foreach (string key in reqSc.Keys)
+                    pendingKeys.Remove(key);
                 return;
             }
             limitsA = reqSc.GetResults();

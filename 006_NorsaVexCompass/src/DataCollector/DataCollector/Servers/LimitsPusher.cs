@@ -138,6 +138,11 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
 		private void HandleScalarResult(ServerCommunication.Request request) {
 			RequestScalarLimits requestQuerySet = request as RequestScalarLimits;
 			if (requestQuerySet != null) {
+				// Keys leave pending on any result, so that Push() asks for them again after a failure.
+				foreach (string key in requestQuerySet.Keys) {
+					pendingKeys.Remove(key);
+				}
+
 				if (requestQuerySet.FinishedResult != ServerCommunication.Request.FinishedResults.Valid) {
 					log.Warn("No linits recieved");
 					return;
@@ -145,12 +150,6 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
 
 				ScalarLimits[] results = requestQuerySet.GetResults();
 				log.Info("Got " + results.Length + " Scalar Limits");
-
-				foreach (string key in requestQuerySet.Keys) {
-					// Keys are cleared from pending only on a valid result; after a failure they
-					// stay pending and Push() skips them from then on.
-					pendingKeys.Remove(key);
-				}
 
 				OnServerUpdate(typeof(ScalarLimits), requestQuerySet.Keys, results);
 			}
@@ -160,6 +159,10 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
 		private void HandleSpectrumResult(ServerCommunication.Request request) {
 			RequestSpectrumLimits requestQuerySet = request as RequestSpectrumLimits;
 			if (requestQuerySet != null) {
+				foreach (string key in requestQuerySet.Keys) {
+					pendingKeys.Remove(key);
+				}
+
 				if (requestQuerySet.FinishedResult != ServerCommunication.Request.FinishedResults.Valid) {
 					log.Warn("No linits recieved");
 					return;
@@ -167,10 +170,6 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
 
 				SpectrumLimits[] results = requestQuerySet.GetResults();
 				log.Info("Got " + results.Length + " Scalar Limits");
-
-				foreach (string key in requestQuerySet.Keys) {
-					pendingKeys.Remove(key);
-				}
 
 				OnServerUpdate(typeof (SpectrumLimits), requestQuerySet.Keys, results);
 			}
