@@ -445,6 +445,8 @@ namespace NorsaVex.Compass.DataModel
         {
             // Kill timer while we complete this memory shuffle
             opctraffic.Blink -= new Blinker.BlinkDelegate(opctraffic_Blink);
+            try
+            {
 
             bool doTreeUpdate = false;
             // Clients are all in Data collection
@@ -547,9 +549,9 @@ namespace NorsaVex.Compass.DataModel
                         OPCAlarmValueEx ev2 = trafficClient.GetAlarmValueEx(tag);
                         if (!(ev2.Value as OPCMeasValue).Updated) continue;
                         if (ev2.Value.Quality.QualityField != qualityBits.good) continue;
-                        // ev2.Value is used here without the cast used above, so its declared type
-                        // already carries Value and Time.
-                        OPCMeasValue omv = ev2.Value;
+                        // ev2.Value is cast as above, since its declared type does not carry
+                        // Value and Time.
+                        OPCMeasValue omv = ev2.Value as OPCMeasValue;
                         CompassSetup.OnMachineStateChanged(mpkey2, Convert.ToInt32(omv.Value), omv.Time);
                         break;
                         // And now the simple measurement point traffic light.
@@ -584,8 +586,11 @@ namespace NorsaVex.Compass.DataModel
                 // is not closing.
                 if (doTreeUpdate && !CompassSetup.PlantIsClosing) safetyModelUpdate.UpdateTrafficLight();
             }
-
-            opctraffic.Blink += new Blinker.BlinkDelegate(opctraffic_Blink);
+            }
+            finally
+            {
+                opctraffic.Blink += new Blinker.BlinkDelegate(opctraffic_Blink);
+            }
         }
 
         #endregion
