@@ -303,6 +303,7 @@ namespace NorsaVex.Compass.DataModel
                 if (valueIsDifferent)
                 {
                     filterSpec.SoapFilterSpec.machineStates = value;
+                    ContainsPreferredFilter = false;
                 }
                 
             }
