@@ -91,7 +91,7 @@ namespace NorsaVex.Compass.DataModel
 
                 if (id.Measurement.Type.IsComputed || id.Measurement.Type.IsDims || id.Measurement.Type.IsCmm)
                 {
-                    if (this.PhysicalsProvider.IsLoaded)
+                    if (this.PhysicalsProvider != null && this.PhysicalsProvider.IsLoaded)
                     {
                         return id.Measurement?.ToString() + " (" + this.PhysicalsProvider.Physicals.PhysicalParameter + ")";
                     }
@@ -178,7 +178,7 @@ namespace NorsaVex.Compass.DataModel
             {
                 if (id.Measurement?.Type == null) return new PlotExtension(this);
 
-                if (!id.Measurement.Type.IsCorrelation)
+                if (!id.Measurement.Type.IsCorrelation || this.PhysicalsProvider == null)
                 {
                     return new PlotExtension(this);
                 }
