@@ -103,9 +103,8 @@ namespace NorsaVex.Compass.DataModel
                 // Takes first and last rather than scanning, so the points must be sorted by X.
                 minX = hostCollection[0].X;
                 maxX = hostCollection[cnt - 1].X;
-                // Divides by the count, not by count - 1: ten points spanning 0..90 give 9, not
-                // 10.
-                meanBetweenX = (maxX - minX) / cnt;
+                // Divides by the number of gaps, count - 1: ten points spanning 0..90 give 10.
+                meanBetweenX = cnt > 1 ? (maxX - minX) / (cnt - 1) : 0;
             }
             else
             {
