@@ -63,7 +63,8 @@ namespace NorsaVex.Compass {
 				DataModelSubsystem.ConnectionService.SendCommand(treeElement.PlotKey.Server, command);
 				// Runs right after sending, so it only sees the reply if the cache is already
 				// filled at that point; otherwise the list comes out empty.
-				UpdateSunLightList();
+				if (this.treeElement.Children != null)
+					UpdateSunLightList();
 			}
 		}
 

@@ -96,7 +96,8 @@ namespace NorsaVex.Compass.DataModel
 				{
 					drawing = request.GetResults(out trafficList);
 					DataCache.Insert(cacheKey, new MveCacheData(this.treeElement, drawing, trafficList));
-					UpdateSunLightList();
+					if (this.treeElement.Children != null)
+						UpdateSunLightList();
 				}
 				else
 				{
