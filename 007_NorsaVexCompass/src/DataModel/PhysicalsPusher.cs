@@ -217,11 +217,13 @@ namespace NorsaVex.Compass.DataModel
 		{
 			GetNodeDetailsEx getNodeDetailsEx = request as GetNodeDetailsEx;
 
-			// Returns before pendingKeys is touched, so these keys stay pending and Push() leaves
-			// them out.
+			// The requested keys are released from pendingKeys, so a later Push() asks for them
+			// again.
 			if (getNodeDetailsEx.FinishedResult != Request.FinishedResults.OK)
 			{
 				log.Warn("No nodedetails recieved");
+				foreach (string key in getNodeDetailsEx.Keys)
+					pendingKeys.Remove(key);
 				return;
 			}
 			
@@ -231,6 +233,8 @@ namespace NorsaVex.Compass.DataModel
 			if (results.Length != getNodeDetailsEx.Keys.Length)
 			{
 				log.Warn("Details Server returned has different length to requested list");
+				foreach (string key in getNodeDetailsEx.Keys)
+					pendingKeys.Remove(key);
 				return;
 			}
 

@@ -143,19 +143,23 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
     {
         var request1 = request as GetNodeDetailsEx;
 
-      // On failure the keys stay pending and later pushes never request them again.
+      // On failure the keys are released from pending, so a later push requests them again.
       if (request1.FinishedResult != Request.FinishedResults.OK)
       {
         log.Warn("No nodedetails recieved");
+        foreach (var key in request1.Keys)
+            pendingKeys.Remove(key);
         return;
       }
 
       NodeDetailsEx3[] newDetails = request1.GetResults();
       // Details are matched to keys by position, so a length mismatch drops the whole result and
-      // also leaves the keys pending.
+      // releases the keys from pending.
       if (newDetails.Length != request1.Keys.Length)
       {
         log.Warn("Details Server returned has different length to requested list");
+        foreach (var key in request1.Keys)
+            pendingKeys.Remove(key);
         return;
       }
 	  log.Info("Got "+newDetails.Length+" details");
