@@ -31,12 +31,13 @@ namespace NorsaVex.Compass.DataModel
                 this.node = node;
             }
             /// <summary>
-            /// Has no null check, so reading Children on a wrapper built from null throws.
+            /// Returns an empty array when the wrapper was built from null.
             /// </summary>
             public NodeKey[] Children  
             {
                 get
                 {
+                    if (node == null) return new NodeKey[0];
                     ArrayList children = new ArrayList();
                     foreach (CacheKey el in node.Children)
                     {
@@ -191,7 +192,8 @@ namespace NorsaVex.Compass.DataModel
         {
             if (NodeObject == null) return false;
             if (!(NodeObject is TreeElement)) return false;
-            // Assumes NodeFromServer is set on every TreeElement.
+            // A TreeElement without NodeFromServer is not treated as a VC6000 node.
+            if ((NodeObject as TreeElement).NodeFromServer == null) return false;
             return (NodeObject as TreeElement).NodeFromServer.nodeLine == NodeLine.VC6000
                 || (NodeObject as TreeElement).NodeFromServer.nodeLine == NodeLine.MD6000;
         }
