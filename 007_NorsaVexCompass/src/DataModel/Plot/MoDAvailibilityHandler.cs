@@ -193,8 +193,8 @@ namespace NorsaVex.Compass.DataModel.Plot
                 return;
             }
             machProv = new MachineStateProvider(machineElement);
-            // Only machine-state equality decides the first reported value here.
-            bool available = machProv.MachineStateName == MachineState.Instance.AsString(Element.PlotKey.MachineState, Element.PlotKey.Server);
+            // Machine-state equality or a primary non-vector measurement decides the first reported value here.
+            bool available = GetAvailibilityStatus();
             OnModAvailabilityChanged(new MoDEventArgs(available));
             // Subscribed after the first report, so later events only follow state changes.
             machProv.mStateChanged += machProv_machineStateChanged;
@@ -235,7 +235,7 @@ namespace NorsaVex.Compass.DataModel.Plot
             if (machProv == null || machProv != prov)
                 return;
 
-            bool available = machProv.MachineStateName == MachineState.Instance.AsString(Element.PlotKey.MachineState, Element.PlotKey.Server);
+            bool available = GetAvailibilityStatus();
             OnModAvailabilityChanged(new MoDEventArgs(available));
         }
 
