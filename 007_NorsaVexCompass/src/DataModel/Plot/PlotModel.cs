@@ -1711,7 +1711,8 @@ namespace NorsaVex.Compass.DataModel.Plot
                 ShowMeasurement measurement =
                     showMeasurements.Cast<ShowMeasurement>().FirstOrDefault(
                         item => ((item.Measurement.PlotKey).Equals(showMeasurement.MachineKey)));
-                RemoveShowMeasurement(measurement);
+                if (measurement != null)
+                    RemoveShowMeasurement(measurement);
             }
 
             // A single remaining measurement is always forced visible.
