@@ -577,7 +577,7 @@ namespace NorsaVex.Compass.DataModel.Plot
         ParentMachine = parentMachineProvider.GetParentMachine();
              // Same invisible entry as in UpdateParentMachine, added once the ancestors have
              // loaded.
-             if (Parent != null && Measurement.PlotKey.IsPrimaryMeasurement)
+             if (Parent != null && parentMachine != null && Measurement.PlotKey.IsPrimaryMeasurement)
           Parent.AddInivisibleShowMeasurement(new ShowMeasurement(parentMachine) { visible = false });
       }
     }
