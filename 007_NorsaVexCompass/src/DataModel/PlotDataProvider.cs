@@ -214,9 +214,10 @@ namespace NorsaVex.Compass.DataModel
 		{
 			// Uses exact equality against the cached range here, unlike the 100 ms tolerance in
 			// UpdatePlotData. Any change of the selector therefore reloads the time image.
-			if (!DataCache.Contains(timeCacheKey) ||  
-                settings.SelectorStartTime != Start ||   settings.SelectorEndTime != End ||		
-				treeElement != PlotNode)
+			CacheSpectrumTimeData timeCache = DataCache.Get(timeCacheKey) as CacheSpectrumTimeData;
+			if (timeCache == null ||  
+                settings.SelectorStartTime != timeCache.Start ||   settings.SelectorEndTime != timeCache.End ||		
+				treeElement != timeCache.Element)
 			{
 				isLoaded = false;
 				PlotExtension plotter = (PlotExtension)treeElement.GetExtension("plot");
