@@ -30,6 +30,7 @@ namespace NorsaVex.Compass.DataModel
 
         private double measstarttime, measendtime;
         private bool isLoaded;
+        private GetPlotEvents currentRequest;
        
         public DigitalCollection(NodeKey key,
             DateTime start, DateTime end, Int32 numberOfPlotSteps, Int32 maxPoints)
@@ -251,12 +252,15 @@ namespace NorsaVex.Compass.DataModel
                 UnixTime.FromDateTime(endTime), numberOfPlotSteps, maxPoints);
             request.FinishedEvent += new Request.DelegateForRequest(recieveData);
             request.RequestService = DataModelSubsystem.WebRequestService;
+            currentRequest = request;
             request.BeginAsync();
         }
 
         void recieveData(Request req)
         {
             GetPlotEvents cvt = (GetPlotEvents)req;
+            if (cvt != currentRequest)
+                return;
             // On failure the previous arrays are kept, but MinX and MaxX are still recomputed and
             // observers are notified, with isLoaded unchanged.
             if (cvt.FinishedResult == Request.FinishedResults.Success)

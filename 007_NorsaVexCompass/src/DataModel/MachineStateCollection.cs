@@ -33,6 +33,7 @@ namespace NorsaVex.Compass.DataModel
 		double measendtime;
 
 		bool isLoaded;
+		GetPlotEvents currentRequest;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="MachineStateCollection"/> class.
@@ -235,6 +236,7 @@ namespace NorsaVex.Compass.DataModel
 			GetPlotEvents r = new GetPlotEvents(key.ToString(), UnixTime.FromDateTime(startTime), UnixTime.FromDateTime(endTime), numberOfPlotSteps, maxPoints);
 			r.FinishedEvent += new NorsaVex.Compass.ServerCommunication.Request.DelegateForRequest(recieveData);
 			r.RequestService = DataModelSubsystem.WebRequestService;
+			currentRequest = r;
 			r.BeginAsync();
 		}
 
@@ -248,6 +250,8 @@ namespace NorsaVex.Compass.DataModel
 			// The cast relies on this handler only ever being attached to a GetPlotEvents request
 			// in requestData.
 			GetPlotEvents r = (GetPlotEvents)req;
+			if (r != currentRequest)
+				return;
             if (r.FinishedResult == Request.FinishedResults.Done)
             {
                 // call method to parse xml and fill all previously emty structures

@@ -32,6 +32,7 @@ namespace NorsaVex.Compass.DataModel
 		double measendtime;
 
 		bool isLoaded;
+		GetPlotEvents currentRequest;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ScalarDataCollection"/> class.
@@ -218,6 +219,7 @@ namespace NorsaVex.Compass.DataModel
 			GetPlotEvents r = new GetPlotEvents(key.ToString(), UnixTime.FromDateTime(startTime), UnixTime.FromDateTime(endTime), numberOfPlotSteps, maxPoints);
 			r.FinishedEvent += new NorsaVex.Compass.ServerCommunication.Request.DelegateForRequest(recieveData);
 			r.RequestService = DataModelSubsystem.WebRequestService;
+			currentRequest = r;
 			r.BeginAsync();
 		}
 
@@ -229,6 +231,8 @@ namespace NorsaVex.Compass.DataModel
 		void recieveData(NorsaVex.Compass.ServerCommunication.Request req)
 		{
 			GetPlotEvents r = (GetPlotEvents)req;
+			if (r != currentRequest)
+				return;
             if (r.FinishedResult == Request.FinishedResults.Done)
             {
                 // call method to parse xml and fill all previously emty structures
