@@ -166,8 +166,8 @@ namespace NorsaVex.Compass.DataModel
             this.UpdateMachineSelectorSettings(mk, selectorSettings);
 
             // Handlers run synchronously in registration order; a handler that calls Register or
-            // Unregister here changes the list during the loop.
-            foreach (SynchronizationEventHandler eventHandler in this.synchronizationEventHandlers)
+            // Unregister here takes effect from the next call.
+            foreach (SynchronizationEventHandler eventHandler in this.synchronizationEventHandlers.ToArray())
             {
                 // The syncID lets a sender recognise and ignore its own broadcast.
                 eventHandler(this, new SynchronizationEventArgs(this.ActiveCommandType, selectorSettings, mk, pk, syncID, false));
@@ -280,7 +280,7 @@ namespace NorsaVex.Compass.DataModel
             this.plantSelectorSettings.Clear();
             this.machineSelectorSettings.Clear();
 
-            foreach (SynchronizationEventHandler handler in this.syncTypeChangedEventHandlers)
+            foreach (SynchronizationEventHandler handler in this.syncTypeChangedEventHandlers.ToArray())
             {
                 handler(this, new SynchronizationEventArgs(this.ActiveCommandType, null, null, null, -1, true));
             }
