@@ -480,16 +480,15 @@ namespace NorsaVex.Compass.DataModel
                     error = true;
 
 
-                // This overwrites the flag set from Value above, so a bad Value reading with good
-                // limit tags ends with CommunicationError false even though the system light is
-                // on.
+                // With good limit tags the flag follows the system light as set so far, so a bad
+                // Value reading keeps CommunicationError true.
                 if (error)
                 {
                     communicationerror = true;
                 }
                 else
                 {
-                    communicationerror = false;
+                    communicationerror = allBlue;
                 }
 
                 allBlue |= error;
