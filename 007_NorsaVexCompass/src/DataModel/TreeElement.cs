@@ -430,7 +430,7 @@ namespace NorsaVex.Compass.DataModel
                     else
                     {
                         var stateFromCache = DataCollector.DataCollector.DataCache.Get(new CacheKey(typeof(TrafficLightInfo), nodeFromServer.nodeKey));
-                        if (stateFromCache == null)
+                        if ((stateFromCache as TrafficLightInfo)?.serverState == null)
                         {
                             state = NodeStateEnum.Inaccessible;
                         }
@@ -450,7 +450,7 @@ namespace NorsaVex.Compass.DataModel
                     else
                     {
                         var stateFromCache = DataCollector.DataCollector.DataCache.Get(new CacheKey(typeof(TrafficLightInfo), nodeFromServer.nodeKey));
-                        if (stateFromCache == null)
+                        if ((stateFromCache as TrafficLightInfo)?.serverState == null)
                         {
                             state = NodeStateEnum.Disabled;
                         }
