@@ -25,9 +25,8 @@ namespace NorsaVex.Compass.DataModel
 
 		/// <summary>
 		/// Server keys with a GetTree request in flight. Keys are added before the request starts
-		/// and removed in updateDataCacheWithNewElements, so a key is never requested twice while a
-		/// reply is pending. A failed request leaves its keys here, so later prefetches of them are
-		/// skipped.
+		/// and removed once the reply is handled, so a key is never requested twice while a
+		/// reply is pending.
 		/// </summary>
 		private ArrayList pendingKeys = new ArrayList();
 		/// <summary>
@@ -89,8 +88,8 @@ namespace NorsaVex.Compass.DataModel
 				return;
 			}
 
-			// Skips the request while the same server key is pending; the key is removed only
-			// after a successful reply.
+			// Skips the request while the same server key is pending; the key is removed
+			// when the reply is handled.
 			if (!pendingKeys.Contains(cacheKey.ExtractServerKey()))
 			{
 				pendingKeys.Add(cacheKey.ExtractServerKey());
@@ -392,7 +391,7 @@ namespace NorsaVex.Compass.DataModel
 				numberOfLevelsRemaining - 1);
 		}
 		/// <summary>
-		/// Failed or empty replies leave the requested keys in pendingKeys.
+		/// Failed or empty replies also clear the requested keys from pendingKeys.
 		/// </summary>
 		protected void HandleResult(Request request)
 		{
@@ -404,6 +403,8 @@ namespace NorsaVex.Compass.DataModel
 			if (treeRequest.FinishedResult !=  Request.FinishedResults.success)
 			{
 				log.Error ("GetTree request failed");
+				foreach (string s in requestedKeys)
+					pendingKeys.Remove(s);
 				return;
 			}
 
@@ -412,7 +413,11 @@ namespace NorsaVex.Compass.DataModel
 			log.Info("Got " + (treeNodes == null ? 0 : treeNodes.Length) + " tree elements from server");
 
 			if (treeNodes == null || treeNodes.Length == 0)
+			{
+				foreach (string s in requestedKeys)
+					pendingKeys.Remove(s);
 				return;
+			}
 
 			HandleNodes (treeNodes, requestedKeys, level);
 		}
@@ -565,15 +570,30 @@ namespace NorsaVex.Compass.DataModel
 		}
 
 		/// <summary>
-		/// Unlike findChildren, this matches the raw father key and includes invisible nodes, so
-		/// the names may not line up with the children. Plants get their database name added, e.g.
+		/// Father key as used by findChildren: a machine state branch is skipped.
+		/// </summary>
+		private NodeKey adjustedFatherKey (PlantTreeNode e)
+		{
+			NodeKey fatherKey = new NodeKey(e.fatherKey);
+			if ((e.nodeLine ==  NodeLine.MachineStateNode || e.nodeLine == NodeLine.MeasurementNode || e.nodeLine == NodeLine.Measurement)
+				&& e.fatherKey != null && fatherKey.IsMachineStateNode)
+				fatherKey = new NodeKey (e.fatherKey.Substring(0,e.fatherKey.LastIndexOf("/")));
+			if ((e.nodeLine ==  NodeLine.ContMeasurementNode || e.nodeLine == NodeLine.ContMeasurement)
+				&& e.measNode != null && e.measNode.continuous && e.fatherKey != null && fatherKey.IsMachineStateNode)
+				fatherKey = new NodeKey (e.fatherKey.Substring(0,e.fatherKey.LastIndexOf("/")));
+			return fatherKey;
+		}
+
+		/// <summary>
+		/// Uses the same parent rule as findChildren and skips invisible nodes, so the names line
+		/// up with the children. Plants get their database name added, e.g.
 		/// "Plant1 (DB2)".
 		/// </summary>
 		private string[] findChildrenNames (NodeKey parent, PlantTreeNode[] serverElements)
 		{
 			ArrayList childrenNames = new ArrayList();
 			foreach (PlantTreeNode e in serverElements)
-				if (parent.Equals(new NodeKey(e.fatherKey)))
+				if (parent.Equals(adjustedFatherKey(e)) && e.visible)
 				{
 					NodeKey fatherKey = new NodeKey(e.nodeKey);
 					if (e.kind == NodeType.Plant)
