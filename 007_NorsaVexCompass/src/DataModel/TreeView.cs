@@ -370,7 +370,7 @@ namespace NorsaVex.Compass.DataModel
                         return new MeasurementTreeElement(key, this, children, serverElement);
                     else if (ntype == SetupNodeType.MachineMeasurement)
                         return new MeasurementTreeElement(key, this, children, serverElement);
-                    else if (ntype == SetupNodeType.Plant)
+                    else if (ntype == SetupNodeType.MachineMachineState)
                         return new MachineMachineStateTreeElement(key, this, children, serverElement);
                     else if (ntype == SetupNodeType.OPCServer)
                         return new OPCServerTreeElement(key, this, children, serverElement);
@@ -545,6 +545,7 @@ namespace NorsaVex.Compass.DataModel
                 // earlier instances.
                 if (DataModelSubsystem.UserManagerService.AlreadyLoggedIn)
                 {
+                    stopPollers();
                     // A first argument of -1 is used for every local poller, while the server
                     // branch passes staggered delays.
                     machineStateServer = new MachineStateServer(-1, GlobalSettings.PollIntervalMSec6);
@@ -566,6 +567,9 @@ namespace NorsaVex.Compass.DataModel
             }
             else // Server connection
             {
+                // Earlier pollers are stopped before they are replaced.
+                stopPollers();
+
                 // First arguments are multiples of the base interval (1, 2, 8, 9, 5, 7), so the
                 // pollers do not all start together.
                 machineStateServer = new MachineStateServer(GlobalSettings.PollIntervalMSec1, GlobalSettings.PollIntervalMSec6);
@@ -588,6 +592,22 @@ namespace NorsaVex.Compass.DataModel
                 if( safetyObjectPusher == null )
                     safetyObjectPusher = new SafetyObjectPusher();
             }
+        }
+
+        private void stopPollers()
+        {
+            if (machineStateServer != null)
+                machineStateServer.Stop();
+            if (trafficLightServer != null)
+                trafficLightServer.Stop();
+            if (lastSpectrumServer != null)
+                lastSpectrumServer.Stop();
+            if (lastMeasurementServer != null)
+                lastMeasurementServer.Stop();
+            if (lastHourServer != null)
+                lastHourServer.Stop();
+            if (lastDayServer != null)
+                lastDayServer.Stop();
         }
 
         public void UpdateElements()
