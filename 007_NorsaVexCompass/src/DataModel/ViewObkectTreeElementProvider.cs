@@ -80,7 +80,7 @@ namespace NorsaVex.Compass.DataModel
         {
             base.Register(handler);
 
-            if (elementIsLoaded)
+            if (!bindToChanges && elementIsLoaded)
             {
                 bindToChanges = true;
                 element.Changed += element_Changed;
@@ -107,6 +107,7 @@ namespace NorsaVex.Compass.DataModel
             {
                 element.Unbind();
                 element.Changed -= element_Changed;
+                bindToChanges = false;
             }
         }
 
