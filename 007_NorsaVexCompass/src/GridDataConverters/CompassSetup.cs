@@ -396,10 +396,10 @@ namespace NorsaVex.Compass.GridDataConverters
                 // Walks up until the plant node and stops at the first OPC server found. An
                 // element with no OPC server above it yields an empty string. An unknown key also
                 // yields an empty string, because the loop is skipped.
-                while (!thisElement.Key.IsPlantNode)
+                while (thisElement != null && !thisElement.Key.IsPlantNode)
                 {
                     thisElement = GetParent(thisElement.Key);
-                    if (thisElement.ElementType == NodeType.OPC_SERVER)
+                    if (thisElement != null && thisElement.ElementType == NodeType.OPC_SERVER)
                     {
                         opcServer = thisElement;
                         break;
@@ -887,10 +887,11 @@ namespace NorsaVex.Compass.GridDataConverters
                             Changed(parent.Key, EventArgs.Empty);
                         }
 
-                        root = GetParent(parent.Key);
+                        CommonDataModel.ICommonTreeElement grandparent = GetParent(parent.Key);
 
-                        if (root != null)
+                        if (grandparent != null)
                         {
+                            root = grandparent;
                             notifyroot = true;
                         }
                     }
@@ -1317,7 +1318,8 @@ namespace NorsaVex.Compass.GridDataConverters
                 {
                     log.Debug("register module " + element.Key.ToString());
                 }
-                NodeKey pKey = GetParent(element.Key).Key;
+                CommonDataModel.ICommonTreeElement pElement = GetParent(element.Key);
+                NodeKey pKey = pElement != null ? pElement.Key : null;
                 if (pKey != null)
                 {
                     if (Changed != null)
