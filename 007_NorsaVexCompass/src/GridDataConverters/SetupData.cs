@@ -60,6 +60,7 @@ namespace NorsaVex.Compass.GridDataConverters
                 if (children == null)
                     children = CompassSetup.GetChilds(key);
                 System.Collections.ArrayList r = new System.Collections.ArrayList();
+                if (children != null)
                 foreach (CommonDataModel.ICommonTreeElement el in children)
                 {
                     r.Add(new SetupData(el));

@@ -53,10 +53,11 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
             get
             {
                 // Children are fetched once and cached; each call still builds new wrappers. A
-                // null result from GetChilds is not cached and will throw in the loop.
+                // null result from GetChilds is not cached and gives an empty list.
                 if (children == null)
                     children = ConnectorPlugin.Instance.Setup.GetChilds(key);
                 var retVal = new ArrayList();
+                if (children != null)
                 foreach (var c in children)
                     retVal.Add(new SetupData(c));
                 return (SetupData[])retVal.ToArray(typeof(SetupData));

@@ -108,8 +108,9 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
 			if (SetupLoaded)
 			{
 				var retVal = new ArrayList();
-				// GetChilds can return null after an error, and then the foreach throws.
+				// GetChilds can return null after an error, and then the list stays empty.
 				var childs = GetChilds(key);
+				if (childs != null)
 				foreach (var child in childs)
 					retVal.Add(new SetupData(child));
 				return retVal;
