@@ -180,7 +180,7 @@ namespace NorsaVex.Compass {
 						tobesunLight.Add(new TrafficElement(thisElement, item.XPosition, item.YPosition));
 				}
 				else {
-					foreach (var item in trafficList.Where(pos => thisElement.PlotKey.ToString() == pos.key))
+					foreach (var item in trafficList.Where(pos => pos != null && thisElement.PlotKey.ToString() == pos.key))
 						tobesunLight.Add(new TrafficElement(thisElement, item.XPosition, item.YPosition));
 				}
 
