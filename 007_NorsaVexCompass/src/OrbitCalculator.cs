@@ -281,10 +281,10 @@ namespace NorsaVex.Compass {
 		}
 
 		private static float DetectorFactor(Detector detector) {
-			// Multiplies a true-peak amplitude by √2 for Absolute and by 0.5 for RMS; all other
+			// Multiplies a true-peak amplitude by √2 for Absolute and by 1/√2 for RMS; all other
 			// detectors use 1.
 			if (detector == Detector.Absolute) return (float)Math.Sqrt(2); // conversion from True to Absolute
-			if (detector == Detector.RMS) return .5f; // conversion from True to RMS
+			if (detector == Detector.RMS) return (float)(1.0 / Math.Sqrt(2)); // conversion from True to RMS
 			return 1;
 		}
 		#endregion
