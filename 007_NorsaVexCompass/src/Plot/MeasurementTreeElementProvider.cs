@@ -84,15 +84,17 @@ namespace NorsaVex.Compass.Plot
             foreach (CacheKey child in machine.Children)
             {
                 ITreeElement machine1 = DataCollector.DataCollector.DataCache.Get(child) as ITreeElement;
+                if ((machine1 == null) || (machine1.Children == null))
+                    continue;
                 foreach (CacheKey child1 in machine1.Children)
                 {
                     ITreeElement mp = DataCollector.DataCollector.DataCache.Get(child1) as ITreeElement;
-                    if ((mp != null) && (mp.Type == NodeType.MeasPoint))
+                    if ((mp != null) && (mp.Type == NodeType.MeasPoint) && (mp.Children != null))
                     {
                         foreach (CacheKey child2 in mp.Children)
                         {
                             ITreeElement m = DataCollector.DataCollector.DataCache.Get(child2) as ITreeElement;
-                            if (m.Id.Measurement.Type.MeasNameEnum == measName)
+                            if ((m != null) && (m.Id.Measurement.Type.MeasNameEnum == measName))
                             {
                                 measList.Add(m);
                                 break;
