@@ -76,7 +76,7 @@ namespace NorsaVex.Compass.Plot
 
             if (!this.PhysicalsX.IsLoaded)
             {
-                this.PhysicalsX.Register(this.PhysicalsX_Updated);
+                this.PhysicalsX.Register(this.PhysicalsXWithY_Updated);
                 this.PhysicalsX.ForceUpdate();
             }
 
@@ -90,7 +90,7 @@ namespace NorsaVex.Compass.Plot
             else
             {
                 // An already loaded Y provider is handled right away. finished may then fire
-                // before this method returns, even while X is still loading.
+                // before this method returns, once X has loaded as well.
                 this.PhysicalsY_Updated(this.PhysicalsY, new EventArgs());
             }
         }
@@ -125,7 +125,7 @@ namespace NorsaVex.Compass.Plot
 
             if (!this.PhysicalsX.IsLoaded)
             {
-                this.PhysicalsX.Register(this.PhysicalsX_Updated);
+                this.PhysicalsX.Register(this.PhysicalsXWithY_Updated);
                 this.PhysicalsX.ForceUpdate();
             }
 
@@ -217,11 +217,23 @@ namespace NorsaVex.Compass.Plot
 
         private void PhysicalsY_Updated(object sender, EventArgs e)
         {
-            // Completion is signalled by the Y provider alone and does not check whether X has
-            // finished.
+            // Completion is signalled only once both the X and the Y provider have loaded.
+            if (!this.PhysicalsX.IsLoaded)
+            {
+                return;
+            }
+
             this.loading = false;
             this.invalid = false;
             this.Notify();
+        }
+
+        private void PhysicalsXWithY_Updated(object sender, EventArgs e)
+        {
+            if (this.PhysicalsY != null && this.PhysicalsY.IsLoaded)
+            {
+                this.PhysicalsY_Updated(this.PhysicalsY, e);
+            }
         }
 
         private void TreeElementYChUpdated()
