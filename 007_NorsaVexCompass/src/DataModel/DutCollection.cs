@@ -391,6 +391,7 @@ namespace NorsaVex.Compass.DataModel
                 else
                 {
                     double reminder = System.Math.IEEERemainder((double)dualTime.triggerDelay, 1.0F);
+                    if (reminder < 0.0) reminder += 1.0;
                     timepoint = dt * (1 - reminder);
                 }
                 

@@ -292,14 +292,13 @@ namespace NorsaVex.Compass.PlotInternals
         triggerPosition = 0;
       else if (dualTime.triggerDelay < 0)
       {
-        // IEEERemainder can return a negative remainder, for example 0.7 gives -0.3, so the
-        // position can go below zero.
-        double sub = Math.IEEERemainder(-dualTime.triggerDelay, 1);
+        // The fractional part of the delay, always in [0, 1), gives the first pulse position.
+        double sub = (double)(-dualTime.triggerDelay) % 1;
         triggerPosition = nswx*sub;
       }
       else
       {
-        double mod = Math.IEEERemainder(dualTime.triggerDelay, 1);
+        double mod = (double)dualTime.triggerDelay % 1;
         triggerPosition = nswx*(1 - mod);
       }
       // If even the first pulse falls beyond the buffer, no points are returned.
