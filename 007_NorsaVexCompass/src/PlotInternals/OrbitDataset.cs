@@ -109,11 +109,14 @@ namespace NorsaVex.Compass.PlotInternals
             // Providers from an earlier start are dropped here without being unregistered. Call
             // Stop first, or the old subscriptions keep running.
             providers.Clear();
-            tachoProvider = new LastMeasurementProvider(tacho);
-            providers.Add(tachoProvider, tacho);
             // Only the tacho provider raises Changed. The channel providers only fill dataList, so
             // the display refreshes on tacho updates.
-            tachoProvider.Register(DataReady);
+            if (tacho != null)
+            {
+                tachoProvider = new LastMeasurementProvider(tacho);
+                providers.Add(tachoProvider, tacho);
+                tachoProvider.Register(DataReady);
+            }
             LastMeasurementProvider provider;
             if (xAmp1 != null)
             {
@@ -396,7 +399,7 @@ namespace NorsaVex.Compass.PlotInternals
         {
             OrbitCalculator orbitCalc = new OrbitCalculator();
             var dutCollection = orbitCalc.GetEmptyDut();
-            if (!IsLoaded)
+            if (!IsLoaded || tachoProvider == null)
             {
                 return dutCollection;
             }
@@ -410,8 +413,8 @@ namespace NorsaVex.Compass.PlotInternals
             {
                 return dutCollection;
             }
-            // tachoProvider is set only by StartAquisition. Before that this line throws, unless
-            // IsLoaded returned early because no providers exist.
+            // tachoProvider is set only by StartAquisition. Before that the method returned early
+            // above.
             var tacho = new DefaultScalarPoint(UnixTime.FromDateTime(tachoProvider.TimeValue), tachoProvider.Value, tachoProvider.Value, tachoProvider.Value);
 
             PhysicalsProvider xElementAmp1Provider = new PhysicalsProvider(xAmp1);
