@@ -352,16 +352,15 @@ namespace NorsaVex.Compass.PlotInternals
 
     public int Count
     {
-      get;
+      get { return poles == null ? 0 : poles.Length; }
     }
     public IScalarPoint this[int index]
     {
       get
       {
         DutDataPoint? sdp = null;
-        // The index must leave at least one more pole after it, so the last pole and any
-        // out-of-range index return null instead of throwing.
-        if (poles != null && poles.Length > index + 1)
+        // An index past the last pole returns null instead of throwing.
+        if (poles != null && poles.Length > index)
           sdp = new DutDataPoint(poles[index], (float)time);
         return sdp;
       }
