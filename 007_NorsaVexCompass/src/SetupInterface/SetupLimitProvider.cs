@@ -28,6 +28,8 @@ namespace NorsaVex.Compass.SetupInterface
         readonly CompassSetupService ss = null;
         PlotModel model = null;
         readonly NodeKey key;
+        SpectrumLimitSetup originalLimits = null;
+        bool limitsPreviewed = false;
 
         public SetupLimitProvider(NodeKey key)
         {
@@ -349,6 +351,7 @@ namespace NorsaVex.Compass.SetupInterface
             if (limits != null)
             {
                 ChannelSetupData data = null;
+                limitsPreviewed = false;
                 (ss.MeasPro.Measurement as ArrayMeasurementSetup).Limits = Plot2SpectrumLimitSetup(limits, dangerhigh, alerthigh, alertlow, dangerlow);
 
                 
@@ -371,6 +374,11 @@ namespace NorsaVex.Compass.SetupInterface
         {
             if (limits != null)
             {
+              if (!limitsPreviewed)
+              {
+                  originalLimits = (ss.MeasPro.Measurement as ArrayMeasurementSetup).Limits;
+                  limitsPreviewed = true;
+              }
               (ss.MeasPro.Measurement as ArrayMeasurementSetup).Limits = Plot2SpectrumLimitSetup(limits, dangerhigh, alerthigh, alertlow, dangerlow);
                   // Each entry is removed before the new one is inserted, so readers of both the
                   // ILimits key and the SpectrumLimits key see the previewed single-curve handler.
@@ -384,8 +392,13 @@ namespace NorsaVex.Compass.SetupInterface
 
         public void CancelLimitProperty()
         {
-            // Sends the current MeasPro back through the service, then drops the cached ILimits
-            // entry and notifies its listeners.
+            // Restores any previewed limits, sends the MeasPro back through the service, then
+            // drops the cached ILimits entry and notifies its listeners.
+            if (limitsPreviewed)
+            {
+                (ss.MeasPro.Measurement as ArrayMeasurementSetup).Limits = originalLimits;
+                limitsPreviewed = false;
+            }
             ss.RemoteSaveMeas(ss.MeasPro);
             DataCollector.DataCollector.DataCache.RemoveAndNotify(new CacheKey(typeof(ILimits), ss.MeasPro.Key.ToString()));
         }
@@ -401,7 +414,7 @@ namespace NorsaVex.Compass.SetupInterface
                 {
                     // Maps x onto the 0..800 scale to an index. Example: with 1600 points, x = 200
                     // gives 0.25 × 1600 = index 400. Convert.ToInt32 rounds halves to even.
-                    int index = Convert.ToInt32((x / 800) * spectrum.DangerHigh.LimitData.Length);
+                    int index = Math.Min(Convert.ToInt32((x / 800) * spectrum.DangerHigh.LimitData.Length), spectrum.DangerHigh.LimitData.Length - 1);
                     spectrum.DangerHigh.LimitData[index] = (float) y;
                 }
             }
