@@ -376,7 +376,7 @@ namespace NorsaVex.Compass.Plot.Axes
         {
             if( Log )
             {
-                double min = (userSize.Min == 0)?size.Max / 10000:userSize.Min;
+                double min = (userSize.Min == 0)?userSize.Max / 10000:userSize.Min;
                 size.Max = userSize.Max;
                 size.Min = min;
                 LabelValue = Math.Pow(10, Math.Floor(Math.Log10(min)));
