@@ -31,6 +31,10 @@ namespace NorsaVex.Compass.Plot.Axes
                 // is scale undefined?
                 if (value.Max == value.Min)
                 {
+                    if (value.Max == 0)
+                    {
+                        value.Max = 1;
+                    }
                     value.Max *= 1.0001f;
                     value.Min *= 0.9999f;
                 }
