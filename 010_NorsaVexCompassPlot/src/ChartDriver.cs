@@ -207,6 +207,7 @@ namespace NorsaVex.Compass.Plot
             if (val != "")
             {
                 chart.Points[index, point].Color = System.Drawing.Color.Green;
+                chart.Points[index, point].PointLabels.Visible = true;
                 chart.Points[index, point].PointLabels.RichText = true;
                 chart.Points[index, point].PointLabels.Format = val;
                 chart.Points[index, point].PointLabels.TextColor = System.Drawing.Color.Yellow;
@@ -1007,6 +1008,8 @@ namespace NorsaVex.Compass.Plot
         {
             double a = axis.Step;
             LabelCollection l = axis.Labels;
+            if (l.Count < 2)
+                return false;
 
             double upper = 0;
             double lower = 0;
