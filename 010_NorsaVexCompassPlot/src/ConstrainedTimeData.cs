@@ -531,9 +531,11 @@ namespace NorsaVex.Compass.Plot
                                         {
                                             double[,] data = new double[3, 1] { { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue } };
                                             // When the key is not found, TryGetValue sets data to
-                                            // null rather than keeping the invalid triple built
-                                            // above, so the Format call below would then throw.
-                                            listExportGroups[i].TryGetValue(pair.Key, out data);
+                                            // null, so the invalid triple is built again.
+                                            if (!listExportGroups[i].TryGetValue(pair.Key, out data))
+                                            {
+                                                data = new double[3, 1] { { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue } };
+                                            }
 
 
                                             exportString.Append(string.Format("{1}{0}{2}{0}{3}{0}", listSeparator, ValueToString(data[0, 0]), ValueToString(data[1, 0]), ValueToString(data[2, 0])));
@@ -678,9 +680,12 @@ namespace NorsaVex.Compass.Plot
                     for (int i = 1; i < listExportGroups.Count; i++)
                     {
                         double[,] data = new double[3, 1] { { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue } };
-                        // On a miss TryGetValue returns null into data, replacing the invalid
-                        // triple built just above.
-                        listExportGroups[i].TryGetValue(pair.Key, out data);
+                        // On a miss TryGetValue returns null into data, so the invalid
+                        // triple is built again.
+                        if (!listExportGroups[i].TryGetValue(pair.Key, out data))
+                        {
+                            data = new double[3, 1] { { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue } };
+                        }
 
                         if (avgSpec != null && !avgSpec.Contains(i))
                         {
