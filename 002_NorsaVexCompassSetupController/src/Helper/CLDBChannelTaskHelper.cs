@@ -107,64 +107,11 @@ namespace NorsaVex.Compass.Setup.Controller.Helper
             // prepare new tasks
 
 
-            if (newMainTask != null)
-            {
-                // Each new task is first detached from whatever channel holds it now, so one task
-                // never ends up on two channels.
-                CLChannel connectedChannel = CLTaskHandler.GetConnectedChannel(newMainTask);
-                if (connectedChannel != null)
-                {
-                    // A task can be held as another channel's main task or as its secondary or
-                    // auxiliary task. A main task is released through its owning channel, any
-                    // other task through the task itself.
-                    if (CLTaskHandler.GetMainChannelTask(connectedChannel) == newMainTask)
-                    {
-                        CLRemoveMainTaskCommand removeTaskCmd = new CLRemoveMainTaskCommand(connectedChannel);
-                        CLController.Instance.Commander.ExecuteCommand(removeTaskCmd);
-                    }
-                    else
-                    {
-                        CLRemoveTaskCommand removeTaskCmd = new CLRemoveTaskCommand(newMainTask);
-                        CLController.Instance.Commander.ExecuteCommand(removeTaskCmd);
-                    }
-
-                 }
-            }
-            if (newSecTask != null)
-            {
-                CLChannel connectedChannel = CLTaskHandler.GetConnectedChannel(newSecTask);
-                if (connectedChannel != null)
-                {
-                    if (CLTaskHandler.GetMainChannelTask(connectedChannel) == newSecTask)
-                    {
-                        CLRemoveMainTaskCommand removeTaskCmd = new CLRemoveMainTaskCommand(connectedChannel);
-                        CLController.Instance.Commander.ExecuteCommand(removeTaskCmd);
-                    }
-                    else
-                    {
-                        CLRemoveTaskCommand removeTaskCmd = new CLRemoveTaskCommand(newSecTask);
-                        CLController.Instance.Commander.ExecuteCommand(removeTaskCmd);
-                    }
-                }
-            }
-            if (newAuxTask != null)
-            {
-                CLChannel connectedChannel = CLTaskHandler.GetConnectedChannel(newAuxTask);
-                if (connectedChannel != null)
-                {
-                    // An auxiliary task is released the same way as the main and secondary tasks.
-                    if (CLTaskHandler.GetMainChannelTask(connectedChannel) == newAuxTask)
-                    {
-                        CLRemoveMainTaskCommand removeTaskCmd = new CLRemoveMainTaskCommand(connectedChannel);
-                        CLController.Instance.Commander.ExecuteCommand(removeTaskCmd);
-                    }
-                    else
-                    {
-                        CLRemoveTaskCommand removeTaskCmd = new CLRemoveTaskCommand(newAuxTask);
-                        CLController.Instance.Commander.ExecuteCommand(removeTaskCmd);
-                    }
-                }
-            }
+            // Each new task is first detached from whatever channel holds it now, so one task
+            // never ends up on two channels.
+            ReleaseTask(newMainTask);
+            ReleaseTask(newSecTask);
+            ReleaseTask(newAuxTask);
 
             // The assign commands run only after every old and conflicting assignment has been
             // removed, so each task is bound to just one channel when it is assigned.
@@ -186,6 +133,36 @@ namespace NorsaVex.Compass.Setup.Controller.Helper
                 CLController.Instance.Commander.ExecuteCommand(assignTaskCmd);
             }
        }
+
+        /// <summary>
+        /// A task can be held as another channel's main task or as its secondary or auxiliary
+        /// task. A main task is released through its owning channel, any other task through the
+        /// task itself.
+        /// </summary>
+        private static void ReleaseTask(CLChannel task)
+        {
+            if (task == null)
+            {
+                return;
+            }
+
+            CLChannel connectedChannel = CLTaskHandler.GetConnectedChannel(task);
+            if (connectedChannel == null)
+            {
+                return;
+            }
+
+            if (CLTaskHandler.GetMainChannelTask(connectedChannel) == task)
+            {
+                CLRemoveMainTaskCommand removeTaskCmd = new CLRemoveMainTaskCommand(connectedChannel);
+                CLController.Instance.Commander.ExecuteCommand(removeTaskCmd);
+            }
+            else
+            {
+                CLRemoveTaskCommand removeTaskCmd = new CLRemoveTaskCommand(task);
+                CLController.Instance.Commander.ExecuteCommand(removeTaskCmd);
+            }
+        }
 
         /// <summary>
         ///
