@@ -243,23 +243,7 @@ namespace NorsaVex.Compass.DataModel
         {
             // Each poller may be null when startUpdates ran while not logged in locally; the
             // pushers are not stopped here.
-            if (machineStateServer != null)
-                machineStateServer.Stop();
-
-            if (trafficLightServer != null)
-                trafficLightServer.Stop();
-
-            if (lastSpectrumServer != null)
-                lastSpectrumServer.Stop();
-
-            if (lastMeasurementServer != null)
-                lastMeasurementServer.Stop();
-
-            if (lastHourServer != null)
-                lastHourServer.Stop();
-
-            if (lastDayServer != null)
-                lastDayServer.Stop();
+            stopPollers();
 
             LicenceManager.Instance.Stop();
         }
