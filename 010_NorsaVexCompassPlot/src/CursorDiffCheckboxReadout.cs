@@ -263,8 +263,11 @@ namespace NorsaVex.Compass.Plot
                 listBox1.BeginUpdate();
                 int tindex = listBox1.TopIndex;
                 int selectedIndex = listBox1.SelectedIndex;
+                listBox1.SelectedIndexChanged -= listBox1_SelectedIndexChanged;
                 listBox1.Items.RemoveAt(selectedIndex);              
                 listBox1.Items.Insert(selectedIndex, userLine);
+                listBox1.SelectedIndex = selectedIndex;
+                listBox1.SelectedIndexChanged += listBox1_SelectedIndexChanged;
                 listBox1.TopIndex = tindex;
                 listBox1.EndUpdate();               
             }            
@@ -278,20 +281,20 @@ namespace NorsaVex.Compass.Plot
         {
             ItemCheckBoxes itemCheckBoxes;          
 
-            // The click hit-test uses SelectedIndex, which at this point still holds the row
-            // selected before this click, since the base handler runs afterwards.
-            if (dicCheckBoxes.TryGetValue(listBox1.SelectedIndex - startingIndexForCheckBoxes, out itemCheckBoxes) == true)
+            // The click hit-test uses the row under the mouse pointer.
+            int clickedIndex = listBox1.IndexFromPoint(e.X, e.Y);
+            if (dicCheckBoxes.TryGetValue(clickedIndex - startingIndexForCheckBoxes, out itemCheckBoxes) == true)
             {
                 // The edges are inclusive, so a click exactly on a box border counts as a hit.
                 if (xCheck1 + sizeCheck.Width >= e.X && e.X >= xCheck1)
                 {
-                    dicCheckBoxes[listBox1.SelectedIndex - startingIndexForCheckBoxes] = new ItemCheckBoxes(!itemCheckBoxes.C1, itemCheckBoxes.C2);
-                    On_CheckClick_Event(new CheckClickArg(listBox1.SelectedIndex - startingIndexForCheckBoxes, PlotXplorer.cursNum.first, dicCheckBoxes));
+                    dicCheckBoxes[clickedIndex - startingIndexForCheckBoxes] = new ItemCheckBoxes(!itemCheckBoxes.C1, itemCheckBoxes.C2);
+                    On_CheckClick_Event(new CheckClickArg(clickedIndex - startingIndexForCheckBoxes, PlotXplorer.cursNum.first, dicCheckBoxes));
                 }
                 else if ( xCheck2 + sizeCheck.Width >= e.X && e.X >= xCheck2)
                 {
-                    dicCheckBoxes[listBox1.SelectedIndex - startingIndexForCheckBoxes] = new ItemCheckBoxes(itemCheckBoxes.C1, !itemCheckBoxes.C2);
-                    On_CheckClick_Event(new CheckClickArg(listBox1.SelectedIndex - startingIndexForCheckBoxes, PlotXplorer.cursNum.second, dicCheckBoxes));
+                    dicCheckBoxes[clickedIndex - startingIndexForCheckBoxes] = new ItemCheckBoxes(itemCheckBoxes.C1, !itemCheckBoxes.C2);
+                    On_CheckClick_Event(new CheckClickArg(clickedIndex - startingIndexForCheckBoxes, PlotXplorer.cursNum.second, dicCheckBoxes));
                 }
             }                       
             // The base handler runs after the toggle, so the checkbox state is already updated
