@@ -515,20 +515,21 @@ namespace NorsaVex.Compass.Plot.Dialogs
                 value2TextBox.Text = TextRepository.Instance.GetText("Plot.InvalidValue.Text");
             }
 
-            // If either cursor is valid, both values are taken and both boxes are reformatted,
-            // which replaces any invalid text set above.
-            if (!firstCursor.Invalid || !secondCursor.Invalid)
+            // Each valid cursor value is taken and its box reformatted; an invalid one keeps its marker.
+            if (!firstCursor.Invalid)
             {
                 value1 = values[0];
-                value2 = values[1];
                 NorsaVex.Compass.Plot.Common.Formatter.FormatTextBox(value1, yAxis1.UnitText, yAxis1.Meas, out orgValue1String, out unitStringValue1, out value1Scaling);
-                NorsaVex.Compass.Plot.Common.Formatter.FormatTextBox(value2, yAxis2.UnitText, yAxis2.Meas, out orgValue2String, out unitStringValue2, out value2Scaling);
                 // These texts equal the new original strings, so TextChanged only updates the OK
                 // flags.
                 value1TextBox.Text = orgValue1String;
-                value2TextBox.Text = orgValue2String;
-
                 value1Unit.Text = unitStringValue1;
+            }
+            if (!secondCursor.Invalid)
+            {
+                value2 = values[1];
+                NorsaVex.Compass.Plot.Common.Formatter.FormatTextBox(value2, yAxis2.UnitText, yAxis2.Meas, out orgValue2String, out unitStringValue2, out value2Scaling);
+                value2TextBox.Text = orgValue2String;
                 value2Unit.Text = unitStringValue2;
             }
         }
