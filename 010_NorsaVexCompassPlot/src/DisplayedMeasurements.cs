@@ -707,9 +707,12 @@ namespace NorsaVex.Compass.Plot
                     // die Measurements müssen den Equipment.equipment.r neu sortiert werden
                     // This is done by changing the copy lists back to the actual lists
                     ShowMeasurement[] sml = plotModel.ShowMeasurements;
+                    int slot = 0;
                     for (int i = 0; i < showMeasurementsCopy.Count; i++)
                     {
-                        sml[i] = ((ShowMeasurement)showMeasurementsCopy[i]);
+                        while (sml[slot].IsOperatingCondition)
+                            slot++;
+                        sml[slot++] = ((ShowMeasurement)showMeasurementsCopy[i]);
                     }
                     plotModel.ShowMeasurements = sml;
                 }
@@ -997,6 +1000,8 @@ namespace NorsaVex.Compass.Plot
 
         private void MenuItemGoToClick(object sender, EventArgs e)
         {
+            if (selectedMeasurement == null)
+                return;
             EventRouter.Activate(typeof(ITreeElement), selectedMeasurement.Measurement);
         }
 
