@@ -279,6 +279,11 @@ namespace NorsaVex.Compass.Plot.Displays
 						i = limits.Count - 1;
 					}
 
+					if (i < 0)
+					{
+						return 3;
+					}
+
 					if (!limits[i].HighHigh.Invalid && p.YMax > limits[i].HighHigh)
 					{
 						return 0;
