@@ -170,6 +170,7 @@ namespace NorsaVex.Compass.Plot.Displays
                 plotSerieIndex++;
             }
 
+            this.MainSetup.Curves.Clear();
             this.MainSetup.Curves.AddRange(yCurves);
 
             if (xSnapshotCurve != null)
@@ -195,6 +196,7 @@ namespace NorsaVex.Compass.Plot.Displays
                 this.MainSetup.Panes.Add(ychartpane);
             }
 
+            this.overlayPoints.Clear();
             this.overlayPoints.AddRange(orbitDataListY);
             // Only the first snapshot is plotted, matching the single snapshot curve per channel.
             if (snapshotDataY.Count > 0)
@@ -345,6 +347,8 @@ namespace NorsaVex.Compass.Plot.Displays
             driver.AuxDriver.SetPlotTitle(1, widestAxis.CaptionText);
             // The same symmetric axis is used vertically and horizontally, so X and Y scale
             // equally.
+            AuxSetup.yaxes.Clear();
+            AuxSetup.Curves.Clear();
             AuxSetup.yaxes.Add(yaxis);
             ((XYChartSetup)AuxSetup).HorisontalAxis = yaxis;
 
@@ -462,7 +466,7 @@ namespace NorsaVex.Compass.Plot.Displays
         /// </summary>
         public override double GetXvalue(double index)
         {
-            if (CILsource != null && index < CILsource.Count && index >= 0)
+            if (CILsource != null && index < CILsource.Count && index >= 0 && Convert.ToInt32(index) < CILsource.Count)
                 return CILsource[Convert.ToInt32(index)].X;
             else
                 return 0;
@@ -493,7 +497,7 @@ namespace NorsaVex.Compass.Plot.Displays
         
         public override string GetXLabel(double index)
         {
-            if (CILsource != null && index < CILsource.Count && index >= 0)
+            if (CILsource != null && index < CILsource.Count && index >= 0 && Convert.ToInt32(index) < CILsource.Count)
                 return XAxis.GetXLabel(CILsource[Convert.ToInt32(index)].X);
             else
                 return string.Empty;

@@ -345,6 +345,11 @@ namespace NorsaVex.Compass.Plot.Displays {
         public override void Refresh() {
             
             InitPlotData();
+            overlayPoints.Clear();
+            MainSetup.Curves.Clear();
+            MainSetup.Panes.Clear();
+            plotserie = 0;
+            axisIndex = 0;
             for (int i = 0; i < overlays.Count; i++) {
                 IDictionaryEnumerator overLayEnum = GetOverLayFromDisplayIndex(i);
 
