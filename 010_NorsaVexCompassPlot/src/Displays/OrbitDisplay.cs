@@ -84,6 +84,11 @@ namespace NorsaVex.Compass.Plot.Displays
 				{
 					overlayPoints.Add(GetCurvePoints(XFrom, XTo, new EmptyCollection(XFrom, XTo, plotresolution)));
                     overlayPoints.Add(GetCurvePoints(XFrom, XTo, new EmptyCollection(XFrom, XTo, plotresolution)));
+                    if (SnapShotEnabled)
+                    {
+                        overlayPoints.Add(GetCurvePoints(XFrom, XTo, new EmptyCollection(XFrom, XTo, plotresolution)));
+                        overlayPoints.Add(GetCurvePoints(XFrom, XTo, new EmptyCollection(XFrom, XTo, plotresolution)));
+                    }
 				}
 			}
             
