@@ -50,6 +50,12 @@ namespace NorsaVex.Compass.Plot.Displays
 
 		public override void Refresh()
 		{
+			PVList.Clear();
+			overlayPoints.Clear();
+			MainSetup.Curves.Clear();
+			MainSetup.Panes.Clear();
+			plotserie = 0;
+			AuxSetup = new XYChartSetup(DisplayDriverType.Orbit);
 			for(int i = 0; i<overlays.Count; i++)
 			{
 				IDictionaryEnumerator enonum=GetOverLayFromDisplayIndex(i);
@@ -148,8 +154,9 @@ namespace NorsaVex.Compass.Plot.Displays
 
 			// Must run after the overlay loop, because it reads commonAxis[0] and the volmin and
 			// volmax fields filled by GetSelectionMOCK; with no loaded overlay, commonAxis is
-			// empty and indexing it throws.
-			SetupAuxiliaryAxes();
+			// empty and the auxiliary axes are skipped.
+			if(commonAxis.Count > 0)
+				SetupAuxiliaryAxes();
 
 			
 			PlotSerieSettingEx aux1	=	new PlotSerieSettingEx(CompassColor.C2, 0, ChartFX.WinForms.Gallery.Lines);
@@ -403,7 +410,7 @@ namespace NorsaVex.Compass.Plot.Displays
 		{
 			// Out-of-range indices give 0 instead of throwing, because cursor positions can fall
 			// outside the data.
-			if(CILsource != null && index<CILsource.Count && index>=0)
+			if(CILsource != null && Convert.ToInt32(index)<CILsource.Count && index>=0)
 				return CILsource[Convert.ToInt32(index)].X;
 			else
 				return 0;
@@ -411,7 +418,7 @@ namespace NorsaVex.Compass.Plot.Displays
 
 		public override string GetXLabel(double index)
 		{
-			if(CILsource != null && index<CILsource.Count && index>=0)
+			if(CILsource != null && Convert.ToInt32(index)<CILsource.Count && index>=0)
 				return XAxis.GetXLabel(CILsource[Convert.ToInt32(index)].X);
 			else
 				return " ";
