@@ -174,8 +174,11 @@ namespace NorsaVex.Compass.Plot.Displays
                         {
                             DrawStator(statorProfile, tempXaxis, statorRadius, out statorX, out statorY);
 
-                            xyPoints.Add(statorX);
-                            xyPoints.Add(statorY);
+                            if (statorX.Count > 0)
+                            {
+                                xyPoints.Add(statorX);
+                                xyPoints.Add(statorY);
+                            }
                         }
 
                         CreateAllProfiles(enumerator.Key as ITreeElement, segPlot, statorProfile, statorRadius);
@@ -496,12 +499,12 @@ namespace NorsaVex.Compass.Plot.Displays
 
         /// <summary>
         /// Steps the selection one pole back or forward, wrapping: with 12 poles, previous from 1
-        /// gives 12 and next from 12 gives 1. With no poles drawn, previous from 1 gives 0.
+        /// gives 12 and next from 12 gives 1. With no poles drawn, previous from 1 stays at 1.
         /// </summary>
         public void UpdateCursor(bool previous)
         {
             if (previous)
-                selectedPoleNo = ((selectedPoleNo - 1) == 0) ? poleX.Count : (selectedPoleNo - 1);
+                selectedPoleNo = ((selectedPoleNo - 1) == 0) ? Math.Max(poleX.Count, 1) : (selectedPoleNo - 1);
             else
                 selectedPoleNo = ((selectedPoleNo + 1) == (poleX.Count + 1)) ? 1 : (selectedPoleNo + 1);
 
