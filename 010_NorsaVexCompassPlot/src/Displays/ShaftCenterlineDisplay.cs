@@ -41,6 +41,8 @@ namespace NorsaVex.Compass.Plot.Displays
         public override void Refresh()
         {
             int annotationAxis = 0;
+            xChannelIndex = -1;
+            yChannelIndex = -1;
             for (int count = 0; count < overlays.Count; count++)
             {
               IScalarPlot scalarplot = GetOverLayFromDisplayIndex(count)?.Value as IScalarPlot;
