@@ -108,10 +108,10 @@ namespace NorsaVex.Compass.Plot.Displays
             IScalarPoint point = new DefaultScalarPoint(xvalue, MeasurementValue.InvalidValue,
                                                  MeasurementValue.InvalidValue, MeasurementValue.InvalidValue);
 
-            // CPBI and CPBR use the helper for readouts; CPBC falls through to the line-based
-            // search below.
+            // CPB axes use the helper for readouts; other axes use the line-based search below.
             switch (XAxis.Id)
             {
+                case NorsaVex.Compass.DataModel.Plot.Xtype.CPBC:
                 case NorsaVex.Compass.DataModel.Plot.Xtype.CPBI:
                 case NorsaVex.Compass.DataModel.Plot.Xtype.CPBR:
                     {
