@@ -21,6 +21,8 @@ namespace NorsaVex.Compass.Plot.Displays
 		private int auxPlotSerie;
 		private ArrayList xyPoints;
 		private ArrayList performanceMaps;
+		private int firstMeasurementPoints=-1;
+		private int secondMeasurementPoints=-1;
 		#region Constructors
 		public XYDisplay(ChartDriver chart, IScalarData source, IXaxis xAxis) : base(chart, source, xAxis)
 		{			
@@ -50,6 +52,8 @@ namespace NorsaVex.Compass.Plot.Displays
 		public override void Refresh()
 		{
             int paneindex = 0;
+            firstMeasurementPoints = -1;
+            secondMeasurementPoints = -1;
             for (int n = 0; n < overlays.Count; n++)
             {
                 IDictionaryEnumerator enumerator1 = GetOverLayFromDisplayIndex(n);
@@ -81,6 +85,8 @@ namespace NorsaVex.Compass.Plot.Displays
                             ICurve curve = new Curve(axissettings);
                             MainSetup.Curves.Add(curve);
 
+                            if (axisIndex == 0) firstMeasurementPoints = overlayPoints.Count;
+                            else if (axisIndex == 1) secondMeasurementPoints = overlayPoints.Count;
                             if (plot.Displayable)
                             {
                                 overlayPoints.Add(GetCurvePoints(XFrom, XTo, plot.Data));
@@ -365,7 +371,7 @@ namespace NorsaVex.Compass.Plot.Displays
                         if(e.MovedByKey) {
                             // Key moves step to the neighbouring sample, clamped left to the last
                             // sample.
-                            e.Position= e.LeftDirection? Math.Min(lx, periodicalData[periodicalData.Count-1].X) : hx;
+                            e.Position= e.LeftDirection && periodicalData.Count>0 ? Math.Min(lx, periodicalData[periodicalData.Count-1].X) : hx;
                         } else 
                         {
                             // Mouse moves snap to the nearer neighbour; ties go to the lower one.
@@ -437,14 +443,14 @@ namespace NorsaVex.Compass.Plot.Displays
 			AuxSetup.Curves.Add(curve);
 			// Pairs the two measurements point by point; the second becomes horizontal, so the
 			// values swap.
-			if(overlayPoints.Count>=2) 
+			if(firstMeasurementPoints>=0 && secondMeasurementPoints>=0) 
 			{
 				ArrayList xPoints=new ArrayList();
 				ArrayList yPoints=new ArrayList();
-				for(int n=0;n<((IList)overlayPoints[0]).Count && n<((IList)overlayPoints[1]).Count;n++)
+				for(int n=0;n<((IList)overlayPoints[firstMeasurementPoints]).Count && n<((IList)overlayPoints[secondMeasurementPoints]).Count;n++)
 				{
-					double xp=(double)((IList)overlayPoints[0])[n];
-					double yp=(double)((IList)overlayPoints[1])[n];
+					double xp=(double)((IList)overlayPoints[firstMeasurementPoints])[n];
+					double yp=(double)((IList)overlayPoints[secondMeasurementPoints])[n];
 					// A gap in either measurement leaves a gap in the pair.
 					if(yp!=1E108 && xp!=1E108) 
 					{
