@@ -132,9 +132,10 @@ namespace NorsaVex.Compass.Plot
                 this.chart.Series[curve.Setup.curveindex].AlternateColor = Color.Transparent;
                 this.chart.Series[curve.Setup.curveindex].MarkerShape = MarkerShape.Circle;
                 this.chart.Series[curve.Setup.curveindex].MarkerSize = curve.Setup.marker;
-                // The Lines mode maps to Gallery.Scatter and any other mode to Gallery.Lines.
+                // The Scatter mode maps to Gallery.Scatter and any other mode to Gallery.Lines,
+                // as in the XY driver; the polygon, limit rings and radial lines need lines.
                 this.chart.Series[curve.Setup.curveindex].Gallery = this.Settings.XYPlotMode
-                                                                    == PlotModel.XYPlotModes.Lines
+                                                                    == PlotModel.XYPlotModes.Scatter
                                                                         ? Gallery.Scatter
                                                                         : Gallery.Lines;
                 this.chart.Series[curve.Setup.curveindex].AxisY = this.chart.AxisY;
