@@ -467,7 +467,7 @@ namespace NorsaVex.Compass.Plot
                 var array = (from item in text.Split(new[]
                         {
                             ":"
-                        }, StringSplitOptions.RemoveEmptyEntries) select item.Trim()).ToArray();
+                        }, 2, StringSplitOptions.RemoveEmptyEntries) select item.Trim()).ToArray();
                 string serverName = array[0];
                 string fileName = array[1];
                 var keyValuePair = maps.DisplayList.OfType<KeyValuePair<string, string>>().FirstOrDefault(pair => pair.Key == serverName && pair.Value == fileName);
