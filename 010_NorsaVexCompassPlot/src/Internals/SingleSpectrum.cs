@@ -45,9 +45,13 @@ namespace NorsaVex.Compass.Plot.Internals
                             spec = sp;
                         }
                     }
+                    if (spec == null)
+                    {
+                        return new EmptyCollection();
+                    }
                     this.list.Clear();
-                    // spec stays null when no spectrum lies in the window, so this loop needs at
-                    // least one match.
+                    // spec is set here, since an empty window has already returned an empty
+                    // result.
                     for (int i = 0; i < spec.Count; i++)
                     {
                         list.Add(new DefaultScalarPoint(spec[i].X, spec[i].YMax,
