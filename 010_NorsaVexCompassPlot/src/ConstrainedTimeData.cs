@@ -796,6 +796,12 @@ namespace NorsaVex.Compass.Plot
                         sfd.InitialDirectory = Path.GetDirectoryName(sfd.FileName);
                         continue;
                     }
+                    catch (UnauthorizedAccessException e) 
+                    {
+                        System.Windows.Forms.MessageBox.Show(e.Message, "UnauthorizedAccessException", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                        sfd.InitialDirectory = Path.GetDirectoryName(sfd.FileName);
+                        continue;
+                    }
                     break;
                 }
             } while (result != System.Windows.Forms.DialogResult.Cancel);

@@ -35,8 +35,8 @@ namespace NorsaVex.Compass
             GetDisplayInfos(measurement.NodeIdString);
             String DataName = measurement.Id.NodeName;
             SXLabel = String.Format("\"Channel\"{0}{1}{0}", separator, DataName);
-            line1_Time.Append(String.Format("\"Time\"{0}", separator));
-            line2_Date.Append(String.Format("\"Date\"{0}", separator));
+            line1_Time.Append(String.Format("\"Time\"{0}{0}", separator));
+            line2_Date.Append(String.Format("\"Date\"{0}{0}", separator));
             line3_Freq.Append(String.Format("{0}\"{1}({2})\"{0}", separator, userDisplay.XAxis.PhysicalParameter, userDisplay.XAxis.UnitText));
             IDictionaryEnumerator enumerator = plotArray.GetEnumerator();
             // Only the first enumerated plot is exported, and only if it is exactly a ScalarPlot
@@ -51,8 +51,8 @@ namespace NorsaVex.Compass
                     IScalarData data = datalist[i];
                     string UnitExt = ((IScalarPlot)enumerator.Value).Axis.Units.UnitExtended;
                     Dictionary<double, double[,]> spectrumData = new Dictionary<double, double[,]>();
-                    line1_Time.Append(String.Format("{0}{1}{0}", separator, String.Format("{0:HH:mm:ss}", data.TimeStamp)));
-                    line2_Date.Append(String.Format("{0}{1}{0}", separator, String.Format("{0:MM/dd/yyyy}", data.TimeStamp.Date)));
+                    line1_Time.Append(String.Format("{1}{0}", separator, String.Format("{0:HH:mm:ss}", data.TimeStamp)));
+                    line2_Date.Append(String.Format("{1}{0}", separator, String.Format("{0:MM/dd/yyyy}", data.TimeStamp.Date)));
                     line3_Freq.Append(String.Format("\"Value({1})\"{0}", separator, UnitExt));
                     for (int j = 0; j < data.Count; j++)
                     {
@@ -401,6 +401,12 @@ namespace NorsaVex.Compass
                         fileOut.InitialDirectory = System.IO.Path.GetDirectoryName(fileOut.FileName);
                         // Result is still OK here, so the loop reopens the dialog in the folder
                         // that failed.
+                        continue;
+                    }
+                    catch (System.UnauthorizedAccessException err)
+                    {
+                        MessageBox.Show(err.Message, "UnauthorizedAccessException", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        fileOut.InitialDirectory = System.IO.Path.GetDirectoryName(fileOut.FileName);
                         continue;
                     }
                     break;
