@@ -110,10 +110,10 @@ namespace NorsaVex.Compass.Plot
             if(this.Data is DualTime){
                 data = ((DualTime)this.Data).Clone();
             }
-            // Both channel axes get the one axis chosen by the Axis getter, and the X-channel
+            // Each channel keeps its own axis, and the X-channel
             // manual scale settings are not copied. Data that is not a DualTime gives a clone with
             // null data.
-            OrbitPlot plot = new OrbitPlot(data, this.Axis, this.Axis);
+            OrbitPlot plot = new OrbitPlot(data, this.YaxisYChannel, this.YaxisXChannel);
             plot.Displayable = this.Displayable;
             plot.Limits = this.Limits;
             plot.ShowLimits = this.ShowLimits;
