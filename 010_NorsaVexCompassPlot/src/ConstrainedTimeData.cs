@@ -112,13 +112,12 @@ namespace NorsaVex.Compass.Plot
                         }
 
                         // The reference plot gets its own axis, scaled to the reference data
-                        // range. minmaxValues is replaced here, so the Displayable check below
-                        // uses the reference range.
+                        // range; the Displayable check below uses the measurement's range.
                         if (newScalarPlot.RefPlot != null)
                         {
-                            minmaxValues = new MinMaxComputer(newScalarPlot.RefPlot.ReferenceData);
+                            MinMaxComputer refMinmaxValues = new MinMaxComputer(newScalarPlot.RefPlot.ReferenceData);
                             IYaxis refAxis = Axis.CreateYaxis(plotExt.MeasType, newplot.Axis.Units, settings.ScaleMode == PlotModel.ScaleModes.PerClass,
-                                new ScaleSize((float)minmaxValues.MinValue, (float)minmaxValues.MaxValue), newplot.Axis.DisplayNumber, settings.IsPlotVisible(meas));
+                                new ScaleSize((float)refMinmaxValues.MinValue, (float)refMinmaxValues.MaxValue), newplot.Axis.DisplayNumber, settings.IsPlotVisible(meas));
                             newScalarPlot.RefPlot.ReferenceSettings = refAxis;
                         }
                         

@@ -72,16 +72,14 @@ namespace NorsaVex.Compass.Plot
                         sum.ShowLimits = ((IScalarPlot)enumerator.Value).ShowLimits;
                         // Reference data gets its own MinMaxComputer and axis, so the reference
                         // trace is scaled from its own range, independent of the measurement axis.
-                        // After this block minMax holds the reference range, not the measurement
-                        // range.
                         sum.Limits = ((IScalarPlot)enumerator.Value).Limits;
                         sum.ShowSnapShot = ((IScalarPlot)enumerator.Value).ShowSnapShot;
                         sum.RefPlot = ((IScalarPlot)enumerator.Value).RefPlot;
                         
                         if (sum.RefPlot != null)
                         {
-                            minMax = new MinMaxComputer(sum.RefPlot.ReferenceData);
-                            IYaxis refYaxis = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Common.Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
+                            MinMaxComputer refMinMax = new MinMaxComputer(sum.RefPlot.ReferenceData);
+                            IYaxis refYaxis = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(refMinMax.MinValue, refMinMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Common.Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
                             sum.RefPlot.ReferenceSettings = refYaxis;
                         }
 
@@ -103,10 +101,8 @@ namespace NorsaVex.Compass.Plot
 
                         sumList.Add(enumerator.Key, sum);
 
-                        // When a reference plot exists, minMax now describes the reference data,
-                        // so the Invalid checks test the reference range rather than the
-                        // measurement. Reordering the reference block after this check would
-                        // change which range decides Displayable.
+                        // The Invalid checks test the measurement range, also when a reference
+                        // plot exists.
                         if (!((IScalarPlot)enumerator.Value).Displayable || minMax.MinValue.Invalid || minMax.MaxValue.Invalid)
                         {
                             sum.Displayable = false;
@@ -179,8 +175,8 @@ namespace NorsaVex.Compass.Plot
 
                         if (sum.RefPlot != null)
                         {
-                            minMax = new MinMaxComputer(sum.RefPlot.ReferenceData);
-                            IYaxis refYaxis = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(minMax.MinValue, minMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Common.Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
+                            MinMaxComputer refMinMax = new MinMaxComputer(sum.RefPlot.ReferenceData);
+                            IYaxis refYaxis = Axis.CreateYaxis(pe.MeasType, ((IScalarPlot)enumerator.Value).Axis.Units, Settings.ScaleMode == PlotModel.ScaleModes.LogLog, new ScaleSize(refMinMax.MinValue, refMinMax.MaxValue), ((IScalarPlot)enumerator.Value).Axis.DisplayNumber, Common.Extensions.IsPlotVisible(Settings, enumerator.Key as ITreeElement));
                             sum.RefPlot.ReferenceSettings = refYaxis;
                         }
 

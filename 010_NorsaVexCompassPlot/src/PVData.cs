@@ -74,15 +74,14 @@ namespace NorsaVex.Compass.Plot
                         plot.RefPlot = ((IScalarPlot)entry.Value).RefPlot;
                         if (plot.RefPlot != null)
                         {
-                            // minMax is reassigned to the reference data here, so the Displayable
-                            // check below tests the reference range, not the main data, whenever
-                            // RefPlot is set.
-                            minMax = new MinMaxComputer(plot.RefPlot.ReferenceData);
+                            // The reference axis range comes from the reference data, kept apart
+                            // from minMax so the Displayable check below tests the main data.
+                            MinMaxComputer refMinMax = new MinMaxComputer(plot.RefPlot.ReferenceData);
                             IYaxis currentRefAxis = Axis.CreateYaxisPV(pe.MeasType,
                                                                    ((IScalarPlot)entry.Value).Axis.Units,
                                                                    Settings.ScaleMode == PlotModel.ScaleModes.Logarithmic,
-                                                                   new ScaleSize((double)(float)minMax.MinValue,
-                                                                   			     (double)(float)minMax.MaxValue),
+                                                                   new ScaleSize((double)(float)refMinMax.MinValue,
+                                                                   			     (double)(float)refMinMax.MaxValue),
                                                                    ((IScalarPlot)entry.Value).Axis.DisplayNumber);
                             plot.RefPlot.ReferenceSettings = currentRefAxis;
                         }

@@ -154,11 +154,11 @@ namespace NorsaVex.Compass.Plot
                             i.RefPlot = plot.RefPlot;
                             if (i.RefPlot != null)
                             {
-                                minmax = new MinMaxComputer(i.RefPlot.ReferenceData);
+                                MinMaxComputer refMinmax = new MinMaxComputer(i.RefPlot.ReferenceData);
                                 IYaxis yy = Axis.CreateYaxis(ext.MeasType,
                                                              plot.Axis.Units,
                                                              Settings.ScaleMode == PlotModel.ScaleModes.AUTO,
-                                                             new ScaleSize(minmax.MinValue, minmax.MaxValue),
+                                                             new ScaleSize(refMinmax.MinValue, refMinmax.MaxValue),
                                                              plot.Axis.DisplayNumber,
                                                              Common.Extensions.IsPlotVisible(Settings, et.Key as ITreeElement));
                                 i.RefPlot.ReferenceSettings = yy;
@@ -208,11 +208,11 @@ namespace NorsaVex.Compass.Plot
                             i.RefPlot = plot.RefPlot;
                             if (i.RefPlot != null)
                             {
-                                minmax = new MinMaxComputer(i.RefPlot.ReferenceData);
+                                MinMaxComputer refMinmax = new MinMaxComputer(i.RefPlot.ReferenceData);
                                 IYaxis yy = Axis.CreateYaxis(ext.MeasType,
                                                              plot.Axis.Units,
                                                              Settings.ScaleMode == PlotModel.ScaleModes.AUTO,
-                                                             new ScaleSize(minmax.MinValue, minmax.MaxValue),
+                                                             new ScaleSize(refMinmax.MinValue, refMinmax.MaxValue),
                                                              plot.Axis.DisplayNumber,
                                                              Common.Extensions.IsPlotVisible(Settings, et.Key as ITreeElement));
                                 i.RefPlot.ReferenceSettings = yy;

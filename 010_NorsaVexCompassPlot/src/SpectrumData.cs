@@ -63,13 +63,12 @@ namespace NorsaVex.Compass.Plot
                         selectedPlot.RefPlot = ((IScalarPlot)plotEnumerator.Value).RefPlot;
                         if (selectedPlot.RefPlot != null)
                         {
-                            // newComputer is replaced here by the reference data's range. The
-                            // Displayable check below therefore tests the reference range when a
-                            // reference plot exists.
-                            newComputer = new MinMaxComputer(selectedPlot.RefPlot.ReferenceData);
+                            // The reference range is kept apart from newComputer, so the
+                            // Displayable check below tests the spectrum's own range.
+                            MinMaxComputer refComputer = new MinMaxComputer(selectedPlot.RefPlot.ReferenceData);
                             IYaxis newRefYaxis = Axis.CreateYaxis(selectedPlotModel.MeasType, ((IScalarPlot)plotEnumerator.Value).Axis.Units,
                                 Settings.ScaleMode == PlotModel.ScaleModes.Fixed,
-                                new ScaleSize(newComputer.MinValue, newComputer.MaxValue),
+                                new ScaleSize(refComputer.MinValue, refComputer.MaxValue),
                                 ((IScalarPlot)plotEnumerator.Value).Axis.DisplayNumber,
                                 Settings.IsPlotVisible(plotEnumerator.Key as ITreeElement));
                             selectedPlot.RefPlot.ReferenceSettings = newRefYaxis;
