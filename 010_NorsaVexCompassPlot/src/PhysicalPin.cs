@@ -75,7 +75,7 @@ namespace NorsaVex.Compass.Plot
         public void SetValue(int pixel)
         {
             // Positions left of the axis origin are clamped to 0 before snapping.
-            SetValue(Math.Max(chart.AxisX.PixelToValue(pixel), 0));
+            SetValue(Math.Max(chart.AxisX.PixelToValue(pixel) * xAxis.ReductionFactor - 1, 0));
         }
 
         /// <summary>

@@ -69,7 +69,7 @@ namespace Compass.Tests
             Assert.Equal(1, Drawn(chart).Min());
             // The probe plot beside it: at the cursor clicked onto the value 6 the probe stands at radius 6,
             // among the rings of the channel's limit band (danger high first).
-            Click(chart, FirstX(chart, 6));
+            Click(chart, Bar(chart, 6));
             Chart probes = Charts(sheet).Single(c => c.Name == "auxiliary");
             Assert.True(ShellTests.PumpUntil(() => Points(probes, 0).Any(p => Math.Abs(Math.Sqrt(p.Key * p.Key + p.Value * p.Value) - 6) < 1e-6), ClientSeconds));
             Assert.Equal(new[] { 5.5, 4.5, 3, 0.8, 0.5 }, Enumerable.Range(1, 5).Select(s => Points(probes, s)[0]).Select(p => Math.Round(Math.Sqrt(p.Key * p.Key + p.Value * p.Value), 3)));

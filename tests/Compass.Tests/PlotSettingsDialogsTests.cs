@@ -60,7 +60,7 @@ namespace Compass.Tests
             sheet = OpenFromTree("/Plant1/1/8/1", "EGT Xplorer");
             chart = MainPlot(sheet);
             Assert.True(ShellTests.PumpUntil(() => Drawn(chart).Contains(6), ClientSeconds));
-            Click(chart, FirstX(chart, 6));
+            Click(chart, Bar(chart, 6));
             Chart probes = Charts(sheet).Single(c => c.Name == "auxiliary");
             Assert.True(ShellTests.PumpUntil(() => Points(probes, 0).Any(p => Math.Round(p.Key, 6) == 6 && Math.Round(p.Value, 6) == 0), ClientSeconds));
             probes.Refresh();

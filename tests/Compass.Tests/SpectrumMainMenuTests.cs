@@ -11,7 +11,7 @@ namespace Compass.Tests
     {
         /// <summary>
         /// The spectrum window's context menu with the mouse on the main plot's x axis offers Hz/CPM: it switches the
-        /// axis and the cursor readout to CPM (1.03125 Hz reads 61.875 CPM) and back.
+        /// axis and the cursor readout to CPM (1 Hz reads 60 CPM) and back.
         /// </summary>
         [Fact]
         public void Spectrum_main_plot_menu_switches_the_x_axis_between_Hz_and_CPM()
@@ -20,7 +20,7 @@ namespace Compass.Tests
             Chart chart = MainPlot(sheet);
             Assert.True(ShellTests.PumpUntil(() => Drawn(chart).Contains(2), ClientSeconds));
             Click(chart, Bar(chart, 2));
-            Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "readOut").FirstOrDefault() == "Freq: 1.03125 Hz", ClientSeconds));
+            Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "readOut").FirstOrDefault() == "Freq: 1 Hz", ClientSeconds));
             ContextMenuStrip menu = Controls(sheet).Select(c => c.ContextMenuStrip).First(m => m != null && m.Items.ContainsKey("scalarDataExportMenu"));
             foreach (string unit in new[] { "CPM", "Hz" })
             {
@@ -33,7 +33,7 @@ namespace Compass.Tests
                 hzCpm.PerformClick();
                 Assert.True(ShellTests.PumpUntil(() => chart.AxisX.Title.Text == unit, ClientSeconds));
                 Click(chart, Bar(chart, 2));
-                Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "readOut").FirstOrDefault() == (unit == "CPM" ? "Freq: 61.875 CPM" : "Freq: 1.03125 Hz"), ClientSeconds));
+                Assert.True(ShellTests.PumpUntil(() => ReadOut(sheet, "readOut").FirstOrDefault() == (unit == "CPM" ? "Freq: 60 CPM" : "Freq: 1 Hz"), ClientSeconds));
             }
         }
     }
