@@ -83,7 +83,7 @@ namespace NorsaVex.Compass.Plot
                     dataval = min + (i * xAxis.Steps);
                     break;
                 default:
-                    dataval = Convert.ToInt32(Val);
+                    dataval = Convert.ToInt32(val);
                     // Moves down to the previous index with remainder ReductionFactor - 1, which
                     // the Value setter maps to a whole chart position. With ReductionFactor 4,
                     // both 10 and 8 become 7, 11 stays 11, and 11 maps to chart position 3.
