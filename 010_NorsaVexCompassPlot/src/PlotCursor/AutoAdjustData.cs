@@ -89,7 +89,7 @@ namespace NorsaVex.Compass.Plot.PlotCursor
                         double deltaFreq = Step * (((2 - Math.Pow(10, deltadB / 20)) / (1 + Math.Pow(10, deltadB / 20))));
                         
                         //Refresh cursor position 
-                        X = disp.GetXIndexFromValue(disp.GetXvalue(X) + sign * deltaFreq);
+                        X = disp.GetXIndexFromValue(disp.GetXvalue(X) + sign * ((rmsAdjacent > rms) ? (Step - deltaFreq) : deltaFreq));
 
                         //Calc rms bessel for DAI format                        
                         double nBarInterval = ((deltaFreq) / Step);
