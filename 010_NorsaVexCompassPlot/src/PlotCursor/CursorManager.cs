@@ -273,9 +273,11 @@ namespace NorsaVex.Compass.Plot.PlotCursor
             //don't need to calculate MouseMove
             if (cursorList.Count == 1)
             {
-                // With one cursor registered, this assumes it is the single cursor. If it has
-                // another name, the lookup gives null and the default mouse cursor is shown.
-                activeCursor = cursorList[CursorNames.SingleCursorName] as IuiCursor;
+                // With one cursor registered, that cursor is used whatever its name.
+                foreach (IuiCursor uicursor in cursorList.Values)
+                {
+                    activeCursor = uicursor;
+                }
             }
             else
             {
