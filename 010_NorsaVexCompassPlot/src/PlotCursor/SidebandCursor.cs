@@ -397,7 +397,7 @@ namespace NorsaVex.Compass.Plot.PlotCursor
             {
                 // Convert.ToInt32 rounds half to even, so 2.5 selects point 2 and 3.5 selects
                 // point 4.
-                s3DPoint = Convert.ToInt32(position);
+                s3DPoint = Math.Min(Convert.ToInt32(position), chart.Data.Points - 1);
                 if (chart.Series.Count > 0)
                 {
                     s3DSerie = 0;
@@ -419,6 +419,18 @@ namespace NorsaVex.Compass.Plot.PlotCursor
         /// <param name="notify"></param>
         public override void RefreshCursor(double initPos, bool notify)
         {
+            if (!double.IsNaN(initPos) && initPos >= 0 && initPos < chart.Data.Points)
+            {
+                if (s3DPoint >= 0 && s3DSerie != -1 && s3DPoint < chart.Data.Points)
+                {
+                    for (int serie = 0; serie < chart.Series.Count; serie++)
+                    {
+                        chart.Points[serie, s3DPoint].Color = chart.Series[serie].Color;
+                    }
+                }
+                s3DPoint = Math.Min(Convert.ToInt32(initPos), chart.Data.Points - 1);
+                s3DSerie = Math.Max(s3DSerie, 0);
+            }
             // The range check keeps a stale index from indexing past the data after the chart's
             // points have shrunk.
             if(s3DPoint >= 0 && s3DPoint < chart.Data.Points)
@@ -656,6 +668,7 @@ namespace NorsaVex.Compass.Plot.PlotCursor
 
                 CursorNotify(this, new CursorEventArgs(newpoint));
                 s3DPoint = newpoint;
+                s3DSerie = Math.Max(s3DSerie, 0);
             }
         }
         #endregion
