@@ -204,7 +204,7 @@ namespace NorsaVex.Compass.Plot.PlotCursor
             HitTestEventArgs hit = chart.HitTest(e.X, e.Y);
             if (hit.Point != -1 && hit.Series != -1)
             {
-                if (!chart.Zoom || s3DPoint == hit.Point)
+                if (!chart.Zoom || s3DPoint == hit.Point + 1)
                 {
                     moving = true;
                     e.Handled = true;
