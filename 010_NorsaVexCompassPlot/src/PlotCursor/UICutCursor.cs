@@ -136,7 +136,7 @@ namespace NorsaVex.Compass.Plot.PlotCursor
 
         public override bool IsNear(int pixel)
         {
-            double cursorPosition = chart.AxisX.PixelToValue(pixel);
+            double cursorPosition = chart.AxisX.PixelToValue(pixel) * reductionFactor;
             // While a drag is in progress the cursor counts as near wherever the pointer is, so it
             // keeps mouse ownership until the button is released.
             return (section.From < cursorPosition && cursorPosition < section.To) || moving || resizingLeft || resizingRight;
