@@ -82,13 +82,13 @@ namespace NorsaVex.Compass.Plot.PlotCursor
 			this.Pin.Show = true;
 			this.readout.ClearArea(this.cursorIndex);    //seams to be nessasary to undo the cursor in ChartFX!
             // Only a position in the range 0 up to (but not including) the point count is applied
-            // and reported; NaN or anything outside puts the pin at 0 without notifying.
+            // and reported; NaN keeps the pin, anything else outside puts it at 0 without notifying.
             if (!double.IsNaN(position) && position >= 0 && position < chart.Data.Points)
             {
                 this.Pin.SetValue((double)position);
                 CursorNotify(this, new CursorEventArgs(this.Pin.Value));
             }
-            else
+            else if (!double.IsNaN(position))
             {
                 this.Pin.SetValue(0);
             }
