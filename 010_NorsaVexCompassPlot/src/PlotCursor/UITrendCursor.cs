@@ -294,6 +294,8 @@ namespace NorsaVex.Compass.Plot.PlotCursor
         public override void chart_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             this.keyactive = false;
+            if (_secondCursorSeleted) _secondCursorReadoutValue = _secondCursor.Pin.Value;
+            else _firstCursorReadoutValue = _firstCursor.Pin.Value;
             // On key release the active pin's live value is reported, because arrow steps change
             // the pin without updating the stored readout value.
             if (_secondCursorSeleted) TrendNotify(this, new TrendEventArgs(_firstCursorReadoutValue, _secondCursor.Pin.Value, true, !this._secondCursorSeleted));
