@@ -167,7 +167,7 @@ namespace NorsaVex.Compass.Plot
                 }
             }
             // Also detaches the one-shot handler that ShowSelectRange may have attached.
-            if (settings != null)
+            if (settings?.SelectorMeasurement != null)
             {
                 settings.SelectorMeasurement.Changed -= SelectorMeasurement_Changed;
             }
