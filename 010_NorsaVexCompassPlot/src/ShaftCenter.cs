@@ -92,11 +92,11 @@ namespace NorsaVex.Compass.Plot
 		{
 			// Refreshing first updates the axis scales before values are turned into pixels.
 			this.chart.Refresh();
-			// A floating circle ignores the passed limits and is anchored at the origin.
+			// A floating circle keeps the span of the passed limits and is anchored at the origin.
 			if(Settings.ClearanceCircleType == PlotModel.ClearanceType.Floating)
 			{
-				xmax = 0;
-				ymax = 0;
+				xmax = xmax - xmin;
+				ymax = ymax - ymin;
 				xmin = 0;
 				ymin = 0;
 			}
