@@ -175,14 +175,14 @@ namespace NorsaVex.Compass.Plot
                             {
                                 selectedPlot = new ScalarPlot(new EmptyCollection(), new Yaxis());
                                 selectedPlot.ShowLimits = false;
-                                sumList.Add(plotEnumerator.Key, selectedPlot);
+                                sumList[plotEnumerator.Key] = selectedPlot;
                                 selectedPlot.Displayable = false;
                             }
                         }
                         // An empty bucket still gets a hidden row that reuses the last matched
                         // spectrum (initially spectra[0]) and the last computed range. This keeps
                         // 60 rows in the stack.
-                        if (!hit)
+                        if (!hit && selectedPlotModel != null)
                         {
                             IYaxis newYaxis = Axis.CreateYaxis(selectedPlotModel.MeasType, ((IScalarPlot)plotEnumerator.Value).Axis.Units,
                                 Settings.ScaleMode == PlotModel.ScaleModes.Fixed,
@@ -264,13 +264,13 @@ namespace NorsaVex.Compass.Plot
                             {
                                 selectedPlot = new ScalarPlot(new EmptyCollection(), new Yaxis());
                                 selectedPlot.ShowLimits = false;
-                                sumList.Add(plotEnumerator.Key, selectedPlot);
+                                sumList[plotEnumerator.Key] = selectedPlot;
                                 selectedPlot.Displayable = false;
                             }
                         }
                         // An empty slot gets a hidden filler row that reuses the last matched
                         // spectrum. This keeps 60 rows in the stack.
-                        if (!hit)
+                        if (!hit && selectedPlotModel != null)
                         {
                             IYaxis newYaxis = Axis.CreateYaxis(selectedPlotModel.MeasType, ((IScalarPlot)plotEnumerator.Value).Axis.Units,
                                 Settings.ScaleMode == PlotModel.ScaleModes.Fixed,
