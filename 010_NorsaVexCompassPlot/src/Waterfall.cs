@@ -32,8 +32,8 @@ namespace NorsaVex.Compass.Plot
         private int serieMarked = -1;
         private string markedLabel = "";
         /// <summary>
-        /// Not assigned in this class, so it stays 0 unless set elsewhere; ClearMarker then indexes
-        /// point -1.
+        /// Not assigned in this class, so it stays 0 unless set elsewhere; ClearMarker then leaves
+        /// the marker as it is.
         /// </summary>
         private int startPoint;
 
@@ -214,7 +214,8 @@ namespace NorsaVex.Compass.Plot
 
         private void ClearMarker(int serie)
         {
-            chart.Points[serie, startPoint - 1].PointLabels.Visible = false;
+            if (startPoint > 0)
+                chart.Points[serie, startPoint - 1].PointLabels.Visible = false;
         }
 
         /// <summary>
