@@ -107,9 +107,22 @@ namespace NorsaVex.Compass.Plot
 
         public void CreateBitmapBackground()
         {
-            // The bitmap is sized to the whole chart, while region pixels come from axis
-            // positions.
-            Bitmap background = GetBitmap(this.chart.Size);
+            // The bitmap is drawn at chart size, since region pixels come from axis positions, and
+            // is then cut to the plot area.
+            Bitmap chartBitmap = GetBitmap(this.chart.Size);
+            float x1 = chart.AxisX.ValueToPixel(chart.AxisX.Min);
+            float x2 = chart.AxisX.ValueToPixel(chart.AxisX.Max);
+            float y1 = chart.AxisY.ValueToPixel(chart.AxisY.Min);
+            float y2 = chart.AxisY.ValueToPixel(chart.AxisY.Max);
+            RectangleF plotArea = RectangleF.FromLTRB(Math.Min(x1, x2), Math.Min(y1, y2), Math.Max(x1, x2), Math.Max(y1, y2));
+            // An empty plot area (equal axis limits, no room yet) keeps the chart-sized bitmap.
+            plotArea.Intersect(new RectangleF(PointF.Empty, chartBitmap.Size));
+            Bitmap background = chartBitmap;
+            if (plotArea.Width >= 1 && plotArea.Height >= 1)
+            {
+                background = chartBitmap.Clone(plotArea, chartBitmap.PixelFormat);
+                chartBitmap.Dispose();
+            }
             ChartFX.WinForms.Adornments.ImageBackground adornment = new ChartFX.WinForms.Adornments.ImageBackground()
                                                                     {
                                                                         Image = background

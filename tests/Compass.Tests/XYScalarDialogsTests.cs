@@ -76,9 +76,11 @@ namespace Compass.Tests
             Assert.Contains("100", Labels());
             Assert.Contains("200", Labels());
             // The area is filled behind the plot: inside the band, not above it.
+            // The image covers the plot area, which it is zoomed into: its (0, 0) is the plot area's top left corner.
             var background = (Bitmap)((ChartFX.WinForms.Adornments.ImageBackground)xy.PlotAreaBackground).Image;
-            Assert.Equal(Color.FromArgb(255, 109, 0, 0).ToArgb(), background.GetPixel(xy.AxisX.ValueToPixel(20), xy.AxisY.ValueToPixel(5)).ToArgb());
-            Assert.NotEqual(Color.FromArgb(255, 109, 0, 0).ToArgb(), background.GetPixel(xy.AxisX.ValueToPixel(20), xy.AxisY.ValueToPixel(25)).ToArgb());
+            int left = xy.AxisX.ValueToPixel(xy.AxisX.Min), top = xy.AxisY.ValueToPixel(xy.AxisY.Max);
+            Assert.Equal(Color.FromArgb(255, 109, 0, 0).ToArgb(), background.GetPixel(xy.AxisX.ValueToPixel(20) - left, xy.AxisY.ValueToPixel(5) - top).ToArgb());
+            Assert.NotEqual(Color.FromArgb(255, 109, 0, 0).ToArgb(), background.GetPixel(xy.AxisX.ValueToPixel(20) - left, xy.AxisY.ValueToPixel(25) - top).ToArgb());
             File.Delete(curves);
             File.Delete(areas);
         }
