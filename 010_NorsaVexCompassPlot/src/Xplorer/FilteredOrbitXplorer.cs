@@ -287,9 +287,11 @@ namespace NorsaVex.Compass.Plot.Xplorer
         foreach (ITreeElement ele in FilteredOrbitPrefetcher.GetChildrenSynchronized(measurement))
         {
           if (ele.Type == CommonDataModel.NodeType.SHAFTSYSTEM
-           && ele.Id.MachineStateName == this.Settings.XElement.Id.MachineStateName)
+           && ele.Id.MachineStateName == this.Settings.XElement.Id.MachineStateName
+           && ele.PlotKey.ToString() != this.Settings.XElement.PlotKey.ToString())
           {
             measurementToPlot = ele;
+            break;
           }
         }
       }
@@ -677,6 +679,9 @@ namespace NorsaVex.Compass.Plot.Xplorer
 
       // Saves only the first measurement's overlay; the reference axis is null when no overlay
       // axis exists.
+      if (this.orbitDisplay.OverlayGet(te) == null)
+        return;
+
       saver.saveSnapshot(te, this.orbitDisplay.OverlayGet(te).Data, yAxisOfRef);
     }
 
