@@ -375,7 +375,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
                                            e.PositionValue,
                                            userDisplay.XAxis.UnitText,
                                            rpmLabel, UnixTime.ToDateTime(Settings.LastMeas),
-                                           orbitDataSet.GetConnectedTachoUnit());
+                                           orbitDataSet != null ? (object)orbitDataSet.GetConnectedTachoUnit() : string.Empty);
                 }
                 ((ICursor)sender).WriteLine(Color.White, 0, newVal);
                 // Only a positive position is stored, so the saved cursor place is never reset to
@@ -514,10 +514,14 @@ namespace NorsaVex.Compass.Plot.Xplorer
 
         /// <summary>
         /// The new element always replaces the Y provider, even when it is not loaded; the old
-        /// provider is not unregistered here.
+        /// provider is unregistered first.
         /// </summary>
         private void AddChannelToMeasurement(ITreeElement ele)
         {
+            if (yEleProvider != null)
+            {
+                yEleProvider.Unregister();
+            }
             yEleProvider = new ViewObjectTreeElementProvider(ele);
             yEleProvider.Register(ITreeElementChanged);
             var orbit_elementValidatorX = new OrbitElementValidator(xEleProvider.element);
@@ -546,9 +550,9 @@ namespace NorsaVex.Compass.Plot.Xplorer
                     comboBoxHarmonic.AddRangItems(new []{ harmos[0] });
                 }
                 // Harmonic enum values start at 1 for First, so subtracting 1 gives the combo
-                // index; with only the first harmonic offered, a stored Second gives index 1,
-                // which has no item in the list.
-                comboBoxHarmonic.ComboIndex = (int)Settings.AnalyzerLightPlotModel.Harmonic - 1;
+                // index; with only the first harmonic offered, index 0 is used.
+                comboBoxHarmonic.ComboIndex = (orbit_elementValidatorX.BothOrderValid() && orbit_elementValidatorY.BothOrderValid())
+                    ? (int)Settings.AnalyzerLightPlotModel.Harmonic - 1 : 0;
                 comboBoxHarmonic.ComboEnabled = AnaLightLicense.Instance.IsOemLicense() || AnaLightLicense.Instance.IsFullLicense();
                 //remove otherwise add
                 if (Settings.ShowMeasurements.Length > 1)
