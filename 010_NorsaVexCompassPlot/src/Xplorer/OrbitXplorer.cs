@@ -1492,7 +1492,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
 
 				// Clicks anywhere but the axis regions count as hits on the orbit chart for menu
 				// purposes.
-				return hitInfo != null && ( hitInfo.HitType == HitType.AxisScroll || hitInfo.HitType == HitType.AxisScrollEnd || hitInfo.HitType == HitType.AxisArea || hitInfo.HitType == HitType.AxisBar ) ;
+				return hitInfo != null && !( hitInfo.HitType == HitType.AxisScroll || hitInfo.HitType == HitType.AxisScrollEnd || hitInfo.HitType == HitType.AxisArea || hitInfo.HitType == HitType.AxisBar ) ;
 			}
 		}
 
