@@ -676,6 +676,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 {
                     // menuItemAlarmLimit_Click detaches itself when run, so the click handler is
                     // attached again on each opening.
+                    displayedMeasurements.AlarmLimitMenu.Click -= menuItemAlarmLimit_Click;
                     displayedMeasurements.AlarmLimitMenu.Click += menuItemAlarmLimit_Click;
                     displayedMeasurements.AlarmLimitMenu.DropDownItems.Clear();
                     ((ToolStripMenuItem)displayedMeasurements.AlarmLimitMenu).Checked = displayedMeasurements.SelectedMeasurement.ShowAlarmLimits;
@@ -1210,7 +1211,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
                     {
                         string valstr1 = "";
                         string valstr2 = "";
-                        if (_cursorDiff1Values.Count >= index && _cursorDiff1Values.Count > 0)
+                        if (_cursorDiff1Values.Count > index && _cursorDiff1Values.Count > 0)
                         {
                             for (int j = 0; j < _cursorDiff1Values[index].Value.Length; j++)
                             {
@@ -1228,7 +1229,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
                         {
                             valstr1 = TextRepository.Instance.GetText("Plot.InvalidValue.Text");
                         }
-                        if (_cursorDiff2Values.Count >= index && _cursorDiff2Values.Count > 0)
+                        if (_cursorDiff2Values.Count > index && _cursorDiff2Values.Count > 0)
                         {
                             for (int j = 0; j < _cursorDiff2Values[index].Value.Length; j++)
                             {
@@ -1793,7 +1794,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 if (yval2.GetByIndex(de).ToString() != TextRepository.Instance.GetText("Plot.InvalidValue.Text"))
                 {
                     string unit = TextRepository.Instance.GetText("Plot.InvalidValue.Text");
-                    _dicUnits.TryGetValue(de, out unit);
+                    if (!_dicUnits.TryGetValue(de, out unit)) unit = TextRepository.Instance.GetText("Plot.InvalidValue.Text");
                     string[] tempValue = yval2.GetByIndex(de).ToString().Split(';');
                     var tempD = new double[tempValue.Length];
                     for (int i = 0; i < tempValue.Length; i++)
