@@ -115,9 +115,8 @@ namespace NorsaVex.Compass.Plot.Xplorer
             selectorRequest = new SelectorDataRequest(Settings);
 
             timedata = new TimeData(plotArray, Settings);
-            // profiledata is only created when the model lists at least one measurement. With an
-            // empty list it stays unset, and sums-mode display or export would then have nothing
-            // to use.
+            // profiledata uses the first measurement when the model lists one. With an empty
+            // list it is created without a measurement.
             if (Settings.ShowMeasurements != null && Settings.ShowMeasurements.Length != 0)
             {
                 if (Settings.ShowMeasurements[0] != null && Settings.ShowMeasurements[0].Measurement != null)
@@ -128,6 +127,10 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 {
                     profiledata = new ProfileData(plotArray, Settings);
                 }
+            }
+            else
+            {
+                profiledata = new ProfileData(plotArray, Settings);
             }
             plotToolBar = new PlotToolBar(Settings, chart);
             // Placeholder data covering the selector's time range, used until real data arrives.
@@ -706,8 +709,8 @@ namespace NorsaVex.Compass.Plot.Xplorer
         {
             base.PlotXplorerContextMenuStrip_Opening(sender, e);
 
-            // This indexes ShowMeasurements[0] without checking that the list has an element.
-            if (Settings.ShowMeasurements[0].Measurement == null)
+            // Nothing is added when the list is empty or its first entry has no measurement.
+            if (Settings.ShowMeasurements.Length == 0 || Settings.ShowMeasurements[0].Measurement == null)
             { 
                 return;
             }
