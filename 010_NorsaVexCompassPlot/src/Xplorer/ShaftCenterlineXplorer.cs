@@ -976,7 +976,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
                                                     : ((ShaftCenterlineDisplay) userDisplay).ZeroPositionVectorList;
                 // A zero-offset entry is disabled when the position vector is invalid or the
                 // cursor shows no data, because then there is nothing to zero.
-                if (values != null && values.Count > 0)
+                if (values != null && values.Count > 1)
                 {
                     if (values[0].Invalid || values[1].Invalid)
                     {
@@ -984,7 +984,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
                     }
                 }
 
-                if (sortList != null && sortList.Count > 0)
+                if (sortList != null && sortList.Count > 1)
                 {
                     if (((CursorString)sortList.GetByIndex(0)).text == TextRepository.Instance.GetText("Plot.NoData.Text") || 
                         ((CursorString)sortList.GetByIndex(1)).text == TextRepository.Instance.GetText("Plot.NoData.Text"))
