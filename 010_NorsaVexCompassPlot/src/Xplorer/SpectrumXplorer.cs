@@ -520,7 +520,7 @@ namespace NorsaVex.Compass.Plot.Xplorer {
                     this.readOut.SetSpeedAndTime(param.Data.Rpm, param.Data.MaxRpm, timeStamp, param.Data.LastTimeStamp);
 
                 }
-                else if (sortedList.Count > 0) {
+                else if (e.Serie >= 0 && e.Serie < sortedList.Count) {
                     if (((CursorString)sortedList.GetByIndex(e.Serie)).text ==
                         TextRepository.Instance.GetText("Plot.NoData.Text")) {
                         if (param != null) {
@@ -682,8 +682,9 @@ namespace NorsaVex.Compass.Plot.Xplorer {
                     displayedMeasurements.ShowLimitMenu.Text = TextRepository.Instance.GetText("ArrayLimits.Show.Text"); 
                     displayedMeasurements.ShowLimitMenu.Checked = displayedMeasurements.SelectedMeasurement.ShowAlarmLimits;
                 } else {
-                    // This handler is attached on every opening, so repeated openings add the same
-                    // Click handler again.
+                    // The handler is detached before it is attached, so repeated openings keep a
+                    // single Click handler.
+                    displayedMeasurements.AlarmLimitMenu.Click -= this.menuItemAlarmLimit_Click;
                     displayedMeasurements.AlarmLimitMenu.Click += this.menuItemAlarmLimit_Click;
 
                     displayedMeasurements.AlarmLimitMenu.DropDownItems.Clear();
