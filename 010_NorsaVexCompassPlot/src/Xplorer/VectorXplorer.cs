@@ -731,7 +731,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
         /// <copy-doc cref="PlotXplorer.DataExportScalar"/>
         protected override void DataExportScalar(object obj, EventArgs e)
         {
-            DataExport.DataExportScalar(Settings.VsMode == PlotModel.VsModes.HistoryMinMaxCursor ? profiledata.SumList : timedata.SumList,
+            DataExport.DataExportScalar(Settings.VsMode == PlotModel.VsModes.Time ? timedata.SumList : profiledata.SumList,
                                         userDisplay,
                                         dataRequest,
                                         Settings);
