@@ -52,22 +52,25 @@ namespace NorsaVex.Compass.Setup
             if (orgChannelSetup != null)
                 orgChannelSetup.DistributeGenericParameters();
 
-            // For a deleted channel the original itself becomes the object that gets saved. This
-            // requires the original to exist, otherwise the State assignment throws.
+            // For a deleted channel the original itself becomes the object that gets saved. If no
+            // original exists, there is nothing to mark.
             if (ckey.State == CompassSimulator.SetupStatus.Deleted)
             {
                 this.newChannelSetup = orgChannelSetup;
-                this.newChannelSetup.State=CompassSimulator.SetupStatus.Deleted;
-                foreach(GenParameter gen in this.newChannelSetup.AllGeneric)
-                    gen.State = CompassSimulator.SetupStatus.Deleted;
+                if (this.newChannelSetup != null)
+                {
+                    this.newChannelSetup.State=CompassSimulator.SetupStatus.Deleted;
+                    foreach(GenParameter gen in this.newChannelSetup.AllGeneric)
+                        gen.State = CompassSimulator.SetupStatus.Deleted;
+                }
             }
             else
                 this.newChannelSetup = chPrv.Channel;
 
-            // If the provider has not loaded the channel, it is loaded from the service here,
-            // replacing what was assigned above. The provider is updated only when feedback
-            // entries come back.
-            if (!chPrv.IsLoaded)
+            // If the provider has not loaded a channel that is not being deleted, it is loaded
+            // from the service here, replacing what was assigned above. The provider is updated
+            // only when feedback entries come back.
+            if (!chPrv.IsLoaded && ckey.State != CompassSimulator.SetupStatus.Deleted)
             {
                 ServerFeedBack[] req = channelRequest.LoadChannel(header, channelKey, out this.newChannelSetup);
                 if (req != null && req.Length != 0)

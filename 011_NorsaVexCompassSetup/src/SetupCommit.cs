@@ -80,8 +80,8 @@ namespace NorsaVex.Compass.Setup
 
 
             // When the provider has not been loaded yet, the server copy replaces whatever was
-            // chosen above, including a deletion setup.
-            if (!newms.IsLoaded)
+            // chosen above, except a deletion setup.
+            if (!newms.IsLoaded && Key.State != SetupStatus.Deleted)
             {
                 error = request.LoadMachineState(header, key, out ms);
                 if (error != null && error.Length > 0)

@@ -77,9 +77,9 @@ namespace NorsaVex.Compass.Setup.DataModel
                 cmm = provider.CMM;
 
 
-            // Provider has no data yet, so the CMM is loaded from the local service and pushed
-            // back into the provider.
-            if (!provider.IsLoaded)
+            // Provider has no data yet, so the CMM of a key that is not deleted is loaded from the
+            // local service and pushed back into the provider.
+            if (!provider.IsLoaded && Key.State != SetupStatus.Deleted)
             {
                 ServerFeedBack[] retVal = request.LoadCMMInfo(header, key, out cmm);
                 if (retVal != null && retVal.Length != 0)

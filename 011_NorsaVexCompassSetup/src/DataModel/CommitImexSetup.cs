@@ -73,9 +73,9 @@ namespace NorsaVex.Compass.Setup.DataModel
 				imex = provider.Imex;
 
 
-			// When the provider has not loaded yet, the server copy replaces the resource chosen
-			// above, and the provider is updated with it.
-			if (!provider.IsLoaded)
+			// When the provider has not loaded a resource that is not being deleted, the server
+			// copy replaces the resource chosen above, and the provider is updated with it.
+			if (!provider.IsLoaded && Key.State != SetupStatus.Deleted)
 			{
 				ServerFeedBack[] feedBack = request.LoadImexInfo(header, key, out imex);
 				if (feedBack != null && feedBack.Length != 0)

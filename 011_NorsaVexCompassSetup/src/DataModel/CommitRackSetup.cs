@@ -57,9 +57,9 @@ namespace NorsaVex.Compass.Setup.DataModel
             {
                 rack = provider.Rack;
             }
-            // A provider that is not loaded has its rack replaced by the server copy, and the
-            // provider is only updated when feedback is returned.
-            if (!provider.IsLoaded)
+            // A provider that is not loaded has its rack replaced by the server copy, unless the
+            // rack is being deleted, and the provider is only updated when feedback is returned.
+            if (!provider.IsLoaded && Key.State != SetupStatus.Deleted)
             {
                 ServerFeedBack[] res = request.LoadRackInfo(header, key, out rack);
                 if (res != null && res.Length > 0)

@@ -74,9 +74,9 @@ namespace NorsaVex.Compass.Setup.DataModel
 				vim = provider.VIM;
 
 
-			// When the provider has not loaded yet, the server copy replaces the resource chosen
-			// above, and the provider is updated with it.
-			if (!provider.IsLoaded)
+			// When the provider has not loaded a resource that is not being deleted, the server
+			// copy replaces the resource chosen above, and the provider is updated with it.
+			if (!provider.IsLoaded && Key.State != SetupStatus.Deleted)
 			{
 				ServerFeedBack[] feedBack = request.LoadVIMInfo(header, key, out vim);
 				if (feedBack != null && feedBack.Length != 0)
