@@ -995,7 +995,8 @@ namespace NorsaVex.Compass.Setup.CompassSimulator
 
         public void AddToAllGenericParameters(ArrayList parameters)
         {
-            parameters.AddRange(this.allGenericField);
+            if (this.allGenericField != null)
+                parameters.AddRange(this.allGenericField);
             this.allGenericField = (GenParameter[])parameters.ToArray(typeof(GenParameter));
         }
 

@@ -160,9 +160,12 @@ namespace NorsaVex.Compass.Setup.DataModel
             {
                 // Without a stored rack, every generic parameter is New and the rack counts as
                 // Modified so that it is saved.
-                foreach (GenParameter gp in newRackInfo.AllGeneric)
+                if (newRackInfo.AllGeneric != null)
                 {
-                    gp.State = SetupStatus.New;
+                    foreach (GenParameter gp in newRackInfo.AllGeneric)
+                    {
+                        gp.State = SetupStatus.New;
+                    }
                 }
                 _setupChangesList.Add("VC6000 created;");
                 return SetupStatus.Modified;
