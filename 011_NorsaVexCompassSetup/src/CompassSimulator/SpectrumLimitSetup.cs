@@ -22,15 +22,15 @@ namespace NorsaVex.Compass.Setup.CompassSimulator
 
         public bool IsEmpty()
         {
-            if (AlertHigh.LimitData != null)
+            if (AlertHigh != null && AlertHigh.LimitData != null)
                 return false;
-            if (AlertLow.LimitData != null)
+            if (AlertLow != null && AlertLow.LimitData != null)
                 return false;
-            if (DangerHigh.LimitData != null)
+            if (DangerHigh != null && DangerHigh.LimitData != null)
                 return false;
-            if (DangerLow.LimitData != null)
+            if (DangerLow != null && DangerLow.LimitData != null)
                 return false;
-            if (Reference.ReferenceData != null)
+            if (Reference != null && Reference.ReferenceData != null)
                 return false;
             return true;
         }
