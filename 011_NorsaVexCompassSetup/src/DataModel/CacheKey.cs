@@ -62,9 +62,9 @@ namespace NorsaVex.Compass.Setup.DataModel
         {
             get
             {
-                 // Built from Key, not arg1. Keys from the string or type-only constructors have a
-                 // null Key, so only the type name remains.
-                 return ItemTypeString + dividers[0] + Key;
+                 // Built from Key, which keeps the server name that SetupCache.Flush looks for; keys
+                 // from the string or type-only constructors have no Key and use arg1.
+                 return ItemTypeString + dividers[0] + (Key != null ? Key.ToString() : arg1);
             }
         }
 
