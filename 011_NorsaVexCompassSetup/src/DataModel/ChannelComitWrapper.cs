@@ -11,7 +11,7 @@ namespace NorsaVex.Compass.Setup.DataModel
     {
         public ChannelComitWrapper(NodeKey key) :base(key) {}
 
-        internal void CommitChannel(NodeKey channelKey)
+        internal bool CommitChannel(NodeKey channelKey)
         {
             SetupServer svc = new SetupServer {SoapVersion = SoapProtocolVersion.Soap12};
             // The service URL is chosen for the channel's own server, starting from the proxy's
@@ -27,7 +27,8 @@ namespace NorsaVex.Compass.Setup.DataModel
             CommitKey key = new CommitKey(channelKey);
             
             messageText = DateTime.Now.ToString("HH:mm:ss.ff") + ": " + key.Name + ": Updating Channel... ";
-            if (CommitNode(key, NodeType.Channel, out origGuid))
+            bool committed = CommitNode(key, NodeType.Channel, out origGuid);
+            if (committed)
             {
                 // Org file storage is refreshed only after a successful commit; progress and the
                 // setup-changed notification run either way.
@@ -39,6 +40,7 @@ namespace NorsaVex.Compass.Setup.DataModel
             DoEndStuff("Channelupdate finished !");
             CompassSetupService.SetupHasChangedEventArgs shceargs = new CompassSetupService.SetupHasChangedEventArgs(_setupHasChangedList);
             SetupModel.Instance.CompassSetupServiceInstance.NotifySetupHasChanged(shceargs);
+            return committed;
         }
     }
 }

@@ -84,10 +84,10 @@ namespace NorsaVex.Compass.Setup.DataModel
 				switch (wrapper.State)
 				{
 					case CommitState.DatabaseReady:
-						wrapper.CommitChannel(CommitKey);
 						// The original-storage copy is written only after a successful commit,
 						// from whatever the cache holds for this channel.
-						channelProvider.UpdateOrgFileStorage();
+						if (wrapper.CommitChannel(CommitKey))
+							channelProvider.UpdateOrgFileStorage();
 						break;
 					case CommitState.NoLicense:
 						log.Error("Commit failed: CVM License insufficient or exceeded. Please check your CVM license.");
