@@ -135,7 +135,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
 			// Generic parameters are saved only after a successful CMM save; the last feedback
 			// wins.
-			if (error.ErrorCode == 0 && cmm.GenericParameters != null)
+			if (error != null && error.ErrorCode == 0 && cmm.GenericParameters != null)
 			{
 				retVal = request.SaveGenericParameters(header, cmm.GenericParameters);
 				if (retVal != null && retVal.Length != 0) error = retVal[0];

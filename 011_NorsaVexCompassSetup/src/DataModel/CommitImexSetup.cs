@@ -133,7 +133,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
 			// If the save returns no feedback, the error field keeps whatever the constructor load
 			// stored, which may be unset.
-			if (error.ErrorCode == 0 && imex.GenericParameters != null)
+			if (error != null && error.ErrorCode == 0 && imex.GenericParameters != null)
 			{
 				feedBack = request.SaveGenericParameters(header, imex.GenericParameters);
 				if (feedBack != null && feedBack.Length != 0)

@@ -132,7 +132,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 				error = feedBack[0];
 
 			// call to SaveVIMInfo returns with success, also save generic parameters
-			if (error.ErrorCode == 0 && vim.GenericParameters != null)
+			if (error != null && error.ErrorCode == 0 && vim.GenericParameters != null)
 			{
 				feedBack = request.SaveGenericParameters(header, vim.GenericParameters);
 				if (feedBack != null && feedBack.Length != 0)
