@@ -196,7 +196,7 @@ namespace NorsaVex.Compass.Setup.Tests
             Application.OpenForms.OfType<CommitProgress>().Last().Close();
             var header = new WServerHeader(plantKey).W;
             f.Remote().LoadPlantTree(header, plantKey, out ServerSetupNode[] onServer);
-            Assert.Equal(new[] { "A", "Fan" }, onServer.Select(n => n.NodeName).OrderBy(n => n));
+            Assert.Equal(new[] { "A", "Fan", "PlantS" }, onServer.Select(n => n.NodeName).OrderBy(n => n));
             f.Remote().LoadChannel(header, f.Key("PlantS/5"), out ChannelSetupDataEx channel);
             Assert.Equal("bearing 5", channel.ChannelSetting.MachineName);
         }

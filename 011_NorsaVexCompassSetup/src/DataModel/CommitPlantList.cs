@@ -272,7 +272,8 @@ namespace NorsaVex.Compass.Setup.DataModel
                     // those are saved in the same batch as the plant.
                     if (type == SetupNodeType.Plant)
                     {
-                        if (n.NodeType == SetupNodeType.Unspecified ||
+                        if (n.NodeType == SetupNodeType.Plant ||
+                            n.NodeType == SetupNodeType.Unspecified ||
                             n.NodeType == SetupNodeType.OpcServer ||
                             n.NodeType == SetupNodeType.Cmm ||
                             n.NodeType == SetupNodeType.Vc6000 ||
