@@ -56,16 +56,17 @@ namespace NorsaVex.Compass.Setup.DataModel
             // compare together.
             if (originalCMM != null) originalCMM.GenericParameters = (GenParameter[])request.GetOrg(key, typeof(GenParameter[]).Name);
 
-            // For a deleted key the original is committed with every part marked Deleted;
-            // originalCMM must exist, or this dereferences null.
+            // For a deleted key the original is committed with every part marked Deleted, when
+            // the original exists.
             if (Key.State == SetupStatus.Deleted)
             {
                 //
                 // set all to be deleted
                 //
                 cmm = originalCMM;
-                cmm.State = SetupStatus.Deleted;
-                if (cmm.GenericParameters != null)
+                if (cmm != null)
+                    cmm.State = SetupStatus.Deleted;
+                if (cmm != null && cmm.GenericParameters != null)
                 {
                     foreach (GenParameter par in cmm.GenericParameters)
                     {

@@ -54,14 +54,15 @@ namespace NorsaVex.Compass.Setup.DataModel
 			if (originalImex != null)
 				originalImex.GenericParameters = (GenParameter[])request.GetOrg(key, typeof(GenParameter[]).Name);
 
-			// A delete commits the server original with every node flagged Deleted, so the
-			// original must exist here.
+			// A delete commits the server original with every node flagged Deleted, when the
+			// original exists.
 			if (Key.State == SetupStatus.Deleted)
 			{
 				// deleted, make sure we flag all subnodes as deleted
 				imex = originalImex;
-				imex.State = SetupStatus.Deleted;
-				if (imex.GenericParameters != null)
+				if (imex != null)
+					imex.State = SetupStatus.Deleted;
+				if (imex != null && imex.GenericParameters != null)
 				{
 					foreach(GenParameter p in imex.GenericParameters)
 					{

@@ -42,15 +42,19 @@ namespace NorsaVex.Compass.Setup.DataModel
             if (OriginalRack != null)
                 OriginalRack.Restore(Key.Key.NodeId);
             // For a deleted key the stored rack itself is sent, with the rack and all generic
-            // parameters marked Deleted. This needs OriginalRack to be present.
+            // parameters marked Deleted, when OriginalRack is present.
             if (Key.State == SetupStatus.Deleted)
             {
                 rack = OriginalRack;
-                rack.State = SetupStatus.Deleted;
+                if (rack != null)
+                    rack.State = SetupStatus.Deleted;
 
-                foreach (var g in rack.AllGeneric)
+                if (rack != null && rack.AllGeneric != null)
                 {
-                    g.State = SetupStatus.Deleted;
+                    foreach (var g in rack.AllGeneric)
+                    {
+                        g.State = SetupStatus.Deleted;
+                    }
                 }
             }
             else

@@ -55,14 +55,15 @@ namespace NorsaVex.Compass.Setup.DataModel
 			if (originalVIM != null)
 				originalVIM.GenericParameters = (GenParameter[])request.GetOrg(key, typeof(GenParameter[]).Name);
 
-			// A delete commits the server original with every node flagged Deleted, so the
-			// original must exist here.
+			// A delete commits the server original with every node flagged Deleted, when the
+			// original exists.
 			if (Key.State == SetupStatus.Deleted)
 			{
 				// deleted, make sure we flag all subnodes as deleted
 				vim = originalVIM;
-				vim.State = SetupStatus.Deleted;
-				if (vim.GenericParameters != null)
+				if (vim != null)
+					vim.State = SetupStatus.Deleted;
+				if (vim != null && vim.GenericParameters != null)
 				{
 					foreach(GenParameter p in vim.GenericParameters)
 					{
