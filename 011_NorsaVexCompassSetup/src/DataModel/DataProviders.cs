@@ -960,7 +960,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 						if (node == null || node.NodeType == SetupNodeType.Machine)
 							request1 = new RequestChannelList(key.Server, nodeKey, true);
 						else
-							request1 = new RequestChannelList(nodeKey, node.ParentKey, true);
+							request1 = new RequestChannelList(key.Server, nodeKey, node.ParentKey, true);
 						request1.RequestService = SetupModel.Instance.RequestService;
 						request1.BeginSync();
 						fb = request1.GetResults(out channelList);
