@@ -220,10 +220,10 @@ namespace NorsaVex.Compass.Setup.DataModel
             {
                 ServerSetupNode snode = helper.GetOrgNode(nodeCommitKey.Key);
                 // A CMM that is deleted or renamed has its configuration file removed under its
-                // old name, taken from the original node. A deleted node with no original node
-                // would fail on snode.NodeName.
-                if (nodeCommitKey.State == SetupStatus.Deleted ||
-                    (snode != null && snode.NodeName != nodeCommitKey.Name))
+                // old name, taken from the original node. A node with no original node has no
+                // stored configuration file and is skipped here.
+                if (snode != null && (nodeCommitKey.State == SetupStatus.Deleted ||
+                    snode.NodeName != nodeCommitKey.Name))
                 {
                         messageText = snode.NodeName + ": Removing CMM Configuration file on CVM";
                         SetupModel.Instance.PreferenceService.RemoveCMMConfig(GlobalSettings.SetupServerName,
