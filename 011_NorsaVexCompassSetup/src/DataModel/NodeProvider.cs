@@ -95,7 +95,8 @@ namespace NorsaVex.Compass.Setup.DataModel
 				string pstr = key.ToString().Substring(0, nkey.ToString().LastIndexOf("/")-2);
                 return new NodeKey(pstr);
 			}
-            else return new NodeKey(Node.ParentKey);
+            ServerSetupNode node = Node;
+            return node != null ? new NodeKey(node.ParentKey) : null;
 		}
 		private void tree_loaded(NodeKey nkey)
 		{
