@@ -163,7 +163,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                         Array array = observer.Value as Array;
                         // Any non-empty array element makes the object count as non-empty; an
                         // empty array leaves the check to the next property.
-                        if (array.Length > 0)
+                        if (array != null && array.Length > 0)
                         {
                             for (int i = 0; i < array.Length; i++)
                                 if (!IsEmpty(array.GetValue(i)))
@@ -172,7 +172,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                     }
                     else
                         if (prop.PropertyType == typeof(string))
-                            return ((obj as string) == string.Empty);
+                            return ((observer.Value as string) == string.Empty);
                         else
                             return !prop.PropertyType.IsValueType;
                 }
