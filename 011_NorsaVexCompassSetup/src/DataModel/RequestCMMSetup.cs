@@ -67,9 +67,10 @@ namespace NorsaVex.Compass.Setup.DataModel
         public ServerFeedBack GetResults( out CMMSetup data)
         {
             data = result;
-            // Always gives the CMM a non-null array, empty when the service returned none. Call
-            // only after DoRequest has set result, since data is dereferenced here.
-            data.GenericParameters = (gResult != null ? new List<GenParameter>(gResult).ToArray() : new List<GenParameter>().ToArray() );
+            // Always gives the CMM a non-null array, empty when the service returned none. When no
+            // CMM was returned, data stays null and only the feedback is passed on.
+            if (data != null)
+                data.GenericParameters = (gResult != null ? new List<GenParameter>(gResult).ToArray() : new List<GenParameter>().ToArray() );
             return error;
         }
 

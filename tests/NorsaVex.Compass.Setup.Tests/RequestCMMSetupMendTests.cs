@@ -1,0 +1,27 @@
+using NorsaVex.Compass.CommonDataModel;
+using NorsaVex.Compass.Setup.DataModel;
+using Xunit;
+
+namespace NorsaVex.Compass.Setup.Tests
+{
+    public class RequestCMMSetupMendTests : IClassFixture<SetupFixture>
+    {
+        private readonly SetupFixture f;
+
+        public RequestCMMSetupMendTests(SetupFixture fixture)
+        {
+            f = fixture;
+        }
+
+        [Fact]
+        public void CmmWithNothingStoredStaysNotLoaded()
+        {
+            var provider = new CMMSetupProvider(new NodeKey(f.Key("PlantQ/3")));
+
+            provider.DoSRequest(false);
+
+            Assert.False(provider.IsLoaded);
+            Assert.False(provider.OrgUpdate());
+        }
+    }
+}
