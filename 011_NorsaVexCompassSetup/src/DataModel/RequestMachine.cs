@@ -91,6 +91,9 @@ namespace NorsaVex.Compass.Setup.DataModel
             if (ChList != null)
                 ChList.Unregister();
 
+            if (machineState != null)
+                machineState.Unregister();
+
             foreach (ChannelProvider prov in ChannelProviders.Values)
             {
                 prov.Unregister();
@@ -156,10 +159,14 @@ namespace NorsaVex.Compass.Setup.DataModel
         internal void CheckChanges()
         {
             Updating = true;
-
-            SaveChanges();
-
-            Updating = false;
+            try
+            {
+                SaveChanges();
+            }
+            finally
+            {
+                Updating = false;
+            }
         }
 
         internal void SaveChanges()
