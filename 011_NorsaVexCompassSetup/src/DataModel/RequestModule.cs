@@ -52,10 +52,10 @@ namespace NorsaVex.Compass.Setup.DataModel
                     racknode = tree.GetNode(rackKey);
                 }
             }
-            // Reading Module starts channel loading; it and the log line need smmnode and rackKey
-            // to be set.
+            // Reading Module starts channel loading; smmnode and rackKey may still be null here.
             SMMSetupData mod = Module;
-            log.Debug(smmnode.NodeName + "Request module created");
+            if (smmnode != null)
+                log.Debug(smmnode.NodeName + "Request module created");
         }
         #endregion
 
@@ -72,7 +72,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         #region properties
 
         /// <summary>
-        /// Builds a new snapshot on each read; rackKey must be set.
+        /// Builds a new snapshot on each read; VC6000Id is only set when rackKey is known.
         /// </summary>
         public SMMSetupData Module
         {
@@ -80,7 +80,8 @@ namespace NorsaVex.Compass.Setup.DataModel
             {
                 module = new SMMSetupData();
                 module.SMMId = smmKey.NodeId;
-                module.VC6000Id = rackKey.NodeId;
+                if (rackKey != null)
+                    module.VC6000Id = rackKey.NodeId;
 
                 module.ChannelList = GetChannels();
 
@@ -97,6 +98,8 @@ namespace NorsaVex.Compass.Setup.DataModel
                 // module.
                 bool ready = (ChList.ChannelList != null
                     && noofchannels == ChList.ChannelList.Length);
+                if (smmnode == null)
+                    return ready;
                 if (ready)
                 {
                     log.Debug(smmnode.NodeName + " is loaded");
