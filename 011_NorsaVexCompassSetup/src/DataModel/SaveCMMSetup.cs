@@ -55,9 +55,9 @@ namespace NorsaVex.Compass.Setup.DataModel
             ServerFeedBack[] retVal = request.SaveCMMInfo(dummy, key, cmm);
             if (retVal != null && retVal.Length != 0) error = retVal[0];
 
-            // Generic parameters are saved only after a successful CMM save. An error here would
-            // be dereferenced while null if SaveCMMInfo returned no feedback.
-            if (error.ErrorCode == 0 && cmm.GenericParameters != null)
+            // Generic parameters are saved only after a successful CMM save. They are skipped
+            // when SaveCMMInfo returned no feedback.
+            if (error != null && error.ErrorCode == 0 && cmm.GenericParameters != null)
             {
                 retVal = request.SaveGenericParameters(dummy, cmm.GenericParameters);
                 // A generic-parameter failure replaces the CMM feedback, so only the last failure
