@@ -50,14 +50,14 @@ namespace NorsaVex.Compass.Setup.DataModel
             if (res != null && res.Length > 0)
                 error = res[0];
 
-            if (error.ErrorCode == 0 && imex.GenericParameters != null)
+            if ((error == null || error.ErrorCode == 0) && imex.GenericParameters != null)
             {
                 res = request.SaveGenericParameters(dummy, imex.GenericParameters);
                 if (res != null && res.Length > 0)
                     error = res[0];
             }
 
-            if (error.ErrorCode == 0 && imex.ChannelList != null)
+            if ((error == null || error.ErrorCode == 0) && imex.ChannelList != null)
             {
                 res = request.SaveChannelList(dummy, key, imex.ChannelList);
                 if (res != null && res.Length > 0)
