@@ -61,7 +61,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
 
 			// call to SaveVIMInfo returns with success, also save generic parameters
-			if (error.ErrorCode == 0 && vim.GenericParameters != null)
+			if (error != null && error.ErrorCode == 0 && vim.GenericParameters != null)
 			{
 				feedBack = request.SaveGenericParameters(dummy, vim.GenericParameters);
 				if (feedBack != null && feedBack.Length != 0)
@@ -69,7 +69,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 			}
 
 			// call to SaveVIMInfo returns with success, also save channel list
-			if (error.ErrorCode == 0 && vim.ChannelList != null)
+			if (error != null && error.ErrorCode == 0 && vim.ChannelList != null)
 			{
 				feedBack = request.SaveChannelList(dummy, key, vim.ChannelList);
 				if (feedBack != null && feedBack.Length != 0)
