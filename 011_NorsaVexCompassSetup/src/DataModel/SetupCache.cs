@@ -316,16 +316,19 @@ namespace NorsaVex.Compass.Setup.DataModel
 		static void flush(string toremove)
 		{
 			// The dictionary is copied to a list first, because entries cannot be removed while it
-			// is being looped over; no lock is taken here.
-			foreach (KeyValuePair<string, object> kv in cache.ToList())
+			// is being looped over; the shared lock is held throughout.
+			lock (lockobject)
 			{
-				string key = kv.Key;
-				if (key.IndexOf(toremove) != -1)
+				foreach (KeyValuePair<string, object> kv in cache.ToList())
 				{
-					if (eventHandlers[key] != null)
-						eventHandlers.Remove(key);
+					string key = kv.Key;
+					if (key.IndexOf(toremove) != -1)
+					{
+						if (eventHandlers[key] != null)
+							eventHandlers.Remove(key);
 
-					cache.Remove(key);
+						cache.Remove(key);
+					}
 				}
 			}
 		}
