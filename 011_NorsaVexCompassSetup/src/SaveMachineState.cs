@@ -44,10 +44,9 @@ namespace NorsaVex.Compass.Setup
             ServerFeedBack[] res = request.SaveMachineState(dummy, key, ms);
             if (res != null && res.Length != 0)
                 error = res[0];
-            // Generic parameters are saved only when the first feedback has ErrorCode 0. The check
-            // dereferences error, so it relies on the first call returning at least one feedback
-            // entry.
-            if (error.ErrorCode == 0 && ms.GenericParameters != null)
+            // Generic parameters are saved only when the first feedback has ErrorCode 0. A missing
+            // or empty feedback array from the first call counts as success.
+            if ((error == null || error.ErrorCode == 0) && ms.GenericParameters != null)
             {
                 res = request.SaveGenericParameters(dummy, ms.GenericParameters);
                 if (res != null && res.Length != 0)
