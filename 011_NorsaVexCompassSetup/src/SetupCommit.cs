@@ -180,7 +180,7 @@ namespace NorsaVex.Compass.Setup
             error = request.SaveMachineState(header, key, ms);
             if (error != null && error.Length > 0) err = error[0];
 
-            if (err.ErrorCode == 0 && ms.GenericParameters != null)    //Dont commit if the pin commit went wrong
+            if ((err == null || err.ErrorCode == 0) && ms.GenericParameters != null)    //Dont commit if the pin commit went wrong
             {
                 error = request.SaveGenericParameters(header, ms.GenericParameters);
                 if (error != null && error.Length > 0) gerr = error[0];
