@@ -22,6 +22,8 @@ namespace NorsaVex.CMM.ControlPanel
 
         private bool successful;
 
+        private readonly object statusLock = new object();
+
         private System.ComponentModel.IContainer components;
         private PictureBox imgBox;
 
@@ -70,10 +72,17 @@ namespace NorsaVex.CMM.ControlPanel
 
             private set
             {
-                // The flag reflects only the latest assignment, so setting the same value again
-                // clears it. The next tick reads it to decide whether to raise events.
-                successStatusChanged = (successful != value);
-                successful = value;
+                // The flag stays set until the next tick reads and clears it to decide whether
+                // to raise events.
+                lock (statusLock)
+                {
+                    if (successful != value)
+                    {
+                        successStatusChanged = true;
+                    }
+
+                    successful = value;
+                }
             }
         }
 
@@ -136,9 +145,12 @@ namespace NorsaVex.CMM.ControlPanel
         /// </summary>
         private void InitTimer()
         {
-            // OnLoad always creates a fresh, stopped timer. A timer started before load keeps
-            // ticking, but its ticks see this stopped timer and return, so start checks only after
-            // load.
+            // The timer is created only once, so a timer started before load keeps working.
+            if (timer != null)
+            {
+                return;
+            }
+
             timer = new System.Windows.Forms.Timer();
             timer.Interval = 250;
             timer.Tick += TimerOnTick;
@@ -170,7 +182,7 @@ namespace NorsaVex.CMM.ControlPanel
             {
                 //// Nothing to check
                 Successful = false;
-                if (successStatusChanged && CmmStateChanged != null)
+                if (TakeStatusChanged() && CmmStateChanged != null)
                 {
                     CmmStateChanged();
                 }
@@ -180,7 +192,7 @@ namespace NorsaVex.CMM.ControlPanel
 
             // Events are raised on the tick after a background check changed the status.
             // CmmCheckSuccessfull fires only when that change was to true.
-            if (successStatusChanged && CmmStateChanged != null)
+            if (TakeStatusChanged() && CmmStateChanged != null)
             {
                 CmmStateChanged();
                 if (Successful && CmmCheckSuccessfull != null)
@@ -222,6 +234,16 @@ namespace NorsaVex.CMM.ControlPanel
                 });
         }
 
+        private bool TakeStatusChanged()
+        {
+            lock (statusLock)
+            {
+                bool changed = successStatusChanged;
+                successStatusChanged = false;
+                return changed;
+            }
+        }
+
         #endregion
 
         #region Form designer stuff
@@ -231,6 +253,11 @@ namespace NorsaVex.CMM.ControlPanel
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && (timer != null))
+            {
+                timer.Stop();
+                timer.Dispose();
             }
             base.Dispose(disposing);
         }

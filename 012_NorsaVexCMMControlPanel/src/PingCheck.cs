@@ -122,6 +122,11 @@ namespace NorsaVex.CMM.ControlPanel
         /// </summary>
         private void InitTimer()
         {
+            if (timer != null)
+            {
+                timer.Dispose();
+            }
+
             timer = new System.Windows.Forms.Timer();
             // The interval is 2500 ms.
             timer.Interval = 250 * 10;
@@ -340,6 +345,11 @@ namespace NorsaVex.CMM.ControlPanel
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && (timer != null))
+            {
+                timer.Stop();
+                timer.Dispose();
             }
             base.Dispose(disposing);
         }
