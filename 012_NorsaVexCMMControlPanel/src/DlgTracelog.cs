@@ -345,6 +345,11 @@ namespace NorsaVex.CMM.ControlPanel
 			else
 				cbTraceLogLevel.SelectedItem = logLevel;
 
+			if (cbTraceLogLevel.SelectedItem == null)
+				cbTraceLogLevel.SelectedItem = "ERROR";
+			if (cbTraceLogLevel.SelectedItem == null && cbTraceLogLevel.Items.Count > 0)
+				cbTraceLogLevel.SelectedIndex = 0;
+
 			// The bounds are set again here so that the stored values below are checked against
 			// 1..100000 before they are assigned.
 			nudFileSize.Maximum = 100000;
@@ -378,6 +383,11 @@ namespace NorsaVex.CMM.ControlPanel
 					cbFileSizeUnit.SelectedItem = "MB";
 				}
 			}
+
+			if (cbFileSizeUnit.SelectedItem == null)
+				cbFileSizeUnit.SelectedItem = "MB";
+			if (cbFileSizeUnit.SelectedItem == null && cbFileSizeUnit.Items.Count > 0)
+				cbFileSizeUnit.SelectedIndex = 0;
 
 			nudTraceLogFileRollbacks.Maximum = 1000;
 			nudTraceLogFileRollbacks.Minimum = 1;
@@ -444,7 +454,7 @@ namespace NorsaVex.CMM.ControlPanel
 				return false;
 			}
 
-			// SelectedItem can be null if no level matched during load, and then ToString throws.
+			// SelectedItem can be null only if no levels were available during load, and then ToString throws.
 			CMMCtrl.SaveLogLevelToConfig(cbTraceLogLevel.SelectedItem.ToString(), out message);
 
 			if (message.Length > 0)
