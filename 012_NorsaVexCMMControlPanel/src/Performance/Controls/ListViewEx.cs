@@ -164,7 +164,7 @@ namespace NorsaVex.CMM.ControlPanel.Performance.Controls
                         mHeader.ReleaseHandle();
                     mHeader = null;
                     base.WndProc(ref m);
-                    break;
+                    return;
 
                 case WM_NOTIFY:
                     NMHDR hdr = (NMHDR)m.GetLParam(typeof(NMHDR));
@@ -176,7 +176,7 @@ namespace NorsaVex.CMM.ControlPanel.Performance.Controls
                     }
                     base.WndProc(ref m);
 
-                    break;
+                    return;
 
                 case WM_CREATE:
                     IntPtr hWndHeader = SendMessage(Handle, LVM_GETHEADER, IntPtr.Zero, IntPtr.Zero);
