@@ -179,6 +179,7 @@ namespace NorsaVex.CMM.ControlPanel
                         if (addresses.Length == 0)
                         {
                             //// No address found
+                            resolvingHost = false;
                             ExtensionMethods.InvokeIfRequired(
                                 this,
                                 () => SetIndicator(false, null));
