@@ -282,15 +282,16 @@ namespace NorsaVex.Compass.OpcXmlClientLib
 
         public void UnsubscribeGroup(Subscribtion group)
         {
-            // Does nothing unless the group is registered for polling and holds a handle.
-            if (group == null || !m_RequestManager.IsRequested(group) || group.Handle == null) return;
+            // Does nothing unless the group holds a handle.
+            if (group == null || group.Handle == null) return;
 
             string text = string.Format("Unsubscribe group with items count: {0}   and Updaterate: {1}", group.ItemList.Items.Length, group.UpdateRate);
             OutputDebug(text);
 
             // The group leaves polling before the server cancel, so a failed cancel still stops
             // polling.
-            m_RequestManager.RemoveRequest(group);
+            if (m_RequestManager.IsRequested(group))
+                m_RequestManager.RemoveRequest(group);
 
             try
             {
