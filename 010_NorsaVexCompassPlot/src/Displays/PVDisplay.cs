@@ -410,7 +410,7 @@ namespace NorsaVex.Compass.Plot.Displays
 		{
 			// Out-of-range indices give 0 instead of throwing, because cursor positions can fall
 			// outside the data.
-			if(CILsource != null && Convert.ToInt32(index)<CILsource.Count && index>=0)
+			if(CILsource != null && index<CILsource.Count && index>=0 && Convert.ToInt32(index)<CILsource.Count)
 				return CILsource[Convert.ToInt32(index)].X;
 			else
 				return 0;
@@ -418,7 +418,7 @@ namespace NorsaVex.Compass.Plot.Displays
 
 		public override string GetXLabel(double index)
 		{
-			if(CILsource != null && Convert.ToInt32(index)<CILsource.Count && index>=0)
+			if(CILsource != null && index<CILsource.Count && index>=0 && Convert.ToInt32(index)<CILsource.Count)
 				return XAxis.GetXLabel(CILsource[Convert.ToInt32(index)].X);
 			else
 				return " ";
