@@ -6,6 +6,7 @@ using log4net;
 using NorsaVex.Compass.Setup.DataModel;
 using NorsaVex.Compass.Setup.XmlTransmitter;
 using NorsaVex.Compass.Setup.Controller;
+using NorsaVex.Compass.Setup.DataModel.PacketFiles;
 
 namespace NorsaVex.Compass.Setup.Controller.CMMConnection
 {

@@ -2,6 +2,9 @@ using System;
 using System.Linq;
 using NorsaVex.CompassCore.DataCollectorFacade.DataModel;
 using NorsaVex.CompassCore.DataCollectorFacade.Interfaces;
+using log4net;
+using NorsaVex.Compass.CommonDataModel;
+using NorsaVex.Compass.GridDataConverters;
 
 namespace NorsaVex.Compass.DataModel
 {
