@@ -49,7 +49,7 @@ namespace NorsaVex.CMM.Tests
         {
             for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
             {
-                string file = Path.Combine(new[] { d.FullName, "001_NorsaVexCMM" }.Concat(path).ToArray());
+                string file = Path.Combine(new[] { d.FullName, "NorsaVex.CMM" }.Concat(path).ToArray());
                 if (File.Exists(file))
                     return file;
             }
