@@ -565,7 +565,7 @@ namespace NorsaVex.Compass.DataModel
             // Explicitly disconnect from the online-server here.
             // This is necessary to remove events atached from ConnectionService (IConnectionService) to the
             // atached events in the SetupModelSubsystem client
-            // Part of the workaround for defect #1718: remove events that are still attached to the event manager in setup db service
+            // It also removes events that are still attached to the event manager in setup db service
             var connection = ConnectionService.GetConnection(GlobalSettings.SetupOnlineServer);
             if (connection != null)
                 connection.Disconnect();
