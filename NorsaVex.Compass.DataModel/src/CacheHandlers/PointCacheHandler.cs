@@ -23,9 +23,8 @@ namespace NorsaVex.Compass.CacheHandlers
             // that server, or plant tree nodes.
             foreach (Object obj in (ArrayList)o) {
                 if (obj is NodeKey nodeKey) {
-                    NodeKey key = (NodeKey)nodeKey;
-                    PhysicalsProvider.PushAll(key.Server);
-                    TrafficLightProvider.PushAll(key.Server);
+                    PhysicalsProvider.PushAll(nodeKey.Server);
+                    TrafficLightProvider.PushAll(nodeKey.Server);
                 } else {
                     PlantTreeNode node = (PlantTreeNode)obj;
                     CacheKey ck = TreeElement.CreateCacheKey(new NodeKey(node.nodeKey).ToString());
