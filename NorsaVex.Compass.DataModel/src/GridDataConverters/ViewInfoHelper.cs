@@ -38,7 +38,7 @@ namespace NorsaVex.Compass.GridDataConverters
                         SetupMeasurementDetails dets2 = x.Data as SetupMeasurementDetails;
                         // The transducer is matched by the enum's name as text.
                         if (dets2.Transducer == alarmtype.ToString())
-                            elements.Add((ITreeElement) GetElementfromKey(data.Element.Key));
+                            elements.Add(GetElementfromKey(data.Element.Key));
                     }
                 }
             }
@@ -236,7 +236,7 @@ namespace NorsaVex.Compass.GridDataConverters
 
                 // Keeps every channel type other than scalar DPT, alarm output, none and control.
                 if (dets.Type != SetupChannelType.ScalarDPT && dets.Type != SetupChannelType.AlarmOutput && dets.Type != SetupChannelType.None && dets.Type != SetupChannelType.Control)
-                    elements.Add((ITreeElement)GetElementfromKey(data.Element.Key));
+                    elements.Add(GetElementfromKey(data.Element.Key));
             }
 
             return elements;
