@@ -38,8 +38,7 @@ namespace NorsaVex.Compass.DataModel
 				{
 					return limits[index - cpbOffset];
 				}
-				ILimitPoint lp = new LimitPoint((float) MeasurementValue.InvalidValue, (float) MeasurementValue.InvalidValue, (float) MeasurementValue.InvalidValue, (float) MeasurementValue.InvalidValue, (float) MeasurementValue.InvalidValue);
-				return lp;
+				return new LimitPoint((float) MeasurementValue.InvalidValue, (float) MeasurementValue.InvalidValue, (float) MeasurementValue.InvalidValue, (float) MeasurementValue.InvalidValue, (float) MeasurementValue.InvalidValue);
 			}
 		}
 
