@@ -67,8 +67,7 @@ namespace NorsaVex.Compass.PlotProviders
                 // span at the plot resolution, so the axes still render.
                 if (!IsLoaded)
                 {
-                    IScalarData res = new EmptyCollection(UnixTime.FromDateTime(settings.SelectorStartTime), UnixTime.FromDateTime(settings.SelectorEndTime), settings.PlotResolution);
-                    return res;
+                    return new EmptyCollection(UnixTime.FromDateTime(settings.SelectorStartTime), UnixTime.FromDateTime(settings.SelectorEndTime), settings.PlotResolution);
                 }
                 // A direct cast is used here, so a non-IScalarData value under this key throws
                 // InvalidCastException rather than yielding null.
