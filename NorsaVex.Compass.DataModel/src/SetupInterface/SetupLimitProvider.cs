@@ -272,8 +272,7 @@ namespace NorsaVex.Compass.SetupInterface
                 EnumMachineState ems = mstate.AsEnum(ss.MeasPro.Key.MachineState);
                 // The machine state comes from the loaded measurement key, while the meas name
                 // comes from the plot element.
-                DataModel.MeasurementType measType = new MeasurementType(ems, PlotMeasname, LogViewService.MonExt.M, false, LogViewService.NodeLine.M0);
-                return measType;
+                return new MeasurementType(ems, PlotMeasname, LogViewService.MonExt.M, false, LogViewService.NodeLine.M0);
             }
         }
 
