@@ -155,7 +155,7 @@ namespace NorsaVex.Compass.CacheHandlers
 
                 // With machine state 8 the safety node takes its parent's name and is continuous;
                 // otherwise it takes the grandparent's name and is not continuous.
-                if(ele.Key.MachineState == 8)
+                if(ele.Key.MachineState == DataModel.MachineState.PrimaryMachineState)
                 {
                     d1.nodeName = parent != null ? parent.DisplayName : "?";
                     d1.measNode.continuous = true;
