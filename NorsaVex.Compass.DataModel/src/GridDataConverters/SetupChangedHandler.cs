@@ -821,7 +821,7 @@ namespace NorsaVex.Compass.GridDataConverters
 
                 // Machine state 8 marks a continuous measurement named after its parent; any other
                 // state takes its name from the channel above the background folder.
-                if (ele.Key.MachineState == 8)
+                if (ele.Key.MachineState == DataModel.MachineState.PrimaryMachineState)
                 {
                     node.nodeName = parentEle != null ? parentEle.DisplayName : "?";
                     node.measNode.continuous = true;
