@@ -95,7 +95,7 @@ namespace NorsaVex.Compass.DataModel.MeasOnDemand
             {
                 bool phaseCorrect = Plot.MoDAvailibilityHandler.MeasurementValidForMoD(child);
                 bool machineStateCorrect = machineStateProvider.MachineStateName == MachineState.Instance.AsString(child.PlotKey.MachineState, this.ele.PlotKey.Server);
-                bool groupChildCorrect = 8 == child.PlotKey.MachineState && !NorsaVex.Compass.DataModel.Plot.MoDAvailibilityHandler.IsVectorMeasurement(child);
+                bool groupChildCorrect = MachineState.PrimaryMachineState == child.PlotKey.MachineState && !NorsaVex.Compass.DataModel.Plot.MoDAvailibilityHandler.IsVectorMeasurement(child);
 
                 if (phaseCorrect && (machineStateCorrect || groupChildCorrect))
                 {
