@@ -34,11 +34,11 @@ namespace NorsaVex.Compass.DataModel.Plot
         elements.Add(meas.Measurement);
       }
 
-      EnableDisableMoDCommand vmmoc = new EnableDisableMoDCommand(elements, changed);
-      Settings.ShowMeasurementAdded += vmmoc.AddMeasurement;
-      Settings.ShowMeasurementDeleted += vmmoc.RemoveMeasurement;
+      EnableDisableMoDCommand command = new EnableDisableMoDCommand(elements, changed);
+      Settings.ShowMeasurementAdded += command.AddMeasurement;
+      Settings.ShowMeasurementDeleted += command.RemoveMeasurement;
 
-      return vmmoc;
+      return command;
     }
   }
 }
