@@ -25,7 +25,7 @@ namespace NorsaVex.Compass {
 		private readonly ITreeElement treeElement;
 		private readonly ArrayList providerTable = new ArrayList();
 		private TrafficPosition[] trafficList;
-		private ArrayList tobesunLight = new ArrayList();
+		private ArrayList sonLightElements = new ArrayList();
 
 		// properties
 		public bool IsLoaded {
@@ -79,7 +79,7 @@ namespace NorsaVex.Compass {
 		}
 
 		public ArrayList SonLightElements {
-			get { return tobesunLight; }
+			get { return sonLightElements; }
 		}
 
 		// reactive
@@ -154,7 +154,7 @@ namespace NorsaVex.Compass {
 				}
 			}
 			// The list is swapped in whole, so readers never see a half-built list.
-			tobesunLight = tempTrafficlight;
+			sonLightElements = tempTrafficlight;
 		}
 
 		private event EventHandler MveChanged;
@@ -177,11 +177,11 @@ namespace NorsaVex.Compass {
 					// Matched by PlotKey text; an element with no matching position adds no light
 					// but still raises the change event.
 					foreach (var item in Data.TrafficList.Where(pos => thisElement.PlotKey.ToString() == pos.key))
-						tobesunLight.Add(new TrafficElement(thisElement, item.XPosition, item.YPosition));
+						sonLightElements.Add(new TrafficElement(thisElement, item.XPosition, item.YPosition));
 				}
 				else {
 					foreach (var item in trafficList.Where(pos => pos != null && thisElement.PlotKey.ToString() == pos.key))
-						tobesunLight.Add(new TrafficElement(thisElement, item.XPosition, item.YPosition));
+						sonLightElements.Add(new TrafficElement(thisElement, item.XPosition, item.YPosition));
 				}
 
 				NotifyMveChanged(thisElement);
