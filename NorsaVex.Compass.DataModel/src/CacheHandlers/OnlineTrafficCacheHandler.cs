@@ -36,19 +36,19 @@ namespace NorsaVex.Compass.CacheHandlers
 
         public void Convert(Type type, object requests, object o)
         {
-            OPCAlarmTag[] requestss = (OPCAlarmTag[])requests;
+            OPCAlarmTag[] alarmTags = (OPCAlarmTag[])requests;
             Dictionary<OPCAlarmTag, OPCAlarmValueEx> opcTagDirectory = (Dictionary<OPCAlarmTag, OPCAlarmValueEx>)o;
 
             // A null answer dictionary means no server data came back, so every requested tag is
             // set to the blue (system alarm) state.
             if (opcTagDirectory == null) {
-                foreach (var request in requestss) {
+                foreach (var request in alarmTags) {
                     SetDetaultBlue(request, true);
                 }
 
             }
             else {
-                foreach (OPCAlarmTag opcAlarmTag in requestss) {
+                foreach (OPCAlarmTag opcAlarmTag in alarmTags) {
                     CacheKey key = new CacheKey(typeof(TrafficLightInfo), ((OPCMeasTag)opcAlarmTag).NodeKey);
                     TrafficLightInfo lightInfo;
                     // Defaults to OK so that a tag whose Alarm text fails to parse is logged and
