@@ -32,7 +32,7 @@ namespace NorsaVex.Compass.CacheHandlers
         /// Set once any light entry is written and never reset here, so after the first change
         /// every later Convert call asks for a traffic-light refresh.
         /// </summary>
-        private bool changedstuff;
+        private bool lightsChanged;
 
         public void Convert(Type type, object requests, object o)
         {
@@ -79,7 +79,7 @@ namespace NorsaVex.Compass.CacheHandlers
                             } else {
                                 DataCollector.DataCollector.DataCache.Insert(key, lightInfo);
                             }
-                            changedstuff = true;
+                            lightsChanged = true;
                             continue;
                         case Alarmtype.DR:
                             DangerRelayTrafficData d = new DangerRelayTrafficData(opcAlarmTag, opcTagDirectory[opcAlarmTag]);
@@ -90,7 +90,7 @@ namespace NorsaVex.Compass.CacheHandlers
                             } else {
                                 DataCollector.DataCollector.DataCache.Insert(key, lightInfo);
                             }
-                            changedstuff = true;
+                            lightsChanged = true;
                             continue;
                         case Alarmtype.OKLight:
                         case Alarmtype.TMLight:
@@ -100,7 +100,7 @@ namespace NorsaVex.Compass.CacheHandlers
                             if (!light.Updated) continue;
                             lightInfo = new TrafficLightInfo(light.TrafficInfo);
                             DataCollector.DataCollector.DataCache.Insert(key, lightInfo);
-                            changedstuff = true;
+                            lightsChanged = true;
                             continue;
                         case Alarmtype.AlertLight:
                         case Alarmtype.DangerLight:
@@ -108,7 +108,7 @@ namespace NorsaVex.Compass.CacheHandlers
                             if (!danger.Updated) continue;
                             lightInfo = new TrafficLightInfo(danger.TrafficInfo);
                             DataCollector.DataCollector.DataCache.Insert(key, lightInfo);
-                            changedstuff = true;
+                            lightsChanged = true;
                             continue;
                         // A setup-version tag does not produce a light; only a value that is
                         // updated and of good quality is forwarded.
@@ -145,14 +145,14 @@ namespace NorsaVex.Compass.CacheHandlers
                     } else {
                         DataCollector.DataCollector.DataCache.Insert(key, lightInfo);
                     }
-                    changedstuff = true;
+                    lightsChanged = true;
                 }
 
             }
             TrafficStateUpdate trafficStateUpdate = new TrafficStateUpdate();
             // The refresh is skipped while the plant is closing, so no light update runs during
             // shutdown.
-            if (changedstuff && !DataModelSubsystem.SetupChange.PlantIsClosing) {
+            if (lightsChanged && !DataModelSubsystem.SetupChange.PlantIsClosing) {
                 trafficStateUpdate.UpdateTrafficLight();
             }
         }
