@@ -181,8 +181,8 @@ namespace NorsaVex.Compass.CacheHandlers
         {
             CacheKey k = new CacheKey(typeof(TrafficLightInfo), key);
             NodeStateEx nse = new NodeStateEx { enable = true, alertAlarm = WebServiceDef.LogViewService.NodeAlarmState.off, dangerAlarm = WebServiceDef.LogViewService.NodeAlarmState.off, systemAlarm = WebServiceDef.LogViewService.NodeAlarmState.on, nodeKey = key };
-            TrafficLightInfo tfLi = new TrafficLightInfo(nse);
-            DataCollector.DataCollector.DataCache.Insert(k, tfLi);
+            TrafficLightInfo lightInfo = new TrafficLightInfo(nse);
+            DataCollector.DataCollector.DataCache.Insert(k, lightInfo);
         }
         /// <summary>
         /// Enable follows the setup details of a clean node; when no details are found the light is
