@@ -60,8 +60,8 @@ namespace NorsaVex.Compass.TreeInternals
                 // real type with a blocking query.
                 case ServerNodeType.NodeKeyContainer:
                     {
-                        DataCollector.DataCollector.SpecialQuerry.NodeKeyContainerQuery nakeyquery = new DataCollector.DataCollector.SpecialQuerry.NodeKeyContainerQuery(key, ConnectionQueryType.Query_Node_Type, ServerQueryAction.NONE);
-                        var answer = DataModelSubsystem.ConnectionService.SendQuery<EnumContainer<NodeType>>(key.Server, nakeyquery);
+                        DataCollector.DataCollector.SpecialQuerry.NodeKeyContainerQuery nodeTypeQuery = new DataCollector.DataCollector.SpecialQuerry.NodeKeyContainerQuery(key, ConnectionQueryType.Query_Node_Type, ServerQueryAction.NONE);
+                        var answer = DataModelSubsystem.ConnectionService.SendQuery<EnumContainer<NodeType>>(key.Server, nodeTypeQuery);
                         NodeType ctype = answer.Enum;
 
                         if (ctype == NodeType.Plant) return new PlantTreeElement(key, mView, children, serverElement);
@@ -87,8 +87,8 @@ namespace NorsaVex.Compass.TreeInternals
         {
             // Asks the server for the node's type; server nodes keep their own kind from the
             // server data, everything else goes through the setup type switch.
-            DataCollector.DataCollector.SpecialQuerry.NodeKeyContainerQuery nakeyquery = new DataCollector.DataCollector.SpecialQuerry.NodeKeyContainerQuery(key, ConnectionQueryType.Query_Node_Type, ServerQueryAction.NONE);
-            var answer = DataModelSubsystem.ConnectionService.SendQuery<EnumContainer<NodeType>>(key.Server, nakeyquery);
+            DataCollector.DataCollector.SpecialQuerry.NodeKeyContainerQuery nodeTypeQuery = new DataCollector.DataCollector.SpecialQuerry.NodeKeyContainerQuery(key, ConnectionQueryType.Query_Node_Type, ServerQueryAction.NONE);
+            var answer = DataModelSubsystem.ConnectionService.SendQuery<EnumContainer<NodeType>>(key.Server, nodeTypeQuery);
 
 
            if(answer.Enum == NodeType.Server)
