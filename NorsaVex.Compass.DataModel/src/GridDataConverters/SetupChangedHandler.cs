@@ -434,12 +434,12 @@ namespace NorsaVex.Compass.GridDataConverters
                             foreach (NodeKey nk in ele.Children)
                             {
                                 NodeKeyContainerQuery q = new NodeKeyContainerQuery(nk, ConnectionQueryType.SetupBaseDetails, ServerQueryAction.none);
-                                var measrue = DataModelSubsystem.ConnectionService.SendQuery<SetupMeasurementDetails>(nk.Server, q);
-                                if (measrue != null)
+                                var measDetails = DataModelSubsystem.ConnectionService.SendQuery<SetupMeasurementDetails>(nk.Server, q);
+                                if (measDetails != null)
                                 {
                                     // Only children whose measurement name is continuous FFT are
                                     // passed to Refresh.
-                                    if (measrue.MeasName == MeasName.ContinuousFFT.ToString())
+                                    if (measDetails.MeasName == MeasName.ContinuousFFT.ToString())
                                     {
                                         Refresh(nk);
                                     }
