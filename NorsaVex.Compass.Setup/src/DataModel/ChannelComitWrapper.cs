@@ -38,8 +38,8 @@ namespace NorsaVex.Compass.Setup.DataModel
 
             progress.StepProgressBar(messageText + origGuid);
             DoEndStuff("Channelupdate finished !");
-            CompassSetupService.SetupHasChangedEventArgs shceargs = new CompassSetupService.SetupHasChangedEventArgs(_setupHasChangedList);
-            SetupModel.Instance.CompassSetupServiceInstance.NotifySetupHasChanged(shceargs);
+            CompassSetupService.SetupHasChangedEventArgs setupChangedArgs = new CompassSetupService.SetupHasChangedEventArgs(_setupHasChangedList);
+            SetupModel.Instance.CompassSetupServiceInstance.NotifySetupHasChanged(setupChangedArgs);
             return committed;
         }
     }
