@@ -35,13 +35,13 @@ namespace NorsaVex.Compass.Setup
         private readonly XmlSerializer measSerializer;
 
         public CommitChannelSetup(string server, ServerHeader header, CommitKey ckey, DataModel.ChannelProvider chPrv,
-            XmlSerializer chser, XmlSerializer measser)
+            XmlSerializer channelSerializer, XmlSerializer measSerializer)
             : base(server)
         {
             serverHeader = header;
             channelKey = ckey.Key.ToString();
-            channelSerializer = chser;
-            measSerializer = measser;
+            this.channelSerializer = channelSerializer;
+            this.measSerializer = measSerializer;
             channelRequest = new CompassSimulator.SetupServer();
             channelRequest.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
             channelRequest.Url = LocalSettings.GetSetupServiceUrl(channelRequest.Url);

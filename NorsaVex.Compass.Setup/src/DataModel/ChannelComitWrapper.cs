@@ -19,8 +19,8 @@ namespace NorsaVex.Compass.Setup.DataModel
             svc.Url = GlobalSettings.GetSetupServiceUrl(channelKey.Server, svc.Url);
 
             // These inherited serializer fields are set before CommitNode runs.
-            chserializer = new XmlSerializer(typeof(BaseChannelSetup));
-            measserializer = new XmlSerializer(typeof(MeasurementSetup));
+            channelSerializer = new XmlSerializer(typeof(BaseChannelSetup));
+            measSerializer = new XmlSerializer(typeof(MeasurementSetup));
 
             string origGuid = string.Empty;
 

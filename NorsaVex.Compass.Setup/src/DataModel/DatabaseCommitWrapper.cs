@@ -28,8 +28,8 @@ namespace NorsaVex.Compass.Setup.DataModel
         protected CommitState state = CommitState.Unavailable;
         protected CommitPlantList commitPlant;
         protected PlantTreeProvider plant;
-        protected XmlSerializer chserializer;
-        protected XmlSerializer measserializer;
+        protected XmlSerializer channelSerializer;
+        protected XmlSerializer measSerializer;
         protected StartSaveFeedback OpenDatabase;
         protected NodeKey key;
         protected RequestCommitStart start;
@@ -207,8 +207,8 @@ namespace NorsaVex.Compass.Setup.DataModel
             // shared; with no channels they stay null and are never used.
             if (chList.Count > 0)
             {
-                chserializer = new XmlSerializer(typeof(BaseChannelSetup));
-                measserializer = new XmlSerializer(typeof(MeasurementSetup));
+                channelSerializer = new XmlSerializer(typeof(BaseChannelSetup));
+                measSerializer = new XmlSerializer(typeof(MeasurementSetup));
             }
 
             //commit order:
@@ -582,8 +582,8 @@ namespace NorsaVex.Compass.Setup.DataModel
                     nodeProvider = new ChannelProvider(nodeCommitKey.Key);
                     observer = new PropertyObserver(((ChannelProvider)nodeProvider).Channel, "State");
                     if ( OpenDatabase.OpenHeader != null )
-                        cmd = new CommitChannelSetup(Server, OpenDatabase.OpenHeader, nodeCommitKey, (ChannelProvider)nodeProvider, chserializer,
-                                   measserializer);
+                        cmd = new CommitChannelSetup(Server, OpenDatabase.OpenHeader, nodeCommitKey, (ChannelProvider)nodeProvider, channelSerializer,
+                                   measSerializer);
                     break;
                 case NodeType.Cmm:
                     nodeProvider = new CMMSetupProvider(nodeCommitKey.Key);
