@@ -143,58 +143,58 @@ namespace NorsaVex.Compass.Setup
                 }
                 // Primary
                 MeasurementChanges mc = null;
-                ArrayList delGen = new ArrayList();
-                ArrayList delMeas = new ArrayList();
+                ArrayList allMeasurements = new ArrayList();
+                ArrayList deletedGenerics = new ArrayList();
                 mc = new MeasurementChanges(newChannelSetup.PrimaryMeasurements, orgChannelSetup.PrimaryMeasurements);
-                if (mc.DetectMeasurementChanges(delGen, delMeas, this.setupChangesList, Server))
+                if (mc.DetectMeasurementChanges(allMeasurements, deletedGenerics, this.setupChangesList, Server))
                 {
                     ret = CompassSimulator.SetupStatus.Modified;
                     // DetectMeasurementChanges fills its second list with generic parameters of
                     // deleted measurements. Here they are put in front of AllGeneric so the save
                     // still carries them.
-                    if (delMeas.Count > 0)
+                    if (deletedGenerics.Count > 0)
                     {
-                        delMeas.AddRange(newChannelSetup.AllGeneric);
-                        newChannelSetup.AllGeneric = (GenParameter[])delMeas.ToArray(typeof(GenParameter));
-                        delMeas.Clear();
+                        deletedGenerics.AddRange(newChannelSetup.AllGeneric);
+                        newChannelSetup.AllGeneric = (GenParameter[])deletedGenerics.ToArray(typeof(GenParameter));
+                        deletedGenerics.Clear();
                     }
                     // The replacement array lists deleted measurements first and then the rest, in
                     // digest order.
                     newChannelSetup.PrimaryMeasurements =
-                        (PrimaryMeasurementSetup[])delGen.ToArray(typeof(PrimaryMeasurementSetup));
+                        (PrimaryMeasurementSetup[])allMeasurements.ToArray(typeof(PrimaryMeasurementSetup));
                 }
                 // Array
-                delGen.Clear();
+                allMeasurements.Clear();
                 mc = new MeasurementChanges(newChannelSetup.ArrayMeasurements, orgChannelSetup.ArrayMeasurements);
-                if (mc.DetectMeasurementChanges(delGen, delMeas, this.setupChangesList, Server))
+                if (mc.DetectMeasurementChanges(allMeasurements, deletedGenerics, this.setupChangesList, Server))
                 {
                     ret = CompassSimulator.SetupStatus.Modified;
-                    if (delMeas.Count > 0)
+                    if (deletedGenerics.Count > 0)
                     {
-                        delMeas.AddRange(newChannelSetup.AllGeneric);
-                        newChannelSetup.AllGeneric = (GenParameter[])delMeas.ToArray(typeof(GenParameter));
-                        delMeas.Clear();
+                        deletedGenerics.AddRange(newChannelSetup.AllGeneric);
+                        newChannelSetup.AllGeneric = (GenParameter[])deletedGenerics.ToArray(typeof(GenParameter));
+                        deletedGenerics.Clear();
                     }
                     newChannelSetup.ArrayMeasurements =
-                        (ArrayMeasurementSetup[])delGen.ToArray(typeof(ArrayMeasurementSetup));
+                        (ArrayMeasurementSetup[])allMeasurements.ToArray(typeof(ArrayMeasurementSetup));
                 }
 
                 // Scalar
-                delGen.Clear();
+                allMeasurements.Clear();
                 mc = new MeasurementChanges(newChannelSetup.ScalarMeasurements, orgChannelSetup.ScalarMeasurements);
-                if (mc.DetectMeasurementChanges(delGen, delMeas, this.setupChangesList, Server))
+                if (mc.DetectMeasurementChanges(allMeasurements, deletedGenerics, this.setupChangesList, Server))
                 {
                     ret = CompassSimulator.SetupStatus.Modified;
-                    if (delMeas.Count > 0)
+                    if (deletedGenerics.Count > 0)
                     {
-                        delMeas.AddRange(newChannelSetup.AllGeneric);
-                        newChannelSetup.AllGeneric = (GenParameter[])delMeas.ToArray(typeof(GenParameter));
-                        delMeas.Clear();
+                        deletedGenerics.AddRange(newChannelSetup.AllGeneric);
+                        newChannelSetup.AllGeneric = (GenParameter[])deletedGenerics.ToArray(typeof(GenParameter));
+                        deletedGenerics.Clear();
                     }
                     newChannelSetup.ScalarMeasurements =
-                        (ScalarMeasurementSetup[])delGen.ToArray(typeof(ScalarMeasurementSetup));
+                        (ScalarMeasurementSetup[])allMeasurements.ToArray(typeof(ScalarMeasurementSetup));
                 }
-                delGen.Clear();
+                allMeasurements.Clear();
                 
                 // Deleted channel-level generic parameters are kept in the full generic list so
                 // that their deletion is sent.
