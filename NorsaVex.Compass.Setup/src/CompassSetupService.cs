@@ -94,7 +94,6 @@ namespace NorsaVex.Compass.Setup
 
         public void RemoteCommit( NodeKey key )
 		{
-            NodeKey _key = key;
             SetupModel.Instance.Command.Commit(key);
 		}
 		
@@ -108,16 +107,15 @@ namespace NorsaVex.Compass.Setup
 		/// </summary>
 		public void RemoteLoadMeas( NodeKey key )
 		{
-            NodeKey _key = key;
 			// A null key does nothing: the previous provider stays in MeasPro and Changed is not
 			// raised.
-			if ( null != _key )
+			if ( null != key )
 			{
-				mp = new MeasurementProvider(_key);
+				mp = new MeasurementProvider(key);
 				mp.DoSRequest(true);
 
                 // Changed is raised with the node key as sender, not this service.
-                meas_loaded(_key);
+                meas_loaded(key);
 			}
 		}
 
@@ -126,18 +124,17 @@ namespace NorsaVex.Compass.Setup
 		/// </summary>
         public DynamicSetupLimits RemoteLoadGeneric( NodeKey key )
 		{
-            NodeKey _key = key;
             DynamicSetupLimits _result = null;
 
 			// Returns null for a null key, when the provider has no parameters, or when loading or
 			// conversion throws; callers must handle null.
-			if ( null != _key )
+			if ( null != key )
 			{
                 try
                 {
                     // A new provider replaces any earlier one on every call, so the loaded check
                     // only skips the request if the new provider is already loaded.
-                    this.gp = new GenericParameterProvider(_key);
+                    this.gp = new GenericParameterProvider(key);
                     if (!this.gp.IsLoaded)
                         this.gp.DoSRequest(true);
                     if (this.gp.Parameters != null)
