@@ -711,8 +711,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 		{ 
 			get 
 			{
-				ChannelSetupDataEx ret = SetupCache.Get(cacheKey) as ChannelSetupDataEx;
-				return ret; 
+				return SetupCache.Get(cacheKey) as ChannelSetupDataEx;
 			} 
 		}
 

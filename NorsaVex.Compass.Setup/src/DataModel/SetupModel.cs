@@ -286,8 +286,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 		{
 			public static DynamicSetupLimits ConverTMultiLimits(NodeKey key, GenParameter[] genericViewParameters)
 			{
-				DynamicSetupLimits ret = Instance.SetupModelService.ConvertDynamicLimits(key, genericViewParameters);
-				return ret;
+				return Instance.SetupModelService.ConvertDynamicLimits(key, genericViewParameters);
 			}
 		}
 
