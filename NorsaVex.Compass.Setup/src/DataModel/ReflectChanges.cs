@@ -247,13 +247,13 @@ namespace NorsaVex.Compass.Setup.DataModel
                         foreach (SMMResource item in newArray)
                             if (item.SMMNodeId == (int)key)
                             {
-                                newItem = (SMMResource)item;
+                                newItem = item;
                                 break;
                             }
                         foreach (SMMResource item in orgArray)
                             if (item.SMMNodeId == (int)key)
                             {
-                                orgItem = (SMMResource)item;
+                                orgItem = item;
                                 break;
                             }
                         var compObj = new ReflectChanges(newItem, orgItem);
@@ -282,13 +282,13 @@ namespace NorsaVex.Compass.Setup.DataModel
                         foreach (ScalarMachineStateCell item in newArray)
                             if (item.MachineState == i)
                             {
-                                newM = (ScalarMachineStateCell)item;
+                                newM = item;
                                 break;
                             }
                         foreach (ScalarMachineStateCell item in orgArray)
                             if (item.MachineState == i)
                             {
-                                orgM = (ScalarMachineStateCell)item;
+                                orgM = item;
                                 break;
                             }
                         var compObj = new ReflectChanges(newM,orgM);
