@@ -48,9 +48,9 @@ namespace NorsaVex.Compass.Setup.DataModel
                     if (arrayMsx != null)
                         foreach (var msrow in arrayMsx)
                         {
-                            changed.Add(String.Format("{0}({1})", objprop.Name, (msrow as ScalarMachineStateCell).MachineState));
+                            changed.Add(String.Format("{0}({1})", objprop.Name, msrow.MachineState));
                             foreach (var prop in msrow.GetType().GetProperties())
-                                changed.Add(String.Format(created ? " --> {0}: null <-> {1}" : " --> {0}: {1} <-> null", prop.Name, prop.GetValue((msrow as ScalarMachineStateCell), null)));
+                                changed.Add(String.Format(created ? " --> {0}: null <-> {1}" : " --> {0}: {1} <-> null", prop.Name, prop.GetValue(msrow, null)));
                         }
                     break;
                 case "LogicCellDefinitions":
@@ -58,9 +58,9 @@ namespace NorsaVex.Compass.Setup.DataModel
                     if (arrayMsx2 != null)
                         foreach (var msrow in arrayMsx2)
                         {
-                            changed.Add(String.Format("{0}({1})", objprop.Name, (msrow as DigitalMachineStateCell).MachineState));
+                            changed.Add(String.Format("{0}({1})", objprop.Name, msrow.MachineState));
                             foreach (var prop in msrow.GetType().GetProperties())
-                                changed.Add(String.Format(created ? " --> {0}: null <-> {1}" : " --> {0}: {1} <-> null", prop.Name, prop.GetValue((msrow as DigitalMachineStateCell), null)));
+                                changed.Add(String.Format(created ? " --> {0}: null <-> {1}" : " --> {0}: {1} <-> null", prop.Name, prop.GetValue(msrow, null)));
                         }
                     break;
                 case "RowDefinitions":
