@@ -44,9 +44,9 @@ namespace NorsaVex.Compass.Setup.DataModel
             switch(objprop.Name)
             {
                 case "ScalarCellDefinitions":
-                    var arrayMsx = objProcessed.Value as ScalarMachineStateCell[];
-                    if (arrayMsx != null)
-                        foreach (var msrow in arrayMsx)
+                    var scalarCells = objProcessed.Value as ScalarMachineStateCell[];
+                    if (scalarCells != null)
+                        foreach (var msrow in scalarCells)
                         {
                             changed.Add(String.Format("{0}({1})", objprop.Name, msrow.MachineState));
                             foreach (var prop in msrow.GetType().GetProperties())
@@ -54,9 +54,9 @@ namespace NorsaVex.Compass.Setup.DataModel
                         }
                     break;
                 case "LogicCellDefinitions":
-                    var arrayMsx2 = objProcessed.Value as DigitalMachineStateCell[];
-                    if (arrayMsx2 != null)
-                        foreach (var msrow in arrayMsx2)
+                    var logicCells = objProcessed.Value as DigitalMachineStateCell[];
+                    if (logicCells != null)
+                        foreach (var msrow in logicCells)
                         {
                             changed.Add(String.Format("{0}({1})", objprop.Name, msrow.MachineState));
                             foreach (var prop in msrow.GetType().GetProperties())
@@ -64,11 +64,11 @@ namespace NorsaVex.Compass.Setup.DataModel
                         }
                     break;
                 case "RowDefinitions":
-                    var arrayMsx3 = objProcessed.Value as MachineStateRow[];
+                    var rows = objProcessed.Value as MachineStateRow[];
                     // Rows are numbered by their array position, not by channel.
                     int ix=0;
-                    if (arrayMsx3 != null)
-                        foreach (var msrow in arrayMsx3)
+                    if (rows != null)
+                        foreach (var msrow in rows)
                         {
                             changed.Add(String.Format("  --> RowDefinitions({0})", ix));
                             foreach (var rowProp in ExtractPropValues(msrow, created))
