@@ -36,8 +36,7 @@ namespace NorsaVex.Compass.Setup
                 {
                     // MeasExtension is set on every primary measurement before saving: 1 for RPMEx
                     // instances and 0 for all others.
-                    PrimaryMeasurementSetup ms = mSetup;
-                    ms.MeasExtension = (mSetup is RPMEx) ? 1 : 0;
+                    mSetup.MeasExtension = (mSetup is RPMEx) ? 1 : 0;
                 }
         }
 
@@ -55,8 +54,7 @@ namespace NorsaVex.Compass.Setup
             if (channel.PrimaryMeasurements != null)
                 foreach (PrimaryMeasurementSetup mSetup in this.channel.PrimaryMeasurements)
                 {
-                    PrimaryMeasurementSetup ms = mSetup;
-                    ms.MeasExtension = (mSetup is RPMEx) ? 1 : 0;
+                    mSetup.MeasExtension = (mSetup is RPMEx) ? 1 : 0;
                 }
         }
 
