@@ -56,24 +56,24 @@ namespace NorsaVex.Compass.Setup.DataModel
             // every node marked New.
             if (OriginalPlant != null && pv.NewPlant == false)
             {
-                ArrayList l = new ArrayList();
-                ArrayList m = new ArrayList();
+                ArrayList changed = new ArrayList();
+                ArrayList complete = new ArrayList();
 
                 foreach (var n in plantNodes)
                 {
-                    m.Add(n);
+                    complete.Add(n);
 
                     n.Status = CompareNodes(n);
                     if (n.Status != SetupStatus.Unchanged)
-                        l.Add(n);
+                        changed.Add(n);
                 }
                 // Deleted nodes come from the original plant, so they appear in both the complete
                 // list and the changed list with Status Deleted.
                 ArrayList deleted = GetDeletedNodes(plantNodes);
-                m.AddRange(deleted);
-                l.AddRange(deleted);
-                changedNodes = l.ToArray(typeof(ServerSetupNode)) as ServerSetupNode[];
-                allNodes = m.ToArray(typeof(ServerSetupNode)) as ServerSetupNode[];
+                complete.AddRange(deleted);
+                changed.AddRange(deleted);
+                changedNodes = changed.ToArray(typeof(ServerSetupNode)) as ServerSetupNode[];
+                allNodes = complete.ToArray(typeof(ServerSetupNode)) as ServerSetupNode[];
             }
             else
             {
@@ -110,27 +110,27 @@ namespace NorsaVex.Compass.Setup.DataModel
         /// </summary>
         private ArrayList GetDeletedNodes(ServerSetupNode[] plantNodes)
         {
-            ArrayList l = new ArrayList();
+            ArrayList deleted = new ArrayList();
 
             if (OriginalPlant != null)
             {
                 foreach (ServerSetupNode org in OriginalPlant)
                 {
                     ServerSetupNode editet = null;
-                    foreach (ServerSetupNode org1 in plantNodes)
+                    foreach (ServerSetupNode node in plantNodes)
                     {
-                        if (org1.NodeId == org.NodeId)
-                            editet = org1;
+                        if (node.NodeId == org.NodeId)
+                            editet = node;
                     }
 
                     if (editet == null)
                     {
                         org.Status = SetupStatus.Deleted;
-                        l.Add(org);
+                        deleted.Add(org);
                     }
                 }
             }
-            return l;
+            return deleted;
         }
 
 
