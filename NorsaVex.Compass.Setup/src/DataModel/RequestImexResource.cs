@@ -46,9 +46,9 @@ namespace NorsaVex.Compass.Setup.DataModel
             ServerFeedBack[] res = request.LoadImexInfo(dummy, key, out result);
             if (res != null && res.Length > 0)
                 error = res[0];
-            ServerFeedBack[] isLoaded = request.LoadGenericParameters(dummy, key, out gResult);
-            if (isLoaded != null && isLoaded.Length > 0)
-                gError = isLoaded[0];
+            ServerFeedBack[] genericFeedback = request.LoadGenericParameters(dummy, key, out gResult);
+            if (genericFeedback != null && genericFeedback.Length > 0)
+                gError = genericFeedback[0];
         }
 
         /// <summary>
