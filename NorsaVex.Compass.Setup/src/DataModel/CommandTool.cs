@@ -71,13 +71,13 @@ namespace NorsaVex.Compass.Setup.DataModel
 
 			if (!SetupModel.Instance.ConnectionService.IsSafetySystem)
 			{
-				NodeKey CommitKey = channelKey;
+				NodeKey commitKey = channelKey;
 				if (channelKey.IsMeasurementNode)
-					CommitKey = new NodeKey(channelKey.ApplicationId, channelKey.ToString().Substring(0, channelKey.ToString().LastIndexOf("/") - 2));
+					commitKey = new NodeKey(channelKey.ApplicationId, channelKey.ToString().Substring(0, channelKey.ToString().LastIndexOf("/") - 2));
 				// The wrapper is built from the plant's top node, not from the channel, so the
 				// database state is checked for the whole plant.
 				NodeKey plantKey =  SetupModel.Instance.GetTopNode(channelKey);
-				ChannelProvider channelProvider = new ChannelProvider(CommitKey);
+				ChannelProvider channelProvider = new ChannelProvider(commitKey);
 
                 ChannelComitWrapper wrapper = new ChannelComitWrapper(plantKey);
 
@@ -86,7 +86,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 					case CommitState.DatabaseReady:
 						// The original-storage copy is written only after a successful commit,
 						// from whatever the cache holds for this channel.
-						if (wrapper.CommitChannel(CommitKey))
+						if (wrapper.CommitChannel(commitKey))
 							channelProvider.UpdateOrgFileStorage();
 						break;
 					case CommitState.NoLicense:
