@@ -691,9 +691,8 @@ namespace NorsaVex.Compass.Setup.DataModel
         /// Commits the plant node list. With no changed nodes it succeeds without a server call; a
         /// failed request or a non-zero first error code returns false.
         /// </summary>
-        private bool CommitPlant(CommitPlantList req, out string textResponse)
+        private bool CommitPlant(CommitPlantList cmd, out string textResponse)
         {
-            CommitPlantList cmd = req as CommitPlantList;
             if ( OpenDatabase.OpenHeader != null )
             {
                 textResponse = SetupTextRepository.Instance.GetText( "Datasave.saveplant.Text" );
