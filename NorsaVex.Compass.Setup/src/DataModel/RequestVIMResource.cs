@@ -35,7 +35,6 @@ namespace NorsaVex.Compass.Setup.DataModel
             
 
 			key = nodeKey;
-			NodeKey nk = new NodeKey(nodeKey);
 
 
 
