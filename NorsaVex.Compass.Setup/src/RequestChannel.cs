@@ -15,14 +15,14 @@ namespace NorsaVex.Compass.Setup
         private ChannelSetupDataEx result;
         private GenParameter[] gResult;
         private ServerFeedBack error;
-        private ServerHeader dummy;
+        private ServerHeader header;
         private SetupServer request;
 
         public RequestChannel(string server, string nodeKey, bool fromserver)
             : base(server)
         {
             key = nodeKey;
-            dummy = new WServerHeader(nodeKey).W;
+            header = new WServerHeader(nodeKey).W;
             request = new SetupServer();
             request.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
             if (fromserver)
@@ -33,10 +33,10 @@ namespace NorsaVex.Compass.Setup
 
         protected override void DoRequest()
         {
-            ServerFeedBack[] res = request.LoadChannel(dummy, key, out result);
+            ServerFeedBack[] res = request.LoadChannel(header, key, out result);
             if (res != null && res.Length > 0)
                 error = res[0];
-            request.LoadGenericParameters(dummy, key, out gResult);
+            request.LoadGenericParameters(header, key, out gResult);
         }
 
         /// <summary>

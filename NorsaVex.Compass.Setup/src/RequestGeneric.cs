@@ -13,7 +13,7 @@ namespace NorsaVex.Compass.Setup
         private SetupServer request;
 
         private string key;
-        private CompassSimulator.ServerHeader dummy;
+        private CompassSimulator.ServerHeader header;
         private GenParameter[] genResult;
         private ServerFeedBack error;
 
@@ -21,7 +21,7 @@ namespace NorsaVex.Compass.Setup
             : base(server)
         {
             this.key = nodekey.ToString();
-            dummy = new WServerHeader(this.key).W;
+            header = new WServerHeader(this.key).W;
             request = new CompassSimulator.SetupServer();
             request.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
             request.Url = GlobalSettings.GetSetupServiceUrl(server, request.Url);
@@ -30,7 +30,7 @@ namespace NorsaVex.Compass.Setup
 
         protected override void DoRequest()
         {
-            ServerFeedBack[] res = request.LoadGenericParameters(dummy, key, out genResult);
+            ServerFeedBack[] res = request.LoadGenericParameters(header, key, out genResult);
             if (res != null && res.Length != 0)
                 error = res[0];
         }

@@ -14,7 +14,7 @@ namespace NorsaVex.Compass.Setup
     {
         private SetupServer request;
         private string key;
-        private CompassSimulator.ServerHeader dummy;
+        private CompassSimulator.ServerHeader header;
         private MachineStateSetup result;
         private GenParameter[] gResult;
         private ServerFeedBack error;
@@ -23,7 +23,7 @@ namespace NorsaVex.Compass.Setup
             : base(server)
         {
             key = nodeKey;
-            dummy = new WServerHeader(nodeKey).W;
+            header = new WServerHeader(nodeKey).W;
             request = new CompassSimulator.SetupServer();
             request.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
             if (fromserver)
@@ -39,12 +39,12 @@ namespace NorsaVex.Compass.Setup
 
         protected override void DoRequest()
         {
-            ServerFeedBack[] resp = request.LoadMachineState(dummy, key, out result);
+            ServerFeedBack[] resp = request.LoadMachineState(header, key, out result);
             if (resp != null && resp.Length != 0)
                 error = resp[0];
             // The second call runs even if the first one reported feedback. When both return
             // feedback, the second one is kept.
-            resp = request.LoadGenericParameters(dummy, key, out this.gResult);
+            resp = request.LoadGenericParameters(header, key, out this.gResult);
             if (result != null)
                 result.GenericParameters = gResult;
             if (resp != null && resp.Length != 0)

@@ -14,7 +14,7 @@ namespace NorsaVex.Compass.Setup
         private SetupServer request;
 
         private string key;
-        private CompassSimulator.ServerHeader dummy;
+        private CompassSimulator.ServerHeader header;
         private ChannelSetupDataEx channel;
         private ServerFeedBack error;
 
@@ -23,7 +23,7 @@ namespace NorsaVex.Compass.Setup
         {
             // The header is built from the node key. The overload below takes a header the caller
             // has already built instead.
-            dummy = new WServerHeader(nodeKey).W;
+            header = new WServerHeader(nodeKey).W;
             key = nodeKey;
             this.channel = ch;
             request = new CompassSimulator.SetupServer();
@@ -43,7 +43,7 @@ namespace NorsaVex.Compass.Setup
         public SaveChannelSetup(string server, ServerHeader header, string nodeKey, ChannelSetupDataEx ch)
             : base(server)
         {
-            dummy = header;
+            this.header = header;
             key = nodeKey;
             this.channel = ch;
             request = new CompassSimulator.SetupServer();
@@ -64,7 +64,7 @@ namespace NorsaVex.Compass.Setup
         /// </summary>
         protected override void DoRequest()
         {
-            ServerFeedBack[] res = request.SaveChannel(dummy, key, channel);
+            ServerFeedBack[] res = request.SaveChannel(header, key, channel);
             if (res != null && res.Length != 0)
                 error = res[0];
         }

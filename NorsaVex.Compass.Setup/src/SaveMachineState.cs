@@ -13,7 +13,7 @@ namespace NorsaVex.Compass.Setup
         private SetupServer request;
 
         private string key;
-        private CompassSimulator.ServerHeader dummy;
+        private CompassSimulator.ServerHeader header;
         private MachineStateSetup ms;
         private ServerFeedBack error;
 
@@ -22,7 +22,7 @@ namespace NorsaVex.Compass.Setup
         {
             key = nodeKey;
             this.ms = ms;
-            dummy = new WServerHeader(nodeKey).W;
+            header = new WServerHeader(nodeKey).W;
             request = new CompassSimulator.SetupServer();
             request.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
             request.Url = LocalSettings.GetSetupServiceUrl(request.Url);
@@ -33,7 +33,7 @@ namespace NorsaVex.Compass.Setup
         {
             key = nodeKey;
             this.ms = ms;
-            dummy = header;
+            this.header = header;
             request = new CompassSimulator.SetupServer();
             request.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
             request.Url = LocalSettings.GetSetupServiceUrl(request.Url);
@@ -41,14 +41,14 @@ namespace NorsaVex.Compass.Setup
 
         protected override void DoRequest()
         {
-            ServerFeedBack[] res = request.SaveMachineState(dummy, key, ms);
+            ServerFeedBack[] res = request.SaveMachineState(header, key, ms);
             if (res != null && res.Length != 0)
                 error = res[0];
             // Generic parameters are saved only when the first feedback has ErrorCode 0. A missing
             // or empty feedback array from the first call counts as success.
             if ((error == null || error.ErrorCode == 0) && ms.GenericParameters != null)
             {
-                res = request.SaveGenericParameters(dummy, ms.GenericParameters);
+                res = request.SaveGenericParameters(header, ms.GenericParameters);
                 if (res != null && res.Length != 0)
                     error = res[0];
             }

@@ -310,7 +310,7 @@ namespace NorsaVex.Compass.Setup
     public class RequestMachineStateID : Request
     {
         private readonly string key;
-        private readonly ServerHeader dummy;
+        private readonly ServerHeader header;
         private MachineStateIdentifier[] result;
         private ServerFeedBack error;
         private readonly SetupServer request = null;
@@ -318,7 +318,7 @@ namespace NorsaVex.Compass.Setup
             : base(server)
         {
             key = nodeKey;
-            dummy = (new WServerHeader(nodeKey)).W;
+            header = (new WServerHeader(nodeKey)).W;
 
             request = new SetupServer();
             request.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
@@ -335,7 +335,7 @@ namespace NorsaVex.Compass.Setup
 
         protected override void DoRequest()
         {
-            ServerFeedBack[] err = request.GetMachinestateDefinitions(dummy, key, out result);
+            ServerFeedBack[] err = request.GetMachinestateDefinitions(header, key, out result);
             if (err != null && err.Length > 0) error = err[0];
         }
 
@@ -362,7 +362,7 @@ namespace NorsaVex.Compass.Setup
     /// </summary>
     public class SaveMachineStateID : Request
     {
-        private readonly ServerHeader dummy;
+        private readonly ServerHeader header;
         private readonly string key;
         private readonly MachineStateIdentifier[] machinestates;
         private ServerFeedBack error;
@@ -373,7 +373,7 @@ namespace NorsaVex.Compass.Setup
         {
             key = nodeKey;
             this.machinestates = machinestates;
-            dummy = (new WServerHeader(nodeKey)).W;
+            header = (new WServerHeader(nodeKey)).W;
 
             request = new SetupServer();
             request.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
@@ -382,7 +382,7 @@ namespace NorsaVex.Compass.Setup
 
         protected override void DoRequest()
         {
-            ServerFeedBack[] err = request.SaveMachineStateDefinitions(dummy, key, machinestates);
+            ServerFeedBack[] err = request.SaveMachineStateDefinitions(header, key, machinestates);
             if (err != null && err.Length > 0) error = err[0];
         }
 

@@ -17,7 +17,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         /// Node key sent with both load calls and used to build the SOAP header.
         /// </summary>
         string key;
-        ServerHeader dummy;
+        ServerHeader header;
 
         CMMSetup result;
         GenParameter[] gResult;
@@ -38,7 +38,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 		{
             key = nodeKey;
             // Header is built from the node key, so it always matches the node being loaded.
-            dummy = (new WServerHeader(nodeKey)).W;
+            header = (new WServerHeader(nodeKey)).W;
             request = new SetupServer();
             request.SoapVersion = SoapProtocolVersion.Soap12;
             if (fromserver)
@@ -55,12 +55,12 @@ namespace NorsaVex.Compass.Setup.DataModel
         protected override void DoRequest()
         {
             // Only the first feedback entry is kept; an empty or null array leaves error null.
-            ServerFeedBack[] retVal = request.LoadCMMInfo(dummy, key, out result);
+            ServerFeedBack[] retVal = request.LoadCMMInfo(header, key, out result);
             if(retVal != null && retVal.Length !=0) error = retVal[0];
 
             // Generic parameters are loaded even when the CMM load reported an error; their
             // feedback goes to gError, which GetResults does not return.
-            retVal = request.LoadGenericParameters(dummy, key, out gResult);
+            retVal = request.LoadGenericParameters(header, key, out gResult);
             if(retVal != null && retVal.Length !=0) gError = retVal[0];
         }
 

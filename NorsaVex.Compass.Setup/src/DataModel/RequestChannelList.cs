@@ -15,7 +15,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         /// channel list under that parent.
         /// </summary>
         private string parentKey = string.Empty;
-        private ServerHeader dummy;
+        private ServerHeader header;
         private ServerFeedBack error;
         private ChannelResource[] result;
         private SetupServer request;
@@ -23,7 +23,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         public RequestChannelList(string server, string nodeKey, bool fromserver) : base (server)
         { 
             key = nodeKey;
-            dummy = new WServerHeader(nodeKey).W;
+            header = new WServerHeader(nodeKey).W;
             request = new SetupServer() { SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12 };
             if (fromserver)
             {
@@ -40,7 +40,7 @@ namespace NorsaVex.Compass.Setup.DataModel
             : base(server)
         {
             key = nodeKey;
-            dummy = new WServerHeader(nodeKey).W;
+            header = new WServerHeader(nodeKey).W;
             this.parentKey = parentKey;
             request = new SetupServer() { SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12 };
             if (fromserver)
@@ -59,9 +59,9 @@ namespace NorsaVex.Compass.Setup.DataModel
             // Comparing against string.Empty means that a null parentKey passed to the second
             // constructor takes the SMM branch.
             if (parentKey != string.Empty)
-                errorCodes = request.GetSMMChannelList(dummy, key, parentKey, out result);
+                errorCodes = request.GetSMMChannelList(header, key, parentKey, out result);
             else
-                errorCodes = request.GetMachineChannelList(dummy, key, out result);
+                errorCodes = request.GetMachineChannelList(header, key, out result);
 
             if (errorCodes != null && errorCodes.Length != 0)
                 error = errorCodes[0];

@@ -18,7 +18,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         private GenParameter[] gResult;
         private ServerFeedBack error;
         private ServerFeedBack gError;
-        private ServerHeader dummy;
+        private ServerHeader header;
         private SetupServer request;
         private ImexResourceProvider parentProvider;
 
@@ -28,7 +28,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
             key = nodeKey;
             parentProvider = new ImexResourceProvider(new NodeKey(key));
-            dummy = new WServerHeader(nodeKey).W;
+            header = new WServerHeader(nodeKey).W;
             request = new SetupServer();
             request.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
             if (fromserver)
@@ -43,10 +43,10 @@ namespace NorsaVex.Compass.Setup.DataModel
         /// </summary>
         protected override void DoRequest()
         {
-            ServerFeedBack[] res = request.LoadImexInfo(dummy, key, out result);
+            ServerFeedBack[] res = request.LoadImexInfo(header, key, out result);
             if (res != null && res.Length > 0)
                 error = res[0];
-            ServerFeedBack[] genericFeedback = request.LoadGenericParameters(dummy, key, out gResult);
+            ServerFeedBack[] genericFeedback = request.LoadGenericParameters(header, key, out gResult);
             if (genericFeedback != null && genericFeedback.Length > 0)
                 gError = genericFeedback[0];
         }

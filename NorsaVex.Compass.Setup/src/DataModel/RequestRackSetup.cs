@@ -14,7 +14,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         private string key;
         private VC6000SetupEx result;
         private ServerFeedBack error;
-        private ServerHeader dummy;
+        private ServerHeader header;
         private SetupServer request;
 
         public RequestRackSetup(string server, string nodeKey, bool fromserver)
@@ -22,7 +22,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         {
 
             key = nodeKey;
-            dummy = new WServerHeader(nodeKey).W;
+            header = new WServerHeader(nodeKey).W;
             request = new SetupServer();
             request.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
             if (fromserver)
@@ -40,7 +40,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         /// </summary>
         protected override void DoRequest()
         {
-            ServerFeedBack[] res = request.LoadRackInfo(dummy, key, out result);
+            ServerFeedBack[] res = request.LoadRackInfo(header, key, out result);
             if (res != null && res.Length > 0)
                 error = res[0];
         }

@@ -11,7 +11,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 	public class RequestVIMResource : Request
 	{
 		private string key;
-		private ServerHeader dummy;
+		private ServerHeader header;
 
         // result
         private VIMResourceProvider parentProvider;
@@ -40,7 +40,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
             // The parent provider is created here but not read by any code shown in this file.
             parentProvider = new VIMResourceProvider(new NodeKey(nodeKey));
-			dummy = new WServerHeader(nodeKey).W;
+			header = new WServerHeader(nodeKey).W;
 
 			request = new SetupServer { SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12 };
 			if (fromserver)
@@ -53,13 +53,13 @@ namespace NorsaVex.Compass.Setup.DataModel
 
 		protected override void DoRequest()
 		{
-            ServerFeedBack[] feedBack = request.LoadVIMInfo(dummy, key, out result);
+            ServerFeedBack[] feedBack = request.LoadVIMInfo(header, key, out result);
             if (feedBack != null && feedBack.Length != 0)
                 error = feedBack[0];
 
             // Generic parameters are loaded even when the resource load reports an error, and
             // their feedback is kept apart from the resource error.
-            ServerFeedBack[] gfeedBack = request.LoadGenericParameters(dummy, key, out gResult);
+            ServerFeedBack[] gfeedBack = request.LoadGenericParameters(header, key, out gResult);
             if (gfeedBack != null && gfeedBack.Length != 0)
                 gError = gfeedBack[0];
 		}

@@ -11,7 +11,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 	public class SaveCMMSetup : Request
 	{
         string key;
-        ServerHeader dummy;
+        ServerHeader header;
 
         CMMSetup cmm;
         ServerFeedBack error;
@@ -28,7 +28,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 		{
             key = nodeKey;
             cmm = CMM;
-            dummy = (new WServerHeader(nodeKey)).W;
+            header = (new WServerHeader(nodeKey)).W;
 
             request = new SetupServer();
             request.SoapVersion = SoapProtocolVersion.Soap12;
@@ -40,7 +40,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         /// </summary>
         public SaveCMMSetup(string server, ServerHeader header, string nodeKey, CMMSetup CMM) : base(server)
         {
-            dummy = header;
+            this.header = header;
             key = nodeKey;
             cmm = CMM;
 
@@ -52,14 +52,14 @@ namespace NorsaVex.Compass.Setup.DataModel
         protected override void DoRequest()
         {
             // Keeps only the first feedback entry; error stays null when the service returns none.
-            ServerFeedBack[] retVal = request.SaveCMMInfo(dummy, key, cmm);
+            ServerFeedBack[] retVal = request.SaveCMMInfo(header, key, cmm);
             if (retVal != null && retVal.Length != 0) error = retVal[0];
 
             // Generic parameters are saved only after a successful CMM save. They are skipped
             // when SaveCMMInfo returned no feedback.
             if (error != null && error.ErrorCode == 0 && cmm.GenericParameters != null)
             {
-                retVal = request.SaveGenericParameters(dummy, cmm.GenericParameters);
+                retVal = request.SaveGenericParameters(header, cmm.GenericParameters);
                 // A generic-parameter failure replaces the CMM feedback, so only the last failure
                 // is reported.
                 if (retVal != null && retVal.Length != 0) error = retVal[0];

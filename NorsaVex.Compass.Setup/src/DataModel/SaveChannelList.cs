@@ -9,7 +9,7 @@ namespace NorsaVex.Compass.Setup.DataModel
     public class SaveChannelList : Request
     {
         private string key;
-        private ServerHeader dummy;
+        private ServerHeader header;
         private ChannelResource[] channelList;
         private ServerFeedBack error;
         private SetupServer request;
@@ -18,7 +18,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         { 
             key = nodeKey;
             this.channelList = channelList;
-            dummy = new WServerHeader(nodeKey).W;
+            header = new WServerHeader(nodeKey).W;
             request = new SetupServer() { SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12 };
             request.Url = LocalSettings.GetSetupServiceUrl(request.Url);
         }
@@ -28,7 +28,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         /// </summary>
         protected override void DoRequest()
         {
-            var errorCodes = request.SaveChannelList(dummy, key, channelList);
+            var errorCodes = request.SaveChannelList(header, key, channelList);
             if (errorCodes != null && errorCodes.Length != 0)
                 error = errorCodes[0];
         }

@@ -14,7 +14,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         private string key;
         private ImexResource imex;
         private ServerFeedBack error;
-        private ServerHeader dummy;
+        private ServerHeader header;
         private SetupServer request;
 
         public SaveImexResource(string server, string nodeKey, ImexResource imex)
@@ -23,7 +23,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
             key = nodeKey;
             this.imex = imex;
-            dummy = new WServerHeader(nodeKey).W;
+            header = new WServerHeader(nodeKey).W;
             request = new SetupServer();
             request.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
             request.Url = LocalSettings.GetSetupServiceUrl(request.Url);
@@ -32,7 +32,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         public SaveImexResource(string server, ServerHeader header, string nodeKey, ImexResource imex)
             : base(server)
         {
-            dummy = header;
+            this.header = header;
             key = nodeKey;
             this.imex = imex;
             request = new SetupServer();
@@ -46,20 +46,20 @@ namespace NorsaVex.Compass.Setup.DataModel
         /// </summary>
         protected override void DoRequest()
         {
-            ServerFeedBack[] res = request.SaveImexInfo(dummy, key, imex);
+            ServerFeedBack[] res = request.SaveImexInfo(header, key, imex);
             if (res != null && res.Length > 0)
                 error = res[0];
 
             if ((error == null || error.ErrorCode == 0) && imex.GenericParameters != null)
             {
-                res = request.SaveGenericParameters(dummy, imex.GenericParameters);
+                res = request.SaveGenericParameters(header, imex.GenericParameters);
                 if (res != null && res.Length > 0)
                     error = res[0];
             }
 
             if ((error == null || error.ErrorCode == 0) && imex.ChannelList != null)
             {
-                res = request.SaveChannelList(dummy, key, imex.ChannelList);
+                res = request.SaveChannelList(header, key, imex.ChannelList);
                 if (res != null && res.Length > 0)
                     error = res[0];
             }

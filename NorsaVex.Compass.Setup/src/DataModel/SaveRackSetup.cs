@@ -13,7 +13,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         private string key;
         private VC6000SetupEx rack;
         private ServerFeedBack error;
-        private ServerHeader dummy;
+        private ServerHeader header;
         private SetupServer request;
 
         public SaveRackSetup(string server, string nodeKey, VC6000SetupEx Rack)
@@ -21,7 +21,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         {
 
             key = nodeKey;
-            dummy = new WServerHeader(nodeKey).W;
+            header = new WServerHeader(nodeKey).W;
             rack = Rack;
             request = new SetupServer();
             request.SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12;
@@ -32,7 +32,7 @@ namespace NorsaVex.Compass.Setup.DataModel
             : base(server)
         {
 
-            dummy = header;
+            this.header = header;
             key = nodeKey;
             rack = Rack;
             request = new SetupServer();
@@ -45,7 +45,7 @@ namespace NorsaVex.Compass.Setup.DataModel
         /// </summary>
         protected override void DoRequest()
         {
-            ServerFeedBack[] res = request.SaveRackInfo(dummy, key, rack);
+            ServerFeedBack[] res = request.SaveRackInfo(header, key, rack);
             if (res != null && res.Length > 0)
                 error = res[0];
         }

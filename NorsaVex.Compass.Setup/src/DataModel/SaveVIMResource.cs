@@ -11,7 +11,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 	public class SaveVIMResource : Request
 	{
 		private string key;
-		private ServerHeader dummy;
+		private ServerHeader header;
 		private VIMResource vim;
 		private ServerFeedBack error;
 		private SetupServer request;
@@ -30,7 +30,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 			
 			this.vim = vim;
 
-			dummy = new WServerHeader(nodeKey).W;
+			header = new WServerHeader(nodeKey).W;
 
 			request = new SetupServer { SoapVersion = System.Web.Services.Protocols.SoapProtocolVersion.Soap12};
 			request.Url = LocalSettings.GetSetupServiceUrl(request.Url);
@@ -38,7 +38,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 		public SaveVIMResource(string server, ServerHeader header,  string nodeKey, VIMResource vim)
 			: base(server)
 		{
-			dummy = header;
+			this.header = header;
 			key = nodeKey;
 
 			this.vim = vim;
@@ -55,7 +55,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 		/// </summary>
 		protected override void DoRequest()
 		{
-			ServerFeedBack[] feedBack = request.SaveVIMInfo(dummy, key, vim);
+			ServerFeedBack[] feedBack = request.SaveVIMInfo(header, key, vim);
 			if (feedBack != null && feedBack.Length != 0)
 				error = feedBack[0];
 
@@ -63,7 +63,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 			// call to SaveVIMInfo returns with success, also save generic parameters
 			if (error != null && error.ErrorCode == 0 && vim.GenericParameters != null)
 			{
-				feedBack = request.SaveGenericParameters(dummy, vim.GenericParameters);
+				feedBack = request.SaveGenericParameters(header, vim.GenericParameters);
 				if (feedBack != null && feedBack.Length != 0)
 					error = feedBack[0];
 			}
@@ -71,7 +71,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 			// call to SaveVIMInfo returns with success, also save channel list
 			if (error != null && error.ErrorCode == 0 && vim.ChannelList != null)
 			{
-				feedBack = request.SaveChannelList(dummy, key, vim.ChannelList);
+				feedBack = request.SaveChannelList(header, key, vim.ChannelList);
 				if (feedBack != null && feedBack.Length != 0)
 					error = feedBack[0];
 			}
