@@ -395,7 +395,7 @@ namespace NorsaVex.Compass.OpcXmlClientLib
             
             // Works on a snapshot, so groups added or removed during the poll do not affect this
             // call.
-            Subscribtion[] groups = (sender as Request).GetGroupList();
+            Subscribtion[] groups = request.GetGroupList();
             if (groups.Length == 0)
             {
                 OutputDebug("No group found!!!");
