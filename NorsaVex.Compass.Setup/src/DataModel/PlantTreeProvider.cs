@@ -113,14 +113,14 @@ namespace NorsaVex.Compass.Setup.DataModel
 						continue;
 					System.Collections.ArrayList nodes = new System.Collections.ArrayList();
 					
-					ServerSetupNode grandma = Getfather(key);
+					ServerSetupNode ancestor = Getfather(key);
 					// Walks up the parent chain to the root. Example: for plant/A/B/C the list
 					// holds B, A, plant, and it is then read backwards so ancestors are written
 					// before C.
-					for (ServerSetupNode parent = grandma; parent != null; parent = Getfather(new NodeKey(GlobalSettings.SetupApplicationId, parent.NodeKey)))
+					for (ServerSetupNode parent = ancestor; parent != null; parent = Getfather(new NodeKey(GlobalSettings.SetupApplicationId, parent.NodeKey)))
 					{
-						grandma = parent;
-					    nodes.Add(grandma);
+						ancestor = parent;
+					    nodes.Add(ancestor);
 					}
 					
 					for(int i = nodes.Count ; i > 0 ; i--)
