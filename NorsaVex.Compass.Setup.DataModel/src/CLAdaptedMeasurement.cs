@@ -49,7 +49,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 		//------------------------------
 		public static CLAdaptedMeasurement CreateVirtual()
 		{
-			XLSetupBase xl = (XLSetupBase) CLLayoutFileProvider.Instance.GetVirtualAdaptedMeasurementLayout (EAdaptedMeasurementType.AdaptedVirtual);
+			XLSetupBase xl = CLLayoutFileProvider.Instance.GetVirtualAdaptedMeasurementLayout (EAdaptedMeasurementType.AdaptedVirtual);
 
 			if (xl == null) {
 				throw new BaseException ("Layoutfile for virtual adapted measurement is missing!");
@@ -914,7 +914,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 			CLChannel channel = rp.Reference as CLChannel;
 			// A channel number below 0 means the channel has no sample source, so it cannot serve
 			// as a Y channel.
-			int nr = (channel != null) ? (int)channel.ChannelNumber : (int) -1;
+			int nr = (channel != null) ? (int)channel.ChannelNumber : -1;
 
 			if (nr < 0) {
 				return AddMessage (messages, new XLMessage (XTMessageType.Error, 
