@@ -573,7 +573,7 @@ namespace NorsaVex.Compass.Setup.DataModel
             // search for the alarm enable parameter (only if alarm)
             if (id != EMeasurementParameterNames.AlarmType)
             {
-                enable = ((p.Owner as CLElementBase).ParameterList[id] as CLParameterBase);
+                enable = (p.Owner as CLElementBase).ParameterList[id];
             }
                        
             // A switched-off alarm enable is reported with the same text as a disabled
