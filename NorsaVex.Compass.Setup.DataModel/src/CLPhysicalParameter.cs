@@ -537,7 +537,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 		{
 			// NoOfPoints was derived from the outputs in correctDCOutputOPCValues, so it is
 			// accepted together with Output4.
-			var _NP = (this.Owner as CLElementBase).ParameterList["Transfer_NoOfPoints"] as CLParameterBase;
+			var _NP = (this.Owner as CLElementBase).ParameterList["Transfer_NoOfPoints"];
 
 			if (_NP != null)
 			{
