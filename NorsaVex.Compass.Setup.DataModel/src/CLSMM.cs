@@ -435,7 +435,7 @@ namespace NorsaVex.Compass.Setup.DataModel
             return false;
          }
 
-         if (ElementList.Count != (m as CLModule).ElementList.Count)
+         if (ElementList.Count != m.ElementList.Count)
          {
             reason = "Paste Settings disabled: Source SM has different channel configuration.";
             return false;
@@ -505,7 +505,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                {
                   // Layout items are cloned so that the two modules never share MODBUSLAYOUT
                   // instances.
-                  MODBUSLAYOUT u = modbuslayout[i].Clone() as MODBUSLAYOUT;
+                  MODBUSLAYOUT u = modbuslayout[i].Clone();
                   if (u != null)
                   {
                      arraylist.Add(u);
