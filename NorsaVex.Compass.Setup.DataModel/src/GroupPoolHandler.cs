@@ -143,7 +143,7 @@ namespace NorsaVex.Compass.Setup.DataModel
             // The filter type counts only when its control class is "CLSetFilterParamBlock". For
             // any other class this returns null, so the assign command exits early and the remove
             // command passes null on to setParameterDefault.
-            if ((param == null) || ((param as CLLookupParameter).ControlClassName != "CLSetFilterParamBlock"))
+            if ((param == null) || (param.ControlClassName != "CLSetFilterParamBlock"))
             {
                 return (null);
             }
@@ -194,7 +194,7 @@ namespace NorsaVex.Compass.Setup.DataModel
             // Returns -1 only when either measurement is missing. A real measurement without a
             // qualifying filter type, or a pooled one without a lookup filter type, gives 0 with
             // nothing assigned.
-            CLLookupParameter realFilterType = GetMoving_FilterType(RealMeas) as CLLookupParameter;
+            CLLookupParameter realFilterType = GetMoving_FilterType(RealMeas);
             if (realFilterType == null)
             {
                 return (0);
@@ -399,7 +399,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 			// Same rule as the filter type: the enable flag counts only when its control class is
 			// "CLSetHighMonitorParamBlock". Otherwise this returns null and the remove command
 			// does not reset it.
-			if ((param == null) || ((param as CLLookupParameter).ControlClassName != "CLSetHighMonitorParamBlock"))
+			if ((param == null) || (param.ControlClassName != "CLSetHighMonitorParamBlock"))
 			{
 				return (null);
 			}
@@ -414,7 +414,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 				return (null);
 			}
 			CLLookupParameter param = (elem.ParameterList[EMeasurementParameterNames.AH_Enable]) as CLLookupParameter;
-			if ((param == null) || ((param as CLLookupParameter).ControlClassName != "CLSetHighMonitorParamBlock"))
+			if ((param == null) || (param.ControlClassName != "CLSetHighMonitorParamBlock"))
 			{
 				return (null);
 			}
@@ -430,7 +430,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 			}
 			CLLookupParameter param = (elem.ParameterList[EMeasurementParameterNames.DL_Enable]) as CLLookupParameter;
 			// Low-side enable flags must belong to "CLSetLowMonitorParamBlock" to be returned.
-			if ((param == null) || ((param as CLLookupParameter).ControlClassName != "CLSetLowMonitorParamBlock"))
+			if ((param == null) || (param.ControlClassName != "CLSetLowMonitorParamBlock"))
 			{
 				return (null);
 			}
@@ -445,7 +445,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 				return (null);
 			}
 			CLLookupParameter param = (elem.ParameterList[EMeasurementParameterNames.AL_Enable]) as CLLookupParameter;
-			if ((param == null) || ((param as CLLookupParameter).ControlClassName != "CLSetLowMonitorParamBlock"))
+			if ((param == null) || (param.ControlClassName != "CLSetLowMonitorParamBlock"))
 			{
 				return (null);
 			}
