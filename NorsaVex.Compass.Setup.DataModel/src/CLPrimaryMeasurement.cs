@@ -264,9 +264,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 					// present.
 					return ParameterList[EPrimaryMeasurementParameterNames.RDA_Harmonic] != null && MeasurementType == EPrimaryMeasurementType.NotSet;
 
-				/// <summary>
-				/// Answer to Item #146: Configurable Alert Limits
-				/// </summary>
+				/// <summary>Indicates whether the measurement's detector is one with configurable alert limits</summary>
 				case EMeasurementFlags.IsAlertLimitMeasurement:
 					return ParameterList[EMeasurementParameterNames.Detector] is CLLookupParameter &&
 						   new[] { "Smax", "Max_X_Y_rms", "Max_X_Y_Pk", "Max_X_Y_PP" }.Contains(((CLLookupParameter)ParameterList[EMeasurementParameterNames.Detector]).LookupId);
