@@ -131,8 +131,7 @@ namespace NorsaVex.Compass.Setup.DataModel
             {
                 if (!string.IsNullOrEmpty(machineName))
                 {
-                    CLMachine machine = this.Plant.FindNodeByName(machineName) as CLMachine;
-                    return machine;
+                    return this.Plant.FindNodeByName(machineName) as CLMachine;
                 }
             }
             return null;
