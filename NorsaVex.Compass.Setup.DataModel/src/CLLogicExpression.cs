@@ -559,9 +559,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
 			if (list.Count > 0)
 			{
-				XLMessage[] verifyMessage = (XLMessage[])list.ToArray(typeof(XLMessage));
-
-				return verifyMessage;
+				return (XLMessage[])list.ToArray(typeof(XLMessage));
 			}
 
 			return null;
@@ -603,9 +601,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 
             if (list.Count != 0)
             {
-                XLMessage[] message = (XLMessage[])list.ToArray(typeof(XLMessage));
-
-                return message;
+                return (XLMessage[])list.ToArray(typeof(XLMessage));
             }
 
             return null;
