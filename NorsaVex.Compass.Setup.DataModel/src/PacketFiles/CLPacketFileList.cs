@@ -22,8 +22,7 @@ namespace NorsaVex.Compass.Setup.DataModel.PacketFiles
       get 
       {
         string listKey = createListKey(applicationID, rackbench);
-        CLPacketFile packetfile = _PacketFiles[listKey] as CLPacketFile;
-        return packetfile;
+        return _PacketFiles[listKey] as CLPacketFile;
       }
     }
     /// <summary>
@@ -33,8 +32,7 @@ namespace NorsaVex.Compass.Setup.DataModel.PacketFiles
     {
       string listKey = createListKey(applicationID, rackbench);
       _PacketFiles[listKey] = list;
-      CLPacketFile packetfile = _PacketFiles[listKey] as CLPacketFile;
-      return packetfile;
+      return _PacketFiles[listKey] as CLPacketFile;
     }
     public void Clear()
     {
