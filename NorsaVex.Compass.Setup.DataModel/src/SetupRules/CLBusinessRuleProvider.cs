@@ -86,9 +86,7 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
 
 			// Each caller gets a new instance, because rules keep per-owner state; the instance in
 			// the table only serves as a template.
-			XLBusinessRule instance = Activator.CreateInstance(choice.GetType()) as XLBusinessRule;
-		
-			return instance;
+			return Activator.CreateInstance(choice.GetType()) as XLBusinessRule;
 		}
 	}
 }
