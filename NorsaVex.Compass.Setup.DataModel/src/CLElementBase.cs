@@ -239,7 +239,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 		}
 
 		/// <summary>
-		/// Inverse of GetNodeNamesByNacht. It fills the caption, measurement and channel names of
+		/// Inverse of GetModbusLayout. It fills the caption, measurement and channel names of
 		/// the first nNumNodes layout entries by matching "block/param" URLs, with every "/" inside
 		/// a part turned into "_". Layout must hold at least nNumNodes entries.
 		/// </summary>
@@ -308,7 +308,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 		/// value-pair parameters and analog basic channels are skipped. With no parameters, Layout
 		/// stays null and nNumNodes stays 0.
 		/// </summary>
-		public void GetNodeNamesByNacht (out int nNumNodes, out MODBUSLAYOUT [] Layout)
+		public void GetModbusLayout (out int nNumNodes, out MODBUSLAYOUT [] Layout)
 		{
 			Layout = null;
 			nNumNodes = 0;
