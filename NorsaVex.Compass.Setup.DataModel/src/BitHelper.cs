@@ -1,5 +1,3 @@
-#region ENH0003124
-
 using System;
 
 namespace NorsaVex.Compass.Setup.DataModel
@@ -165,5 +163,3 @@ namespace NorsaVex.Compass.Setup.DataModel
         }
     }
 }
-
-#endregion ENH0003124
