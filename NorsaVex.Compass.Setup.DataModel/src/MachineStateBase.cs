@@ -1,5 +1,3 @@
-#region ENH0003124
-
 using System;
 
 namespace NorsaVex.Compass.Setup.DataModel
@@ -80,5 +78,3 @@ namespace NorsaVex.Compass.Setup.DataModel
         }
     }
 }
-
-#endregion ENH0003124
