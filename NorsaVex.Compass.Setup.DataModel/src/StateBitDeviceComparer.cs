@@ -1,6 +1,3 @@
-#region ENH0003124 FP
-
-
 namespace NorsaVex.Compass.Setup.DataModel
 {
     /// <summary>
@@ -30,5 +27,3 @@ namespace NorsaVex.Compass.Setup.DataModel
         }
     }
 }
-
-#endregion
