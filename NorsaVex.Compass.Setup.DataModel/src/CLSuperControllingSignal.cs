@@ -1,5 +1,3 @@
-#region ENH0003403 FP
-
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -70,10 +68,8 @@ namespace NorsaVex.Compass.Setup.DataModel
         static private CLSuperControllingSignal Create(CLPrimaryMeasurement measurement, IEnumerable<CLControllingSignal> controllingSignals)
         {
             var xml = CLLayoutFileProvider.Instance.GetLayoutByType(typeof(XLControllingMeasurement), ESignalLimitType.SuperLimitValue);
-            #region ENH0001910
             if (!(xml is XLControllingMeasurement))
             { throw new NotSupportedException(); }
-            #endregion
 
             var result = new CLSuperControllingSignal();
             result.ReadFromXmlClass(xml);
@@ -104,7 +100,6 @@ namespace NorsaVex.Compass.Setup.DataModel
             }
         }
 
-        #region #ENH0003439 FP
         /// <summary>
         /// The UI uses the capacity setting for line count, so make sure there is always at least one row to show.
         /// </summary>
@@ -116,7 +111,6 @@ namespace NorsaVex.Compass.Setup.DataModel
             }
             return numberRequiredInputs;
         }
-        #endregion
 
         public override CLControllingSignal FirstSignal
         {
@@ -306,11 +300,9 @@ namespace NorsaVex.Compass.Setup.DataModel
         {
             var counter = Counter;
 
-            #region #ENH0003439 FP
             // Applies the same floor of one as NumberOfRequiredInputs so the counter text agrees
             // with the row count.
             numberOfNeededInputs = PrepareCapacityForUI(numberOfNeededInputs);
-            #endregion
 
             // Gives, for example, "3 of 5\nLimits used".
             counter.Val = string.Format("{0} of {1}\nLimits used", numberOfNeededInputs, MaximumNumberOfLimits);
@@ -694,4 +686,3 @@ namespace NorsaVex.Compass.Setup.DataModel
         }
     }
 }
-#endregion
