@@ -1273,7 +1273,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                {
                   // A state that is neither CVM-compatible nor the otherwise state is marked
                   // unused (0xFFFFF) before the coder inputs are checked.
-                  machineState.BitsParameter.I = 0xFFFFF;
+                  machineState.BitsParameter.I = BitHelper.DisabledBits;
                }
             }  
          }
@@ -1391,7 +1391,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                   FillGap(coderInput);
                   foreach (var state in MachineStatesInternal)
                   {
-                     if (state.BitsParameter.I != 0xFFFFF)
+                     if (state.BitsParameter.I != BitHelper.DisabledBits)
                      {
                         // Each state's bits are shifted in step with the compaction so the limits
                         // keep pointing at the same referenced signals; 0xFFFFF marks a state as
@@ -1425,7 +1425,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                   }
                   isStateEnabled |= BitHelper.IsLimitSet(input.Bitmask, value);
                }
-               state.BitsParameter.I = isStateEnabled ? value : 0xFFFFF;
+               state.BitsParameter.I = isStateEnabled ? value : BitHelper.DisabledBits;
             }
          }
       }
@@ -1569,7 +1569,7 @@ namespace NorsaVex.Compass.Setup.DataModel
             }
             else
             {
-               state.BitsParameter.I = 0xFFFFF; 
+               state.BitsParameter.I = BitHelper.DisabledBits; 
             }            
          }
       }
