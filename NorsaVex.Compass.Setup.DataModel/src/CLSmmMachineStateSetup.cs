@@ -376,7 +376,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                         // Any state that collected no bits while at least one Active or Inactive
                         // limit exists is given the all-ones pattern 0xFFFFF rather than left at
                         // zero, so only states with a real limit keep a specific bit pattern.
-                        newLimits[i] = 0xFFFFF;
+                        newLimits[i] = BitHelper.DisabledBits;
                     }
                 }
 
