@@ -57,7 +57,7 @@ namespace NorsaVex.Compass.Setup.DataModel
             {
                 // Index 7 is the catch-all state and index 3 the running state; only indexes 0 to
                 // 4 count as CVM compatible.
-                return Index == 7;
+                return Index == CLSMM.OtherwiseIndex;
             }
         }
 
