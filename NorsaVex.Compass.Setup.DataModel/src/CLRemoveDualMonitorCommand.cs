@@ -43,12 +43,12 @@ namespace NorsaVex.Compass.Setup.DataModel
 
             // The pool measurement only knows the real measurement it is connected to; a pool
             // entry that is not connected returns 0 and nothing is reset.
-            CLPrimaryMeasurement cenas = CLPoolHandler.GetConnectedMeasurement(PoolMeas);
-            if (cenas == null) 
+            CLPrimaryMeasurement connectedMeasurement = CLPoolHandler.GetConnectedMeasurement(PoolMeas);
+            if (connectedMeasurement == null) 
                 return 0;
             // RealMeas must be set before the getters below, because they all read the monitor and
             // enable parameters from it.
-            RealMeas = cenas;		// This is how the measurement get the referrers
+            RealMeas = connectedMeasurement;		// This is how the measurement get the referrers
 
         	// The pool entry is matched by reference against the high slot first, then the low
         	// slot; the enable flags of that slot are reset to default before the parameter is
