@@ -42,11 +42,11 @@ namespace NorsaVex.Compass.Setup.DataModel
                 return -1;
 
             // A pool entry with no connected measurement is treated as already free and returns 0.
-            CLPrimaryMeasurement cenas = CLPoolHandler.GetConnectedMeasurement( PoolMeas );
-            if (cenas == null) 
+            CLPrimaryMeasurement connectedMeasurement = CLPoolHandler.GetConnectedMeasurement( PoolMeas );
+            if (connectedMeasurement == null) 
                 return 0;
             // RealMeas must be set before the TM1 and TM2 getters, which read from it.
-            RealMeas = cenas;		// This is how the measurement get the referrers
+            RealMeas = connectedMeasurement;		// This is how the measurement get the referrers
 
             // The pool entry is compared by reference with TM1 first, then TM2; the matching
             // enable is reset before the parameter goes back to the pool.
