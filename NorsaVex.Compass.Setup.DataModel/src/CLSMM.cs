@@ -538,8 +538,8 @@ namespace NorsaVex.Compass.Setup.DataModel
       public void GetMetafileStrings(out CLMetafileString[] Tags)
       {
          Tags = null;
-         CLParameterBase osct_name = ParameterList[ESMMParameterNames.Name];
-         if (osct_name == null || !osct_name.OPCRead)
+         CLParameterBase nameParameter = ParameterList[ESMMParameterNames.Name];
+         if (nameParameter == null || !nameParameter.OPCRead)
             return;
 
          int maxIndex = -1;
