@@ -707,54 +707,54 @@ namespace NorsaVex.Compass.Setup.DataModel
 			{
 				if (MeasurementFlags(EMeasurementFlags.IsMonitorEnableMeasurement | EMeasurementFlags.IsHighMonitorMeasurement))
 				{
-					var xunit_ah_en = CLDualMonitorHandler.GetMoving_AH_Enable(sourceMeas);
-					var xunit_dh_en = CLDualMonitorHandler.GetMoving_DH_Enable(sourceMeas);
+					var sourceAhEnable = CLDualMonitorHandler.GetMoving_AH_Enable(sourceMeas);
+					var sourceDhEnable = CLDualMonitorHandler.GetMoving_DH_Enable(sourceMeas);
 					var command = new CLControlDualMonitorCommand(this);
-					if (xunit_ah_en != null && xunit_dh_en != null)
+					if (sourceAhEnable != null && sourceDhEnable != null)
 					{
 						// If the high monitor cannot be enabled, the enables about to be copied
 						// are cleared so that the copy does not switch them on.
-						if (command.SetHighMonitor(xunit_ah_en.B || xunit_dh_en.B) == false)
+						if (command.SetHighMonitor(sourceAhEnable.B || sourceDhEnable.B) == false)
 						{
 							ShowMessage(command.Message);
-							xunit_ah_en.B = false;
-							xunit_dh_en.B = false;
+							sourceAhEnable.B = false;
+							sourceDhEnable.B = false;
 						}
 					}
 				}
 
 				if (MeasurementFlags(EMeasurementFlags.IsMonitorEnableMeasurement | EMeasurementFlags.IsLowMonitorMeasurement))
 				{
-					var xunit_al_en = CLDualMonitorHandler.GetMoving_AL_Enable(sourceMeas);
-					var xunit_dl_en = CLDualMonitorHandler.GetMoving_DL_Enable(sourceMeas);
+					var sourceAlEnable = CLDualMonitorHandler.GetMoving_AL_Enable(sourceMeas);
+					var sourceDlEnable = CLDualMonitorHandler.GetMoving_DL_Enable(sourceMeas);
 					var command = new CLControlDualMonitorCommand(this);
-					if (xunit_al_en != null && xunit_dl_en != null)
+					if (sourceAlEnable != null && sourceDlEnable != null)
 					{
-						if (command.SetLowMonitor(xunit_al_en.B || xunit_dl_en.B) == false)
+						if (command.SetLowMonitor(sourceAlEnable.B || sourceDlEnable.B) == false)
 						{
 							ShowMessage(command.Message);
-							xunit_al_en.B = false;
-							xunit_dl_en.B = false;
+							sourceAlEnable.B = false;
+							sourceDlEnable.B = false;
 						}
 					}
 				}
 			}
 			if (MeasurementFlags(EMeasurementFlags.IsSingleMeasurement) && sourceMeas != null)
 			{
-				var xunit_tm1_en = CLSingleMonitorHandler.GetMoving_TM1_Enable(sourceMeas);
+				var sourceTmEnable = CLSingleMonitorHandler.GetMoving_TM1_Enable(sourceMeas);
 				var command = new CLControlSingleMonitorCommand(this);
 				// The same command object checks TM1 and then TM2, and a rejected enable is
 				// cleared before the base copy.
-				if (xunit_tm1_en != null && command.SetTM1Monitor(xunit_tm1_en.B) == false)
+				if (sourceTmEnable != null && command.SetTM1Monitor(sourceTmEnable.B) == false)
 				{
 					ShowMessage(command.Message);
-					xunit_tm1_en.B = false;
+					sourceTmEnable.B = false;
 				}
-				xunit_tm1_en = CLSingleMonitorHandler.GetMoving_TM2_Enable(sourceMeas);
-				if (xunit_tm1_en != null && command.SetTM2Monitor(xunit_tm1_en.B) == false)
+				sourceTmEnable = CLSingleMonitorHandler.GetMoving_TM2_Enable(sourceMeas);
+				if (sourceTmEnable != null && command.SetTM2Monitor(sourceTmEnable.B) == false)
 				{
 					ShowMessage(command.Message);
-					xunit_tm1_en.B = false;
+					sourceTmEnable.B = false;
 				}
 			}
 			// The base copy runs last so that it uses the enable values adjusted above.
