@@ -216,7 +216,7 @@ namespace NorsaVex.Compass.Setup.DataModel
                 }
                 catch
                 {
-                    err = (EParameterErrors)(-99);
+                    err = EParameterErrors.PARAM_ERROR;
                 }
             }
             if (err == 0)
@@ -251,12 +251,12 @@ namespace NorsaVex.Compass.Setup.DataModel
                 {
                     if (Max != null && Max.Length > 0 && max < val)
                     {
-                        err = (EParameterErrors)(-96);
+                        err = EParameterErrors.VALUE_TOO_LARGE;
                     }
                     // A value below Min overrides a value above Max, because this check runs last.
                     if (Min != null && Min.Length > 0 && min > val)
                     {
-                        err = (EParameterErrors)(-95);
+                        err = EParameterErrors.VALUE_TOO_SMALL;
                     }
                 }
             }
