@@ -516,7 +516,7 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
                     }
                 }
             }
-            //#3490: Saving Machinesta
+            // The channel's machine states.
             if (channel.MachineStateList.Count > 0)
             {
                 foreach (CLMachineState machineState in channel.MachineStateList)
