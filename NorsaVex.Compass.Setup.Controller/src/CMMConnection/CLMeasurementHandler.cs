@@ -769,7 +769,7 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
                 valueType = CLEnumTextAttribute.GetCMMText((measurement as CLAdaptedMeasurement).MeasurementType);
                 // CMM MP- is using the trk and abs suffix on some adapted measurements.
                 // Find the Freq_Time_Mode parameter and append the frequency mode.
-                // A missing parameter means no frequency mode (not required CVIB-4884)
+                // A missing parameter means no frequency mode (not required)
                 if (valueType == "as" || valueType == "tf" || valueType == "dut") {
                     // A null LookupItem on an existing parameter would throw here.
                     CLLookupParameter param = measurement.ParameterList["Freq_Time_Mode"] as CLLookupParameter;

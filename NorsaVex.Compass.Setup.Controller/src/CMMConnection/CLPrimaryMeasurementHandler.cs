@@ -414,7 +414,7 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
 			Hashtable itemHash = new Hashtable(2);
 			int id = stream.FindIdOfObject(Measurement);
 			{
-				// CC-225: One register block is enough
+				// One register block is enough
 				itemHash["BlockID"] = id.ToString();
 				itemHash["RegisterID"] = id.ToString();
 				stream.AddTag("IDItem", itemHash);
@@ -429,7 +429,7 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
 			foreach (CLParameterBase param in GetAlarmsToOutput())
 			{
 				id = stream.FindIdOfObject(param);
-				// CC-225: One register block is enough
+				// One register block is enough
 				itemHash["BlockID"] = id.ToString();
 				itemHash["RegisterID"] = id.ToString();
 				stream.AddTag("IDItem", itemHash);
