@@ -28,7 +28,7 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 			}
             // SuppressSave channels write nothing, neither their own settings nor any child
             // measurements.
-            if (channel.ChannelFlags((EChannelFlags)EChannelFlags.SuppressSave))
+            if (channel.ChannelFlags(EChannelFlags.SuppressSave))
             {
                 return;
             }
@@ -148,7 +148,7 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
             // Channels flagged SuppressSave are never read from the database. They and their
             // direct children are only marked loaded, which keeps the later loaders from treating
             // them as pending.
-            if (channel.ChannelFlags((EChannelFlags)EChannelFlags.SuppressSave))
+            if (channel.ChannelFlags(EChannelFlags.SuppressSave))
             {
                 _Element.IsLoaded = true;
                 foreach (CLElementBase child in _Element.ElementList)
@@ -581,7 +581,7 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 		/// </summary>
 		private EChannelType GetChannelType( CLChannel channel )
 		{
-			if (channel.ChannelFlags((EChannelFlags)EChannelFlags.AssociatedChannel))
+			if (channel.ChannelFlags(EChannelFlags.AssociatedChannel))
 			{
 				if ( channel.Owner is CLVim )
 				{
@@ -880,7 +880,7 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 
             // On special RA modules the reference id is copied between the AddId parameter and
             // NodeTabIndex. A value that cannot be parsed or is not positive saves as 0.
-            if (_Element.Module.ModuleFlags((EModuleFlags)EModuleFlags.SpecialRAModule))
+            if (_Element.Module.ModuleFlags(EModuleFlags.SpecialRAModule))
             {
                 if (direction == Direction.Save)
                 {
@@ -1017,7 +1017,7 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
                     }
                     if (pmTime != null
                         && pmTime.MeasurementType == EPrimaryMeasurementType.PM_TIME
-                        && pmTime.MeasurementFlags((EMeasurementFlags)EMeasurementFlags.CreateAtStartup) )
+                        && pmTime.MeasurementFlags(EMeasurementFlags.CreateAtStartup) )
 					{
                        setup.Trigger = TransferValue(setup.Trigger, pmTime, EChannelParameterNames.TriggerMode, direction);
                        setup.Slope = TransferValue(setup.Slope, pmTime, EChannelParameterNames.TriggerPolarity, direction);
