@@ -226,7 +226,7 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 		/// </summary>
 		protected MeasurementSetup GetMeasurementSetup(CLAdaptedMeasurement am)
 		{
-			switch((EAdaptedMeasurementType)am.MeasurementType)
+			switch(am.MeasurementType)
 			{
 				case EAdaptedMeasurementType.Autospectrum:
 					return new autospectrum();
