@@ -73,7 +73,7 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
       if (channel != null)
         module = channel.Owner as CLModule;
       if (module is CLSMM)
-        owner = (CLElementBase)(module.Owner as CLElementBase);
+        owner = module.Owner as CLElementBase;
       else
         owner = module;
       if (channel == null || module == null || owner == null)
