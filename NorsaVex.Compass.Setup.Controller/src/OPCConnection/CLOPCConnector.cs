@@ -592,7 +592,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
             {
                 // Going offline is queued on the thread pool, so the check returns before the
                 // state change takes effect.
-                ThreadPool.QueueUserWorkItem(new WaitCallback(StopOnlineComponent), smm as CLSMM);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(StopOnlineComponent), smm);
             }
         }
 
