@@ -300,7 +300,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 			{
 				// A deviceIndex of 0 asks for the rack itself; any other value is a slot number
 				// and the serial is read from that rack's slot item.
-				if (ip == ((object)item.ReadValue).ToString())
+				if (ip == item.ReadValue.ToString())
 				{
 					var orgitem = item.UserTag as OPCItem6000;
 					if (deviceIndex == 0)
@@ -319,7 +319,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
 						_OPCClient.ReadItemlistSync(smmIoItems, false);
 						if (smmIoItems.Count > 0)
 						{
-							return ((object)smmIoItems[0].ReadValue).ToString();
+							return smmIoItems[0].ReadValue.ToString();
 						}
 					}
 				}
