@@ -91,7 +91,7 @@ namespace NorsaVex.Compass.Setup.Controller
 
                 if (eventDesc != null)
                 {
-                    description = UpdateMessageText((uint) blockNumber, eventDesc.BlockName, eventItems[3]);
+                    description = UpdateMessageText(blockNumber, eventDesc.BlockName, eventItems[3]);
                 }
                 return new LogBookItem((uint) index, timeStamp, sourceName, alarmType, description);
             }
