@@ -63,9 +63,8 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
 		public override int Execute()
 		{
 			// The previous entry is captured on every execute so undo restores the value that was
-			// present just before this change; a missing key or a non-string entry is captured as
-			// null.
-			OldValue = Parameter.MovableTargets[Target] as string;
+			// present just before this change; a missing key is captured as an empty string.
+			OldValue = Parameter.MovableTargets[Target];
 			Parameter.MovableTargets[Target] = NewValue;
 			return 0;
 		}
