@@ -27,8 +27,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport {
 			RptElement rptElement = RptHelper.CreateElement(StartElement, this, false);
 			RptHelper.CreateChildTree(rptElement, this);
 			RptElement rptElements = RptHelper.CreateAncestors(rptElement, this);
-			RptElementList rptTree = RptHelper.BuildElementList(rptElements, this);
-			return rptTree;
+			return RptHelper.BuildElementList(rptElements, this);
 		}
 
 		/// <summary>
