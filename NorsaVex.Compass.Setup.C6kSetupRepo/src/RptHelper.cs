@@ -129,9 +129,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
 
             var location = report.GetParameterLocation(layout);
 
-            var rptParameter = CreateParameter(dataParameter, report, location);
-
-            return rptParameter;
+            return CreateParameter(dataParameter, report, location);
         }
 
         public static RptParameter CreateParameter(CLParameterBase dataParameter, ReportDataSet report, Point location, int xOffset = 0, int yOffset = 0)
