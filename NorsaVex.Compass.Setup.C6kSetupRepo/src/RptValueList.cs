@@ -61,8 +61,7 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
         {
             get
             {
-                int hashValue = 0;
-                return hashValue;
+                return 0;
             }
         }
 
