@@ -80,21 +80,21 @@ namespace NorsaVex.Compass.Setup.Controller
         /// </summary>
         public bool IsBinaryModeSupported(ConnectionDescriptor conDesc)
         {
-            MSG_ERROR mSG_ERROR = MSG_ERROR.MSG_NOK;
+            MSG_ERROR status = MSG_ERROR.MSG_NOK;
             if (conDesc != null)
             {
                 VC6000ComInterface communicator = this.GetCommunicator(conDesc);
                 if (communicator != null)
                 {
-                    mSG_ERROR = communicator.IsBinaryModeSupported();
+                    status = communicator.IsBinaryModeSupported();
                 }
             }
             else
             {
                 m_Logger.Error(new StackFrame().GetMethod().Name + ": bad arguments");
-                mSG_ERROR = MSG_ERROR.MSG_BAD_CALL;
+                status = MSG_ERROR.MSG_BAD_CALL;
             }
-            return (mSG_ERROR == MSG_ERROR.MSG_OK);
+            return (status == MSG_ERROR.MSG_OK);
         }
 
         /// <summary>
@@ -194,7 +194,7 @@ namespace NorsaVex.Compass.Setup.Controller
         /// </summary>
         public MSG_ERROR ReadDevices(ConnectionDescriptors conDescs, double readTimeout, out VC6000Device[] devices)
         {
-            MSG_ERROR mSG_ERROR = MSG_ERROR.MSG_NOK;
+            MSG_ERROR status = MSG_ERROR.MSG_NOK;
             devices = null;
             try
             {
@@ -233,20 +233,20 @@ namespace NorsaVex.Compass.Setup.Controller
                 {
                     // The read runs outside m_ConnectionsLock, so CancelReadDevices and other
                     // addresses are not blocked while it is in progress.
-                    mSG_ERROR = connection.Com.ReadDeviceParamsSync(flagArray2, readTimeout, ref devices);
+                    status = connection.Com.ReadDeviceParamsSync(flagArray2, readTimeout, ref devices);
                     // Only storing the result takes the lock.
                     lock (this.m_ConnectionsLock)
                     {
                         connection.Devices = devices;
                     }
                 }
-                m_Logger.Debug(new StackFrame().GetMethod().Name + ": finished " + conDescs[0].Server + ":" + conDescs[0].Port.ToString() + " err: " + mSG_ERROR);
+                m_Logger.Debug(new StackFrame().GetMethod().Name + ": finished " + conDescs[0].Server + ":" + conDescs[0].Port.ToString() + " err: " + status);
             }
             catch (Exception exception)
             {
                 m_Logger.Error(new StackFrame().GetMethod().Name + ": " + ((conDescs != null) && (conDescs.Count > 0) ? conDescs[0].ToString() : "unknown") + " exception during reading devices " + exception.Message);
             }
-            return mSG_ERROR;
+            return status;
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace NorsaVex.Compass.Setup.Controller
         /// </summary>
         public bool CancelReadDevices(ConnectionDescriptors conDescs)
         {
-            MSG_ERROR mSG_ERROR = MSG_ERROR.MSG_NOK;
+            MSG_ERROR status = MSG_ERROR.MSG_NOK;
             try
             {
                 if (conDescs == null)
@@ -284,14 +284,14 @@ namespace NorsaVex.Compass.Setup.Controller
                     communicator.CancelReadDeviceParams();
                 }
                 // Success is reported even when no communicator was found.
-                mSG_ERROR = MSG_ERROR.MSG_OK;
+                status = MSG_ERROR.MSG_OK;
                 m_Logger.Debug(new StackFrame().GetMethod().Name + ": finished " + conDescs[0].Server + ":" + conDescs[0].Port.ToString());
             }
             catch (Exception exception)
             {
                 m_Logger.Error(new StackFrame().GetMethod().Name + ": " + ((conDescs != null) && (conDescs.Count > 0) ? conDescs[0].ToString() : "unknown") + " exception during reading devices " + exception.Message);
             }
-            return (mSG_ERROR != MSG_ERROR.MSG_OK);
+            return (status != MSG_ERROR.MSG_OK);
         }
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace NorsaVex.Compass.Setup.Controller
         /// </summary>
         public MSG_ERROR Login(ConnectionDescriptor conDesc, VC6000WriteData writeData)
         {
-            MSG_ERROR mSG_ERROR = MSG_ERROR.MSG_NOK;
+            MSG_ERROR status = MSG_ERROR.MSG_NOK;
             VC6000ComInterface communicator = null;
             try
             {
@@ -311,10 +311,10 @@ namespace NorsaVex.Compass.Setup.Controller
                     communicator = this.GetCommunicator(conDesc);
                     if (communicator != null)
                     {
-                        mSG_ERROR = communicator.Login(conDesc.Slot, writeData.Password);
-                        if (mSG_ERROR != MSG_ERROR.MSG_OK)
+                        status = communicator.Login(conDesc.Slot, writeData.Password);
+                        if (status != MSG_ERROR.MSG_OK)
                         {
-                            m_Logger.Error(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " cannot login, err: " + mSG_ERROR);
+                            m_Logger.Error(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " cannot login, err: " + status);
                         }
                     }
                     else
@@ -325,19 +325,19 @@ namespace NorsaVex.Compass.Setup.Controller
                 else
                 {
                     m_Logger.Error(new StackFrame().GetMethod().Name + ": bad arguments");
-                    mSG_ERROR = MSG_ERROR.MSG_BAD_CALL;
+                    status = MSG_ERROR.MSG_BAD_CALL;
                 }
             }
             catch (Exception exception)
             {
                 m_Logger.Error(new StackFrame().GetMethod().Name + ": " + ((conDesc != null) ? conDesc.ToString() : "unknown") + " exception during login " + exception.Message);
             }
-            return mSG_ERROR;
+            return status;
         }
 
         public MSG_ERROR Logout(ConnectionDescriptor conDesc)
         {
-            MSG_ERROR mSG_ERROR = MSG_ERROR.MSG_NOK;
+            MSG_ERROR status = MSG_ERROR.MSG_NOK;
             VC6000ComInterface communicator = null;
             try
             {
@@ -348,10 +348,10 @@ namespace NorsaVex.Compass.Setup.Controller
                     if (communicator != null)
                     {
                         // Logout always uses NEW_LOGIN_REQUESTED as the action.
-                        mSG_ERROR = communicator.Logout(conDesc.Slot, LOGOUTACTION.NEW_LOGIN_REQUESTED);
-                        if (mSG_ERROR != MSG_ERROR.MSG_OK)
+                        status = communicator.Logout(conDesc.Slot, LOGOUTACTION.NEW_LOGIN_REQUESTED);
+                        if (status != MSG_ERROR.MSG_OK)
                         {
-                            m_Logger.Error(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " cannot logout, err: " + mSG_ERROR);
+                            m_Logger.Error(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " cannot logout, err: " + status);
                         }
                     }
                     else
@@ -362,14 +362,14 @@ namespace NorsaVex.Compass.Setup.Controller
                 else
                 {
                     m_Logger.Error(new StackFrame().GetMethod().Name + ": bad arguments");
-                    mSG_ERROR = MSG_ERROR.MSG_BAD_CALL;
+                    status = MSG_ERROR.MSG_BAD_CALL;
                 }
             }
             catch (Exception exception)
             {
                 m_Logger.Error(new StackFrame().GetMethod().Name + ": " + ((conDesc != null) ? conDesc.ToString() : "unknown") + " exception during login " + exception.Message);
             }
-            return mSG_ERROR;
+            return status;
         }
 
         /// <summary>
@@ -379,7 +379,7 @@ namespace NorsaVex.Compass.Setup.Controller
         /// </summary>
         public MSG_ERROR WriteDevice(ConnectionDescriptor conDesc, VC6000WriteData writeData)
         {
-            MSG_ERROR mSG_ERROR = MSG_ERROR.MSG_NOK;
+            MSG_ERROR status = MSG_ERROR.MSG_NOK;
             VC6000ComInterface communicator = null;
             try
             {
@@ -398,26 +398,26 @@ namespace NorsaVex.Compass.Setup.Controller
                             {
                                 // writeData.Device must be set whenever Parameters or MetaEntries
                                 // is set. A null Device throws here, and the catch logs it.
-                                mSG_ERROR = communicator.WriteFile(conDesc.Slot, FILEID.FID_ACTUALPARAMS, this.m_FileConverter.Params2FileStream(writeData.Device.DeviceKey, writeData.Parameters));
-                                if (mSG_ERROR != MSG_ERROR.MSG_OK)
+                                status = communicator.WriteFile(conDesc.Slot, FILEID.FID_ACTUALPARAMS, this.m_FileConverter.Params2FileStream(writeData.Device.DeviceKey, writeData.Parameters));
+                                if (status != MSG_ERROR.MSG_OK)
                                 {
-                                    m_Logger.Error(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " cannot write parameters, err: " + mSG_ERROR);
+                                    m_Logger.Error(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " cannot write parameters, err: " + status);
                                 }
                             }
                             if (writeData.ModbusConfiguration != null)
                             {
-                                mSG_ERROR = communicator.WriteFile(conDesc.Slot, FILEID.FID_MODBUS_CONFIG, writeData.ModbusConfiguration.Configuration);
-                                if (mSG_ERROR != MSG_ERROR.MSG_OK)
+                                status = communicator.WriteFile(conDesc.Slot, FILEID.FID_MODBUS_CONFIG, writeData.ModbusConfiguration.Configuration);
+                                if (status != MSG_ERROR.MSG_OK)
                                 {
-                                    m_Logger.Error(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " cannot write Modbus configuration, err: " + mSG_ERROR);
+                                    m_Logger.Error(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " cannot write Modbus configuration, err: " + status);
                                 }
                             }
                             if (writeData.MetaEntries != null)
                             {
-                                mSG_ERROR = communicator.WriteFile(conDesc.Slot, FILEID.FID_META, this.m_FileConverter.MetaEntries2FileStream(writeData.Device.DeviceKey, writeData.MetaEntries));
-                                if (mSG_ERROR != MSG_ERROR.MSG_OK)
+                                status = communicator.WriteFile(conDesc.Slot, FILEID.FID_META, this.m_FileConverter.MetaEntries2FileStream(writeData.Device.DeviceKey, writeData.MetaEntries));
+                                if (status != MSG_ERROR.MSG_OK)
                                 {
-                                    m_Logger.Error(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " cannot write metadata, err: " + mSG_ERROR);
+                                    m_Logger.Error(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " cannot write metadata, err: " + status);
                                 }
                             }
                         }
@@ -429,20 +429,20 @@ namespace NorsaVex.Compass.Setup.Controller
                     else
                     {
                         m_Logger.Debug(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " NOTHING TO BE WRITTEN");
-                        mSG_ERROR = MSG_ERROR.MSG_OK;
+                        status = MSG_ERROR.MSG_OK;
                     }
                 }
                 else
                 {
                     m_Logger.Error(new StackFrame().GetMethod().Name + ": bad arguments");
-                    mSG_ERROR = MSG_ERROR.MSG_BAD_CALL;
+                    status = MSG_ERROR.MSG_BAD_CALL;
                 }
             }
             catch (Exception exception)
             {
                 m_Logger.Error(new StackFrame().GetMethod().Name + ": " + ((conDesc != null) ? conDesc.ToString() : "unknown") + " exception during writing " + exception.Message);
             }
-            return mSG_ERROR;
+            return status;
         }
 
         private void PrintConnections()
