@@ -209,10 +209,10 @@ namespace NorsaVex.Compass.Setup.Controller
                 }
                 // One read flag per slot, at index Slot - 1; e.g. slots 2 and 5 give
                 // false/true/false/false/true.
-                bool[] flagArray2 = new bool[5];
+                bool[] slotFlags = new bool[5];
                 for (int i = 1; i <= 5; i++)
                 {
-                    flagArray2[i - 1] = false;
+                    slotFlags[i - 1] = false;
                 }
                 foreach (ConnectionDescriptor descriptor in conDescs)
                 {
@@ -223,9 +223,9 @@ namespace NorsaVex.Compass.Setup.Controller
                         m_Logger.Error(new StackFrame().GetMethod().Name + ": " + descriptor.Server + ":" + descriptor.Port.ToString() + " invalid setting");
                         return MSG_ERROR.MSG_BAD_CALL;
                     }
-                    flagArray2[descriptor.Slot - 1] = true;
+                    slotFlags[descriptor.Slot - 1] = true;
                 }
-                m_Logger.Debug(new StackFrame().GetMethod().Name + ": start " + conDescs[0].Server + ":" + conDescs[0].Port.ToString() + " slots: " + flagArray2[0].ToString() + "/" + flagArray2[1].ToString() + "/" + flagArray2[2].ToString() + "/" + flagArray2[3].ToString() + "/" + flagArray2[4].ToString() + "/ read timeout: " + readTimeout.ToString());
+                m_Logger.Debug(new StackFrame().GetMethod().Name + ": start " + conDescs[0].Server + ":" + conDescs[0].Port.ToString() + " slots: " + slotFlags[0].ToString() + "/" + slotFlags[1].ToString() + "/" + slotFlags[2].ToString() + "/" + slotFlags[3].ToString() + "/" + slotFlags[4].ToString() + "/ read timeout: " + readTimeout.ToString());
                 // The first descriptor picks the connection. Its slot does not matter, because the
                 // key holds only server and port.
                 ConnectionState connection = this.GetConnection(conDescs[0]);
@@ -233,7 +233,7 @@ namespace NorsaVex.Compass.Setup.Controller
                 {
                     // The read runs outside m_ConnectionsLock, so CancelReadDevices and other
                     // addresses are not blocked while it is in progress.
-                    status = connection.Com.ReadDeviceParamsSync(flagArray2, readTimeout, ref devices);
+                    status = connection.Com.ReadDeviceParamsSync(slotFlags, readTimeout, ref devices);
                     // Only storing the result takes the lock.
                     lock (this.m_ConnectionsLock)
                     {
