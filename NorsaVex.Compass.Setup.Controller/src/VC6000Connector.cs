@@ -33,7 +33,7 @@ namespace NorsaVex.Compass.Setup.Controller
         /// </summary>
         private VC6000Connector()
         {
-            string help = "N/A";
+            string clientVersion = "N/A";
             IPluginHost mgr = CLControllerPlugin.Instance.PluginHost;
             IHelpService service = null;
             if ((mgr != null) && mgr.HasPluginService("NorsaVex.Compass.Plugin.IHelpService"))
@@ -42,9 +42,9 @@ namespace NorsaVex.Compass.Setup.Controller
             }
             if (service != null)
             {
-                help = service.GetInstalledClientVersion();
+                clientVersion = service.GetInstalledClientVersion();
             }
-            this.m_FileConverter = new FileConverter(help);
+            this.m_FileConverter = new FileConverter(clientVersion);
             m_Logger.Debug(new StackFrame().GetMethod().Name + ": instance created");
         }
 
