@@ -451,27 +451,27 @@ namespace NorsaVex.Compass.Setup.Controller
             m_Logger.Debug(new StackFrame().GetMethod().Name + " start of list containing " + this.m_Connections.Count + " connections");
             while (enumerator.MoveNext())
             {
-                string str = enumerator.Key as string;
+                string key = enumerator.Key as string;
                 ConnectionState state = enumerator.Value as ConnectionState;
-                if ((str != null) && (state != null))
+                if ((key != null) && (state != null))
                 {
-                    string str2 = (state.Com != null) ? " com: yes " : " com: no  ";
+                    string details = (state.Com != null) ? " com: yes " : " com: no  ";
                     if (state.Devices != null)
                     {
                         for (int i = 1; i <= 5; i++)
                         {
-                            str2 = str2 + " [" + i + "]: ";
+                            details = details + " [" + i + "]: ";
                             if (state.Devices[i - 1] != null)
                             {
-                                str2 = str2 + state.Devices[i - 1].ToString();
+                                details = details + state.Devices[i - 1].ToString();
                             }
                             else
                             {
-                                str2 = str2 + "empty";
+                                details = details + "empty";
                             }
                         }
                     }
-                    m_Logger.Debug(new StackFrame().GetMethod().Name + str + str2);
+                    m_Logger.Debug(new StackFrame().GetMethod().Name + key + details);
                 }
                 else
                 {
