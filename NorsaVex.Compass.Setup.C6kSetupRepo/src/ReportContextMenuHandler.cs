@@ -141,13 +141,12 @@ namespace NorsaVex.Compass.Setup.C6k_SetupReport
 
             // Report decides which template slot ReportForm uses and is also used for its title,
             // so it must be the caption text.
-            ReportForm newform1 = new ReportForm()
+            ReportForm newform = new ReportForm()
             {
                 Report = menuItemText
             };
-            newform1.FileSetupReport.ReportName = menuItemText;
-            newform1.FileSetupReport.FilePath = fileName;
-            ReportForm newform = newform1;
+            newform.FileSetupReport.ReportName = menuItemText;
+            newform.FileSetupReport.FilePath = fileName;
 
             ReportDataSet reportData = null;
 
