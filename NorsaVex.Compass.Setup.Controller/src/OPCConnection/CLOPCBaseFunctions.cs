@@ -379,18 +379,18 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
       }
 
       // check firmware version
-      bool result2 = true;
+      bool firmwareSupported = true;
       if (elem is CLSMM)
       {
         object param = elem.ParameterList[ESMMParameterNames.MinVersion];
-        result2 = ((CLSMM)elem).SupportsFirmware(hardwareVersion);
+        firmwareSupported = ((CLSMM)elem).SupportsFirmware(hardwareVersion);
       }
       else if (elem is CLVC6000)
       {
         object param = elem.ParameterList[EVC6000ParameterNames.MinVersion];
-        result2 = ((CLVC6000)elem).SupportsFirmware(hardwareVersion);
+        firmwareSupported = ((CLVC6000)elem).SupportsFirmware(hardwareVersion);
       }
-      if (!result2)
+      if (!firmwareSupported)
         return EOPCXMLError.UnsupportedFirmware;
 
       if(elem is CLSMM)
