@@ -183,16 +183,16 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 		{
 			MachineProvider machineProvider = new MachineProvider (nodeKey);
 			machineProvider.DoSRequest (fromServer);
-			MachineSetupData machine2 = machineProvider.Machine;
+			MachineSetupData machineData = machineProvider.Machine;
 			// Generic parameters are loaded even for machines under ControllingSm, whose rows are
 			// then ignored.
-			if (machine2.MachineState != null) machine2.MachineState.GenericParameters = TransferGenericParameters(machine2.MachineState.GenericParameters, _Element.ParameterList, Direction.Load);
+			if (machineData.MachineState != null) machineData.MachineState.GenericParameters = TransferGenericParameters(machineData.MachineState.GenericParameters, _Element.ParameterList, Direction.Load);
 
 			if (machine.ControllingSm != null) return;
 			
 			// Loop machine state rows
-			if (machine2.MachineState != null && machine2.MachineState.RowDefinitions != null) {
-				foreach (MachineStateRow msRow in machine2.MachineState.RowDefinitions) {
+			if (machineData.MachineState != null && machineData.MachineState.RowDefinitions != null) {
+				foreach (MachineStateRow msRow in machineData.MachineState.RowDefinitions) {
 					LoadMachineStateRow(machine, msRow);
 				}
 			}
