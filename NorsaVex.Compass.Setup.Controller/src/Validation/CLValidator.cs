@@ -63,19 +63,19 @@ namespace NorsaVex.Compass.Setup.Controller.Validation
 					dlg.AddMessage(e.Element, e.Message);
 				} else if (o is CLParameterBase) {
 					CLParameterBase pb = o as CLParameterBase;
-					XLMessage message1;
+					XLMessage parameterMessage;
 					// Reference parameters of type Random are shown as warnings; every other
 					// parameter failure is shown as an error.
 					if(o as CLReferenceParameter != null) {
 						if((o as CLReferenceParameter).ReferenceType == EReferenceType.Random) {
-							message1 = new XLMessage(XTMessageType.Warning, text.GetEnumText(pb.ErrorCode));
+							parameterMessage = new XLMessage(XTMessageType.Warning, text.GetEnumText(pb.ErrorCode));
 						} else {
-							message1 = new XLMessage(XTMessageType.Error, text.GetEnumText(pb.ErrorCode));
+							parameterMessage = new XLMessage(XTMessageType.Error, text.GetEnumText(pb.ErrorCode));
 						}
 					} else {
-						message1 = new XLMessage(XTMessageType.Error, text.GetEnumText(pb.ErrorCode));
+						parameterMessage = new XLMessage(XTMessageType.Error, text.GetEnumText(pb.ErrorCode));
 					}
-					dlg.AddMessage(pb, message1);
+					dlg.AddMessage(pb, parameterMessage);
 				}
 			}
 			dlg.Owner = CLController.Instance.WindowService.ApplicationWindow as Form;
