@@ -106,7 +106,7 @@ namespace NorsaVex.Compass.Setup.Controller.Helper
                 (oldAuxOfMain != null) ?
                 oldAuxOfMain.ParameterList[EChannelParameterNames.eAuxiliaryChannelOfMainTask] as CLChannelTaskReferenceParameter :
                 null;
-            bool flagOldAuxOfMain2 = (oldParameterAuxOfMain != null) ?
+            bool flagOldAuxOfMain = (oldParameterAuxOfMain != null) ?
                 oldParameterAuxOfMain.Reference as CLChannel != null :
                 false;
             XLLookupItem oldTypeDBA = null;
@@ -130,7 +130,7 @@ namespace NorsaVex.Compass.Setup.Controller.Helper
             {
                 commands.Add(new CLRemoveAuxTaskCommand(channel));
             }
-            if (flagOldAuxOfMain2)
+            if (flagOldAuxOfMain)
             {
                 commands.Add(new CLRemoveAuxTaskCommand(oldAuxOfMain));
             }
