@@ -494,17 +494,17 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
         /// </summary>
         protected SignalSlope TransferValue(SignalSlope dbValue, Enum parameterName, Direction direction)
         {
-            Enum s1 = dbValue;
-            s1 = TransferValue(s1, parameterName, direction);
-            if (direction == Direction.ToDB) dbValue = ((SignalSlope)s1);
+            Enum enumValue = dbValue;
+            enumValue = TransferValue(enumValue, parameterName, direction);
+            if (direction == Direction.ToDB) dbValue = ((SignalSlope)enumValue);
             return dbValue;
         }
 
         protected SignalSlope TransferValue(SignalSlope dbValue, CLElementBase elem, Enum parameterName, Direction direction)
         {
-            Enum s1 = dbValue;
-            s1 = TransferValue(s1, elem, parameterName, direction);
-            if (direction == Direction.ToDB) dbValue = ((SignalSlope)s1);
+            Enum enumValue = dbValue;
+            enumValue = TransferValue(enumValue, elem, parameterName, direction);
+            if (direction == Direction.ToDB) dbValue = ((SignalSlope)enumValue);
             return dbValue;
         }
 
@@ -515,9 +515,9 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 
         protected XHarmonic TransferValue(XHarmonic dbValue, CLElementBase elem, Enum parameterName, Direction direction)
         {
-            Enum s1 = dbValue;
-            s1 = TransferValue(s1, elem, parameterName, direction);
-            if (direction == Direction.ToDB) dbValue = ((XHarmonic)s1);
+            Enum enumValue = dbValue;
+            enumValue = TransferValue(enumValue, elem, parameterName, direction);
+            if (direction == Direction.ToDB) dbValue = ((XHarmonic)enumValue);
             return dbValue;
         }
 
@@ -528,9 +528,9 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 
         protected YHarmonic TransferValue(YHarmonic dbValue, CLElementBase elem, Enum parameterName, Direction direction)
         {
-            Enum s1 = dbValue;
-            s1 = TransferValue(s1, elem, parameterName, direction);
-            if (direction == Direction.ToDB) dbValue = ((YHarmonic)s1);
+            Enum enumValue = dbValue;
+            enumValue = TransferValue(enumValue, elem, parameterName, direction);
+            if (direction == Direction.ToDB) dbValue = ((YHarmonic)enumValue);
             return dbValue;
         }
 
@@ -541,9 +541,9 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 
         protected AHarmonic TransferValue(AHarmonic dbValue, CLElementBase elem, Enum parameterName, Direction direction)
         {
-            Enum s1 = dbValue;
-            s1 = TransferValue(s1, elem, parameterName, direction);
-            if (direction == Direction.ToDB) dbValue = ((AHarmonic)s1);
+            Enum enumValue = dbValue;
+            enumValue = TransferValue(enumValue, elem, parameterName, direction);
+            if (direction == Direction.ToDB) dbValue = ((AHarmonic)enumValue);
             return dbValue;
         }
 
@@ -553,9 +553,9 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
         /// </summary>
         protected Band TransferValue(Band dbValue, Enum parameterName, Direction direction)
         {
-            Enum s1 = dbValue;
-            s1 = TransferValue(s1, parameterName, direction);
-            if (direction == Direction.ToDB) dbValue = ((Band)s1);
+            Enum enumValue = dbValue;
+            enumValue = TransferValue(enumValue, parameterName, direction);
+            if (direction == Direction.ToDB) dbValue = ((Band)enumValue);
             return dbValue;
         }
         #endregion
