@@ -184,7 +184,7 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
 
             OutputSystemInputs(stream, smm, useFast);
 
-            stream.AddTag("OPCServerURL", String.Format("http://{0}:8080/OPC/DA", serverAddress));
+            stream.AddTag("OPCServerURL", String.Format(CLCMMConfig.OPCServerUrlFormat, serverAddress));
             stream.AddTag("SM_EquipmentID", slot);
             stream.AddTag("CI_EquipmentID", vc6000.EquipmentId);
             stream.AddTag("IPAddress", vc6000.IPAddress);

@@ -302,7 +302,7 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
 			}
 			else
 			{
-				url = string.Format("http://{0}:8080/OPC/DA/{1}/{2}{3}/{4}", server, device, parameter.BlockName, parameter.BlockNumber, parameter.OPCParam);
+				url = string.Format(CLCMMConfig.ParameterOPCUrlFormat, server, device, parameter.BlockName, parameter.BlockNumber, parameter.OPCParam);
 			}
 
 			int id;
