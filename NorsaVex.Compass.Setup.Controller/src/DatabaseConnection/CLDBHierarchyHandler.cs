@@ -425,7 +425,7 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
                 ssnDefaultMachine.NodeId = defaultMachine.NodeId;
                 ssnDefaultMachine.NodeKey = nkMachine.ToString();
                 // The stored name is fixed, whatever the element is called.
-                ssnDefaultMachine.NodeName = "Default--Machine";
+                ssnDefaultMachine.NodeName = CLModuleHelper.DefaultMachineName;
                 ssnDefaultMachine.NodeType = SetupNodeType.SNT_MACHINE;
                 ssnDefaultMachine.ParentKey = nkPlant.ToString();
                 ssnDefaultMachine.TreeNodeIndex = defaultMachine.Index;
