@@ -1476,7 +1476,7 @@ namespace NorsaVex.Compass.Setup.Controller.OPCConnection
             if (conDesc != null && deviceInfo != null && device != null)
             {
                 // The same password is used for every device.
-                writeData.Password = "1000";
+                writeData.Password = CLOPCFunctionHelper.PASSWORD;
                 writeData.Device = device;
 
                 GetWriteParameters(conDesc, device, deviceInfo, out parametersToWrite);
