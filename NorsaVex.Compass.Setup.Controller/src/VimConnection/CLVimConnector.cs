@@ -573,7 +573,7 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
 			CLController.Instance.StartUpdate();
             UpdateStatusText(CLTextRepository.Instance.GetText("StatusText.Write.StartUpdate"));
 			bool result = true;
-			bool okarr = true;
+			bool noUpdateNeeded = true;
 			
 			 
 			try
@@ -623,7 +623,7 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
 								item.Status = VimItem.ItemStatus.Pending;
                                 // Stays true only if no device needs writing, which ends the
                                 // operation without writing.
-                                okarr = false;
+                                noUpdateNeeded = false;
 								break;
 							}
 						}
@@ -646,7 +646,7 @@ namespace NorsaVex.Compass.Setup.Controller.VimConnection
 				SetCursor(Cursors.Default);
 				if (result)
 				{
-					if (okarr)
+					if (noUpdateNeeded)
 					{
 						CLController.Instance.EndUpdate();
 						ShowInfoMessageBox(CLTextRepository.Instance.GetTextFormatString("OPCConnection.Write.NoUpdateNeeded", _Element.FullName));						
