@@ -256,18 +256,18 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
       if (meas == null)
         return;
 
-      EFilterType filtert = EFilterType.None;
+      EFilterType filterType = EFilterType.None;
       System.Collections.ArrayList filters = null;
 
       // Check channel's task type
       if (CLChannel.ChannelFlags(newType, EChannelFlags.ISOTask))
       {
-        filtert = EFilterType.ISO;
+        filterType = EFilterType.ISO;
         filters = CLFilterHandler.FindISOFilters(meas);
       }
       else if (CLChannel.ChannelFlags(newType, EChannelFlags.VarTask))
       {
-        filtert = EFilterType.Var;
+        filterType = EFilterType.Var;
         filters = CLFilterHandler.FindVarFilters(meas);
       }
 
@@ -282,8 +282,8 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
         return;
 
       // Check if measurement has already what it needs
-      if ((measFilterType.LookupId == "ISO" && filtert == EFilterType.ISO) ||
-         (measFilterType.LookupId == "Var" && filtert == EFilterType.Var))
+      if ((measFilterType.LookupId == "ISO" && filterType == EFilterType.ISO) ||
+         (measFilterType.LookupId == "Var" && filterType == EFilterType.Var))
         return;
 
       // An empty list is an error here; it is reached only when a filter is needed.
