@@ -26,20 +26,20 @@ namespace NorsaVex.Compass.Setup.Controller.DatabaseConnection
 
             // The setup object is created empty here. Every field comes from the model in the
             // transfers that follow.
-            PrimaryMeasurementSetup meass = GetMeasurementSetup(meas);
+            PrimaryMeasurementSetup setup = GetMeasurementSetup(meas);
 
             // GetMeasurementSetup returns null only for MeasurementType.OFF. Such a measurement
             // produces no setup record and is not added to the channel.
-            if (meass == null) return;
+            if (setup == null) return;
 
-            TransferMeasurementSetup(meass, meas, Direction.Save);
-            meass.GenericParameters = TransferGenericParameters(meass.GenericParameters, _Element.ParameterList, Direction.Save);
+            TransferMeasurementSetup(setup, meas, Direction.Save);
+            setup.GenericParameters = TransferGenericParameters(setup.GenericParameters, _Element.ParameterList, Direction.Save);
 
             // for imex channels starting with IMEX CONCEPT you can have default machines, in these configurations these measurements shall be made invisible - directly after import
             if (meas.Owner != null && ((meas.Owner as CLChannel).Machine == null || (meas.Owner as CLChannel).Machine.IsDefault))
-                meass.Visible = false;
+                setup.Visible = false;
 
-            (parentHandler as CLDBChannelHandler).AddPrimaryMeasurementSetup(meass);
+            (parentHandler as CLDBChannelHandler).AddPrimaryMeasurementSetup(setup);
         }
 
         #endregion
