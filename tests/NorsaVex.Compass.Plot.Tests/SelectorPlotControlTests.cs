@@ -3,7 +3,7 @@ using Xunit;
 
 namespace NorsaVex.Compass.Plot.Tests
 {
-    public class SelectorPlotControlMendTests
+    public class SelectorPlotControlTests
     {
         /// <summary>A plot without a selector measurement closes its selector plot without an error.</summary>
         [Fact]

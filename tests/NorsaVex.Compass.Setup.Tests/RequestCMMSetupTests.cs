@@ -4,11 +4,11 @@ using Xunit;
 
 namespace NorsaVex.Compass.Setup.Tests
 {
-    public class RequestCMMSetupMendTests : IClassFixture<SetupFixture>
+    public class RequestCMMSetupTests : IClassFixture<SetupFixture>
     {
         private readonly SetupFixture f;
 
-        public RequestCMMSetupMendTests(SetupFixture fixture)
+        public RequestCMMSetupTests(SetupFixture fixture)
         {
             f = fixture;
         }

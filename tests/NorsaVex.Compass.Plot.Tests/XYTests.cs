@@ -10,7 +10,7 @@ namespace NorsaVex.Compass.Plot.Tests
     /// The XY window's performance map background: the image zoomed into the plot area holds the
     /// regions where the axes put them.
     /// </summary>
-    public class XYMendTests
+    public class XYTests
     {
         [Fact]
         public void RegionOfTheLowerHalfFillsTheLowerHalfOfThePlotArea()

@@ -5,11 +5,11 @@ using Xunit;
 
 namespace NorsaVex.Compass.Setup.Tests
 {
-    public class RequestModuleMendTests : IClassFixture<SetupFixture>
+    public class RequestModuleTests : IClassFixture<SetupFixture>
     {
         private readonly SetupFixture f;
 
-        public RequestModuleMendTests(SetupFixture fixture)
+        public RequestModuleTests(SetupFixture fixture)
         {
             f = fixture;
         }

@@ -6,7 +6,7 @@ using NorsaVex.Compass.OpcXmlClientLib;
 using Xunit;
 using Server = NorsaVex.Stubs.OpcXmlDaServer.OpcXmlDaServer;
 
-public class DAClientMendTests
+public class DAClientResubscribeTests
 {
     static bool WaitFor(Func<bool> condition)
     {

@@ -5,7 +5,7 @@ using PlotAxis = NorsaVex.Compass.Plot.Axis;
 
 namespace NorsaVex.Compass.Plot.Tests
 {
-    public class PhysicalPin3DMendTests
+    public class PhysicalPin3DTests
     {
         /// <summary>A NaN position is taken as 0, as the guard says, and puts the pin on the first group.</summary>
         [Fact]

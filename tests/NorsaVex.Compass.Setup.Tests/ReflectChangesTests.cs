@@ -3,7 +3,7 @@ using Xunit;
 
 namespace NorsaVex.Compass.Setup.Tests
 {
-    public class ReflectChangesMendTests
+    public class ReflectChangesTests
     {
         public class Part
         {

@@ -6,11 +6,11 @@ using Xunit;
 
 namespace NorsaVex.Compass.Setup.Tests
 {
-    public class CommitChannelSetupMendTests : IClassFixture<SetupFixture>
+    public class CommitChannelSetupTests : IClassFixture<SetupFixture>
     {
         private readonly SetupFixture f;
 
-        public CommitChannelSetupMendTests(SetupFixture fixture)
+        public CommitChannelSetupTests(SetupFixture fixture)
         {
             f = fixture;
         }

@@ -3,9 +3,9 @@ using Xunit;
 
 namespace NorsaVex.CMM.ControlPanel.Tests
 {
-  public class DlgTraceLogMendTests
+  public class DlgTraceLogTests
   {
-    public DlgTraceLogMendTests()
+    public DlgTraceLogTests()
     {
       PanelEnvironment.Ensure();
     }

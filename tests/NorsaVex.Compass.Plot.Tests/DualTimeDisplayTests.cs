@@ -9,7 +9,7 @@ using PlotAxis = NorsaVex.Compass.Plot.Axis;
 namespace NorsaVex.Compass.Plot.Tests
 {
     /// <summary>The cursor readout of the dual time (orbit) display at the end of its samples.</summary>
-    public class DualTimeDisplayMendTests
+    public class DualTimeDisplayTests
     {
         [Fact]
         public void ACursorThatRoundsPastTheLastSampleDoesNotThrow()

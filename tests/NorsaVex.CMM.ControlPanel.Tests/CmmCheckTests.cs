@@ -3,7 +3,7 @@ using Xunit;
 
 namespace NorsaVex.CMM.ControlPanel.Tests
 {
-  public class CmmCheckMendTests
+  public class CmmCheckTests
   {
     /// <summary>Two checks between ticks both find the CMM reachable: the next tick still reports the change.</summary>
     [Fact]

@@ -9,7 +9,7 @@ using PlotAxis = NorsaVex.Compass.Plot.Axis;
 namespace NorsaVex.Compass.Plot.Tests
 {
     /// <summary>The PV display refreshed before any measurement with loaded units is shown.</summary>
-    public class PVDisplayMendTests
+    public class PVDisplayTests
     {
         [Fact]
         public void ARefreshWithoutAShownMeasurementDoesNotThrow()
