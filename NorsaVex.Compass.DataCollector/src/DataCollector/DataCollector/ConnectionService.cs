@@ -381,8 +381,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
                     if ((serverconnection != null) && (serverconnection.GetState() == ConnectionState.Connected) &&
                         (GlobalSettings.SetupServerName == server))
                     {
-                        var result = ConnectorPlugin.Instance.ConnectionList[GlobalSettings.SetupOnlineServer].Invoke<TReturn>(querry);
-                        return result;
+                        return ConnectorPlugin.Instance.ConnectionList[GlobalSettings.SetupOnlineServer].Invoke<TReturn>(querry);
                     }
                 }
 

@@ -364,8 +364,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
         /// </summary>
         public ICommonTreeElement[] Channels(NodeKey key)
         {
-            var childs = ConnectorPlugin.Instance.Setup.GetChilds(key);
-            return childs;
+            return ConnectorPlugin.Instance.Setup.GetChilds(key);
         }
 
         /// <summary>
