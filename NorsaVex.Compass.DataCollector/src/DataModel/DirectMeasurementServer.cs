@@ -153,12 +153,12 @@ namespace NorsaVex.Compass.DataModel
 		/// </summary>
 		public void RefreshSubscriptions(NodeKey key)
 		{
-		    ICommonTreeElement assb = ConnectorPlugin.Instance.Setup.GetParent(key);
-		    ICommonTreeElement asscid = ConnectorPlugin.Instance.Setup.GetParent(assb.Key);
-		    ICommonTreeElement channelgroup = ConnectorPlugin.Instance.Setup.GetParent(asscid.Key);
+		    ICommonTreeElement channel = ConnectorPlugin.Instance.Setup.GetParent(key);
+		    ICommonTreeElement smm = ConnectorPlugin.Instance.Setup.GetParent(channel.Key);
+		    ICommonTreeElement channelgroup = ConnectorPlugin.Instance.Setup.GetParent(smm.Key);
 		    ICommonTreeElement server = ConnectorPlugin.Instance.Setup.GetParent(channelgroup.Key);
             
-            SetupSMMDetails smmdetails = ConnectorPlugin.Instance.Setup.GetDetails(asscid.Key) as SetupSMMDetails;
+            SetupSMMDetails smmdetails = ConnectorPlugin.Instance.Setup.GetDetails(smm.Key) as SetupSMMDetails;
 			SetupOpcServerDetails sdetails = ConnectorPlugin.Instance.Setup.GetDetails(server.Key) as SetupOpcServerDetails;
 
             //dont do anything if the parent channelgroup is not online
