@@ -114,10 +114,10 @@ namespace NorsaVex.Compass.DataModel
 
 							    if (subscriptions.ContainsKey(serverdef))
 							    {
-								    Hashtable stss = subscriptions[serverdef] as Hashtable;
-								    if (!stss.Contains(measTag.Serial))
-									    stss.Add(measTag.Serial, new ArrayList());
-								    (stss[measTag.Serial] as ArrayList).Add(measTag);
+								    Hashtable groups = subscriptions[serverdef] as Hashtable;
+								    if (!groups.Contains(measTag.Serial))
+									    groups.Add(measTag.Serial, new ArrayList());
+								    (groups[measTag.Serial] as ArrayList).Add(measTag);
 							    }
 							    else
 							    {
