@@ -70,10 +70,10 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
         {
             // The server name is found four parent levels above the key. Any other setup depth
             // fails with a null reference or a wrong cast.
-            var stab = ConnectorPlugin.Instance.Setup.GetParent(key);
-            var sts = ConnectorPlugin.Instance.Setup.GetParent(stab.Key);
-            var dist = ConnectorPlugin.Instance.Setup.GetParent(sts.Key);
-            var node = ConnectorPlugin.Instance.Setup.GetParent(dist.Key);
+            var channel = ConnectorPlugin.Instance.Setup.GetParent(key);
+            var smm = ConnectorPlugin.Instance.Setup.GetParent(channel.Key);
+            var rack = ConnectorPlugin.Instance.Setup.GetParent(smm.Key);
+            var node = ConnectorPlugin.Instance.Setup.GetParent(rack.Key);
             var servername = (ConnectorPlugin.Instance.Setup.GetDetails(node.Key) as SetupOpcServerDetails).ServerName;
             if (data.Contains(key + servername))
             {
