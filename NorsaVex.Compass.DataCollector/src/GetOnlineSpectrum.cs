@@ -74,9 +74,9 @@ namespace NorsaVex.Compass
         /// <summary>
         /// Asks the server for results by this request's channel name and slot number.
         /// </summary>
-        public void GetResults(out List<float[]> dat, out bool sta, out string errstring, out DateTime timest)
+        public void GetResults(out List<float[]> data, out bool status, out string errorString, out DateTime timeStamp)
         {
-            this.analyzerLightServer.GetResults(out dat, out sta, out errstring, out timest, this.channelName, this.slotNummer);
+            this.analyzerLightServer.GetResults(out data, out status, out errorString, out timeStamp, this.channelName, this.slotNummer);
         }
     }
 }
