@@ -319,7 +319,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.OPCXml
 
         private bool AddMeasurementTags(GroupDef group, OPCMeasTag[] measurements)
         {
-            ArrayList aal = new ArrayList();
+            ArrayList requestItems = new ArrayList();
 
             foreach (OPCMeasTag tag in measurements)
             {
@@ -332,7 +332,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.OPCXml
                     sri.EnableBuffering = true;
                     sri.EnableBufferingSpecified = true;
                     sri.ItemName = tag.OpcTag;
-                    aal.Add(sri);
+                    requestItems.Add(sri);
 
                     group.AddTagDef(sri);
                 }
@@ -343,7 +343,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.OPCXml
 
         private bool AddAlarmTags(GroupDef group, OPCAlarmTag[] alarms)
         {
-            ArrayList aal = new ArrayList();
+            ArrayList requestItems = new ArrayList();
 
             foreach (OPCAlarmTag tag in alarms)
             {
@@ -354,7 +354,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.OPCXml
                     // Each alarm part is keyed by node key plus its own extension, so the five
                     // parts of one alarm do not overwrite each other in the cache.
                     sri.ClientItemHandle = tag.NodeKey + tag.OKextension;
-                    aal.Add(sri);
+                    requestItems.Add(sri);
                     group.AddTagDef(sri);
 
                     if (tag.AHTag != null)
@@ -362,7 +362,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.OPCXml
                         sri = new SubscribeRequestItem();
                         sri.ItemName = tag.AHTag;
                         sri.ClientItemHandle = tag.NodeKey + tag.AHextension;
-                        aal.Add(sri);
+                        requestItems.Add(sri);
                         group.AddTagDef(sri);
                     }
                     if (tag.ALTag != null)
@@ -370,7 +370,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.OPCXml
                         sri = new SubscribeRequestItem();
                         sri.ItemName = tag.ALTag;
                         sri.ClientItemHandle = tag.NodeKey + tag.ALextension;
-                        aal.Add(sri);
+                        requestItems.Add(sri);
                         group.AddTagDef(sri);
                     }
                     if (tag.DHTag != null)
@@ -378,7 +378,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.OPCXml
                         sri = new SubscribeRequestItem();
                         sri.ItemName = tag.DHTag;
                         sri.ClientItemHandle = tag.NodeKey + tag.DHextension;
-                        aal.Add(sri);
+                        requestItems.Add(sri);
                         group.AddTagDef(sri);
                     }
                     if (tag.DLTag != null)
@@ -386,7 +386,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.OPCXml
                         sri = new SubscribeRequestItem();
                         sri.ItemName = tag.DLTag;
                         sri.ClientItemHandle = tag.NodeKey + tag.DLextension;
-                        aal.Add(sri);
+                        requestItems.Add(sri);
                         group.AddTagDef(sri);
                     }
                 }
