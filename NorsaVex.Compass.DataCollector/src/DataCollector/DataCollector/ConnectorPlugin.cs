@@ -215,7 +215,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             {
                 setupDbService = (ISetupModelDbService)PluginHost.GetPluginService(typeof(ISetupModelDbService).FullName);
                 setupDbService.SetupSaved += SetupDbServiceOnSetupSaved;
-                setupDbService.RequestOpenPlant += Connect1;
+                setupDbService.RequestOpenPlant += SetupDbServiceOnRequestOpenPlant;
                 setupDbService.RequestNewConnection += AddConnection;
             }
             else
@@ -426,7 +426,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             this.menuItems.Add(this.toolsMenu);
         }
 
-        private void Connect1(object sender, EventArgs e)
+        private void SetupDbServiceOnRequestOpenPlant(object sender, EventArgs e)
         {      
             if (SetupChangedHandler.Plant != null)
             {
