@@ -570,13 +570,13 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
 
                         var plot = ((List<object>)query.ArgList)[1] as NodeKey;
 
-                        Action<NodeKey> arg = ((List<object>)query.ArgList)[2] as Action<NodeKey>;
+                        Action<NodeKey> removeAction = ((List<object>)query.ArgList)[2] as Action<NodeKey>;
 
                         // The third argument must be an Action<NodeKey>; any other object becomes
                         // null and is handed on as such.
                         return new VerifyContainer
                         {
-                            Success = ConnectorPlugin.Instance.OnlineNodeKeyAdmin.RemoveOnlinePlotFromSystem(channel, plot, arg)
+                            Success = ConnectorPlugin.Instance.OnlineNodeKeyAdmin.RemoveOnlinePlotFromSystem(channel, plot, removeAction)
                         } as TReturn;
                     }
 
