@@ -523,7 +523,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
         public AcquisitionRequest(string server, string database, bool start) : base(server)
         {
             this.db = database;
-            this.st = start;
+            this.start = start;
 
             request = new WebServiceDef.RemoteAdmin.StartStopServer();
             request.Url = GlobalSettings.GetServiceUrl(server, request.Url);
@@ -536,7 +536,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
             this.parameters = new WebServiceDef.RemoteAdmin.Parameters();
 
             // true requests a start, false a stop.
-            parameters.startComm = this.st;
+            parameters.startComm = this.start;
             parameters.database = this.db;
             parameters.user = "WoRkStAtIoN";
             parameters.password = "ìE\u0005G\u0002ÇÓ¸Ï]Âx\u0091ãíI";
@@ -556,7 +556,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
         #region Private Variables
         private WebServiceDef.RemoteAdmin.StartStopServer request;
         private string db;
-        private bool st;
+        private bool start;
         private WebServiceDef.RemoteAdmin.Parameters parameters;
         private int retVal;
         #endregion
