@@ -28,8 +28,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
 		{
 			// Acknowledgements for all databases go out in one call. The integer result is passed
 			// through without being interpreted.
-			int retVal = request.AcknowledgeAlarms (alarmsToAckn);
-			this.retVal =  retVal;
+			this.retVal = request.AcknowledgeAlarms (alarmsToAckn);
 		}
 		/// <summary>
 		/// Handles the result messages

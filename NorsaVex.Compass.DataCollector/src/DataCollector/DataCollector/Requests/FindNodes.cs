@@ -31,8 +31,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
 		{
 			// Matching is done by the server with the search string as given. Unlike GetTree,
 			// instrument nodes are not removed here.
-			PlantTreeNode[] retVal = request.FindNodes(databases, searchString);
-			this.retVal = retVal;
+			this.retVal = request.FindNodes(databases, searchString);
 		}
 		/// <summary>
 		/// Handles the result messages

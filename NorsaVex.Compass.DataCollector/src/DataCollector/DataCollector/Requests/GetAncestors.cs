@@ -26,8 +26,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
         protected override void DoRequest()
 		{
 			// Ancestors are looked up by the server for this single key.
-			string[] retVal = request.GetAncestors(key);
-			this.retVal = retVal;
+			this.retVal = request.GetAncestors(key);
 		}
 		/// <summary>
 		/// Handles the result messages

@@ -28,8 +28,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
 		{
 			// The drawing and the traffic light positions come from the same server answer, so
 			// they always belong to the same view.
-			VectorDrawing retVal = request.GetView(key, out trafficLightPositions);
-			this.retVal = retVal;
+			this.retVal = request.GetView(key, out trafficLightPositions);
 		}
 		/// <summary>
 		/// Handles the result messages

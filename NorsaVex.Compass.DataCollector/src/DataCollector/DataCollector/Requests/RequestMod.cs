@@ -47,8 +47,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
         {
             // The client id is sent with every MoD request, and the response is stored without
             // being checked.
-            MoDResponse retVal = request.MoDRequest(clientID, requests);
-            this.retVal = retVal;
+            this.retVal = request.MoDRequest(clientID, requests);
         }
         #region PRIVATE ATTRIBUTES
 
@@ -245,8 +244,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
         protected override void DoRequest()
 		{
 			// The server fills both the Unicode and the character output in this one call.
-			ResponseFormat format = request.GetPreference(this.currentUser, this.preferenceKey, out this.unicodeData, out this.charData);
-			this.format = format;
+			this.format = request.GetPreference(this.currentUser, this.preferenceKey, out this.unicodeData, out this.charData);
 		}
 		/// <summary>
 		/// Handles the results
@@ -323,9 +321,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
         protected override void DoRequest()
 		{
 			// The preference data is sent as one string. The integer result is stored unchanged.
-			int retVal = request.SavePreference(this.currentUser, this.preferenceKey, this.preferenceData);
-		
-			this.retVal = retVal;
+			this.retVal = request.SavePreference(this.currentUser, this.preferenceKey, this.preferenceData);
 		}
 
 		/// <summary>
@@ -375,9 +371,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
 		{
 			// The ".cmm" extension is added here, so cmmname must be given without it. For
 			// example, "pump" is saved as "pump.cmm".
-			int retVal = request.SaveCMMConfig(this.database, this.cmmname + ".cmm", this.configData);
-		
-			this.retVal = retVal;
+			this.retVal = request.SaveCMMConfig(this.database, this.cmmname + ".cmm", this.configData);
 		}
 
 		/// <summary>
@@ -425,9 +419,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
 		{
 			// The same ".cmm" suffix is added as in SaveCmmConfig, so the same cmmname deletes the
 			// file that was saved.
-			int retVal = request.DeleteCMMConfig(this.database, this.cmmname + ".cmm");
-		
-			this.retVal = retVal;
+			this.retVal = request.DeleteCMMConfig(this.database, this.cmmname + ".cmm");
 		}
 
 		/// <summary>
@@ -494,9 +486,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
 		{
 			// Deletes the preference for the same user and key pair that GetPreference and
 			// SavePreference use.
-			int retVal = request.DeletePreference(this.currentUser, this.preferenceKey);
-		
-			this.retVal = retVal;
+			this.retVal = request.DeletePreference(this.currentUser, this.preferenceKey);
 		}
 
 		/// <summary>
@@ -542,9 +532,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Requests
             parameters.password = "ìE\u0005G\u0002ÇÓ¸Ï]Âx\u0091ãíI";
 
 
-            int retVal = request.StartStop(parameters);
-
-            this.retVal = retVal;
+            this.retVal = request.StartStop(parameters);
         }
 
         public int GetResults()
