@@ -41,7 +41,7 @@ namespace NorsaVex.Compass.DataModel
 		/// every tick and emptied by Stop.
 		/// </summary>
 		Hashtable data = new Hashtable();
-        private Blinker opcdata = new Blinker(0x3e8);
+        private Blinker opcdata = new Blinker(GlobalSettings.PollIntervalMSec1);
         /// <summary>
         /// Keyed by NodeKey.ToString(), so registering an equal key again only raises the count of
         /// the existing entry.
@@ -104,7 +104,7 @@ namespace NorsaVex.Compass.DataModel
 							    this.clientdef.AddServerDef(serverdef);
 						    }
 
-						    measTag.OpdateRate = 1000;
+						    measTag.OpdateRate = GlobalSettings.PollIntervalMSec1;
 						    if (IsOnline(key))
 						    {
 							    // A key already in data keeps its first tag object, but the new
