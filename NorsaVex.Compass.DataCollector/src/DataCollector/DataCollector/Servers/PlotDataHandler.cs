@@ -163,14 +163,14 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
             // 2.
             keys.Insert(2, plotCommand.EndTime as object);
 
-            GetPlotData getPlotEventsRequest = new GetPlotData(keys[0].ToString(), UnixTime.FromDateTime(plotCommand.StartTime), UnixTime.FromDateTime(plotCommand.EndTime), Resolution.average, plotCommand.Maxevents, BufferAdjust.neg, server);
+            GetPlotData getPlotDataRequest = new GetPlotData(keys[0].ToString(), UnixTime.FromDateTime(plotCommand.StartTime), UnixTime.FromDateTime(plotCommand.EndTime), Resolution.average, plotCommand.Maxevents, BufferAdjust.neg, server);
             
-            getPlotEventsRequest.FinishedEvent += RecievePlotData;
-            getPlotEventsRequest.RequestService = ConnectorPlugin.WebRequestService;
+            getPlotDataRequest.FinishedEvent += RecievePlotData;
+            getPlotDataRequest.RequestService = ConnectorPlugin.WebRequestService;
 
-            requestDictionary.Add(getPlotEventsRequest, keys);
-            requestTypeDictionary.Add(getPlotEventsRequest, plotCommand.Request);
-            getPlotEventsRequest.BeginAsync();
+            requestDictionary.Add(getPlotDataRequest, keys);
+            requestTypeDictionary.Add(getPlotDataRequest, plotCommand.Request);
+            getPlotDataRequest.BeginAsync();
         }
 
         public void GetTimeData(PlotDataCommand plotCommand)
@@ -180,12 +180,12 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
             keys.Add(plotCommand.StartTime as object);
             keys.Add(plotCommand.EndTime as object);
             // No plot type is recorded here, and RecieveData never looks one up.
-            GetArrayTimes getEventsForNodeRequest = new GetArrayTimes(keys[0].ToString(), UnixTime.FromDateTime(plotCommand.StartTime), UnixTime.FromDateTime(plotCommand.EndTime), plotCommand.Plotresolution, plotCommand.Maxevents, server);
+            GetArrayTimes getArrayTimesRequest = new GetArrayTimes(keys[0].ToString(), UnixTime.FromDateTime(plotCommand.StartTime), UnixTime.FromDateTime(plotCommand.EndTime), plotCommand.Plotresolution, plotCommand.Maxevents, server);
             
-            getEventsForNodeRequest.FinishedEvent += RecieveData;
-            getEventsForNodeRequest.RequestService = ConnectorPlugin.WebRequestService;
-            requestDictionary.Add(getEventsForNodeRequest, keys);
-            getEventsForNodeRequest.BeginAsync();
+            getArrayTimesRequest.FinishedEvent += RecieveData;
+            getArrayTimesRequest.RequestService = ConnectorPlugin.WebRequestService;
+            requestDictionary.Add(getArrayTimesRequest, keys);
+            getArrayTimesRequest.BeginAsync();
         }
 
         /// <summary>
