@@ -898,7 +898,7 @@ namespace NorsaVex.CMM.Common
         /// Null until CreateInstance runs; Handler returns null before that.
         /// </summary>
         private static CmmExceptionHandler handler;
-        private const int max_invalid_count = 30; //NI-54513
+        private const int max_invalid_count = 30;
         private int invalid_count;
         private const int max_outOfMem_count = 30;
         private int outOfMem_count;
