@@ -101,7 +101,6 @@ namespace NorsaVex.CMM.AlarmDetector
     /// </summary>
     private KAlarmLimit GetProfileLimit(double speed)
     {
-      KAlarmLimit limit;
       if (this.AlarmLimits.Count == 0)
       { 
         return null;
@@ -124,8 +123,7 @@ namespace NorsaVex.CMM.AlarmDetector
       int posSpeed = Convert.ToInt16((speed - LowRPM) / step);
       if (posSpeed >= 0 && this.AlarmLimits.Count > posSpeed)
       {
-        limit = this.AlarmLimits[posSpeed];
-        return limit;
+        return this.AlarmLimits[posSpeed];
       }
 
       return null;
