@@ -363,9 +363,9 @@ namespace NorsaVex.CMM.ControlPanel.StatisticsView
                 // The hh format gives only the hours component (0-23) and drops whole days. For
                 // example, 1 day 2 h 3 min 4 s shows as "02:03:04". Start and stop come only from
                 // the rows shown.
-                var str3 = (stopTime - startTime).ToString(timeFormat);
+                var duration = (stopTime - startTime).ToString(timeFormat);
                 lbStartStop.Text = KResManager.GetResFormatString("frmStatisticsView.lbStartStopText.Text",
-                    startTime.ToLocalTime().ToString(dateFormat, CultureInfo.CurrentUICulture), stopTime.ToLocalTime().ToString(dateFormat, CultureInfo.CurrentUICulture), str3);
+                    startTime.ToLocalTime().ToString(dateFormat, CultureInfo.CurrentUICulture), stopTime.ToLocalTime().ToString(dateFormat, CultureInfo.CurrentUICulture), duration);
             }
             else
             {
