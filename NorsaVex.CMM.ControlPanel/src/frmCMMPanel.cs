@@ -1953,17 +1953,17 @@ namespace NorsaVex.CMM.ControlPanel
 
     private void ShowIconImage(string resString)
     {
-      Bitmap _temp;
+      Bitmap _bitmap;
 
       try
       {
         // Set bitmap format to Format32bppArgb to support
         // transparency for taskbar icon
-        _temp = new Bitmap(16, 16);
+        _bitmap = new Bitmap(16, 16);
 
-        Graphics _disp = Graphics.FromImage(_temp);
+        Graphics _disp = Graphics.FromImage(_bitmap);
         _disp.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-        Rectangle _rect = new Rectangle(0, 0, _temp.Width, _temp.Height);
+        Rectangle _rect = new Rectangle(0, 0, _bitmap.Width, _bitmap.Height);
 
         // Init the bitmap with transparent (not white)
         _disp.FillRectangle(Brushes.Transparent, _rect);
@@ -1973,10 +1973,10 @@ namespace NorsaVex.CMM.ControlPanel
 
         // GetHicon returns a handle the caller must free; the tray icon gets a clone so the handle
         // can be destroyed right after. Failures leave the previous icon.
-        IntPtr _ih = _temp.GetHicon();
-        Icon _temp2 = Icon.FromHandle(_ih);
-        this.SafeInvoke(control => control.niCMMTrayIcon.Icon = (Icon)_temp2.Clone());
-        _temp2.Dispose();
+        IntPtr _ih = _bitmap.GetHicon();
+        Icon _icon = Icon.FromHandle(_ih);
+        this.SafeInvoke(control => control.niCMMTrayIcon.Icon = (Icon)_icon.Clone());
+        _icon.Dispose();
         Win32Imports.DestroyIcon(_ih);
       }
       catch(Exception)
