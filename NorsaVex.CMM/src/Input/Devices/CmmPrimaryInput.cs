@@ -245,7 +245,7 @@ namespace NorsaVex.CMM.Input.Devices
         Status ret = SampleProcessorSingleton.SampleProcessor.RequestMeasurement(measType, ref measParams, ref SamMeasId, icomId);
         Logger.InfoFormat("Subscribe to device[{0} - {1}] = {2}", IPAddress, SMMSlot, ret);
 
-        var mscInstance = MeasurementStatisticsCollector.StatisticsActive;
+        var statisticsActive = MeasurementStatisticsCollector.StatisticsActive;
 
         Active = true;
 
