@@ -708,15 +708,15 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
             return Detectors.DT_INVALID;
         }
 
-        private Windows GetWindow(EWeighting wet)
+        private Windows GetWindow(EWeighting weighting)
         {
-            switch (wet)
+            switch (weighting)
             {
                 case EWeighting.Hanning: return Windows.WIN_HANNING;
                 case EWeighting.Rectangular: return Windows.WIN_RECTANGULAR;
             }
 
-            Logger.Error("No EWeighting for this type: " + wet.ToString());
+            Logger.Error("No EWeighting for this type: " + weighting.ToString());
             return Windows.WIN_INVALID;
         }
 
