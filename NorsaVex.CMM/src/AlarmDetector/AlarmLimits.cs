@@ -19,13 +19,13 @@ namespace NorsaVex.CMM.AlarmDetector
         public const double INVALID = 1e37;
 
         [XmlAttribute("DH")]
-        public double DangerHigh = 1e37;
+        public double DangerHigh = INVALID;
         [XmlAttribute("AH")]
-        public double AlertHigh = 1e37;
+        public double AlertHigh = INVALID;
         [XmlAttribute("AL")]
-        public double AlertLow = -1e37;
+        public double AlertLow = -INVALID;
         [XmlAttribute("DL")]
-        public double DangerLow = -1e37;
+        public double DangerLow = -INVALID;
 
         [XmlIgnore]
         public bool DangerHighValid
