@@ -83,7 +83,7 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
             // The last value state is updated only for values that pass the filter, so every later
             // comparison is made against the last value actually forwarded.
             LastValueTimestamp = scalarTime;
-            LastData = (float)data;
+            LastData = data;
             LastQuality = quality;
 
             KScalarValue scalarValue = new KScalarValue() {ValueType = ValueType, SystemInputBlockID = ID,
