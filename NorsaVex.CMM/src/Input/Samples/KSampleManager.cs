@@ -930,7 +930,7 @@ namespace NorsaVex.CMM.Input.Samples
 
                     lock (requests.SyncRoot)
                     {
-                        requests.Add(((IntPtr)measId).ToInt64());
+                        requests.Add(measId.ToInt64());
                         if (xRequests.Count != requests.Count)
                         {
                             Logger.ErrorFormat("Error in SP.Request. xRequests.Count={0}, requests.Count={1}, {2}", xRequests.Count, requests.Count, aInputBlock.DumpString());
@@ -938,7 +938,7 @@ namespace NorsaVex.CMM.Input.Samples
                     }
 
                     ActivateMeasurementSAM(aInputBlock);
-                    Logger.DebugFormat("RequestMeasurementSAM() done Meas={0}, Count={1}, {2}", ((IntPtr)measId).ToInt64(), requests.Count, aInputBlock.DumpString());
+                    Logger.DebugFormat("RequestMeasurementSAM() done Meas={0}, Count={1}, {2}", measId.ToInt64(), requests.Count, aInputBlock.DumpString());
                 }
                 else
                 {
