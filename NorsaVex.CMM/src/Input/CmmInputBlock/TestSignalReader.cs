@@ -54,9 +54,9 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
                         if (!line.Trim().StartsWith("#"))
                         {
                             string[] split = line.Split(';');
-                            if (split.Length < (int)Cols) throw new Exception(String.Format("CSV column count {0} is smaller than expected {1}", split.Length, Cols));
-                            Double[] input = new Double[(int)Cols];
-                            for (int i = 0; i < (int)Cols; i++)
+                            if (split.Length < Cols) throw new Exception(String.Format("CSV column count {0} is smaller than expected {1}", split.Length, Cols));
+                            Double[] input = new Double[Cols];
+                            for (int i = 0; i < Cols; i++)
                             {
                                 // Numbers are parsed with the current culture, so the decimal
                                 // separator depends on the locale.
@@ -65,7 +65,7 @@ namespace NorsaVex.CMM.Input.CmmInputBlock
                             data.Add(input);
                             // Only full frames of Rows lines are kept, and a trailing partial
                             // frame is dropped. With Rows at 0 or below, no frame is ever stored.
-                            if (data.Count == (int)Rows)
+                            if (data.Count == Rows)
                             {
                                 DataPoints.Add(data);
                                 data = new List<Double[]>();
