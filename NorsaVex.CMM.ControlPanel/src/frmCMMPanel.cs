@@ -1424,7 +1424,7 @@ namespace NorsaVex.CMM.ControlPanel
 
       if(svcCtrlServer != null)
       {
-        string lclMsgCnst = "Subscription to 'IControlService'";
+        string msgPrefix = "Subscription to 'IControlService'";
         bool isRegistered = false;
         // Registration runs on a worker; isRegistered is read only in the continuation, after the
         // worker has finished. The first call on the client opens the channel and raises Opened.
@@ -1443,7 +1443,7 @@ namespace NorsaVex.CMM.ControlPanel
               // triggered, the next poll shows it.
               MeasuringState.CurrentState = MeasStateType.Undefined;
             });
-            string msg = lclMsgCnst + $" failed. Error: {ex.Message}-> Set states (service & measuring) to undefined.";
+            string msg = msgPrefix + $" failed. Error: {ex.Message}-> Set states (service & measuring) to undefined.";
             Log.Debug(msg);
           }
         }).ContinueWith(task =>
@@ -1452,13 +1452,13 @@ namespace NorsaVex.CMM.ControlPanel
           {
             if(isRegistered == false)
             {
-              string msg = lclMsgCnst + " failed.";
+              string msg = msgPrefix + " failed.";
               Log.Debug(msg);
             }
             else
             {
               ConnectTimer.Stop();
-              string msgSuccesful = lclMsgCnst + " successful.";
+              string msgSuccesful = msgPrefix + " successful.";
               Log.Debug(msgSuccesful);
             }
           }
