@@ -563,7 +563,7 @@ namespace NorsaVex.Compass.Plot.Displays
 				{
 					if (selection[i].YLast.Invalid)
 					{
-						curvePoints.Add((double)1e108);
+						curvePoints.Add(1e108);
 					}
 					else
 					{
@@ -572,7 +572,7 @@ namespace NorsaVex.Compass.Plot.Displays
 				}
 				else
 				{
-					curvePoints.Add((double)1e108);
+					curvePoints.Add(1e108);
 				}
 			}
 			return curvePoints;
@@ -591,21 +591,21 @@ namespace NorsaVex.Compass.Plot.Displays
 			// added by the step chart
 			for (; iPoints < xaxis.StartIndex; iPoints++)
 			{
-				curveSub.Add((double)1e108);
+				curveSub.Add(1e108);
 			}
 
 			for (int j = 0; j < limits.Count; j++)
 			{
 				for (int i = 0; i < xaxis.Steps; i++)
 				{
-					curveSub.Add(limits[j].HighHigh.Invalid ? (double)1e108 : Convert.ToDouble((float)limits[j].HighHigh));
+					curveSub.Add(limits[j].HighHigh.Invalid ? 1e108 : Convert.ToDouble((float)limits[j].HighHigh));
 				}
 				iPoints += xaxis.Steps;
 			}
 
 			for (; iPoints < xaxis.PlotPoints; iPoints++)
 			{
-				curveSub.Add((double)1e108);
+				curveSub.Add(1e108);
 			}
 			return curveSub;
 		}
@@ -618,21 +618,21 @@ namespace NorsaVex.Compass.Plot.Displays
 			// added by the step chart
 			for (; iPoints < xaxis.StartIndex; iPoints++)
 			{
-				curveSub.Add((double)1e108);
+				curveSub.Add(1e108);
 			}
 
 			for (int j = 0; j < limits.Count; j++)
 			{
 				for (int i = 0; i < xaxis.Steps; i++)
 				{
-					curveSub.Add(limits[j].High.Invalid ? (double)1e108 : Convert.ToDouble((float)limits[j].High));
+					curveSub.Add(limits[j].High.Invalid ? 1e108 : Convert.ToDouble((float)limits[j].High));
 				}
 				iPoints += xaxis.Steps;
 			}
 
             for (; iPoints < xaxis.PlotPoints; iPoints++)
 			{
-				curveSub.Add((double)1e108);
+				curveSub.Add(1e108);
 			}
 			return curveSub;
 		}
@@ -645,21 +645,21 @@ namespace NorsaVex.Compass.Plot.Displays
 			// added by the step chart
 			for (; iPoints < xaxis.StartIndex; iPoints++)
 			{
-				values.Add((double)1e108);
+				values.Add(1e108);
 			}
 
 			for (int j = 0; j < limits.Count; j++)
 			{
 				for (int i = 0; i < xaxis.Steps; i++)
 				{
-					values.Add(limits[j].RefValue.Invalid ? (double)1e108 : Convert.ToDouble((float)limits[j].RefValue));
+					values.Add(limits[j].RefValue.Invalid ? 1e108 : Convert.ToDouble((float)limits[j].RefValue));
 				}
 				iPoints += xaxis.Steps;
 			}
 
             for (; iPoints < xaxis.PlotPoints; iPoints++)
 			{
-				values.Add((double)1e108);
+				values.Add(1e108);
 			}
 
 			return values;
@@ -673,21 +673,21 @@ namespace NorsaVex.Compass.Plot.Displays
 			// added by the step chart
 			for (; iPoints < xaxis.StartIndex; iPoints++)
 			{
-				values.Add((double)1e108);
+				values.Add(1e108);
 			}
 
 			for (int j = 0; j < limits.Count; j++)
 			{
 				for (int i = 0; i < xaxis.Steps; i++)
 				{
-					values.Add(limits[j].Low.Invalid ? (double)1e108 : Convert.ToDouble((float)limits[j].Low));
+					values.Add(limits[j].Low.Invalid ? 1e108 : Convert.ToDouble((float)limits[j].Low));
 				}
 				iPoints += xaxis.Steps;
 			}
 
             for (; iPoints < xaxis.PlotPoints; iPoints++)
 			{
-				values.Add((double)1e108);
+				values.Add(1e108);
 			}
 
 			return values;
@@ -701,21 +701,21 @@ namespace NorsaVex.Compass.Plot.Displays
 			// added by the step chart
 			for (; iPoints < xaxis.StartIndex; iPoints++)
 			{
-				values.Add((double)1e108);
+				values.Add(1e108);
 			}
 
 			for (int j = 0; j < limits.Count; j++)
 			{
 				for (int i = 0; i < xaxis.Steps; i++)
 				{
-					values.Add(limits[j].LowLow.Invalid ? (double)1e108 : Convert.ToDouble((float)limits[j].LowLow));
+					values.Add(limits[j].LowLow.Invalid ? 1e108 : Convert.ToDouble((float)limits[j].LowLow));
 				}
 				iPoints += xaxis.Steps;
 			}
 
             for (; iPoints < xaxis.PlotPoints; iPoints++)
 			{
-				values.Add((double)1e108);
+				values.Add(1e108);
 			}
 
 			return values;
@@ -744,7 +744,7 @@ namespace NorsaVex.Compass.Plot.Displays
 				}
 				if (!overflow)
 				{
-					curvePoints.Add((double)1e108);
+					curvePoints.Add(1e108);
 				}
 				else
 				{
@@ -753,7 +753,7 @@ namespace NorsaVex.Compass.Plot.Displays
 					{
 						measurement = MeasurementValue.Max(selection[i + z].YLast, measurement);
 					}
-					curvePoints.Add(measurement.Invalid ? (double)1e108 : Convert.ToDouble((float)measurement));
+					curvePoints.Add(measurement.Invalid ? 1e108 : Convert.ToDouble((float)measurement));
 				}
 			}
 			return curvePoints;
