@@ -349,13 +349,13 @@ namespace NorsaVex.Compass.Plot.PlotCursor
                             this.lineFrom.SetValue(value - lineDelta / 2);
                             // The value is read back from the pin after SetValue, so any limit the
                             // pin applies is also carried into _absoluteFrom.
-                            _absoluteFrom = (double)this.lineFrom.Value;
+                            _absoluteFrom = this.lineFrom.Value;
                             _absoluteTo = _absoluteFrom + lineDelta;
                         }
                         else
                         {                            
                             this.lineTo.SetValue(value + lineDelta / 2);
-                            _absoluteTo = (double)this.lineTo.Value;
+                            _absoluteTo = this.lineTo.Value;
                             _absoluteFrom = _absoluteTo - lineDelta;
                         }
                     }
@@ -374,8 +374,8 @@ namespace NorsaVex.Compass.Plot.PlotCursor
             {
                 double value = chart.AxisX.PixelToValue(e.X) * reductionFactor; //разворачиваем индекс значение на точеность канвасс
                 startValue = value;
-                fromStart = (double)this.lineFrom.Value;
-                toStart = (double)this.lineTo.Value;
+                fromStart = this.lineFrom.Value;
+                toStart = this.lineTo.Value;
 
                 if (!view3d && section.From - 5 < value && value < section.From + 5)
                 {
@@ -613,7 +613,7 @@ namespace NorsaVex.Compass.Plot.PlotCursor
             }
             else 
             {
-                if ((double)this.lineTo.Value - (double)this.lineFrom.Value < width)
+                if (this.lineTo.Value - this.lineFrom.Value < width)
                 {
                     this.lineTo.SetValue(Math.Max(lineTo.Value, lineFrom.Value + width));
                     this.lineFrom.SetValue(Math.Min(lineFrom.Value, lineTo.Value - width));
