@@ -181,7 +181,7 @@ namespace NorsaVex.Compass.Plot.PlotCursor
 			int points = ((Chart)sender).Data.Points;
 			// Pixel bounds of the first and last data point; mouse positions outside them are
 			// ignored so the pin cannot leave the data.
-			double Ax0 = this.chart.AxisX.ValueToPixel(0.0), nax = this.chart.AxisX.ValueToPixel((double)(points - 1.0));
+			double Ax0 = this.chart.AxisX.ValueToPixel(0.0), nax = this.chart.AxisX.ValueToPixel(points - 1.0);
 
             if (e.X < Ax0 || e.X > nax)
                 return;
@@ -206,7 +206,7 @@ namespace NorsaVex.Compass.Plot.PlotCursor
                 return;
 
             int points = ((Chart)sender).Data.Points;
-            double Ax0 = this.chart.AxisX.ValueToPixel(0.0), nax = this.chart.AxisX.ValueToPixel((double)(points - 1.0));
+            double Ax0 = this.chart.AxisX.ValueToPixel(0.0), nax = this.chart.AxisX.ValueToPixel(points - 1.0);
 
             if (e.X < Ax0 || e.X > nax)
                 return;

@@ -196,7 +196,7 @@ namespace NorsaVex.Compass.Plot.PlotCursor
                 return;
 
             int points = ((Chart)sender).Data.Points;
-            double Ax0 = this.chart.AxisX.ValueToPixel(0.0), nax = this.chart.AxisX.ValueToPixel((double)(points - 1.0));
+            double Ax0 = this.chart.AxisX.ValueToPixel(0.0), nax = this.chart.AxisX.ValueToPixel(points - 1.0);
 
             if (e.X < Ax0 || e.X > nax)
                 return;
@@ -238,7 +238,7 @@ namespace NorsaVex.Compass.Plot.PlotCursor
                 return;
 
             int points = ((Chart)sender).Data.Points;
-            double Ax0 = this.chart.AxisX.ValueToPixel(0.0), nax = this.chart.AxisX.ValueToPixel((double)(points - 1.0));
+            double Ax0 = this.chart.AxisX.ValueToPixel(0.0), nax = this.chart.AxisX.ValueToPixel(points - 1.0);
 
             if (e.X < Ax0 || e.X > nax)
                 return;
