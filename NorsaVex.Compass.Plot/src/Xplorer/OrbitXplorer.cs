@@ -770,7 +770,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
 				return new CursorLine( Color.White, text ) ;
 			}
 
-			DualTime ret = ( DualTime )( (( ScalarPlot )enumerator.Value).Data as DualTime );
+			DualTime ret = (( ScalarPlot )enumerator.Value).Data as DualTime ;
 			bool isRevolutions = ( userDisplay.XAxis.Id == Xtype.Revolutions ) ;
 			// The rpm comes only from the first entry in plotArray, so it stands for every
 			// overlaid measurement.
@@ -958,7 +958,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
 						deltadiffReadout.Visible = true ;
 						if ( Settings.XAxisManualScaling )
 						{
-							( Settings as PlotModel ).DeltaDiffXCursor1 = ( Settings as PlotModel ).DeltaDiffXCursor2 = -1 ;
+							Settings.DeltaDiffXCursor1 = Settings.DeltaDiffXCursor2 = -1 ;
 						}
 						showData() ;
 						cursorMaster.KeyCursor = cursorMaster.GetCursor( CursorNames.DeltadiffcursorName ) ;
@@ -1601,7 +1601,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
 					return ;
 				}
 
-				DualTime arr = ( DualTime )( (( ScalarPlot )enumerator.Value).Data as DualTime );
+				DualTime arr = (( ScalarPlot )enumerator.Value).Data as DualTime ;
 				bool isRevolutions = ( userDisplay.XAxis.Id == Xtype.Revolutions ) ;
 				bool hasRPM = ( arr.Rpm > 0 ) ;
 
