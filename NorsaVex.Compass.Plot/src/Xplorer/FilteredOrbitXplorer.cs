@@ -709,7 +709,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
       // uses the orbit driver.
       this.ChartDriver = (Settings.PlotMode == PlotModel.PlotModes.Plot_3D) ?
                          (ChartDriver)new S3D(chart, Settings) :
-                         (ChartDriver)new ChartDriver(chart, Settings);
+                         new ChartDriver(chart, Settings);
       
       this.orbitDriver = new Orbit(orbit, Settings);
 
