@@ -345,7 +345,7 @@ namespace NorsaVex.Compass.Plot.Displays {
                 // An index beyond the configured angles yields NaN, and the marker loop then skips
                 // that sensor.
                 if (index < angularPositions.Length)
-                    return (double)angularPositions[index];
+                    return angularPositions[index];
                 else
                     return Double.NaN;
             }
