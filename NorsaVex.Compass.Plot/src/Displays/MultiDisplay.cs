@@ -222,7 +222,7 @@ namespace NorsaVex.Compass.Plot.Displays
 			{
 				// Returns a default pair, key 0 and a null point, when the element is not an
 				// overlay of this display.
-				int indexID = (int)(overlays[element] as IScalarPlot).Axis.DisplayNumber;
+				int indexID = (overlays[element] as IScalarPlot).Axis.DisplayNumber;
 				IScalarPoint point = GetYValue( (overlays[element] as IScalarPlot).Data, xValue );
 				keyValue = new KeyValuePair<int, IScalarPoint>( indexID, point );
 			}
