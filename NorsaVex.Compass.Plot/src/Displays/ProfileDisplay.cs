@@ -1219,7 +1219,7 @@ namespace NorsaVex.Compass.Plot.Displays
                 gaps[i] = float.PositiveInfinity;
                 if (!data[i].YMax.Invalid)
                 {
-                    gaps[i] = (float)data[i].YMax.Value;
+                    gaps[i] = data[i].YMax.Value;
                 }
             }
 
