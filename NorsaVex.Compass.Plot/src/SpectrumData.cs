@@ -487,7 +487,7 @@ namespace NorsaVex.Compass.Plot
                                 // loaded, because the Hanning flag comes from them.
                                 if (plotExtension != null && iteratedItem.IsLoaded && ((IScalarPlot)plotEnumerator.Value).Axis.Units.IsLoaded && iteratedItem.Rpm >= rpmValue && iteratedItem.Rpm < (rpmValue + rpmStep) && Settings.DeltaUnixStartTime < UnixTime.FromDateTime(iteratedItem.TimeStamp) && UnixTime.FromDateTime(iteratedItem.TimeStamp) < Settings.DeltaUnixEndTime)
                                 {
-                                    MeasurementValue line = new MeasurementValue(GetCutValue(from, to, (IScalarData)iteratedItem, ((IScalarPlot)plotEnumerator.Value).Axis.Units.IsHanning));
+                                    MeasurementValue line = new MeasurementValue(GetCutValue(from, to, iteratedItem, ((IScalarPlot)plotEnumerator.Value).Axis.Units.IsHanning));
                                     scalarDataWrapperList.Add(new DefaultScalarPoint(iteratedItem.Rpm, line, line, line));
                                     break;
                                 }
@@ -508,7 +508,7 @@ namespace NorsaVex.Compass.Plot
                             {
                                 if (plotExtension != null && iteratedItem.IsLoaded && ((IScalarPlot)plotEnumerator.Value).Axis.Units.IsLoaded && ((UnixTime.FromDateTime(iteratedItem.TimeStamp) > time - timeStep / 2) && (UnixTime.FromDateTime(iteratedItem.TimeStamp) <= time + timeStep / 2)))
                                 {
-                                    MeasurementValue line = new MeasurementValue(GetCutValue(from, to, (IScalarData)iteratedItem, ((IScalarPlot)plotEnumerator.Value).Axis.Units.IsHanning));
+                                    MeasurementValue line = new MeasurementValue(GetCutValue(from, to, iteratedItem, ((IScalarPlot)plotEnumerator.Value).Axis.Units.IsHanning));
                                     // The point is placed at the spectrum's own time stamp, not at
                                     // the slot centre.
                                     scalarDataWrapperList.Add(new DefaultScalarPoint(UnixTime.FromDateTime(iteratedItem.TimeStamp), line, line, line));
