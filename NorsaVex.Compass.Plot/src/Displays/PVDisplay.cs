@@ -505,7 +505,7 @@ namespace NorsaVex.Compass.Plot.Displays
 					temporary.Add(points);
 				}
 
-				return temporary as IList;
+				return temporary;
 			}
 		}
 
