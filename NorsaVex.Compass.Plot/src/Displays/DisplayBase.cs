@@ -941,8 +941,7 @@ namespace NorsaVex.Compass.Plot.Displays
         /// <returns></returns>
         public NorsaVex.Compass.DataModel.IScalarData GetScalarToExport(NorsaVex.Compass.DataModel.IScalarData scalarData)
         {
-            IScalarData result = GetSelection(this.XFrom, this.XTo, scalarData);
-            return result;
+            return GetSelection(this.XFrom, this.XTo, scalarData);
         }
 
         public List<double[,]> GetMsToExport(IScalarPlot plot)
