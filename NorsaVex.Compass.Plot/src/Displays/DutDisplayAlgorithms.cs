@@ -103,8 +103,7 @@ namespace NorsaVex.Compass.Plot.Displays
             if (CILsource != null && CILsource.Count > 0)
             {
                 // For example, source[0].X = 10, value = 12.5 and cilsteps = 0.5 give index 5.
-                double xin = (value - source[0].X) / cilsteps;
-                return xin;
+                return (value - source[0].X) / cilsteps;
             }
             return 0;
         }
