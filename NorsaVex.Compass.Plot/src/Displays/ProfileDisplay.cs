@@ -409,8 +409,7 @@ namespace NorsaVex.Compass.Plot.Displays
                 {
                     return (IYaxis)commonAxis[0];
                 }
-                IYaxis tempXaxis = new YaxisProfile();
-                return tempXaxis;
+                return new YaxisProfile();
             }
         }
 
