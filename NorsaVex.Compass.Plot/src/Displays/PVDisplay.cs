@@ -58,15 +58,15 @@ namespace NorsaVex.Compass.Plot.Displays
 			AuxSetup = new XYChartSetup(DisplayDriverType.Orbit);
 			for(int i = 0; i<overlays.Count; i++)
 			{
-				IDictionaryEnumerator enonum=GetOverLayFromDisplayIndex(i);
+				IDictionaryEnumerator enumerator=GetOverLayFromDisplayIndex(i);
 
-				if(enonum!=null && (enonum.Value as IScalarPlot).Axis.Units.IsLoaded)
+				if(enumerator!=null && (enumerator.Value as IScalarPlot).Axis.Units.IsLoaded)
 				{
-					IYaxis ayx=(enonum.Value as IScalarPlot).Axis;
-					if((enonum.Value as IScalarPlot).ManualOverride)
+					IYaxis ayx=(enumerator.Value as IScalarPlot).Axis;
+					if((enumerator.Value as IScalarPlot).ManualOverride)
 					{
 						ayx.ManualOverride = true;
-						ayx.Size = new ScaleSize((enonum.Value as IScalarPlot).ScaleMin, (enonum.Value as IScalarPlot).ScaleMax);
+						ayx.Size = new ScaleSize((enumerator.Value as IScalarPlot).ScaleMin, (enumerator.Value as IScalarPlot).ScaleMax);
 					}
 
 					// All overlays share chart Y axis 0, and GetYAxis likewise returns only the
@@ -100,25 +100,25 @@ namespace NorsaVex.Compass.Plot.Displays
 					// Each overlay adds two entries to overlayPoints and four to PVList in both
 					// branches, so the lists keep a fixed stride per overlay whether the plot is
 					// displayable or not.
-					if((enonum.Value as IScalarPlot).Displayable)
+					if((enumerator.Value as IScalarPlot).Displayable)
 					{
 						//	add first curve from display
-						overlayPoints.Add(GetCurvePointsNORMALIZED(0, plotresolution, (enonum.Value as IScalarPlot).Data));
+						overlayPoints.Add(GetCurvePointsNORMALIZED(0, plotresolution, (enumerator.Value as IScalarPlot).Data));
 
 						//	add second curve from display
-						overlayPoints.Add(GetCurvePointsNORMALIZED(plotresolution, 2*plotresolution, (enonum.Value as IScalarPlot).Data));
+						overlayPoints.Add(GetCurvePointsNORMALIZED(plotresolution, 2*plotresolution, (enumerator.Value as IScalarPlot).Data));
 
 						//add data to put on PV diagram
 						//add first curve from display
-						PVList.Add(GetCurvePointsMOCK(0, plotresolution, (enonum.Value as IScalarPlot).Data));
+						PVList.Add(GetCurvePointsMOCK(0, plotresolution, (enumerator.Value as IScalarPlot).Data));
 
 						//add second curve from display
-						PVList.Add(GetCurvePointsNORMALIZED(plotresolution, 2*plotresolution, (enonum.Value as IScalarPlot).Data));
+						PVList.Add(GetCurvePointsNORMALIZED(plotresolution, 2*plotresolution, (enumerator.Value as IScalarPlot).Data));
 						//add first curve from display
-						PVList.Add(GetCurvePointsMOCK(0, plotresolution, (enonum.Value as IScalarPlot).Data));
+						PVList.Add(GetCurvePointsMOCK(0, plotresolution, (enumerator.Value as IScalarPlot).Data));
 
 						//add second curve from display
-						PVList.Add(GetCurvePointsNORMALIZED(0, plotresolution, (enonum.Value as IScalarPlot).Data));
+						PVList.Add(GetCurvePointsNORMALIZED(0, plotresolution, (enumerator.Value as IScalarPlot).Data));
 					}
 					else
 					{
@@ -130,12 +130,12 @@ namespace NorsaVex.Compass.Plot.Displays
 
 						//add data to put on PV diagram
 						//add first curve from display
-						PVList.Add(GetCurvePointsMOCK(0, plotresolution, (enonum.Value as IScalarPlot).Data));
+						PVList.Add(GetCurvePointsMOCK(0, plotresolution, (enumerator.Value as IScalarPlot).Data));
 
 						//add second curve from display
 						PVList.Add(GetCurvePoints((double)XFrom, (double)XTo, new EmptyCollection(XFrom, XTo, plotresolution)));
 						//add first curve from display
-						PVList.Add(GetCurvePointsMOCK(0, plotresolution, (enonum.Value as IScalarPlot).Data));
+						PVList.Add(GetCurvePointsMOCK(0, plotresolution, (enumerator.Value as IScalarPlot).Data));
 
 						//add second curve from display
 						PVList.Add(GetCurvePoints((double)XFrom, (double)XTo, new EmptyCollection(XFrom, XTo, plotresolution)));

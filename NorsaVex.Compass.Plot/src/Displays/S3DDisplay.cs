@@ -24,18 +24,18 @@ namespace NorsaVex.Compass.Plot.Displays
 		{
 			for(int i = 0; i<overlays.Count; i++)
 			{
-				IDictionaryEnumerator enonum=GetOverLayFromDisplayIndex(i);
+				IDictionaryEnumerator enumerator=GetOverLayFromDisplayIndex(i);
 
-				if(enonum!=null && (enonum.Value as IScalarPlot).Axis.Units.IsLoaded)
+				if(enumerator!=null && (enumerator.Value as IScalarPlot).Axis.Units.IsLoaded)
 				{
-					IYaxis ayx=(enonum.Value as IScalarPlot).Axis;
-					if((enonum.Value as IScalarPlot).ManualOverride)
+					IYaxis ayx=(enumerator.Value as IScalarPlot).Axis;
+					if((enumerator.Value as IScalarPlot).ManualOverride)
 					{
 						ayx.ManualOverride = true;
-						ayx.Size = new ScaleSize((enonum.Value as IScalarPlot).ScaleMin, (enonum.Value as IScalarPlot).ScaleMax);
+						ayx.Size = new ScaleSize((enumerator.Value as IScalarPlot).ScaleMin, (enumerator.Value as IScalarPlot).ScaleMax);
 					}
 
-					if((enonum.Value as IScalarPlot).Displayable)
+					if((enumerator.Value as IScalarPlot).Displayable)
 					{
 						// Only displayable overlays get their own chart Y axis, while a
 						// non-displayable one keeps its previous PreferedChartYaxis for its curve
@@ -50,9 +50,9 @@ namespace NorsaVex.Compass.Plot.Displays
 
 					// YaxisMS overlays still get a curve setting but are given empty data, which
 					// keeps curves and point lists matched one to one.
-					if ((enonum.Value as IScalarPlot).Displayable && (enonum.Value as IScalarPlot).Axis.GetType() != typeof(YaxisMS))
+					if ((enumerator.Value as IScalarPlot).Displayable && (enumerator.Value as IScalarPlot).Axis.GetType() != typeof(YaxisMS))
 					{
-						overlayPoints.Add(GetCurvePoints(XFrom, XTo,(enonum.Value as IScalarPlot).Data));
+						overlayPoints.Add(GetCurvePoints(XFrom, XTo,(enumerator.Value as IScalarPlot).Data));
 					}
 					else
 					{
