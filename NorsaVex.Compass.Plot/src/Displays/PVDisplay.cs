@@ -62,18 +62,18 @@ namespace NorsaVex.Compass.Plot.Displays
 
 				if(enumerator!=null && (enumerator.Value as IScalarPlot).Axis.Units.IsLoaded)
 				{
-					IYaxis ayx=(enumerator.Value as IScalarPlot).Axis;
+					IYaxis yAxis=(enumerator.Value as IScalarPlot).Axis;
 					if((enumerator.Value as IScalarPlot).ManualOverride)
 					{
-						ayx.ManualOverride = true;
-						ayx.Size = new ScaleSize((enumerator.Value as IScalarPlot).ScaleMin, (enumerator.Value as IScalarPlot).ScaleMax);
+						yAxis.ManualOverride = true;
+						yAxis.Size = new ScaleSize((enumerator.Value as IScalarPlot).ScaleMin, (enumerator.Value as IScalarPlot).ScaleMax);
 					}
 
 					// All overlays share chart Y axis 0, and GetYAxis likewise returns only the
 					// first common axis.
-					ayx.PreferedChartYaxis = 0;
+					yAxis.PreferedChartYaxis = 0;
 
-					DefineOverlayChartYaxis(ayx);
+					DefineOverlayChartYaxis(yAxis);
 
 					//	add first curve from display
 					PlotSerieSettingEx psc1	=	new PlotSerieSettingEx(CompassColor.C3, 0);
@@ -89,10 +89,10 @@ namespace NorsaVex.Compass.Plot.Displays
 
 					// The second pane setting is given paneIndex 1, which places the two curves in
 					// separate panes that the "P" annotations below refer to.
-					ChartPane pane = new ChartPane(new PaneSetting(1, 2, ayx));
+					ChartPane pane = new ChartPane(new PaneSetting(1, 2, yAxis));
 					MainSetup.Panes.Add(pane);
 
-					PaneSetting paneSetting2 = new PaneSetting(0, 1, ayx);
+					PaneSetting paneSetting2 = new PaneSetting(0, 1, yAxis);
 					paneSetting2.paneIndex	=	1;
 					ChartPane pane2 = new ChartPane(paneSetting2);
 					MainSetup.Panes.Add(pane2);

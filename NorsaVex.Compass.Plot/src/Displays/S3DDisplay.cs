@@ -28,11 +28,11 @@ namespace NorsaVex.Compass.Plot.Displays
 
 				if(enumerator!=null && (enumerator.Value as IScalarPlot).Axis.Units.IsLoaded)
 				{
-					IYaxis ayx=(enumerator.Value as IScalarPlot).Axis;
+					IYaxis yAxis=(enumerator.Value as IScalarPlot).Axis;
 					if((enumerator.Value as IScalarPlot).ManualOverride)
 					{
-						ayx.ManualOverride = true;
-						ayx.Size = new ScaleSize((enumerator.Value as IScalarPlot).ScaleMin, (enumerator.Value as IScalarPlot).ScaleMax);
+						yAxis.ManualOverride = true;
+						yAxis.Size = new ScaleSize((enumerator.Value as IScalarPlot).ScaleMin, (enumerator.Value as IScalarPlot).ScaleMax);
 					}
 
 					if((enumerator.Value as IScalarPlot).Displayable)
@@ -40,11 +40,11 @@ namespace NorsaVex.Compass.Plot.Displays
 						// Only displayable overlays get their own chart Y axis, while a
 						// non-displayable one keeps its previous PreferedChartYaxis for its curve
 						// setting.
-						ayx.PreferedChartYaxis = GetAxisIndex(ayx);
-						DefineOverlayChartYaxis(ayx);
+						yAxis.PreferedChartYaxis = GetAxisIndex(yAxis);
+						DefineOverlayChartYaxis(yAxis);
 					}
 
-					PlotSerieSettingEx psc	=	new PlotSerieSettingEx(ayx.CurveColor, ayx.PreferedChartYaxis);
+					PlotSerieSettingEx psc	=	new PlotSerieSettingEx(yAxis.CurveColor, yAxis.PreferedChartYaxis);
 					psc.curveindex	=	plotserie++;
 					MainSetup.Curves.Add(new Curve(psc));
 
