@@ -34,16 +34,16 @@ namespace NorsaVex.Compass.Plot.Displays
             // overlayPoints, so both lists must grow together.
             for (int i = 0; i < overlays.Count; i++)
             {
-                IDictionaryEnumerator ii = GetOverLayFromDisplayIndex(i);
+                IDictionaryEnumerator enumerator = GetOverLayFromDisplayIndex(i);
 
-                if (ii != null && ((IScalarPlot)ii.Value).Axis.Units.IsLoaded)
+                if (enumerator != null && ((IScalarPlot)enumerator.Value).Axis.Units.IsLoaded)
                 {
-                    IYaxis axis = ((IScalarPlot)ii.Value).Axis;
-                    if (((IScalarPlot)ii.Value).ManualOverride)
+                    IYaxis axis = ((IScalarPlot)enumerator.Value).Axis;
+                    if (((IScalarPlot)enumerator.Value).ManualOverride)
                     {
                         axis.ManualOverride = true;
-                        axis.Size = new ScaleSize(((IScalarPlot)ii.Value).ScaleMin,
-                                                  ((IScalarPlot)ii.Value).ScaleMax);
+                        axis.Size = new ScaleSize(((IScalarPlot)enumerator.Value).ScaleMin,
+                                                  ((IScalarPlot)enumerator.Value).ScaleMax);
                     }
 
                     axis.PreferedChartYaxis = GetAxisIndex(axis);
@@ -59,11 +59,11 @@ namespace NorsaVex.Compass.Plot.Displays
                     ps.curveindex = plotserie++;
                     MainSetup.Curves.Add(curve);
 
-                    if (((IScalarPlot)ii.Value).Displayable)
+                    if (((IScalarPlot)enumerator.Value).Displayable)
                     {
                         // A plot that is not displayable still adds an empty series, so the curve
                         // and point lists stay aligned.
-                        overlayPoints.Add(GetCurvePoints(XFrom, XTo, ((IScalarPlot)ii.Value).Data));
+                        overlayPoints.Add(GetCurvePoints(XFrom, XTo, ((IScalarPlot)enumerator.Value).Data));
                     }
                     else
                     {
@@ -71,16 +71,16 @@ namespace NorsaVex.Compass.Plot.Displays
                     }
 
                     // Add limits
-                    if (((IScalarPlot)ii.Value).ShowLimits && ((IScalarPlot)ii.Value).Limits != null)
+                    if (((IScalarPlot)enumerator.Value).ShowLimits && ((IScalarPlot)enumerator.Value).Limits != null)
                     {
-                        LimitPlot limitPlot = new LimitPlot(((IScalarPlot)ii.Value).Limits, plotresolution);
+                        LimitPlot limitPlot = new LimitPlot(((IScalarPlot)enumerator.Value).Limits, plotresolution);
                         // The five limit curves are drawn only when there is more than one limit.
                         // A single limit still affects the scale below.
-                        if (((IScalarPlot)ii.Value).Limits.Count > 1)
+                        if (((IScalarPlot)enumerator.Value).Limits.Count > 1)
                         {
-                            double maxX = ((IScalarPlot)ii.Value).Data.MaxX;
-                            double minX = ((IScalarPlot)ii.Value).Data.MinX;
-                            var lc = new LimitComputer(((IScalarPlot)ii.Value).Limits, plotresolution, minX, maxX);
+                            double maxX = ((IScalarPlot)enumerator.Value).Data.MaxX;
+                            double minX = ((IScalarPlot)enumerator.Value).Data.MinX;
+                            var lc = new LimitComputer(((IScalarPlot)enumerator.Value).Limits, plotresolution, minX, maxX);
                             overlayPoints.Add(getLimitPoints(XFrom, XTo, lc.DangerHighPoints()));
                             curve = new Curve(new PlotSerieSettingEx(CompassColor.Danger, axis.PreferedChartYaxis) { curveindex = plotserie++ });
                             MainSetup.Curves.Add(curve);
@@ -100,9 +100,9 @@ namespace NorsaVex.Compass.Plot.Displays
 
                         // Unless the scale is set by hand, the axis is widened to include the
                         // limits. When the signal is hidden, the limits alone set the axis.
-                        if (!((IScalarPlot)ii.Value).ManualOverride)
+                        if (!((IScalarPlot)enumerator.Value).ManualOverride)
                         {
-							if (((IScalarPlot)ii.Value).Displayable)
+							if (((IScalarPlot)enumerator.Value).Displayable)
 							{
 								((IYaxis)commonAxis[axis.PreferedChartIndex]).Size =
 											new ScaleSize(Math.Min(((IYaxis)commonAxis[axis.PreferedChartIndex]).Size.Min,
@@ -120,25 +120,25 @@ namespace NorsaVex.Compass.Plot.Displays
                     }
                     // The snapshot gets its own axis index, so it can use a different scale from
                     // the live signal.
-                    if (((IScalarPlot)ii.Value).ShowSnapShot && ((IScalarPlot)ii.Value).RefPlot != null)
+                    if (((IScalarPlot)enumerator.Value).ShowSnapShot && ((IScalarPlot)enumerator.Value).RefPlot != null)
                     {
-                        ((IScalarPlot)ii.Value).RefPlot.ReferenceSettings.PreferedChartYaxis = GetAxisIndex(((IScalarPlot)ii.Value).RefPlot.ReferenceSettings);
-                        DefineOverlayChartYaxis(((IScalarPlot)ii.Value).RefPlot.ReferenceSettings);
+                        ((IScalarPlot)enumerator.Value).RefPlot.ReferenceSettings.PreferedChartYaxis = GetAxisIndex(((IScalarPlot)enumerator.Value).RefPlot.ReferenceSettings);
+                        DefineOverlayChartYaxis(((IScalarPlot)enumerator.Value).RefPlot.ReferenceSettings);
 
                         overlayPoints.Add(GetCurvePoints(XFrom,
                                                          XTo,
-                                                         ((IScalarPlot)ii.Value).RefPlot.ReferenceData));
+                                                         ((IScalarPlot)enumerator.Value).RefPlot.ReferenceData));
                         curve = new Curve(new PlotSerieSettingEx(CompassColor.Ok,
-                                                        ((IScalarPlot)ii.Value).RefPlot.ReferenceSettings.
+                                                        ((IScalarPlot)enumerator.Value).RefPlot.ReferenceSettings.
                                                             PreferedChartYaxis)
                         { curveindex = plotserie++ });
                         MainSetup.Curves.Add(curve);
                     }
                     // The same data is drawn a second time as a scatter with zero line width, to
                     // mark each point on top of the area.
-                    if (((IScalarPlot)ii.Value).Displayable)
+                    if (((IScalarPlot)enumerator.Value).Displayable)
                     {
-                        overlayPoints.Add(GetCurvePoints(XFrom, XTo, ((IScalarPlot)ii.Value).Data));
+                        overlayPoints.Add(GetCurvePoints(XFrom, XTo, ((IScalarPlot)enumerator.Value).Data));
                         curve = new Curve(new PlotSerieSettingEx(CompassColor.LightGreen,
                                                                  axis.PreferedChartYaxis, Gallery.Scatter)
                         { lineWidth = 0, curveindex = plotserie++ });
@@ -335,7 +335,7 @@ namespace NorsaVex.Compass.Plot.Displays
             }
         }
 
-        public List<IScalarData> GetOnlineSpectrumToExport(IScalarDataList specData, IDictionaryEnumerator ii, PlotModel settings)
+        public List<IScalarData> GetOnlineSpectrumToExport(IScalarDataList specData, IDictionaryEnumerator enumerator, PlotModel settings)
         {
             // A null or empty list gives an empty result rather than null.
             if (specData == null || specData.Count <= 0)
@@ -343,8 +343,8 @@ namespace NorsaVex.Compass.Plot.Displays
                 return new List<IScalarData>();
             }
 
-            // Assumes ii.Key is an ITreeElement; the cast throws otherwise.
-            PlotExtension plotExtension = (PlotExtension)((ITreeElement)ii.Key).GetExtension("plot");
+            // Assumes enumerator.Key is an ITreeElement; the cast throws otherwise.
+            PlotExtension plotExtension = (PlotExtension)((ITreeElement)enumerator.Key).GetExtension("plot");
 
             List<IScalarData> listAllSpectrumTraces = new List<IScalarData>();
 
