@@ -3111,7 +3111,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
             // The RPM is appended only when it is valid, the plot is displayable and the RPM is at
             // least the minimum. The "######" format shows whole numbers, so 1480.6 shows as
             // "1481". The first shown measurement must have a plot entry.
-            string strpotTitel = TextRepository.Instance.GetText("Plot.TagName.Text") + Settings.SelectorMeasurement.TextID;
+            string plotTitle = TextRepository.Instance.GetText("Plot.TagName.Text") + Settings.SelectorMeasurement.TextID;
 
             string rpm = "";
 
@@ -3127,11 +3127,11 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 }
             }
 
-            strpotTitel = strpotTitel + rpm;
+            plotTitle = plotTitle + rpm;
             if (selectorPlotNode != null)
             {
                 selectorPlot.SelectorDriver.SetTitleSettings(0, new TitleSettings(new Font("Tahoma", 8), Color.FromKnownColor(KnownColor.Black), DockArea.Left, StringAlignment.Far, StringAlignment.Center));
-                selectorPlot.SelectorDriver.SetPlotTitle(0, strpotTitel);
+                selectorPlot.SelectorDriver.SetPlotTitle(0, plotTitle);
 
             }
         }
