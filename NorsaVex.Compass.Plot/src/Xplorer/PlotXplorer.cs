@@ -1339,8 +1339,8 @@ namespace NorsaVex.Compass.Plot.Xplorer
         {
             string strp = string.Format("{0} {1}:\t\t {2}", userDisplay.XAxis.PhysicalParameter, TextRepository.Instance.GetText("Plot.DeltaDiffFreq.Text"), TextRepository.Instance.GetText("Plot.InvalidValue.Text"));
             // Absolute distance, so the result does not depend on cursor order.
-            double tempp = Math.Abs(e.Position1 - e.Position2);
-            strp = string.Format("{0} {1}:\t\t {2:#,0.###}{3} ", userDisplay.XAxis.PhysicalParameter, TextRepository.Instance.GetText("Plot.DeltaDiffFreq.Text"), tempp, userDisplay.XAxis.UnitText);
+            double distance = Math.Abs(e.Position1 - e.Position2);
+            strp = string.Format("{0} {1}:\t\t {2:#,0.###}{3} ", userDisplay.XAxis.PhysicalParameter, TextRepository.Instance.GetText("Plot.DeltaDiffFreq.Text"), distance, userDisplay.XAxis.UnitText);
             return new CursorLine(Color.White, strp); 
         }
 
