@@ -1500,12 +1500,12 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 }
                 if (Settings.PlotMode == PlotModel.PlotModes.Spec)
                 {
-                    Color lme = NorsaVex.Compass.CompassColor.DarkSlateBlue;
-                    Color lme2 = NorsaVex.Compass.CompassColor.DarkGreyBlue;
+                    Color focusedMarkerColor = NorsaVex.Compass.CompassColor.DarkSlateBlue;
+                    Color markerColor = NorsaVex.Compass.CompassColor.DarkGreyBlue;
                     // The previous markers are handed over together with the new positions. Copies
                     // of the new pins then become the previous list for the next call, so this
                     // order must be kept.
-                    this.ChartDriver.ShowMarkers(HarmoMarkerList, e.ListHarmos, e.MarkerOnFocus ? lme : lme2);
+                    this.ChartDriver.ShowMarkers(HarmoMarkerList, e.ListHarmos, e.MarkerOnFocus ? focusedMarkerColor : markerColor);
                     HarmoMarkerList = ClonePinList(e.ListHarmos);
                 }
 
