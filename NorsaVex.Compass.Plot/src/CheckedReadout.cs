@@ -194,16 +194,16 @@ namespace NorsaVex.Compass.Plot
 					// otherwise - clear and refill
 					var items = new List<ListViewItem>();
 					foreach ( SensorInfo sensorInfo in sensorInfos ) {
-						var foo = new ListViewItem();
-						foo.Tag = sensorInfo;
-						foo.BackColor = sensorInfo.ItemColor;
-						foo.SubItems.Add( sensorInfo.Value );
-						foo.SubItems.Add( sensorInfo.Unit );
-						foo.SubItems.Add( sensorInfo.Channel );
+						var item = new ListViewItem();
+						item.Tag = sensorInfo;
+						item.BackColor = sensorInfo.ItemColor;
+						item.SubItems.Add( sensorInfo.Value );
+						item.SubItems.Add( sensorInfo.Unit );
+						item.SubItems.Add( sensorInfo.Channel );
 						// Read before Items.Clear so the old check states can still be looked up
 						// by channel; unknown channels start checked.
-						foo.Checked = IsChecked( sensorInfo );
-						items.Add( foo );
+						item.Checked = IsChecked( sensorInfo );
+						items.Add( item );
 					}
 
 					listView.Items.Clear();
