@@ -140,27 +140,27 @@ namespace NorsaVex.Compass.Plot
 
             var id = curShowMeasurement.Measurement;
 
-            var neP = new ViewObjectTreeElementProvider(id);
-            var deT = new PhysicalsProvider(id);
+            var elementProvider = new ViewObjectTreeElementProvider(id);
+            var physicalsProvider = new PhysicalsProvider(id);
 
             // If the element or its physicals are not cached yet, the request is parked with a
             // ModelLoadChecker. It is then replayed through MeasurementLoadChecker once both are
             // loaded.
-            if (!neP.IsLoaded || !deT.IsLoaded)
+            if (!elementProvider.IsLoaded || !physicalsProvider.IsLoaded)
             {
                 var mdef = new ShowMeasurementDeferred
                                {
                                    CurShowMeasurement = curShowMeasurement,
                                    DisplayNumber = displayNumber,
-                                   Provider = neP,
-                                   Details = deT
+                                   Provider = elementProvider,
+                                   Details = physicalsProvider
                                };
                 var mLC = new ModelLoadChecker();
-                mLC.AddModel(deT);
-                mLC.AddModel(neP);
+                mLC.AddModel(physicalsProvider);
+                mLC.AddModel(elementProvider);
                 mLC.Changed += MeasurementLoadChecker;
                 // Forces the physicals load that the checker waits for.
-                deT.ForceUpdate();
+                physicalsProvider.ForceUpdate();
                 if (!deferredNodeLoadTable.ContainsKey(mLC))
                 {
                     deferredNodeLoadTable.Add(mLC, mdef);
@@ -172,34 +172,34 @@ namespace NorsaVex.Compass.Plot
             }
 
             // A node without a measurement (the parent machine the model adds) has no data to plot.
-            if (neP.element.Id.Measurement == null)
+            if (elementProvider.element.Id.Measurement == null)
                 return;
             // The measurement is replaced by the loaded element, so later lookups in plotArray use
             // the same object the plots are stored under.
-            curShowMeasurement.Measurement = neP.element;
-            var pkey = new PlotKey(neP.element, displayNumber, neP.element.Id.Measurement.Type);
+            curShowMeasurement.Measurement = elementProvider.element;
+            var pkey = new PlotKey(elementProvider.element, displayNumber, elementProvider.element.Id.Measurement.Type);
 
             // A measurement already plotted is not requested again. Only its axis display number
             // is updated.
-            if (!plotArray.ContainsKey(neP.element))
+            if (!plotArray.ContainsKey(elementProvider.element))
             {
-                if (neP.element.Id.Measurement.Type.IsProfile || neP.element.Id.Measurement.Type.IsDut ||
-                    neP.element.Id.Measurement.Type.IsSegData)
+                if (elementProvider.element.Id.Measurement.Type.IsProfile || elementProvider.element.Id.Measurement.Type.IsDut ||
+                    elementProvider.element.Id.Measurement.Type.IsSegData)
                     RequestProfileData(curShowMeasurement, pkey);
-                else if (neP.element.Id.Measurement.Type.IsValidSpectrum)
+                else if (elementProvider.element.Id.Measurement.Type.IsValidSpectrum)
                     RequestSpectrumData(curShowMeasurement, pkey);
                 else
                     RequestTimeData(curShowMeasurement, pkey);
 
                 bool limitsneedsToBeLoaded = false;
                 // Relies on the Request call above having stored a plot for this element.
-                if (curShowMeasurement.ShowAlarmLimits && ((IScalarPlot) plotArray[neP.element]).Limits == null)
+                if (curShowMeasurement.ShowAlarmLimits && ((IScalarPlot) plotArray[elementProvider.element]).Limits == null)
                 {
                     limitsneedsToBeLoaded = true;
                 }
                 if (curShowMeasurement.ShowProfileAlarmLimits)
                 {
-                    var scalarPlot = ((IScalarPlot) plotArray[neP.element]);
+                    var scalarPlot = ((IScalarPlot) plotArray[elementProvider.element]);
                 // ReSharper disable once CanBeReplacedWithTryCastAndCheckForNull
                 if (scalarPlot is ISegPlot && ((ISegPlot) scalarPlot).ArrayLimits == null)
                     {
@@ -209,12 +209,12 @@ namespace NorsaVex.Compass.Plot
 
                 if (limitsneedsToBeLoaded)
                 {
-                    StartLoadOfLimits((IScalarPlot) plotArray[neP.element], curShowMeasurement);
+                    StartLoadOfLimits((IScalarPlot) plotArray[elementProvider.element], curShowMeasurement);
                 }
             }
             else
             {
-                ((IScalarPlot) plotArray[neP.element]).Axis.DisplayNumber = pkey.DisplayNumber;
+                ((IScalarPlot) plotArray[elementProvider.element]).Axis.DisplayNumber = pkey.DisplayNumber;
             }
         }
 
