@@ -57,22 +57,22 @@ namespace NorsaVex.Compass.Plot.PlotCursor
         /// </summary>
         /// <param name="chart"></param>
         /// <param name="readout"></param>
-        /// <param name="wtfd"></param>
-        public UI3DWaterfallCursor(Chart chart,CursorReadOut readout, WaterfallDisplay wtfd)
+        /// <param name="waterfallDisplay"></param>
+        public UI3DWaterfallCursor(Chart chart,CursorReadOut readout, WaterfallDisplay waterfallDisplay)
         {
             this.chart = chart;
             this.readout = readout;
             // This class sets up the chart, the readout and the pin here instead of going through
             // a base constructor with those arguments.
-            this.line = new PhysicalPin3D(chart, wtfd.XAxis);
+            this.line = new PhysicalPin3D(chart, waterfallDisplay.XAxis);
             this.isnearDelta = 5;
 
-            this.reductionFactor = wtfd.XAxis.ReductionFactor;
+            this.reductionFactor = waterfallDisplay.XAxis.ReductionFactor;
             this.s3DSerie = 0;
 
-            waterfalldisp = wtfd;
+            waterfalldisp = waterfallDisplay;
 
-            //add section to wtf display
+            //add section to waterfall display
             chart.AxisX.Sections.Add(section);
             // The section's colour shows whether this cursor currently has keyboard focus.
             section.BackColor = keyCursor ? ColorOnFocus : ColorOutFocus;
