@@ -320,7 +320,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
 			{
 				// The key cursor is remembered by name so it can be restored after the cursor is
 				// recreated.
-				IuiCursor cif = this.cursorMaster.KeyCursor;
+				IuiCursor keyCursor = this.cursorMaster.KeyCursor;
 
 				if (userDisplay != null)
 					userDisplay.CursorRemove("cursor");
@@ -343,8 +343,8 @@ namespace NorsaVex.Compass.Plot.Xplorer
 
                 cursor.Refresh(userDisplay.GetXIndexFromValue(Settings.CursorXValue), true);
 
-				if (cif != null) {
-					this.cursorMaster.KeyCursor = this.cursorMaster.GetCursor(cif.Name);
+				if (keyCursor != null) {
+					this.cursorMaster.KeyCursor = this.cursorMaster.GetCursor(keyCursor.Name);
 				}
 
 				auxiliary.PerformLayout(auxiliary, "Bounds");
