@@ -493,13 +493,13 @@ namespace NorsaVex.Compass.Plot.Xplorer {
                     xValue = userDisplay.XAxis.PhysicalParameter + ": " + e.PositionValue + " " + userDisplay.XAxis.UnitText; 
                 }
 
-                var plotes = this.userDisplay.GetOverLayFromDisplayIndex(e.Serie);
+                var overlay = this.userDisplay.GetOverLayFromDisplayIndex(e.Serie);
 
                 var yValue = TextRepository.Instance.GetText("Plot.NoData.Text");
 
                 var sortedList = userDisplay.GetOverlayValues(e.Position);
 
-                var param = (plotes == null ? null : plotes.Value) as IScalarPlot;
+                var param = (overlay == null ? null : overlay.Value) as IScalarPlot;
                 // The series index is bounds-checked against the overlay values before it is used.
                 // A series that reads "no data" falls through to zeroing the speed and time
                 // readout.
