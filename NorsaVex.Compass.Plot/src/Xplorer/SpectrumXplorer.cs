@@ -38,7 +38,7 @@ namespace NorsaVex.Compass.Plot.Xplorer {
         private Campell campellDriver;
 
         // param3Dform
-        private PlotProperty paramfor3DTesT;
+        private PlotProperty plotPropertyForm;
 
         // menu items
         private const string ZoomFactorMenuName = "zoomFactorMenu";
@@ -126,15 +126,15 @@ namespace NorsaVex.Compass.Plot.Xplorer {
         }
 
         private void RightPanelDoubleClick(object sender, EventArgs e) {
-            paramfor3DTesT = new PlotProperty();
-            paramfor3DTesT.propertyGrid1.SelectedObject = this.chart;
+            plotPropertyForm = new PlotProperty();
+            plotPropertyForm.propertyGrid1.SelectedObject = this.chart;
             Settings.TestMode = true;
-            paramfor3DTesT.Closing += PlotPropertyClosed;
-            paramfor3DTesT.Owner = this.ParentForm;
-            paramfor3DTesT.Show();
+            plotPropertyForm.Closing += PlotPropertyClosed;
+            plotPropertyForm.Owner = this.ParentForm;
+            plotPropertyForm.Show();
         }
         private void PlotPropertyClosed(object sender, EventArgs e) {
-            paramfor3DTesT = null;
+            plotPropertyForm = null;
         }
 
         protected override void OnLoad(EventArgs e) {
