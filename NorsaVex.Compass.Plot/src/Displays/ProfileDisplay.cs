@@ -253,8 +253,8 @@ namespace NorsaVex.Compass.Plot.Displays
                         // Marker radius comes from the stator profile of the first (and only)
                         // stator entry, one value per sensor angle; without a stator profile every
                         // marker sits at statorRadius.
-                        var stuff = sensorMarkerList.Count > 0 ? (double)(((ArrayList)sensorMarkerList[0])[index]) : statorRadius;
-                        foreach (IList line in GetMarker(stuff, angle))
+                        var markerRadius = sensorMarkerList.Count > 0 ? (double)(((ArrayList)sensorMarkerList[0])[index]) : statorRadius;
+                        foreach (IList line in GetMarker(markerRadius, angle))
                         {
                             xyPoints.Add(line); // basic marker
                         }
