@@ -1602,11 +1602,11 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 }
                 if (Settings.PlotMode == PlotModel.PlotModes.Spec)
                 {
-                   Color sb = NorsaVex.Compass.CompassColor.LightBrown;
-                   Color sb2 = NorsaVex.Compass.CompassColor.Brown;
+                   Color focusedMarkerColor = NorsaVex.Compass.CompassColor.LightBrown;
+                   Color markerColor = NorsaVex.Compass.CompassColor.Brown;
                    // Same order as for harmonics: the old markers go to ShowMarkers before the
                    // list is replaced by copies of the new pins.
-                   this.ChartDriver.ShowMarkers(SideBandMarkerList, e.ListSB, e.MarkerOnFocus ? sb : sb2);
+                   this.ChartDriver.ShowMarkers(SideBandMarkerList, e.ListSB, e.MarkerOnFocus ? focusedMarkerColor : markerColor);
                    SideBandMarkerList = ClonePinList(e.ListSB);
                 }
                 ((ISidebandCursor) sender).WriteLine(Color.White, j, dtlabel);
