@@ -271,19 +271,19 @@ namespace NorsaVex.Compass
                     {
                         // Every key must be an ITreeElement, or Key.Id throws
                         // NullReferenceException.
-                        Pair testp = new Pair(item.Key as ITreeElement, item.Value as IScalarPlot);
-                        if (testp.Key.Id.Measurement.Type.Category == MeasurementType.CategoryEnum.MidSeries)
+                        Pair pair = new Pair(item.Key as ITreeElement, item.Value as IScalarPlot);
+                        if (pair.Key.Id.Measurement.Type.Category == MeasurementType.CategoryEnum.MidSeries)
                         {
-                            tempDataExportArray.Add(testp);
+                            tempDataExportArray.Add(pair);
                             break;
                         }
                     }
                     foreach (DictionaryEntry item in plotArray)
                     {
-                        Pair testp = new Pair(item.Key as ITreeElement, item.Value as IScalarPlot);
-                        if (testp.Key.Id.Measurement.Type.Category == MeasurementType.CategoryEnum.MidSeriesRipple)
+                        Pair pair = new Pair(item.Key as ITreeElement, item.Value as IScalarPlot);
+                        if (pair.Key.Id.Measurement.Type.Category == MeasurementType.CategoryEnum.MidSeriesRipple)
                         {
-                            tempDataExportArray.Add(testp);
+                            tempDataExportArray.Add(pair);
                             break;
                         }
                     }
@@ -291,8 +291,8 @@ namespace NorsaVex.Compass
                 case PlotModel.PlotModes.DualTime:
                     foreach (DictionaryEntry item in plotArray)
                     {
-                        Pair testp = new Pair(item.Key as ITreeElement, item.Value as IScalarPlot);
-                        tempDataExportArray.Add(testp);
+                        Pair pair = new Pair(item.Key as ITreeElement, item.Value as IScalarPlot);
+                        tempDataExportArray.Add(pair);
                     }
                     break;
             }
