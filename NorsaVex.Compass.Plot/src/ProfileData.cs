@@ -155,13 +155,13 @@ namespace NorsaVex.Compass.Plot
                             if (i.RefPlot != null)
                             {
                                 MinMaxComputer refMinmax = new MinMaxComputer(i.RefPlot.ReferenceData);
-                                IYaxis yy = Axis.CreateYaxis(ext.MeasType,
+                                IYaxis refAxis = Axis.CreateYaxis(ext.MeasType,
                                                              plot.Axis.Units,
                                                              Settings.ScaleMode == PlotModel.ScaleModes.AUTO,
                                                              new ScaleSize(refMinmax.MinValue, refMinmax.MaxValue),
                                                              plot.Axis.DisplayNumber,
                                                              Common.Extensions.IsPlotVisible(Settings, et.Key as ITreeElement));
-                                i.RefPlot.ReferenceSettings = yy;
+                                i.RefPlot.ReferenceSettings = refAxis;
                             }
 
                             // Manual override and scale limits are read from the log or linear
@@ -209,13 +209,13 @@ namespace NorsaVex.Compass.Plot
                             if (i.RefPlot != null)
                             {
                                 MinMaxComputer refMinmax = new MinMaxComputer(i.RefPlot.ReferenceData);
-                                IYaxis yy = Axis.CreateYaxis(ext.MeasType,
+                                IYaxis refAxis = Axis.CreateYaxis(ext.MeasType,
                                                              plot.Axis.Units,
                                                              Settings.ScaleMode == PlotModel.ScaleModes.AUTO,
                                                              new ScaleSize(refMinmax.MinValue, refMinmax.MaxValue),
                                                              plot.Axis.DisplayNumber,
                                                              Common.Extensions.IsPlotVisible(Settings, et.Key as ITreeElement));
-                                i.RefPlot.ReferenceSettings = yy;
+                                i.RefPlot.ReferenceSettings = refAxis;
                             }
                             i.SelectorNode =
                                 Settings.SelectorMeasurement.Measurement.GetExtension("plot") as PlotExtension;
