@@ -484,7 +484,7 @@ namespace NorsaVex.Compass.Plot
 
                                     for (int j = 0; j < spectrum.Count; j++)
                                     {
-                                        IScalarPoint point = ((IScalarPoint)spectrum[j]);
+                                        IScalarPoint point = spectrum[j];
                                         double[,] data;
                                         // A compensated axis that does not allow negatives exports
                                         // negative min, last and max values as invalid.
@@ -634,7 +634,7 @@ namespace NorsaVex.Compass.Plot
 
                     for (int i1 = 0; i1 < spectrum.Count; i1++)
                     {
-                        IScalarPoint point = ((IScalarPoint)spectrum[i1]);
+                        IScalarPoint point = spectrum[i1];
                         double[,] data = new double[3, 1] { { (double)point.YMin }, { (double)point.YLast }, { (double)point.YMax } };
                         exportGroup.Add(point.X, data);
                         // A point whose min, last and max differ marks spectrum i as having
