@@ -265,7 +265,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
             if (orbitDataSet != null)
             {
                 var tempDut = orbitDataSet.GetDutElement();
-                var vote = new ViewObjectTreeElementProvider(tempDut);
+                var elementProvider = new ViewObjectTreeElementProvider(tempDut);
                 var temp = new ShowMeasurement(tempDut);
 
                 // Harmonic combo index 0 selects order 1 and any other index selects order 2, so
@@ -275,7 +275,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 // LastMeas keeps the capture time that the cursor readout later shows as a date.
                 Settings.LastMeas = dut.Time;
 
-                var key = new PlotKey(vote.element, 0, vote.element.Id.Measurement.Type);
+                var key = new PlotKey(elementProvider.element, 0, elementProvider.element.Id.Measurement.Type);
                 dataRequest.ShowOnlineData(temp, pTime, key);
 
                 var duts = new[] { dut };
