@@ -506,8 +506,8 @@ namespace NorsaVex.Compass.Plot.Xplorer
             // while capturing, the next update draws the new harmonic.
             if (!Settings.AnalyzerLightPlotModel.CaptureLiveData && enumerator.MoveNext())
             {
-                var sPPlotter = enumerator.Value as ScalarPlot;
-                sPPlotter.Data = new EmptyCollection();
+                var scalarPlot = enumerator.Value as ScalarPlot;
+                scalarPlot.Data = new EmptyCollection();
                 showData();
             }
         }
