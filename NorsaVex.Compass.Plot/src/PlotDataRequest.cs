@@ -122,12 +122,12 @@ namespace NorsaVex.Compass.Plot
         /// </summary>
         private void MeasurementLoadChecker(object sender, EventArgs args)
         {
-            var mlCHecker = (ModelLoadChecker) sender;
-            mlCHecker.Changed -= MeasurementLoadChecker;
-            if (mlCHecker.IsLoaded)
+            var loadChecker = (ModelLoadChecker) sender;
+            loadChecker.Changed -= MeasurementLoadChecker;
+            if (loadChecker.IsLoaded)
             {
-                var mDef = (ShowMeasurementDeferred) deferredNodeLoadTable[mlCHecker];
-                deferredNodeLoadTable.Remove(mlCHecker);
+                var mDef = (ShowMeasurementDeferred) deferredNodeLoadTable[loadChecker];
+                deferredNodeLoadTable.Remove(loadChecker);
                 mDef.CurShowMeasurement.Measurement = mDef.Provider.element;
                 RequestShowMeasurementData(mDef.CurShowMeasurement, mDef.DisplayNumber);
             }
