@@ -851,10 +851,10 @@ namespace NorsaVex.Compass.Plot.Xplorer
 
             var yAxis1 = userDisplay.GetYAxis(Settings.ShowMeasurements[0].Measurement);
             var yAxis2 = userDisplay.GetYAxis(Settings.ShowMeasurements[1].Measurement);
-            var offsSet = new ShaftCentrelineOffsetSettings();
+            var offsetSettings = new ShaftCentrelineOffsetSettings();
             // The dialog gets GetCurrentCursorPosition as a callback, so it reads the live cursor
             // position when it needs it, not a copy taken now.
-            editOffsetDialog = new OffsetSettings(offsSet, Settings, GetCurrentCursorPosition, yAxis1, yAxis2);
+            editOffsetDialog = new OffsetSettings(offsetSettings, Settings, GetCurrentCursorPosition, yAxis1, yAxis2);
             editOffsetDialog.Closing += EditOffset_OnClosing;
             editOffsetDialog.Owner = ParentForm;
             // The dialog is placed 100 pixels in from the top-left of the working area of the
