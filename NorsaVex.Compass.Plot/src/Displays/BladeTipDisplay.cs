@@ -67,8 +67,8 @@ namespace NorsaVex.Compass.Plot.Displays
                 // later blades at their own angles.
                 if (!IsDisplayConditionSatisfied(gap)) 
                 {
-                    real.Add(1e+108);
-                    imag.Add(1e+108);
+                    real.Add(compass_null_value);
+                    imag.Add(compass_null_value);
                     count++;
                     continue;
                 }

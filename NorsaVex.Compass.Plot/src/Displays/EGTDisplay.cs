@@ -160,8 +160,8 @@ namespace NorsaVex.Compass.Plot.Displays
 						{
 							// 1e108 is pushed to the chart as a point value where there is no
 							// reading, so the polygon keeps one vertex per sensor.
-							xPoints.Add(1e108);
-							yPoints.Add(1e108);
+							xPoints.Add(compass_null_value);
+							yPoints.Add(compass_null_value);
 						}
 					}
 				}
@@ -331,8 +331,8 @@ namespace NorsaVex.Compass.Plot.Displays
 			}
 			else
 			{
-				xPoints.Add(1e108);
-				yPoints.Add(1e108);
+				xPoints.Add(compass_null_value);
+				yPoints.Add(compass_null_value);
 			}
 			returner.Add(xPoints);
 			returner.Add(yPoints);

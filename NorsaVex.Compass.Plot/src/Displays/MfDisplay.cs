@@ -57,8 +57,8 @@ namespace NorsaVex.Compass.Plot.Displays
                 // own angles.
                 if (!IsDisplayConditionSatisfied(gap))
                 {
-                    real.Add(1e+108);
-                    imag.Add(1e+108);
+                    real.Add(compass_null_value);
+                    imag.Add(compass_null_value);
                     count++;
                     continue;
                 }
@@ -123,8 +123,8 @@ namespace NorsaVex.Compass.Plot.Displays
                 // and phase can be shorter than x and y.
                 if (!IsDisplayConditionSatisfied(gap))
                 {
-                    x.Add(1e+108);
-                    y.Add(1e+108);
+                    x.Add(compass_null_value);
+                    y.Add(compass_null_value);
                     count++;
                     continue;
                 }

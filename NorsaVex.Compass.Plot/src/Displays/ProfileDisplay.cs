@@ -744,8 +744,8 @@ namespace NorsaVex.Compass.Plot.Displays
                 {
                     // 1e108 stands for a gap in the curve; CreateCursorPoints checks for this
                     // exact value.
-                    x.Add(1e108);
-                    y.Add(1e108);
+                    x.Add(compass_null_value);
+                    y.Add(compass_null_value);
                     index++;
                     continue;
                 }
@@ -1113,8 +1113,8 @@ namespace NorsaVex.Compass.Plot.Displays
             {
                 if (!IsDisplayConditionSatisfied(gap))
                 {
-                    real.Add(1e108);
-                    imag.Add(1e108);
+                    real.Add(compass_null_value);
+                    imag.Add(compass_null_value);
                     index++;
                     continue;
                 }
@@ -1301,7 +1301,7 @@ namespace NorsaVex.Compass.Plot.Displays
             cursorX.Clear(); cursorY.Clear();
 
             int poleIndex = selectedPoleNo - 1;
-            if ((double)poleX[poleIndex] != (1e108))
+            if ((double)poleX[poleIndex] != (compass_null_value))
             {
                 cursorX.Add(0d);
                 cursorX.Add(poleX[poleIndex]);

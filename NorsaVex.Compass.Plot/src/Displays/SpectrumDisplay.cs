@@ -263,7 +263,7 @@ namespace NorsaVex.Compass.Plot.Displays
 				{
 					// 1E+108 marks a point with no valid value; all other points are narrowed to
 					// float precision.
-					pointsList.Add(1E+108);
+					pointsList.Add(compass_null_value);
 				}
 				else
 				{
@@ -282,7 +282,7 @@ namespace NorsaVex.Compass.Plot.Displays
             {
                 if (sw[i].YLast.Invalid)
                 {
-                    pointsList.Add(1E+108);
+                    pointsList.Add(compass_null_value);
                 }
                 else
                 {

@@ -408,11 +408,11 @@ namespace NorsaVex.Compass.Plot.Displays {
 				ph = phase;
 				// 1e108 marks a missing value. It is passed through unchanged so the chart leaves
 				// a gap, instead of being turned into coordinates.
-				valid = (ma != 1e108 && ph != 1e108);
+				valid = (ma != compass_null_value && ph != compass_null_value);
 			}
 			public double Real {
 				get {
-					if (!valid) return 1e108;
+					if (!valid) return compass_null_value;
 					// Phase is in degrees. For example, magnitude 2 at 90° gives real 0 and
 					// imaginary 2.
 					return ma*Math.Cos(ph*Math.PI/180.0);
@@ -420,7 +420,7 @@ namespace NorsaVex.Compass.Plot.Displays {
 			}
 			public double Imag {
 				get {
-					if (!valid) return 1e108;
+					if (!valid) return compass_null_value;
 					return ma*Math.Sin(ph*Math.PI/180.0);
 				}
 			}
@@ -457,8 +457,8 @@ namespace NorsaVex.Compass.Plot.Displays {
 				imagArray.Add(vec.Imag);
 			}
 			if (sector) {
-				realArray.Add(1e108);
-				imagArray.Add(1e108);
+				realArray.Add(compass_null_value);
+				imagArray.Add(compass_null_value);
 			}
 			for (double i = maxPh; i >= minPh; i -= 0.1) {
 				var vec = new VectorPoint(maMax, i);

@@ -243,7 +243,7 @@ namespace NorsaVex.Compass.Plot.Displays
 				if(anyValidData==false)
 				{
 					// 1E108 marks a gap the chart does not draw.
-					drawpoints.Add(1E108);
+					drawpoints.Add(compass_null_value);
 				} 
 				else 
 				{
@@ -252,7 +252,7 @@ namespace NorsaVex.Compass.Plot.Displays
 					{
 						max=MeasurementValue.Max(selectedData[i+j].YMax, max);
 					}
-					drawpoints.Add(max.Invalid? 1E108 : Convert.ToDouble((float)max));
+					drawpoints.Add(max.Invalid? compass_null_value : Convert.ToDouble((float)max));
 				}
 				
 			}

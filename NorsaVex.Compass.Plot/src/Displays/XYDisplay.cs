@@ -216,7 +216,7 @@ namespace NorsaVex.Compass.Plot.Displays
 				{
 					if(selectedData[i].YMin.Invalid) 
 					{
-						drawpoints.Add(1E108);
+						drawpoints.Add(compass_null_value);
 						continue;
 					}					
 				}
@@ -452,14 +452,14 @@ namespace NorsaVex.Compass.Plot.Displays
 					double xp=(double)((IList)overlayPoints[firstMeasurementPoints])[n];
 					double yp=(double)((IList)overlayPoints[secondMeasurementPoints])[n];
 					// A gap in either measurement leaves a gap in the pair.
-					if(yp!=1E108 && xp!=1E108) 
+					if(yp!=compass_null_value && xp!=compass_null_value) 
 					{
 						xPoints.Add(yp);
 						yPoints.Add(xp);
 					} else
 					{
-						xPoints.Add(1E108);
-						yPoints.Add(1E108);
+						xPoints.Add(compass_null_value);
+						yPoints.Add(compass_null_value);
 					}
 				}
 				xyPoints.Add(yPoints);
