@@ -1107,17 +1107,16 @@ namespace NorsaVex.CMM.Output
                                     Logger.WarnFormat("{0}: Value with index {1} failed to save in CVM. Error: {2}. Value will be discarded.", currentOperation, errors[i].inx, errors[i].err);
                                 }
                             }
+
+                            ValueItem ov = (ValueItem)valueItems[errors[i].inx];
+                            if (ov != null)
+                            {
+                                ov.Handled = true;
+                            }
                         }
                         else
                         {
                             Logger.ErrorFormat("{0}: Got error message with invalid index {1}. Error: {2}.", currentOperation, errors[i].inx, errors[i].err);
-                        }
-
-                        // The cast reads valueItems[inx] again, with its own range check.
-                        ValueItem ov = errors[i].inx < valueItems.Count ? (ValueItem)valueItems[errors[i].inx] : null;
-                        if (ov != null)
-                        {
-                            ov.Handled = true;
                         }
                     }
                 }
