@@ -19,6 +19,8 @@ namespace NorsaVex.CMM.Common
 	public class KTimestamp : ICloneable, IComparable, ILoggable
 	{
         private static readonly DateTime DeviceEpoch = new DateTime(1950, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc);
+        // The largest count of 1 ms units that still fits after the epoch.
+        private static readonly ulong MaxDeviceMilliseconds = (ulong)((DateTime.MaxValue - DeviceEpoch).Ticks / 10000L);
         private static KLogger _Logger = KLogger.GetLogger(typeof(KTimestamp), "Timestamp");
 
         private DateTime _Value; // in UTC!
@@ -169,14 +171,14 @@ namespace NorsaVex.CMM.Common
             }
 
             ulong ticks = TicksFromBytes(array, offset);
-            if (ticks > (ulong)((DateTime.MaxValue - DeviceEpoch).Ticks / 10000L))
+            if (ticks > MaxDeviceMilliseconds)
             {
                 Logger.Warn("FromVimBytes(): Time value out of range");
                 invalidTimestamp = true;
                 return DateTime.UtcNow;
             }
 			
-			// For these devices a count unit is 1 ms (10,000 ticks), with no range check.
+			// For these devices a count unit is 1 ms (10,000 ticks).
 			ticks *= 10000ul; // Limit to ms resolution to limit messaging load.
             return DeviceEpoch.Add(new TimeSpan((long)ticks));
         }
@@ -197,7 +199,7 @@ namespace NorsaVex.CMM.Common
             }
 
             ulong ticks = TicksFromWords(array, offset);
-            if (ticks > (ulong)((DateTime.MaxValue - DeviceEpoch).Ticks / 10000L))
+            if (ticks > MaxDeviceMilliseconds)
             {
                 Logger.Warn("FromVimWords(): Time value out of range");
                 invalidTimestamp = true;
