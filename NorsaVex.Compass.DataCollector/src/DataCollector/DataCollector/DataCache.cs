@@ -230,14 +230,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             }
             else
             {
-                // Parked like subscriptions; applied after the outermost notification ends.
-                var keys = PendingUnsubscriptions[handler] as ArrayList;
-                if (keys == null)
-                {
-                    keys = new ArrayList();
-                    PendingUnsubscriptions.Add(handler, keys);
-                }
-                keys.Add(key);
+                ParkUnsubscription(key, handler);
             }
         }
         /// <summary>
@@ -254,14 +247,23 @@ namespace NorsaVex.Compass.DataCollector.DataCollector
             }
             else
             {
-                var keys = PendingUnsubscriptions[handler] as ArrayList;
-                if (keys == null)
-                {
-                    keys = new ArrayList();
-                    PendingUnsubscriptions.Add(handler, keys);
-                }
-                keys.Add(key);
+                ParkUnsubscription(key, handler);
             }
+        }
+
+        /// <summary>
+        /// Parks an unsubscription like a subscription; it is applied after the outermost
+        /// notification ends. Every key a handler leaves is kept.
+        /// </summary>
+        private static void ParkUnsubscription(string key, DelegateForCacheKey handler)
+        {
+            var keys = PendingUnsubscriptions[handler] as ArrayList;
+            if (keys == null)
+            {
+                keys = new ArrayList();
+                PendingUnsubscriptions.Add(handler, keys);
+            }
+            keys.Add(key);
         }
         #endregion
         public static void Notify(CacheKey cacheKey)
