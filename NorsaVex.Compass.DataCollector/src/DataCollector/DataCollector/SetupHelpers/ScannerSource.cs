@@ -301,11 +301,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
         {
             var result = new ArrayList();
 
-            ICommonTreeElement[] modules;
-            lock (ConnectorPlugin.Instance.SetupChangedHandler.Modules.Values.SyncRoot)
-            {
-                modules = ConnectorPlugin.Instance.SetupChangedHandler.Modules.Values.Cast<ICommonTreeElement>().ToArray();
-            }
+            ICommonTreeElement[] modules = Snapshot(ConnectorPlugin.Instance.SetupChangedHandler.Modules);
 
             foreach (ICommonTreeElement setupChild in modules)
             {
@@ -359,6 +355,18 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
         }
 
         /// <summary>
+        /// The table's elements, copied while its SyncRoot is held, so that a loop over them is not
+        /// disturbed by later changes.
+        /// </summary>
+        private static ICommonTreeElement[] Snapshot(Hashtable table)
+        {
+            lock (table.Values.SyncRoot)
+            {
+                return table.Values.Cast<ICommonTreeElement>().ToArray();
+            }
+        }
+
+        /// <summary>
         /// The children of a setup node are returned as stored by the setup. For a module, these
         /// are its channels.
         /// </summary>
@@ -380,11 +388,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
 
                 // This loop and the measurement loop below work on snapshots copied while the
                 // collection's SyncRoot is held.
-                ICommonTreeElement[] modules;
-                lock (ConnectorPlugin.Instance.SetupChangedHandler.Modules.Values.SyncRoot)
-                {
-                    modules = ConnectorPlugin.Instance.SetupChangedHandler.Modules.Values.Cast<ICommonTreeElement>().ToArray();
-                }
+                ICommonTreeElement[] modules = Snapshot(ConnectorPlugin.Instance.SetupChangedHandler.Modules);
                 foreach (ICommonTreeElement setupChild in modules)
                 {
                     ICommonTreeElement upperElement = ConnectorPlugin.Instance.Setup.GetParent(setupChild.Key);
@@ -460,11 +464,7 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.SetupHelpers
                     }
                 }
 
-                ICommonTreeElement[] measurements;
-                lock (ConnectorPlugin.Instance.SetupChangedHandler.PrimaryMeasurements.Values.SyncRoot)
-                {
-                    measurements = ConnectorPlugin.Instance.SetupChangedHandler.PrimaryMeasurements.Values.Cast<ICommonTreeElement>().ToArray();
-                }
+                ICommonTreeElement[] measurements = Snapshot(ConnectorPlugin.Instance.SetupChangedHandler.PrimaryMeasurements);
                 foreach (ICommonTreeElement setupChild in measurements)
                 {
                     // OPCTag may be null for offline measurements. The split is then skipped, and
