@@ -23,7 +23,6 @@ namespace NorsaVex.Compass.DataModel
             // With 11 limits over 0..1000 the step is 100; a single limit uses the full range
             // as its step and sits at xMin.
             double stepSize = limits.Count > 1 ? (xMax - xMin) / (limits.Count - 1) : xMax - xMin;
-            xResolution = stepSize;
             x = new double[limits.Count];
             for (int i = 0; i < limits.Count; i++)
             {
@@ -84,14 +83,13 @@ namespace NorsaVex.Compass.DataModel
         private IScalarData NewCurve(ArrayList plotPoints)
         {
             ScalarDataWrapper curve = new ScalarDataWrapper(null);
-            curve.CPBOffset = 0;
-            curve.Rpm = 0;
-            curve.XResolution = xResolution;
+            curve.CPBOffset = wrapper.CPBOffset;
+            curve.Rpm = wrapper.Rpm;
+            curve.XResolution = wrapper.XResolution;
             curve.List = plotPoints;
             return curve;
         }
 
-        private double xResolution;
         private ScalarDataWrapper wrapper;
         private ILimits limits;
         private double[] x;
