@@ -529,11 +529,11 @@ namespace NorsaVex.Compass.Plot
                                         for (int i = 1; i < listExportGroups.Count; i++)
                                         {
                                             double[,] data = new double[3, 1] { { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue } };
-                                            // When the key is not found, TryGetValue sets data to
-                                            // null, so the invalid triple is built again.
-                                            if (!listExportGroups[i].TryGetValue(pair.Key, out data))
+                                            // The invalid triple stays when the key is not found.
+                                            double[,] found;
+                                            if (listExportGroups[i].TryGetValue(pair.Key, out found))
                                             {
-                                                data = new double[3, 1] { { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue } };
+                                                data = found;
                                             }
 
 
@@ -679,11 +679,11 @@ namespace NorsaVex.Compass.Plot
                     for (int i = 1; i < listExportGroups.Count; i++)
                     {
                         double[,] data = new double[3, 1] { { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue } };
-                        // On a miss TryGetValue returns null into data, so the invalid
-                        // triple is built again.
-                        if (!listExportGroups[i].TryGetValue(pair.Key, out data))
+                        // The invalid triple stays when the key is not found.
+                        double[,] found;
+                        if (listExportGroups[i].TryGetValue(pair.Key, out found))
                         {
-                            data = new double[3, 1] { { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue }, { (double)MeasurementValue.InvalidValue } };
+                            data = found;
                         }
 
                         if (avgSpec != null && !avgSpec.Contains(i))

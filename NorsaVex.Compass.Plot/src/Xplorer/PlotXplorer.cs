@@ -1794,7 +1794,8 @@ namespace NorsaVex.Compass.Plot.Xplorer
                 if (yval2.GetByIndex(de).ToString() != TextRepository.Instance.GetText("Plot.InvalidValue.Text"))
                 {
                     string unit = TextRepository.Instance.GetText("Plot.InvalidValue.Text");
-                    if (!_dicUnits.TryGetValue(de, out unit)) unit = TextRepository.Instance.GetText("Plot.InvalidValue.Text");
+                    string knownUnit;
+                    if (_dicUnits.TryGetValue(de, out knownUnit)) unit = knownUnit;
                     string[] tempValue = yval2.GetByIndex(de).ToString().Split(';');
                     var tempD = new double[tempValue.Length];
                     for (int i = 0; i < tempValue.Length; i++)
