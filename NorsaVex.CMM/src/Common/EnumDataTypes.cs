@@ -678,10 +678,10 @@ namespace NorsaVex.CMM.Common
         Freq_3550,
         [XmlEnum("4470")]
         Freq_4470,
-        [XmlEnum("7080")]
-        Freq_7080,
         [XmlEnum("5620")]
         Freq_5620,
+        [XmlEnum("7080")]
+        Freq_7080,
         [XmlEnum("8910")]
         Freq_8910,
         [XmlEnum("11200")]
