@@ -699,6 +699,8 @@ namespace NorsaVex.CMM.ControlPanel
             var size = IntPtr.Size;
             sharedMemory = MemoryMappedFile.CreateMMF(sharedMemoryPath, MemoryMappedFile.FileAccess.ReadWrite, size);
           }
+          // The first instance publishes its window handle for a later second instance.
+          cmmPanel.ignoreHandles = false;
           Application.Run(cmmPanel);
           return;
         }
