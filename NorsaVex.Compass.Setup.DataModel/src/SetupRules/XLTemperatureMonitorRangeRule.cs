@@ -52,19 +52,19 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
             SetParameterRange("DH_LimitValue", unit, lowerLimit, upperLimit);
             SetParameterRange("AH_LimitValue", unit, lowerLimit, upperLimit);
 
-            // The range is set first and the value is then forced to 1. For "°C" the range is
-            // 0..9999, taken from "mm".
+            // The range is set first; the value is set to 1 only on the run at activation, so a
+            // later run keeps the entered value. For "°C" the range is 0..9999, taken from "mm".
             SetParameterRange("Hysteresis_High", unit, 0, upperOffset);
-            // Every run overwrites any entered Hysteresis_High value with 1.
-            SetParameterDouble("Hysteresis_High", 1);
+            if (sender == null)
+                SetParameterDouble("Hysteresis_High", 1);
 
             SetParameterRange("DL_LimitValue", unit, lowerLimit, upperLimit);
             SetParameterRange("AL_LimitValue", unit, lowerLimit, upperLimit);
             
-            // Same as the high side: range 0..upperOffset, then the value is forced to 1 on every
-            // run.
+            // Same as the high side: range 0..upperOffset, and the value 1 only at activation.
             SetParameterRange("Hysteresis_Low", unit, 0, upperOffset);
-            SetParameterDouble("Hysteresis_Low", 1);
+            if (sender == null)
+                SetParameterDouble("Hysteresis_Low", 1);
 
             ShowCallbackEnded();
             return true;
