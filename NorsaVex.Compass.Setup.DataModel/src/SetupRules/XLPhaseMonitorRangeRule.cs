@@ -65,17 +65,19 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
             SetParameterRange("DH_LimitValue", unit, lowerLimit, upperLimit);
             SetParameterRange("AH_LimitValue", unit, lowerLimit, upperLimit);
 
-            // clear the hysteresis
+            // clear the hysteresis: the value 1 is set only on the run at activation, so a later
+            // run keeps the entered value.
             SetParameterUnit("Hysteresis_High", unit);
-            // Every run of the rule overwrites any entered hysteresis value with 1.
-            SetParameterDouble("Hysteresis_High", 1);
+            if (sender == null)
+                SetParameterDouble("Hysteresis_High", 1);
 
             SetParameterRange("DL_LimitValue", unit, lowerLimit, upperLimit);
             SetParameterRange("AL_LimitValue", unit, lowerLimit, upperLimit);
 
-            // clear the hysteresis
+            // clear the hysteresis (at activation only, as above)
             SetParameterUnit("Hysteresis_Low", unit);
-            SetParameterDouble("Hysteresis_Low", 1);
+            if (sender == null)
+                SetParameterDouble("Hysteresis_Low", 1);
 
             ShowCallbackEnded();
             return true;

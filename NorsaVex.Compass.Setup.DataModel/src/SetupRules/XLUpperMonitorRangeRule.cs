@@ -50,8 +50,10 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
             SetParameterRange("AH_LimitValue", unit, 0, upperLimit);
 
             SetParameterRange("Hysteresis_High", unit, 0, GetUpperOffset(unit));
-            // Hysteresis_Low gets no range or unit here. Its value is reset to 1 on every run.
-            SetParameterDouble("Hysteresis_Low", 1);
+            // Hysteresis_Low gets no range or unit here. Its value is set to 1 only on the run at
+            // activation, so a later run keeps the entered value.
+            if (sender == null)
+                SetParameterDouble("Hysteresis_Low", 1);
 
             ShowCallbackEnded();
             return true;
