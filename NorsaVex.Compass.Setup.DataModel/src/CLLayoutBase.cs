@@ -256,16 +256,20 @@ namespace NorsaVex.Compass.Setup.DataModel
 
 			// A zero width or height from XML becomes 2, so a loaded layout is never empty.
 			_GridSize = new System.Drawing.Size(layout.GridSize.W != 0 ? layout.GridSize.W : 2, layout.GridSize.H != 0 ? layout.GridSize.H : 2);
-			// Named colours load by name and all others from R, G and B; alpha is always full.
-			// This mirrors SaveToXml.
+			// Named colours load by name and all others from R, G and B; alpha is always full. A
+			// colour with neither is empty. This mirrors SaveToXml.
 			if (layout.CaptionForeColor.Value != null)
 				_CaptionForeColor = System.Drawing.Color.FromName(layout.CaptionForeColor.Value);
-			else
+			else if (layout.CaptionForeColor.R != null)
 				_CaptionForeColor = System.Drawing.Color.FromArgb(Convert.ToInt32(layout.CaptionForeColor.R), Convert.ToInt32(layout.CaptionForeColor.G), Convert.ToInt32(layout.CaptionForeColor.B));
+			else
+				_CaptionForeColor = System.Drawing.Color.Empty;
 			if (layout.CaptionBackColor.Value != null)
 				_CaptionBackColor = System.Drawing.Color.FromName(layout.CaptionBackColor.Value);
-			else
+			else if (layout.CaptionBackColor.R != null)
 				_CaptionBackColor = System.Drawing.Color.FromArgb(Convert.ToInt32(layout.CaptionBackColor.R), Convert.ToInt32(layout.CaptionBackColor.G), Convert.ToInt32(layout.CaptionBackColor.B));
+			else
+				_CaptionBackColor = System.Drawing.Color.Empty;
 			_CaptionVisible = (ECaptionAlignment)Enum.Parse(typeof(ECaptionAlignment), layout.CaptionVisible.Value.ToString());
 			if (layout.ValueEnabled != null)
 			{
@@ -291,7 +295,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 			{
 				el.AppendAttribute("Value", _CaptionForeColor.ToKnownColor().ToString());
 			}
-			else
+			else if (!_CaptionForeColor.IsEmpty)
 			{
 				el.AppendAttribute("R", _CaptionForeColor.R.ToString());
 				el.AppendAttribute("G", _CaptionForeColor.G.ToString());
@@ -302,7 +306,7 @@ namespace NorsaVex.Compass.Setup.DataModel
 			{
 				el.AppendAttribute("Value", _CaptionBackColor.ToKnownColor().ToString());
 			}
-			else
+			else if (!_CaptionBackColor.IsEmpty)
 			{
 				el.AppendAttribute("R", _CaptionBackColor.R.ToString());
 				el.AppendAttribute("G", _CaptionBackColor.G.ToString());
