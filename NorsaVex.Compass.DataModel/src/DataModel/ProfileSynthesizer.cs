@@ -115,9 +115,8 @@ namespace NorsaVex.Compass.DataModel
         {
             if (profiles.Contains(key))
             {
-                // Does not invalidate, so cached profiles keep the removed measurement until
-                // something else triggers a recomputation.
                 profiles.Remove(key);
+                Invalidate();
             }
         }
 

@@ -1,0 +1,31 @@
+using System.Collections;
+using NorsaVex.Compass.DataModel;
+using Xunit;
+
+namespace NorsaVex.Compass.DataModel.Tests
+{
+    /// <summary>
+    /// The profiles a profile plot draws over the tacho speed.
+    /// </summary>
+    public class ProfileSynthesizerTests
+    {
+        private static ScalarDataWrapper Data()
+        {
+            return new ScalarDataWrapper(null) { List = new ArrayList() };
+        }
+
+        [Fact]
+        public void ARemovedMeasurementLeavesTheComputedProfiles()
+        {
+            var synthesizer = new ProfileSynthesizer(Data(), 0.0, 3000.0, 30);
+            synthesizer.AddMeasurement("a", Data());
+            synthesizer.AddMeasurement("b", Data());
+            Assert.Equal(2, synthesizer.ProfileList.Count);
+
+            synthesizer.RemoveMeasurement("a");
+
+            Assert.False(synthesizer.ProfileList.Contains("a"));
+            Assert.Equal(1, synthesizer.ProfileList.Count);
+        }
+    }
+}
