@@ -285,6 +285,10 @@ namespace NorsaVex.Compass.DataModel
                 DataCache.Insert(cacheKey, limitsHandler);
                 i++;
             }
+            // Keys past the end of a shorter result leave pendingKeys too, so a later Push() asks
+            // for them again.
+            for (; i < reqSc.Keys.Length; i++)
+                pendingKeys.Remove(reqSc.Keys[i]);
         }
         private void HandleSpectrumResult(NorsaVex.Compass.ServerCommunication.Request request)
         {
@@ -312,6 +316,8 @@ namespace NorsaVex.Compass.DataModel
                 DataCache.Insert(cacheKey, limitsHandler);
                 i++;
             }
+            for (; i < reqSc.Keys.Length; i++)
+                pendingKeys.Remove(reqSc.Keys[i]);
         }
         private void HandleDynamicLimits( IEnumerable<string> nodeKeys)
         {
