@@ -273,10 +273,9 @@ namespace NorsaVex.Compass.Plot.Displays {
                 List<double> newYdata = new List<double>();
                 int datacount = Xdata.Length;
                 // ALGLIB spline builders need distinct X values, so a point is kept only when the
-                // next X differs. The loop stops one before the end, so the final sample is never
-                // added.
-                for (int i = 0; i < datacount - 1; i++) {
-                    if (Xdata[i] != Xdata[i + 1]) {
+                // next X differs. The final sample has no next X and is always kept.
+                for (int i = 0; i < datacount; i++) {
+                    if (i == datacount - 1 || Xdata[i] != Xdata[i + 1]) {
                         newXdata.Add(Xdata[i]);
                         newYdata.Add(Ydata[i]);
                     }
