@@ -314,7 +314,7 @@ namespace NorsaVex.Compass.Plot
                 Settings.VsMode = PlotModel.VsModes.vsTime;
                 Settings.PlotMode = PlotModel.PlotModes.SortOrbit;
             }
-            else if (Settings.ShowMeasurements[0].Measurement.Id.Measurement.Type.MeasNameEnum == MeasName.SortOrbitML)
+            else if (Settings.ShowMeasurements[0].Measurement.Id.Measurement != null && Settings.ShowMeasurements[0].Measurement.Id.Measurement.Type.MeasNameEnum == MeasName.SortOrbitML)
             {
                 Settings.VsMode = PlotModel.VsModes.vsTime;
             }
