@@ -127,11 +127,11 @@ namespace NorsaVex.Compass.Setup.Controller.Commander
 			// so a Begin-to-End block is undone as one step.
 			bool blockMode = true;
 
-			// 1. move all commands between Begin and End marker into a stack
+			// 1. move all commands between Begin and End marker into a list, in the order popped
 			do
 			{
 				cmd=this.UndoCommands.Pop();
-				cmdStack.Push(cmd);
+				((System.Collections.IList)cmdStack).Add(cmd);
 
 				if (cmd.Flag==ECommandFlag.End)
 					blockMode=false;
@@ -142,8 +142,8 @@ namespace NorsaVex.Compass.Setup.Controller.Commander
 
 			// 2. Undo
 			int result=0;
-			// The popped commands are pushed in reverse, so they are undone in the order they came
-			// off the undo list, newest first.
+			// The commands are undone in the order they came off the undo list, newest first, so the
+			// block lies on the redo list with its Begin command on top.
 			while (cmdStack.Count>0)
 			{
 				cmd=cmdStack.Pop();
@@ -171,22 +171,24 @@ namespace NorsaVex.Compass.Setup.Controller.Commander
 			CLCommandList cmdStack = new CLCommandList();
 			bool blockMode = true;
 
-			// 1. move all commands between Begin and End marker into a stack
+			// 1. move all commands between Begin and End marker into a list, in the order popped;
+			// Undo left the block's Begin command on top, so popping runs until the End command
 			do
 			{
 				cmd=this.RedoCommands.Pop();
-				cmdStack.Push(cmd);
+				((System.Collections.IList)cmdStack).Add(cmd);
 
-				if (cmd.Flag==ECommandFlag.End)
-					blockMode=false;
 				if (cmd.Flag==ECommandFlag.Begin)
+					blockMode=false;
+				if (cmd.Flag==ECommandFlag.End)
 					blockMode=true;
 			}
 			while (blockMode==false);
 
 			// 2. Redo
 			int result=0;
-			// Same block handling as Undo, moving commands back onto the undo list.
+			// The commands are redone oldest first, moving them back onto the undo list with the
+			// block's End command on top, as ExecuteCommand left them.
 			while (cmdStack.Count>0)
 			{
 				cmd=cmdStack.Pop();
