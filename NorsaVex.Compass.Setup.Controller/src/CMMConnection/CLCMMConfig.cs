@@ -248,9 +248,9 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
 
             string text;
 
-            // Passing multiplier 1 and divider 1 sends the text through the integer rounding path,
-            // so attribute values always come out as whole numbers (or "0" when unparsable).
-            if (GetParameterText(member, name, 0, 1, 1, out text))
+            // No factor, multiplier or divider: the attribute gets the parameter's text as it is
+            // (lookup-mapped), as the element form does without scaling.
+            if (GetParameterText(member, name, 0, 0, 0, out text))
             {
                 AddTag(tag, attr, text);
             }
