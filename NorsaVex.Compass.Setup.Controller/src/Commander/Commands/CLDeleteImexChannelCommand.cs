@@ -13,6 +13,7 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
         private int Index = -1;
         private CLMachine Machine = null;
         private CLChannel ImexChannel = null;
+        private IOwner ImexNode = null;
 
         public CLDeleteImexChannelCommand(CLMachine machine, CLChannel imexChannel)
             : base()
@@ -23,9 +24,10 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
 
         public override int Execute()
         {
-            // The index is captured before either Remove; Undo reinserts the channel only into the
-            // machine.
+            // The index and the owning import/export node are captured before either Remove; Undo
+            // reinserts the channel into the node and links it to the machine again.
             Index = ImexChannel.Index;
+            ImexNode = ImexChannel.Owner;
             Ctrl.StartUpdate();
             Machine.Remove(ImexChannel);
             // This relies on Owner still pointing to the import/export node after the machine
@@ -37,7 +39,8 @@ namespace NorsaVex.Compass.Setup.Controller.Commander.Commands
 
         public override int Undo()
         {
-            Machine.Insert(Index, ImexChannel);
+            ImexNode.Insert(Index, ImexChannel);
+            ImexChannel.Machine = Machine;
 
             return 0;
         }
