@@ -36,12 +36,11 @@ namespace NorsaVex.Compass.Setup.Controller.Helper
 						continue;
                     if (smbChannel.MachineName != null && smbChannel.MachineName.Length > 0)
                     {
-                        // Each name is handled only once, so a later channel with the same name
-                        // keeps its previous Machine value. With justDefault set, no machines are
-                        // looked up or created.
+                        // Each name is looked up (or its machine created) only once; a later
+                        // channel with the same name gets the machine found for the first. With
+                        // justDefault set, no machines are looked up or created.
                         if (!justDefault && !createdMachineNames.Contains(smbChannel.MachineName))
                         {
-                            createdMachineNames.Add(smbChannel.MachineName, smbChannel.MachineName);
                             CLMachine machine = vc6000.Plant.FindNodeByName(smbChannel.MachineName) as CLMachine;
                             if (machine == null)
                             {
@@ -49,7 +48,12 @@ namespace NorsaVex.Compass.Setup.Controller.Helper
                                 CLController.Instance.Commander.ExecuteCommand(cmd);
                                 machine = cmd.CreatedMachine;
                             }
+                            createdMachineNames.Add(smbChannel.MachineName, machine);
                             smbChannel.Machine = machine;
+                        }
+                        else if (!justDefault)
+                        {
+                            smbChannel.Machine = createdMachineNames[smbChannel.MachineName] as CLMachine;
                         }
                     }
                     else
@@ -87,7 +91,6 @@ namespace NorsaVex.Compass.Setup.Controller.Helper
                     {
                         if (!justDefault && !createdMachineNames.Contains(channel.MachineName))
                         {
-                            createdMachineNames.Add(channel.MachineName, channel.MachineName);
                             CLMachine machine = vim.Plant.FindNodeByName(channel.MachineName) as CLMachine;
                             if (machine == null)
                             {
@@ -95,7 +98,12 @@ namespace NorsaVex.Compass.Setup.Controller.Helper
                                 CLController.Instance.Commander.ExecuteCommand(cmd);
                                 machine = cmd.CreatedMachine;
                             }
+                            createdMachineNames.Add(channel.MachineName, machine);
                             channel.Machine = machine;
+                        }
+                        else if (!justDefault)
+                        {
+                            channel.Machine = createdMachineNames[channel.MachineName] as CLMachine;
                         }
                     }
                     else
