@@ -375,11 +375,13 @@ namespace NorsaVex.Compass.Setup.Controller
         /// <summary>
         /// Writes the parameter, Modbus and metadata files, in that order, to the descriptor's
         /// slot. Each write is attempted even if an earlier one failed. The returned status is that
-        /// of the last write attempted, so earlier failures show only in the log.
+        /// of the last write attempted, or of an earlier write that failed, so a failure is not
+        /// reported as MSG_OK.
         /// </summary>
         public MSG_ERROR WriteDevice(ConnectionDescriptor conDesc, VC6000WriteData writeData)
         {
             MSG_ERROR status = MSG_ERROR.MSG_NOK;
+            MSG_ERROR failed = MSG_ERROR.MSG_OK;
             VC6000ComInterface communicator = null;
             try
             {
@@ -402,6 +404,7 @@ namespace NorsaVex.Compass.Setup.Controller
                                 if (status != MSG_ERROR.MSG_OK)
                                 {
                                     m_Logger.Error(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " cannot write parameters, err: " + status);
+                                    failed = status;
                                 }
                             }
                             if (writeData.ModbusConfiguration != null)
@@ -410,6 +413,7 @@ namespace NorsaVex.Compass.Setup.Controller
                                 if (status != MSG_ERROR.MSG_OK)
                                 {
                                     m_Logger.Error(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " cannot write Modbus configuration, err: " + status);
+                                    failed = status;
                                 }
                             }
                             if (writeData.MetaEntries != null)
@@ -420,6 +424,8 @@ namespace NorsaVex.Compass.Setup.Controller
                                     m_Logger.Error(new StackFrame().GetMethod().Name + ": " + conDesc.ToString() + " cannot write metadata, err: " + status);
                                 }
                             }
+                            if (status == MSG_ERROR.MSG_OK)
+                                status = failed;
                         }
                         else
                         {
