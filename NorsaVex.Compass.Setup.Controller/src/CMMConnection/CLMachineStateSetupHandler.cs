@@ -209,12 +209,13 @@ namespace NorsaVex.Compass.Setup.Controller.CMMConnection
             CLPrimaryMeasurement meas = CLMachineHandler.FindMSMeasurement(Machine);
             int idOfRef = stream.FindIdOfObject(meas);
 
-            // If none of states 0, 1, 2, 4, 5 or 7 is enabled, no ports or states are written.
+            // If none of states 0, 1, 2, 3, 4, 5 or 7 is enabled, no ports or states are written.
             // Output states are only 0..4 and are checked separately below.
             if (
                 !machineStateMonitor.IsStateEnabled(0) && 
                 !machineStateMonitor.IsStateEnabled(1) &&
                 !machineStateMonitor.IsStateEnabled(2) && 
+                !machineStateMonitor.IsStateEnabled(3) &&
                 !machineStateMonitor.IsStateEnabled(4) &&
                 !machineStateMonitor.IsStateEnabled(5) && 
                 !machineStateMonitor.IsStateEnabled(7))
