@@ -1,6 +1,4 @@
-using System;
 using System.Linq;
-using System.Threading;
 using NorsaVex.Compass.Setup.Controller;
 using NorsaVex.Compass.Setup.Controller.Commander.Commands;
 using NorsaVex.Compass.Setup.Controller.Helper;
@@ -11,32 +9,16 @@ using Xunit;
 // The machines that a module's channels name, found or created for them.
 public class CLModuleHelperTests
 {
-	static CLModuleHelperTests()
-	{
-		// The controller plug-in, loaded as ControllerTests loads it.
-		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ControllerTests).TypeHandle);
-	}
-
 	private static CLController Ctrl
 	{
 		get { return CLController.Instance; }
 	}
 
-	private static void Sta(Action action)
-	{
-		Exception error = null;
-		Thread thread = new Thread(() => { try { action(); } catch (Exception ex) { error = ex; } });
-		thread.SetApartmentState(ApartmentState.STA);
-		thread.Start();
-		thread.Join();
-		if (error != null)
-			throw new Exception("STA", error);
-	}
-
 	[Fact]
 	public void ChannelsNamingOneMachineAllGetIt()
 	{
-		Sta(() =>
+		// Loads the controller plug-in first, as ControllerTests loads it.
+		ControllerTests.Sta(() =>
 		{
 			CLNewPlantCommand plant = new CLNewPlantCommand("HelperPlant", "HelperPlantdb");
 			Ctrl.Commander.ExecuteCommand(plant);

@@ -1,6 +1,4 @@
-using System;
 using System.Linq;
-using System.Threading;
 using System.Xml;
 using NorsaVex.Compass.Setup.Controller;
 using NorsaVex.Compass.Setup.Controller.CMMConnection;
@@ -11,28 +9,12 @@ using Xunit;
 // Parameters written into the CMM configuration as attributes.
 public class CmmConfigAttributeTests
 {
-	static CmmConfigAttributeTests()
-	{
-		// The controller plug-in, loaded as ControllerTests loads it.
-		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ControllerTests).TypeHandle);
-	}
-
-	private static void Sta(Action action)
-	{
-		Exception error = null;
-		Thread thread = new Thread(() => { try { action(); } catch (Exception ex) { error = ex; } });
-		thread.SetApartmentState(ApartmentState.STA);
-		thread.Start();
-		thread.Join();
-		if (error != null)
-			throw new Exception("STA", error);
-	}
-
 	[Fact]
 	public void AttributeKeepsTheParametersText()
 	{
 		string xml = null;
-		Sta(() =>
+		// Loads the controller plug-in first, as ControllerTests loads it.
+		ControllerTests.Sta(() =>
 		{
 			CLNewPlantCommand plant = new CLNewPlantCommand("AttrPlant", "AttrPlantdb");
 			CLController.Instance.Commander.ExecuteCommand(plant);

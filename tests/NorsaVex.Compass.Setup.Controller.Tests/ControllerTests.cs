@@ -39,7 +39,7 @@ public class ControllerTests
 	}
 
 	// Clipboard and WinForms calls need a single-threaded apartment.
-	private static void Sta(Action action)
+	internal static void Sta(Action action)
 	{
 		Exception error = null;
 		Thread thread = new Thread(() => { try { action(); } catch (Exception ex) { error = ex; } });
