@@ -45,6 +45,8 @@ namespace NorsaVex.Compass.Setup
         /// <summary>Where the hosted setup service keeps its files.</summary>
         public string DataDirectory { get; private set; }
 
+        private Thread accept;
+
         /// <summary>
         /// Starts listening on the given port, or on a free one when it is taken, and returns the
         /// port used.
@@ -60,7 +62,7 @@ namespace NorsaVex.Compass.Setup
                 log.Warn("Port " + port + " is taken (" + ex.Message + "); using a free port for " + virtualPath);
                 listener = Listen(FreePort());
             }
-            Thread accept = new Thread(Accept) { IsBackground = true, Name = "InternalAspServer" + virtualPath };
+            accept = new Thread(Accept) { IsBackground = true, Name = "InternalAspServer" + virtualPath };
             accept.Start(listener);
             log.Info("Setup service " + virtualPath + " on http://localhost:" + port + virtualPath + "/ (" + DataDirectory + ")");
             return port;
@@ -69,7 +71,13 @@ namespace NorsaVex.Compass.Setup
         public void Stop()
         {
             if (listener != null && listener.IsListening)
+            {
+                // Stop clears IsListening, which Close alone leaves set on Mono, so the accept
+                // loop ends instead of spinning on a closed listener; Stop returns once it has.
+                listener.Stop();
                 listener.Close();
+                accept.Join();
+            }
         }
 
         private HttpListener Listen(int portNumber)
