@@ -53,10 +53,11 @@ namespace NorsaVex.Compass.Plot
                 ITreeElement treeNode = (ITreeElement)enumerator.Key;
                 if (pe != null)
                 {
-                    // Plots whose data is not loaded get no entry in sumList, so they are never
-                    // overlaid on the display. The second Show adds an empty placeholder for them
-                    // instead.
-                    if (((IScalarPlot)enumerator.Value).Data.IsLoaded)
+                    // Plots whose data is null or not loaded get an empty placeholder below, as
+                    // in the second Show, so the display still finds an overlay for each display
+                    // number.
+                    IScalarData plotData = ((IScalarPlot)enumerator.Value).Data;
+                    if (plotData != null && plotData.IsLoaded)
                     {
                         minMax = new MinMaxComputer(((IScalarPlot)enumerator.Value).Data);
 
@@ -111,6 +112,15 @@ namespace NorsaVex.Compass.Plot
                         {
                             sum.Displayable = true;
                         }
+                    }
+                    else
+                    {
+                        // Add empty plot
+                        int axisDispNumber = ((IScalarPlot)enumerator.Value).Axis.DisplayNumber;
+                        sum = new OrbitPlot(new EmptyCollection(), new Yaxis() { DisplayNumber = axisDispNumber }, new Yaxis() { DisplayNumber = axisDispNumber });
+                        sum.ShowLimits = false;
+                        sum.Displayable = false;
+                        sumList.Add(enumerator.Key, sum);
                     }
                 }
                 else
