@@ -446,8 +446,8 @@ namespace NorsaVex.Compass.Plot.Xplorer
             ressourceManager = new XplorerRessourceManager(plotArray, dataRequest);
             selectorRequest = new SelectorDataRequest(Settings);
 
-            // Physicals are built from one or two measurements, so at least one shown measurement
-            // must exist at this point.
+            // Physicals are built from one or two measurements; the empty model of the
+            // parameterless constructor has none yet.
             if (this.Settings.DisplayedMeasurements.Count > 1)
             {
                 shaftCentrelinePhysicals = new PlotPhysicals(
@@ -455,7 +455,7 @@ namespace NorsaVex.Compass.Plot.Xplorer
             }
             else
             {
-                shaftCentrelinePhysicals = new PlotPhysicals(Settings.ShowMeasurements[0].Measurement, null);
+                shaftCentrelinePhysicals = new PlotPhysicals(Settings.ShowMeasurements.Length > 0 ? Settings.ShowMeasurements[0].Measurement : null, null);
             }
 
             timedata = new TimeData(plotArray, Settings, shaftCentrelinePhysicals);
