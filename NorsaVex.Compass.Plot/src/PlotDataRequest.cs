@@ -1179,7 +1179,7 @@ namespace NorsaVex.Compass.Plot
         internal IScalarData GetActualsvsData(ITreeElement key, IScalarData fraction)
         {
             var curdata = ((IScalarPlot) plotArray[key]).Data;
-            var pr = new ProfileSynthesizer(fraction, settings.XAxisMin, settings.XAxisMin, 400);
+            var pr = new ProfileSynthesizer(fraction, settings.XAxisMin, settings.XAxisMax, 400);
             pr.AddMeasurement(curdata, curdata);
             return (IScalarData) pr.ProfileList[curdata];
         }
