@@ -30,9 +30,8 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
         private static readonly ILog Log = LogManager.GetLogger(typeof(GetPlotEventsSet));
 
         /// <summary>
-        /// Holds the argument list of the most recent command only. Spectrum reads indexes 4, 5 and
-        /// 7 from it, so a newer command started before an online spectrum returns changes what
-        /// Spectrum sees.
+        /// Holds the argument list of the most recent command only. Spectrum reads the list that
+        /// was kept with its own request, so a newer command does not change what it sees.
         /// </summary>
         private List<object> keys;
         private PlotAllUnion[] plotAllUnions;
@@ -390,14 +389,14 @@ namespace NorsaVex.Compass.DataCollector.DataCollector.Servers
             DateTime snaptime;
             List<float[]> spectraldata; ((GetOnlineSpectrum)req).GetResults(out spectraldata, out ok, out filter, out snaptime);
             
-            PlotAllUnion plotAllUnion = new PlotAllUnion { specInfo = Spectrum(spectraldata) };
+            PlotAllUnion plotAllUnion = new PlotAllUnion { specInfo = Spectrum(spectraldata, requestDictionary[req]) };
             plotAllUnions = new[] { plotAllUnion };
         }
 
         /// <summary>
         /// Prepare a new spectrum  object containing all points
         /// </summary>
-        private SpectrumInfo Spectrum(List<float[]> data)
+        private SpectrumInfo Spectrum(List<float[]> data, List<object> keys)
         {
             // An empty data list returns a SpectrumInfo with no lists set.
             SpectrumInfo spec = new SpectrumInfo();
