@@ -252,19 +252,17 @@ namespace NorsaVex.Compass.DataModel
             if (handlerlist != null)
             {
                 runawayHazard++;
-                try
+                // A handler that fails is logged, and the handlers after it are still told.
+                foreach (DelegateForCacheKey handler in handlerlist)
                 {
-                    // An exception stops the rest of the list for this key; it is only logged at
-                    // debug level.
-                    foreach (DelegateForCacheKey handler in handlerlist)
+                    try
                     {
                         handler(cacheKey);
                     }
-                }
-
-                catch(Exception e)
-                {
-                    log.Debug("************" + e.Message);
+                    catch(Exception e)
+                    {
+                        log.Warn("************" + e.Message);
+                    }
                 }
                 
                 runawayHazard--;
