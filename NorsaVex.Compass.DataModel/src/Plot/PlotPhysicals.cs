@@ -202,12 +202,13 @@ namespace NorsaVex.Compass.Plot
                 return;
             }
 
-            // When the Y channel element is not cached, a prefetch is requested and this method
-            // returns. Nothing in this class finishes the load afterwards, so loading stays true.
+            // When the Y channel element is not cached, YChannel fetches it from the server and it
+            // is prefetched; the load then goes on with whatever the cache holds, so a channel that
+            // could not be fetched ends the load as invalid.
             if (TreeElementProvider.GetElementFromCache(this.PhysicalsX.Physicals.YChannelKey) == null)
             {
                 TreeElementProvider.Prefetch(this.PhysicalsX.Physicals.YChannel, 1);
-
+                this.TreeElementYChUpdated();
             }
             else
             {
