@@ -1,16 +1,79 @@
+using System;
 using System.Collections.Generic;
 using ChartFX.WinForms;
+using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Displays;
+using NorsaVex.Compass.WebServiceDef.LogViewService;
 using Xunit;
 using PlotAxis = NorsaVex.Compass.Plot.Axis;
+using MachineState = NorsaVex.Compass.WebServiceDef.LogViewService.MachineState;
+using CacheKey = NorsaVex.CompassCore.DataCollectorFacade.DataModel.CacheKey;
+using NodeType = NorsaVex.Compass.CommonDataModel.NodeType;
 
 namespace NorsaVex.Compass.Plot.Tests
 {
-    /// <summary>The cursor readout of the dual time (orbit) display at the end of its samples.</summary>
+    /// <summary>The dual time (orbit) displays: the cursor readout at the end of the samples, and the panes.</summary>
     public class DualTimeDisplayTests
     {
+        /// <summary>A shown measurement's tree node, as the orbit window keys its plots.</summary>
+        private class Node : ITreeElement
+        {
+            public event EventHandler Changed { add { } remove { } }
+            public bool IsLoaded => true;
+            public ITreeElementId Id => null;
+            public bool IdValid => true;
+            public CacheKey CacheKeyObj => null;
+            public NodeType Type => NodeType.MEASUREMENT_TYPE;
+            public string NameInTree => "X";
+            public object GetExtension(string extension) => null;
+            public NodeStateEnum NodeState => default(NodeStateEnum);
+            public string NodeStateEnumString => "";
+            public string NodeStateEnumStringDataCache => "";
+            public CacheKey[] Children => null;
+            public bool EnableStatus => true;
+            public TrafficLightInfo TrafficLight => null;
+            public string NodeIdString => "X";
+            public string HeaderString => "X";
+            public string SaveName => "X";
+            public ITreeElement Parent => null;
+            public NodeKey PlotKey => null;
+            public void Unbind() { }
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void WithTwoOrbitsEachXChannelPaneTakesItsXChannelAxis()
+        {
+            var points = new List<IScalarPoint>();
+            for (int i = 0; i < 10; i++)
+            {
+                var v = new MeasurementValue((float)i);
+                points.Add(new DefaultScalarPoint(i, v, v, v));
+            }
+            IScalarData data = new CompensatedVectorCollection(points);
+            var settings = new PlotModel();
+            var driver = new ChartDriver(new Chart(), settings) { AuxDriver = new Orbit(new Chart(), settings) };
+            var display = new DualTimeMultiDisplay(driver, data, PlotAxis.CreateXaxis(Xtype.TimeH, 5), new SensorAngles(settings));
+            var meas = new MeasurementType(MachineState.XPRUNNING, MeasName.XPDC, MonExt.XPMERESTRICTED, false, NodeLine.XPONLINE);
+            var physicals = new MeasurementPhysicalsEx(new NodeDetailsEx3(), "k", "Compass");
+            var xChannels = new List<IYaxis>();
+            for (int n = 0; n < 2; n++)
+            {
+                IYaxis yChannel = PlotAxis.CreateYaxis(meas, physicals, false, new ScaleSize(0, 9), n, true);
+                IYaxis xChannel = PlotAxis.CreateYaxis(meas, physicals, false, new ScaleSize(0, 9), n, true);
+                xChannels.Add(xChannel);
+                display.OverlayAdd(new Node(), new OrbitPlot(data, yChannel, xChannel) { Displayable = true });
+            }
+
+            display.Refresh();
+
+            // Panes run Y, X per orbit.
+            Assert.Same(xChannels[0], driver.Setup.Panes[1].PaneSetup.yaxis);
+            Assert.Same(xChannels[1], driver.Setup.Panes[3].PaneSetup.yaxis);
+        }
+
         [Fact]
         public void ACursorThatRoundsPastTheLastSampleDoesNotThrow()
         {

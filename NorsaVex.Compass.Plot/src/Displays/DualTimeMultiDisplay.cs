@@ -536,10 +536,10 @@ namespace NorsaVex.Compass.Plot.Displays {
                         paneStart = MainSetup.Panes[MainSetup.Panes.Count - 1].PaneSetup.end;
                         if (!drawSnapshot) {
                             paneEnd = paneStart + 1; // data and snapshot
-                            setting = new PaneSetting(paneStart, paneEnd, YaxisYChannel) { paneIndex = MainSetup.Panes.Count };
+                            setting = new PaneSetting(paneStart, paneEnd, YaxisXChannel) { paneIndex = MainSetup.Panes.Count };
                         } else {
                             paneEnd = paneStart + 2; // data and snapshot
-                            setting = new PaneSetting(paneStart, paneEnd, YaxisYChannel) { paneIndex = MainSetup.Panes.Count };
+                            setting = new PaneSetting(paneStart, paneEnd, YaxisXChannel) { paneIndex = MainSetup.Panes.Count };
                         }
                         pane = new ChartPane(setting);
                         MainSetup.Panes.Add(pane);
