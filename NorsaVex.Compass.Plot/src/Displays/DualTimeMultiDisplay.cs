@@ -442,7 +442,7 @@ namespace NorsaVex.Compass.Plot.Displays {
                     YaxisXChannel.CurveColor = overlays.Count > 1 ? GetMeasurementColor(i) : GetXYColor(i, false);
 
                     // Each overlay takes two consecutive chart Y axes, first for Y and then for X.
-                    // The field keeps counting across calls.
+                    // Refresh resets the field to 0 before the overlays are set up.
                     int axisIndexY = axisIndex++;
                     int axisIndexX = axisIndex;
 
