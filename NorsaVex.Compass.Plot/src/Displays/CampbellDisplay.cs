@@ -67,6 +67,9 @@ namespace NorsaVex.Compass.Plot.Displays
             ySeries.Clear();
             xSeries.Clear();
             sizeSeries.Clear();
+            overlayPoints.Clear();
+            MainSetup.yaxes.Clear();
+            MainSetup.Curves.Clear();
             // The extremes start inverted so the first displayable overlay sets them.
             zMax = double.MinValue;
             zMin = double.MaxValue;
