@@ -45,5 +45,25 @@ namespace NorsaVex.Compass.Plot.Tests
             Assert.Single(setup.Curves);
             Assert.Equal(1, chart.Data.Series);
         }
+
+        [Fact]
+        public void ASecondRefreshKeepsTheFrequencyAxisInHz()
+        {
+            IYaxis frequencies = ShowTwice(Xtype.AmpRPM).Setup.yaxes.Last();
+
+            // 40 Hz, not 2400 CPM; the lowest line less one step of 1 Hz (four lines count as a CPB spectrum).
+            Assert.Equal(40, frequencies.Size.Max, 3);
+            Assert.Equal(9, frequencies.Size.Min, 3);
+        }
+
+        [Fact]
+        public void ASecondRefreshOfARunupKeepsTheLogarithmicFrequencyAxis()
+        {
+            IYaxis frequencies = ShowTwice(Xtype.CAMPBELL1DRunup).Setup.yaxes.Last();
+
+            Assert.True(frequencies.Log);
+            Assert.Equal(1, frequencies.Size.Min, 3);
+            Assert.Equal(100000, frequencies.Size.Max, 3);
+        }
     }
 }

@@ -24,12 +24,16 @@ namespace NorsaVex.Compass.Plot.Displays
         List<double> ySeries = new List<double>();
         List<double> xSeries = new List<double>();
         List<double> sizeSeries = new List<double>();
+        // The x axis the display was made with: its type, caption and Hz or CPM choice describe
+        // the frequency axis, also after SetXAxis has replaced XAxis.
+        private readonly IXaxis frequencyAxis;
 
         public CampbellDisplay(ChartDriver chart,
              IScalarData rawsovs,
             IXaxis xAxis)
             : base(chart, rawsovs, xAxis)
         {
+            this.frequencyAxis = xAxis;
             this.commonAxis = new ArrayList();
             this.definedAxis = new System.Collections.SortedList();
             this.MainSetup = new ChartSetup(DisplayDriverType.Campell);
@@ -63,7 +67,7 @@ namespace NorsaVex.Compass.Plot.Displays
         {
             // The runup X types use a fixed logarithmic frequency axis; other types scale to the
             // data.
-            bool isFrequency = (XAxis.Id == Xtype.CAMPBELL1DRunup || XAxis.Id == Xtype.CAMPBELL2DRunup || XAxis.Id == Xtype.CAMPBELL3DRunup);
+            bool isFrequency = (frequencyAxis.Id == Xtype.CAMPBELL1DRunup || frequencyAxis.Id == Xtype.CAMPBELL2DRunup || frequencyAxis.Id == Xtype.CAMPBELL3DRunup);
             ySeries.Clear();
             xSeries.Clear();
             sizeSeries.Clear();
@@ -127,7 +131,7 @@ namespace NorsaVex.Compass.Plot.Displays
                             }
                             // X is multiplied by 60 when the axis shows CPM instead of Hz, for
                             // example 25 Hz gives 1500 CPM.
-                            ySeries.Add(xAxis.HZRatherThanCPM ? currentValue[i].X : currentValue[i].X * 60);
+                            ySeries.Add(frequencyAxis.HZRatherThanCPM ? currentValue[i].X : currentValue[i].X * 60);
                             sizeSeries.Add(currentValue[i].YMax.Value);
                         }
 
@@ -155,10 +159,10 @@ namespace NorsaVex.Compass.Plot.Displays
                 // Display overlay function applied to manual x and y axis
                 IYaxis yaxis = new Yaxis()
                 {
-                    CaptionText = XAxis.CaptionText,
+                    CaptionText = frequencyAxis.CaptionText,
                     Log = isFrequency,
-                    Size = new ScaleSize(Math.Round(xAxis.HZRatherThanCPM ? yMin : yMin * 60.0, 4),
-                                                                Math.Round(xAxis.HZRatherThanCPM ? yMax : yMax * 60.0, 4))
+                    Size = new ScaleSize(Math.Round(frequencyAxis.HZRatherThanCPM ? yMin : yMin * 60.0, 4),
+                                                                Math.Round(frequencyAxis.HZRatherThanCPM ? yMax : yMax * 60.0, 4))
                 };
                 // On a log axis the label step is the minimum; otherwise the range is divided into
                 // ten steps.
