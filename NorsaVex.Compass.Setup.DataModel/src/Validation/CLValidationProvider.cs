@@ -346,8 +346,9 @@ namespace NorsaVex.Compass.Setup.DataModel.Validation
       catch(Exception e)
       {
         log.Fatal(string.Format("SetupRuleSet {0} couldn't be write. Exception {1}, inner Exception {2}", destination, e.Message, e.InnerException != null ? e.InnerException.Message : "<none>"));
+        destination = null;
       }
-      // The path is returned even when writing failed; the failure only shows in the log.
+      // Null when writing failed, so the caller does not take the set for saved.
       return destination;
     } 
     #endregion
