@@ -196,8 +196,11 @@ namespace NorsaVex.CMM.ControlPanel
                     {
                         //// No more trials -> we start pinging endless
                         resolvingHost = false;
-                        // A failed lookup leaves the indicator unchanged, and the next tick tries
-                        // again.
+                        // A failed lookup shows failure, as no address does, and the next tick
+                        // tries again.
+                        ExtensionMethods.InvokeIfRequired(
+                            this,
+                            () => SetIndicator(false, null));
                         return;
                     }
                     //// Ping host name
