@@ -1,8 +1,10 @@
 using System.IO;
+using NorsaVex.Compass.Setup.DataModel.LookupLists;
+using NorsaVex.Compass.Setup.DataModel.SetupRules;
 using NorsaVex.Compass.Setup.DataModel.Validation;
 using Xunit;
 
-// Saving a validation set into a folder that does not exist.
+// Saving a validation, rule or lookup set into a folder that does not exist.
 public class ValidationSetSaveTests
 {
 	[Fact]
@@ -11,5 +13,14 @@ public class ValidationSetSaveTests
 		string name = Path.Combine("NoSuchFolder", "Set");
 
 		Assert.Null(CLValidationProvider.SaveValidationSet(new XLValidationSet(), name));
+	}
+
+	[Fact]
+	public void RuleAndLookupSetsSavedIntoMissingFolderReturnNoPath()
+	{
+		string name = Path.Combine("NoSuchFolder", "Set");
+
+		Assert.Null(CLSetupRuleProvider.SaveSetupRuleSet(new XLSetupRuleSet(), name));
+		Assert.Null(CLLookupListProvider.SaveLookupSet(name));
 	}
 }

@@ -244,7 +244,7 @@ namespace NorsaVex.Compass.Setup.DataModel.LookupLists
 
 	/// <summary>
 	/// Writes every base and list whose set ID equals name into name.vc6lookup, replacing any
-	/// existing file. A write failure is logged, and the path is returned anyway.
+	/// existing file. A write failure is logged, and null is returned.
 	/// </summary>
 	public static string SaveLookupSet (string name)
 	{
@@ -280,6 +280,7 @@ namespace NorsaVex.Compass.Setup.DataModel.LookupLists
 		catch (Exception e)
 		{
 			log.Fatal(string.Format("SetupRuleSet {0} couldn't be written. Exception {1}, inner Exception {2}", filePath, e.Message, (e.InnerException != null ? e.InnerException.Message : "<none>")));
+			filePath = null;
 		}
 
 		return filePath;

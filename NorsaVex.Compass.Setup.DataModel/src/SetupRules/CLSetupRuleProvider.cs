@@ -276,8 +276,7 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
     }
 
     /// <summary>
-    /// Overwrites any existing file with the same name. The path is returned even when writing
-    /// failed, and a failure is only logged.
+    /// Overwrites any existing file with the same name. Null is returned when writing failed.
     /// </summary>
     public static string SaveSetupRuleSet(XLSetupRuleSet xRuleSet, string name)
     {
@@ -311,6 +310,7 @@ namespace NorsaVex.Compass.Setup.DataModel.SetupRules
       catch (Exception exep)
       {
         log.Fatal(string.Format("SetupRuleSet {0} couldn't be written. Exception {1}, inner Exception {2}", path, exep.Message, exep.InnerException != null ? exep.InnerException.Message : "<none>"));
+        path = null;
       }
 
       return path;
