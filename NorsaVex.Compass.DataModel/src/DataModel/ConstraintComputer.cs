@@ -123,8 +123,9 @@ namespace NorsaVex.Compass.DataModel
                 // >= 90 for that set to be kept.
                 insertDataPoints(validSetAtTime(endTime - timeDiff));
                 // Each step moves to the latest of the series' new positions at or before endTime
-                // - timeDiff, so the loop ends once it reaches the earliest start time.
-                endTime = moveBackToTime(endTime - timeDiff);
+                // - timeDiff and before endTime, so the loop ends once it reaches the earliest
+                // start time, also with a time difference of zero.
+                endTime = moveBackToTime(endTime - timeDiff, endTime);
             }
             // The walk stops on the earliest set, which is taken as well.
             insertDataPoints(validSetAtTime(endTime - timeDiff));
@@ -217,13 +218,13 @@ namespace NorsaVex.Compass.DataModel
         /// Returns the latest measurement time.
         ///
         /// </summary>
-        private double moveBackToTime(double timeStamp)
+        private double moveBackToTime(double timeStamp, double before)
         {
             double stamp = double.MaxValue;
 
             foreach(DictionaryEntry entry in scalarDataTable)
             {
-                (entry.Value as TimeDiffComputer).MoveBackToTime(timeStamp);
+                (entry.Value as TimeDiffComputer).MoveBackToTime(timeStamp, before);
                 stamp = Math.Min(stamp, (entry.Value as TimeDiffComputer).Next.X);
             }
             return stamp;
@@ -297,11 +298,11 @@ namespace NorsaVex.Compass.DataModel
             /// <summary>
             /// Moves the data pointer backwards in time.
             /// </summary>
-            public void MoveBackToTime(double time)
+            public void MoveBackToTime(double time, double before)
             {
                 // Stops at index 0 even when that point is still later than the time, so the
                 // cursor can stay after the target and the set is then rejected.
-                while (indexer > 0 && (data[indexer].X > time || (continuous && data[indexer].YLast.Invalid)))
+                while (indexer > 0 && (data[indexer].X > time || data[indexer].X >= before || (continuous && data[indexer].YLast.Invalid)))
                 {
                     indexer--;
                 }
