@@ -27,5 +27,21 @@ namespace NorsaVex.Compass.DataModel.Tests
             Assert.False(synthesizer.ProfileList.Contains("a"));
             Assert.Equal(1, synthesizer.ProfileList.Count);
         }
+
+        [Fact]
+        public void EachTachoChangeNotifiesOnce()
+        {
+            ScalarDataWrapper tacho = Data();
+            var synthesizer = new ProfileSynthesizer(tacho, 30);
+            int notified = 0;
+            synthesizer.Changed += (sender, args) => notified++;
+
+            for (int i = 0; i < 3; i++)
+            {
+                tacho.List = new ArrayList();
+            }
+
+            Assert.Equal(3, notified);
+        }
     }
 }

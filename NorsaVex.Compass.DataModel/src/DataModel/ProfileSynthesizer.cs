@@ -214,10 +214,13 @@ namespace NorsaVex.Compass.DataModel
         /// </summary>
         private void initializeSpan()
         {
-            // A new MinMaxComputer, and a new subscription to the tacho, is made on every call,
-            // and earlier ones are never unsubscribed.
-            MinMaxComputer tachoMM = new MinMaxComputer(tacho);
-            tachoMM.Changed += spanChanged;
+            // The MinMaxComputer and its subscription to the tacho are made on the first call
+            // only; it recomputes its values after each tacho change.
+            if (tachoMM == null)
+            {
+                tachoMM = new MinMaxComputer(tacho);
+                tachoMM.Changed += spanChanged;
+            }
             // calculate max y-value
             if (!tachoMM.MaxValue.Invalid && !tachoMM.MinValue.Invalid)
             {
@@ -410,6 +413,7 @@ namespace NorsaVex.Compass.DataModel
         Hashtable profilelist; // Eine Tabelle, in die erst verzeigert wird,
                                // wenn das Profil berechnet wurde.
         IScalarData tacho; // Das Tachosignal.
+        MinMaxComputer tachoMM; // Min and max of the tacho; only the constructor that follows the tacho sets it.
         double minRpm; // The chart's min x-value.
         double maxRpm; // The chart's max x-value.
         double stepSize; // StepSize between 2 plot points.
