@@ -29,6 +29,15 @@ namespace NorsaVex.Compass.DataModel.Tests
         }
 
         [Fact]
+        public void CountIncludesMeasurementsAddedBeforeAnyProfileIsRead()
+        {
+            var synthesizer = new ProfileSynthesizer(Data(), 0.0, 3000.0, 30);
+            synthesizer.AddMeasurement("a", Data());
+
+            Assert.Equal(1, synthesizer.Count);
+        }
+
+        [Fact]
         public void EachTachoChangeNotifiesOnce()
         {
             ScalarDataWrapper tacho = Data();

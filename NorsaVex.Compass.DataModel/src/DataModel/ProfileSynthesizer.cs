@@ -56,8 +56,7 @@ namespace NorsaVex.Compass.DataModel
         {
             get
             {
-                // Stays 0 until the profiles have been computed, because Count does not compute
-                // them.
+                ensureProfilesAreComputed();
                 return (list == null) ? 0 : list.Count;
             }
         }
