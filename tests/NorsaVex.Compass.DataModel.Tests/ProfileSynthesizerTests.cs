@@ -38,6 +38,22 @@ namespace NorsaVex.Compass.DataModel.Tests
         }
 
         [Fact]
+        public void EnumeratingGivesTheProfilesOfTheCurrentMeasurements()
+        {
+            var synthesizer = new ProfileSynthesizer(Data(), 0.0, 3000.0, 30);
+            synthesizer.AddMeasurement("a", Data());
+            int before = 0;
+            foreach (object profile in synthesizer) before++;
+
+            synthesizer.AddMeasurement("b", Data());
+            int after = 0;
+            foreach (object profile in synthesizer) after++;
+
+            Assert.Equal(1, before);
+            Assert.Equal(2, after);
+        }
+
+        [Fact]
         public void EachTachoChangeNotifiesOnce()
         {
             ScalarDataWrapper tacho = Data();

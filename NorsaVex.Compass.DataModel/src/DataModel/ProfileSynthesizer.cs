@@ -88,7 +88,10 @@ namespace NorsaVex.Compass.DataModel
         /// iterates over all profiles
         /// </summary>
         public new IEnumerator GetEnumerator()
-        { return list.GetEnumerator(); }
+        {
+            ensureProfilesAreComputed();
+            return list.GetEnumerator();
+        }
 
 
         /// <summary>
