@@ -15,7 +15,8 @@ namespace NorsaVex.Compass.DataModel
 {
     /// <summary>
     /// Online spectrum node. On save it stores only the node kind, the application id and a channel
-    /// key asked from the server, and is rebuilt from them on load.
+    /// key asked from the server, and is rebuilt from them on load. When the server gives no channel
+    /// key it is saved as any tree element is.
     /// </summary>
     [Serializable]
     class OnlineSpectrumMeasurementTreeElement : ResourceMeasurementTreeElement
@@ -30,7 +31,7 @@ namespace NorsaVex.Compass.DataModel
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             NodeKeyContainerQuery query = new NodeKeyContainerQuery(this.key, ConnectionQueryType.ONLINE, ServerQueryAction.BASICS_FROM_KEY);
-            // If the server returns no key nothing is added, and no helper type is set.
+            // If the server returns no key the element is saved as any tree element is.
             NodeKey key = DataModelSubsystem.ConnectionService.SendQuery<NodeKey>(this.key.Server, query);
 
             if (key != null)
@@ -41,6 +42,10 @@ namespace NorsaVex.Compass.DataModel
                 info.AddValue("nodeKind", this.nodeKind);
                 info.AddValue("appId", this.PlotKey.ApplicationId);
                 info.AddValue("channelKey", key.ToString());
+            }
+            else
+            {
+                base.GetObjectData(info, context);
             }
         }
     }
