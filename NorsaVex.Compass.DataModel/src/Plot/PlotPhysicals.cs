@@ -208,12 +208,9 @@ namespace NorsaVex.Compass.Plot
             if (TreeElementProvider.GetElementFromCache(this.PhysicalsX.Physicals.YChannelKey) == null)
             {
                 TreeElementProvider.Prefetch(this.PhysicalsX.Physicals.YChannel, 1);
-                this.TreeElementYChUpdated();
             }
-            else
-            {
-                this.TreeElementYChUpdated();
-            }
+
+            this.TreeElementYChUpdated();
         }
 
         private void PhysicalsY_Updated(object sender, EventArgs e)
