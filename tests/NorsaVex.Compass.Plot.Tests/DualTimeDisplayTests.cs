@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using ChartFX.WinForms;
-using NorsaVex.Compass.CommonDataModel;
 using NorsaVex.Compass.DataModel;
 using NorsaVex.Compass.DataModel.Plot;
 using NorsaVex.Compass.Plot.Displays;
@@ -9,40 +7,12 @@ using NorsaVex.Compass.WebServiceDef.LogViewService;
 using Xunit;
 using PlotAxis = NorsaVex.Compass.Plot.Axis;
 using MachineState = NorsaVex.Compass.WebServiceDef.LogViewService.MachineState;
-using CacheKey = NorsaVex.CompassCore.DataCollectorFacade.DataModel.CacheKey;
-using NodeType = NorsaVex.Compass.CommonDataModel.NodeType;
 
 namespace NorsaVex.Compass.Plot.Tests
 {
     /// <summary>The dual time (orbit) displays: the cursor readout at the end of the samples, and the panes.</summary>
     public class DualTimeDisplayTests
     {
-        /// <summary>A shown measurement's tree node, as the orbit window keys its plots.</summary>
-        private class Node : ITreeElement
-        {
-            public event EventHandler Changed { add { } remove { } }
-            public bool IsLoaded => true;
-            public ITreeElementId Id => null;
-            public bool IdValid => true;
-            public CacheKey CacheKeyObj => null;
-            public NodeType Type => NodeType.MEASUREMENT_TYPE;
-            public string NameInTree => "X";
-            public object GetExtension(string extension) => null;
-            public NodeStateEnum NodeState => default(NodeStateEnum);
-            public string NodeStateEnumString => "";
-            public string NodeStateEnumStringDataCache => "";
-            public CacheKey[] Children => null;
-            public bool EnableStatus => true;
-            public TrafficLightInfo TrafficLight => null;
-            public string NodeIdString => "X";
-            public string HeaderString => "X";
-            public string SaveName => "X";
-            public ITreeElement Parent => null;
-            public NodeKey PlotKey => null;
-            public void Unbind() { }
-            public void Dispose() { }
-        }
-
         [Fact]
         public void WithTwoOrbitsEachXChannelPaneTakesItsXChannelAxis()
         {
@@ -64,7 +34,7 @@ namespace NorsaVex.Compass.Plot.Tests
                 IYaxis yChannel = PlotAxis.CreateYaxis(meas, physicals, false, new ScaleSize(0, 9), n, true);
                 IYaxis xChannel = PlotAxis.CreateYaxis(meas, physicals, false, new ScaleSize(0, 9), n, true);
                 xChannels.Add(xChannel);
-                display.OverlayAdd(new Node(), new OrbitPlot(data, yChannel, xChannel) { Displayable = true });
+                display.OverlayAdd(new PlotNode(), new OrbitPlot(data, yChannel, xChannel) { Displayable = true });
             }
 
             display.Refresh();
